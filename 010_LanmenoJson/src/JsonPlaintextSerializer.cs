@@ -1,0 +1,60 @@
+using System.Runtime.CompilerServices;
+using System.Text.Json;
+using Lanmeno.Json.Helpers;
+
+namespace Lanmeno.Json
+{
+    public static class JsonPlaintextSerializer
+    {
+        public static object? Deserialize(string json, Type returnType, JsonSerializerOptions? options = null)
+        {
+            try
+            {
+                // Once a type has a wrapper it never goes through the direct attempt again, so
+                // later calls skip the failing parse.
+                if (!dynamicWrapperTypes.ContainsKey(returnType))
+                    return JsonSerializer.Deserialize(json, returnType, options);
+            }
+            catch (JsonException)
+            {
+                // it failed as it is not valid json so use the dynamic wrapper
+            }
+            // Reached both after a JsonException and for types already known to need the wrapper.
+            return DeserializeWithWrapper(json, returnType, options);
+        }
+
+        public static TValue? Deserialize<TValue>(string json, JsonSerializerOptions? options = null)
+        {
+            // don't have to check for correct type as we are casting from object
+            return (TValue?)Deserialize(json, typeof(TValue), options);
+        }
+
+        private static object? DeserializeWithWrapper(string json, Type returnType, JsonSerializerOptions? options)
+        {
+            // The cache is a plain Dictionary with no locking, so concurrent first calls for one
+            // type can race on Add.
+            if (!dynamicWrapperTypes.ContainsKey(returnType))
+            {
+                // create new type as not already made
+                var type = EmitHelpers.CreateWrapperType("Value", returnType);
+                dynamicWrapperTypes.Add(returnType, type);
+            }
+            // Wraps the raw text as a JSON string property, e.g. hello becomes {"Value":"hello"},
+            // so converters for the target type see a string token.
+            var wrapped = JsonSerializer.Serialize(new Wrapper() { Value = json }, (JsonSerializerOptions?)null);
+            var wrapperType = dynamicWrapperTypes[returnType];
+            // Deserializing into the emitted type applies the target type's converters to the
+            // Value property.
+            var result = JsonSerializer.Deserialize(wrapped, wrapperType, options);
+            var property = wrapperType?.GetProperty("Value");
+            return property?.GetValue(result);
+        }
+
+        private static readonly Dictionary<Type, Type> dynamicWrapperTypes = new();
+
+        private class Wrapper
+        {
+            public string? Value { get; set; }
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using Lanmeno.Beltaro.Domain;
+using Lanmeno.Beltaro.Domain.Contexts;
+using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
+
+namespace Lanmeno.IxnoTo.Api
+{
+    /// <summary>
+    /// Function designer context whose undo-aware transactions go through the wrapped item's
+    /// controller.
+    /// </summary>
+    internal class UIFunctionDesignerContext : FunctionDesignerContext
+    {
+        readonly Model.UIItem item;
+
+        public override ITransactionManager TransactionManager
+        {
+            // Edits made through this context join the controller's transactions, so undo covers
+            // them.
+            get { return item.Controller; }
+        }
+
+        public override IExpressionEditor ExpressionEditor
+        {
+            get;
+        }
+    }
+}

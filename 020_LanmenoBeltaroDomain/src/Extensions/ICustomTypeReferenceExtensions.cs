@@ -1,0 +1,25 @@
+using Lanmeno.Beltaro.Domain.CustomTypeReference;
+using Lanmeno.Beltaro.Interfaces.Plugin.Types;
+
+namespace Lanmeno.Beltaro.Domain.Extensions
+{
+    public static class ICustomTypeReferenceExtensions
+    {
+        /// <summary>
+        /// Returns the same instance if it is already invalid. Otherwise it returns a new invalid
+        /// reference that keeps the Id and QualifiedPath.
+        /// </summary>
+        public static ICustomTypeReference MakeInvalid(this ICustomTypeReference customTypeReference)
+        {
+            if (customTypeReference.IsValid)
+            {
+                ICustomTypeReference invalidCustomTypeReference = new InvalidCustomTypeReference(customTypeReference.Id, customTypeReference.QualifiedPath);
+                return invalidCustomTypeReference;
+            }
+            else
+            {
+                return customTypeReference;
+            }
+        }
+    }
+}

@@ -1,0 +1,185 @@
+using Lanmeno.Beltaro.Common.Sdk.Logging;
+using Lanmeno.Beltaro.Interfaces.Compilation.Runtime;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Lanmeno.Beltaro.Runtime.Api
+{
+    /// <summary>
+    /// Represents the default implementation of a context logger.
+    /// </summary>
+    public class ContextLogger
+    {
+        /// <summary>
+        /// The logger is looked up and bound by this name, so every instance shares one logger
+        /// binding and the last SetLoggingLevel call wins.
+        /// </summary>
+        private const string LoggerName = "ContextLogger";
+        private const int TopExecutionLevel = 1;
+
+        /// <summary>
+        /// Per-thread nesting depth, so concurrent executions on different threads do not disturb
+        /// each other's level; it starts at 0 on each new thread.
+        /// </summary>
+        [ThreadStatic]
+        private static int currentExecutionLevel;
+
+        private readonly Logger logger;
+
+        private readonly string logTargetName;
+
+        private readonly IReadOnlyDictionary<string, string> serviceNameLookup;
+
+        private readonly IReadOnlyDictionary<string, string> eventNameLookup;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ContextLogger"/> class.
+        /// </summary>
+        /// <param name="logTargetName">The target name for the logger to which the log actions are sent.</param>
+        /// <param name="level">The debug level to use for logging.</param>
+        /// <param name="serviceNameLookup">The lookup to resolve service ID to name.</param>
+        /// <param name="eventNameLookup">The lookup to resolve event ID to name.</param>
+        public ContextLogger(string logTargetName, LogLevel level,
+                             IReadOnlyDictionary<string, string> serviceNameLookup,
+                             IReadOnlyDictionary<string, string> eventNameLookup)
+        {
+            this.logger = LogManager.Instance.GetLogger(LoggerName);
+
+            this.logTargetName = logTargetName;
+
+            SetLoggingLevel(level);
+
+            this.serviceNameLookup = serviceNameLookup;
+            this.eventNameLookup = eventNameLookup;
+        }
+
+        /// <summary>
+        /// Sets the logging level to use when submitting messages to the log target.
+        /// </summary>
+        /// <param name="level">The log level to set.</param>
+        public void SetLoggingLevel(LogLevel level)
+        {
+            // Rebinds the shared named logger to this instance's target at the given level, which
+            // also affects any other ContextLogger sharing the name.
+            LogManager.Instance.BindLogger(LoggerName, logTargetName, level);
+        }
+
+        /// <summary>
+        /// Receives logging information of a process execution.
+        /// </summary>
+        /// <param name="logType">The type of the log item to submit.</param>
+        /// <param name="id">The ID of the process executed.</param>
+        /// <param name="fullName">The full name of the process executed, in format <code>SolutionName:RelativePath</code>.</param>
+        /// <param name="data">The log data passed.</param>
+        public void ProcessLog(ProcessLogType logType, string id, string fullName, object data)
+        {
+            // The process ID is not logged; entries are keyed by full name only.
+            LogTraceItem(logType, fullName, data);
+        }
+
+        /// <summary>
+        /// Receives logging information of a service execution.
+        /// </summary>
+        /// <param name="logType">The type of the log item to submit.</param>
+        /// <param name="id">The ID of the service or event executed.</param>
+        /// <param name="data">The log data passed.</param>
+        public void ServiceLog(ServiceLogType logType, string id, params object[] data)
+        {
+            LogTraceItem(logType, id, data);
+        }
+
+        /// <summary>
+        /// Submits the specified log item to the log target.
+        /// </summary>
+        /// <param name="logType">The type of the log item to submit.</param>
+        /// <param name="fullName">The full name of the process executed, in format <code>SolutionName:RelativePath</code>.</param>
+        /// <param name="data">The log data to submit with the log item.</param>
+        private void LogTraceItem(ProcessLogType logType, string fullName, object data)
+        {
+            switch (logType)
+            {
+                case ProcessLogType.ACTIVITY_START:
+                    // Start increments and finish decrements the depth; an unpaired start or
+                    // finish leaves the depth off for later calls on the same thread.
+                    currentExecutionLevel++;
+                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, fullName);
+                    break;
+                case ProcessLogType.ACTIVITY_FINISH:
+                    currentExecutionLevel--;
+                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, fullName);
+                    break;
+                case ProcessLogType.ACTIVITY_ERROR:
+                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, fullName);
+                    break;
+                case ProcessLogType.DATA_OUTPUT:
+                    // Data output is logged at INFO only for the outermost execution, where the
+                    // depth is exactly 1; nested outputs are dropped.
+                    if (currentExecutionLevel == TopExecutionLevel)
+                    {
+                        logger.Log(LogLevel.INFO, "{0}, {1}, {2}", logType, fullName, data);
+                    }
+                    break;
+                case ProcessLogType.CASE_TRUE:
+                case ProcessLogType.CASE_FALSE:
+                case ProcessLogType.CASE_SWITCH:
+                case ProcessLogType.CASE_ERROR:
+                case ProcessLogType.DECISION_NODE_CASE_ENTER:
+                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, fullName);
+                    break;
+                default:
+                    // Any process log type without a case fails loudly instead of being ignored.
+                    throw new Exception($"Unknown process log type [{logType}] specified.");
+            }
+        }
+
+        /// <summary>
+        /// Submits the specified log item to the log target.
+        /// </summary>
+        /// <param name="logType">The type of the log item to submit.</param>
+        /// <param name="id">The ID of the service or event executed.</param>
+        /// <param name="data">The log data to submit with the log item.</param>
+        private void LogTraceItem(ServiceLogType logType, string id, object[] data)
+        {
+            switch (logType)
+            {
+                case ServiceLogType.ServiceStart:
+                case ServiceLogType.ServiceFinish:
+                case ServiceLogType.ServiceActionStart:
+                case ServiceLogType.ServiceActionFinish:
+                    // Indexer lookup throws KeyNotFoundException if the service ID is missing from
+                    // the lookup.
+                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, serviceNameLookup[id]);
+                    break;
+                case ServiceLogType.ServiceResult:
+                    // A null data array logs an empty string; a null element inside the array
+                    // throws when ToString is called.
+                    logger.Log(LogLevel.INFO, "{0}, {1}, {2}", logType, serviceNameLookup[id], data == null ? string.Empty : string.Join(", ", data.Select(d => d.ToString())));
+                    break;
+                case ServiceLogType.ProcessResult:
+                case ServiceLogType.ProcessError:
+                    // Unlike the other event cases, result and error fall back to the raw ID when
+                    // the event name is unknown.
+                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, eventNameLookup.TryGetValue(id, out string evName) ? evName : id);
+                    break;
+                case ServiceLogType.ProcessStart:
+                    // Process start and finish share the same per-thread depth as activity start
+                    // and finish, so mixing the two must still pair up.
+                    currentExecutionLevel++;
+                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, eventNameLookup[id]);
+                    break;
+                case ServiceLogType.ProcessFinish:
+                    currentExecutionLevel--;
+                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, eventNameLookup[id]);
+                    break;
+                case ServiceLogType.ProcessData:
+                    // Event data is always logged at INFO regardless of nesting depth, unlike
+                    // process data output.
+                    logger.Log(LogLevel.INFO, "{0}, {1}, {2}", logType, eventNameLookup[id], data == null ? string.Empty : string.Join(", ", data.Select(d => d.ToString())));
+                    break;
+                default:
+                    throw new Exception($"Unknown service log type [{logType}] specified.");
+            }
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Globalization;
+
+namespace Lanmeno.Beltaro.Runtime.API
+{
+    public class ParameterConversionHelper
+    {
+        public const string dateFormat = "yyyy/MM/dd HH:mm:ss.fff";
+
+        public static DateTime ConvertToDateTime(string value, string format, string parameterName)
+        {
+            string originalFormat = format;
+            // Drops one trailing format character per attempt, so "yyyy/MM/dd HH:mm:ss.fff" also
+            // accepts "2020/01/02 10:11", with the loop passing through shorter forms until one
+            // parses.
+            while (format.Length > 0)
+            {
+                DateTime outDate;
+                // A null provider uses the current culture, which affects the date separator and
+                // names.
+                if (DateTime.TryParseExact(value, format, null, DateTimeStyles.None, out outDate))
+                    return outDate;
+
+                format = format.Substring(0, format.Length - 1);
+            }
+            throw new Exception(string.Format("Cannot convert [{0}] value [{1}] to a datetime using format [{2}]", parameterName, value, originalFormat));
+        }
+
+        public static object ConvertToType(string value, string parameterName, string parameterTypeName)
+        {
+            // Throws if the type name cannot be resolved; that error is not wrapped by the catch
+            // below.
+            var type = Type.GetType(parameterTypeName, true);
+            try
+            {
+                // ChangeType uses the current culture, so decimal separators follow the machine
+                // settings.
+                return Convert.ChangeType(value, type);
+            }
+            catch
+            {
+                throw new Exception(string.Format("Cannot convert [{0}] value [{1}] to type [{2}].", parameterName, value, type.Name));
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Lanmeno.Beltaro.TestRunner.Api.Domain.Results;
+using Lanmeno.Beltaro.TestRunner.Api.SolutionHost;
+using Lanmeno.Beltaro.TestRunner.Api.SolutionHost.Model;
+
+namespace Lanmeno.Beltaro.TestRunner.Api.Domain;
+
+/// <summary>
+/// Represents the OneTimeSetUp function for a given fixture.
+/// </summary>
+public class OneTimeSetUp : FixtureFunction
+{
+    /// <inheritdoc />
+    internal OneTimeSetUp(Solution solution, SolutionTestHost solutionTestHost, Process solutionHostFunction) : base(solution, solutionTestHost, solutionHostFunction)
+    {
+    }
+
+    /// <inheritdoc />
+    protected override FailureType FailureType => FailureType.OneTimeSetUp;
+}

@@ -1,0 +1,11 @@
+namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost.Model;
+
+/// <summary>
+/// Where a process run failed: function name, error message and detail.
+/// </summary>
+public sealed record FailureInfo
+(
+    string FunctionName,
+    string ErrorMessage,
+    string ErrorDetail
+);

@@ -1,0 +1,11 @@
+namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost.Model;
+
+/// <summary>
+/// Outcome of one process run, with result text and failure details.
+/// </summary>
+public sealed record ProcessOutcome
+(
+    bool DidSucceed,
+    string Result,
+    FailureInfo FailureInfo
+);

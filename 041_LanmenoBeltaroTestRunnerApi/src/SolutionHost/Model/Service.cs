@@ -1,0 +1,17 @@
+namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost.Model;
+
+public class Service
+{
+    public string Id { get; set; }
+    public string FolderId { get; set; }
+    public string Name { get; set; }
+    public string WebQualifiedPath { get; set; }
+    public string ProviderName { get; set; }
+    /// <summary>
+    /// Create always sets IsActive and IsRunning to false, whatever the descriptor holds.
+    /// </summary>
+    public bool IsActive { get; set; }
+    public bool IsRunning { get; set; }
+    public string ErrorMessage { get; set; }
+    public Event[] Events { get; set; }
+}
