@@ -136,6 +136,8 @@ namespace Lanmeno.Beltaro.Installation.CustomActions.DotNetRuntimeInstaller
                                             NetCoreCheckExecutableName;
                 logger.Log($"Extracting resource \"{resourceName}\" to \"{netCoreCheckFilePath}\".");
                 ResourceHelpers.ExtractResource(resourceName, netCoreCheckFilePath);
+                if (!OperatingSystem.IsWindows())
+                    File.SetUnixFileMode(netCoreCheckFilePath, File.GetUnixFileMode(netCoreCheckFilePath) | UnixFileMode.UserExecute);
             }
         }
 
