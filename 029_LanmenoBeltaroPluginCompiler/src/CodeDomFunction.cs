@@ -88,7 +88,7 @@ namespace Lanmeno.Beltaro.Plugin.Compiler
         private CodeParameterDeclarationWrapper[] GetParameters()
         {
             // Get the values to be provided as parameters
-            var parameters = functionCodeGenerator.FunctionData.Properties.Values.Where(x => x.ValueUsage != ValueUsage.Never).Select(prop => new CodeParameterDeclarationWrapper
+            var parameters = functionCodeGenerator.FunctionData.Properties.Values.Where(x => x.ValueUsage != ValueUseOption.DesignOnly).Select(prop => new CodeParameterDeclarationWrapper
             {
                 // Add a parameter
                 Name = helpers.CreateValidIdentifier(prop.Name),

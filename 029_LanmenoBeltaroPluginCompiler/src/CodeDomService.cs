@@ -82,13 +82,13 @@ namespace Lanmeno.Beltaro.Plugin.Compiler
         }
 
         /// <summary>
-        /// Every property whose ValueUsage is not Never becomes a parameter, sorted by identifier
+        /// Every property whose ValueUsage is not DesignOnly becomes a parameter, sorted by identifier
         /// so the parameter order does not depend on dictionary order.
         /// </summary>
         private CodeParameterDeclarationWrapper[] GetParameters()
         {
             // Get the values to be provided as parameters
-            var properties = serviceData.Properties.Values.Where(x => x.ValueUsage != ValueUsage.Never).ToList();
+            var properties = serviceData.Properties.Values.Where(x => x.ValueUsage != ValueUseOption.DesignOnly).ToList();
 
             // The type name is resolved twice, once for the parameter type and once for
             // PropertyTypeName; both resolutions go to the same resolver, which also records the

@@ -6,6 +6,8 @@ using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using Microsoft.CSharp;
+using Microsoft.CodeAnalysis;
+using Lanmeno.Beltaro.Plugin.Compiler.Helpers;
 
 namespace Lanmeno.Beltaro.Plugin.Compiler
 {
@@ -45,15 +47,38 @@ namespace Lanmeno.Beltaro.Plugin.Compiler
         /// </summary>
         public Assembly Compile()
         {
-            // Compile the assembly
-            var retVal = codeProvider.CompileAssemblyFromDom(compilerParameters, ccu);
+            // CodeDOM cannot compile on .NET, so the code it generates is compiled with Roslyn,
+            // against the runtime's own assemblies and the referenced ones.
+            var code = GenerateCode();
+            var runtimeDirectory = Path.GetDirectoryName(typeof(object).Assembly.Location);
+            var references = Directory.GetFiles(runtimeDirectory, "*.dll").Concat(ccu.ReferencedAssemblies.Cast<string>());
+            var compilation = CompilerHelpers.CreateCompilation(new[] { CompilerHelpers.CreateSyntaxTree(code, false) }, references, compilerParameters.IncludeDebugInformation);
 
-            // Check for compilation errors
-            if (retVal.Errors.HasErrors)
-                throw new CompilerException(retVal.Errors, GenerateCode());
+            using (var stream = new MemoryStream())
+            {
+                var emitResult = compilation.Emit(stream);
 
-            // Compiled in memory, so the assembly is loaded without being saved to disk.
-            return retVal.CompiledAssembly;
+                // Check for compilation errors
+                if (!emitResult.Success)
+                    throw new CompilerException(ToCompilerErrors(emitResult.Diagnostics), code);
+
+                // Compiled in memory, so the assembly is loaded without being saved to disk.
+                return Assembly.Load(stream.ToArray());
+            }
+        }
+
+        private static CompilerErrorCollection ToCompilerErrors(IEnumerable<Diagnostic> diagnostics)
+        {
+            var errors = new CompilerErrorCollection();
+            foreach (var diagnostic in diagnostics)
+            {
+                var line = diagnostic.Location.GetLineSpan().StartLinePosition;
+                errors.Add(new CompilerError(string.Empty, line.Line + 1, line.Character + 1, diagnostic.Id, diagnostic.GetMessage())
+                {
+                    IsWarning = diagnostic.Severity != DiagnosticSeverity.Error
+                });
+            }
+            return errors;
         }
 
         /// <summary>
