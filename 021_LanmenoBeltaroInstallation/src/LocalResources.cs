@@ -25,18 +25,18 @@ namespace Lanmeno.Beltaro.Installation
 
             var productMajorVersion = applicationVersionInfo.ProductMajorPart.ToString();
             // Only the major product version is in the folder name, e.g. product 5.2.1 gives
-            // "Lanmeno\Beltaro 5\", so minor updates share data.
-            var companyProduct = $"{Manufacturer}\\{Product} {productMajorVersion}\\";
+            // "Lanmeno\Beltaro 5", so minor updates share data.
+            var companyProduct = Path.Combine(Manufacturer, $"{Product} {productMajorVersion}");
 
             // CodeBase is a URI; LocalPath turns it into a file path before taking the directory.
             AppPath = Path.GetDirectoryName(new Uri(assembly.CodeBase).LocalPath);
 
             // Ensure our per-user AppData folder exists
-            UserAppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), companyProduct);
+            UserAppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), companyProduct);
             Directory.CreateDirectory(UserAppDataPath);
 
             // Ensure our common AppData folder exists
-            CommonAppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), companyProduct);
+            CommonAppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolderOption.Create), companyProduct);
             // This must run before PackageInstallPath is read, since its default is built from
             // CommonAppDataPath.
             Directory.CreateDirectory(CommonAppDataPath);

@@ -21,14 +21,15 @@ namespace Lanmeno.Beltaro.Installation.Data
             if (string.IsNullOrEmpty(applicationType))
                 throw new ArgumentNullException(nameof(applicationType));
 
-            string baseUserDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string baseCommonApplicationDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            string baseUserDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
+            string baseCommonApplicationDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolderOption.Create);
             // For example, applicationType "Server" gives "Lanmeno/Beltaro Server 6/" with the
             // platform separator.
             string applicationPathSuffix = $@"Lanmeno{Path.DirectorySeparatorChar}Beltaro {applicationType} 6{Path.DirectorySeparatorChar}";
             string sharedApplicationPathSuffix = $@"Lanmeno{Path.DirectorySeparatorChar}Beltaro 6{Path.DirectorySeparatorChar}";
-            // Folders are created only when a path is first read, so constructing this class
-            // touches no disk.
+            // The product folders are created only when a path is first read; constructing this
+            // class creates only a missing base folder (such as ~/.config on Linux), without which
+            // the base path would be empty.
             userDataPath = new Lazy<string>(() =>
             {
                 string path = Path.Combine(baseUserDataPath, applicationPathSuffix);

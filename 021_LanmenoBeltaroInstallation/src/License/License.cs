@@ -34,10 +34,11 @@ namespace Lanmeno.Beltaro.Installation.License
                 var licenseBytes = Convert.FromBase64String(signedLicense.Substring(0, splitterIndex));
                 var signatureBytes = Convert.FromBase64String(signedLicense.Substring(splitterIndex + 1));
 
-                using (var cngKey = CngKey.Import(PublicKey, CngKeyBlobFormat.EccPublicBlob))
-                using (var ecdsa = new ECDsaCng(cngKey) { HashAlgorithm = CngAlgorithm.Sha256 })
+                // PublicKey is a CNG ECCPUBLICBLOB of a P-256 key: an 8-byte header, then X and Y,
+                // 32 bytes each.
+                using (var ecdsa = ECDsa.Create(new ECParameters { Curve = ECCurve.NamedCurves.nistP256, Q = new ECPoint { X = PublicKey[8..40], Y = PublicKey[40..72] } }))
                 {
-                    return ecdsa.VerifyData(licenseBytes, signatureBytes);
+                    return ecdsa.VerifyData(licenseBytes, signatureBytes, HashAlgorithmName.SHA256);
                 }
             }
             catch (FormatException) { return false; }
@@ -124,7 +125,7 @@ namespace Lanmeno.Beltaro.Installation.License
         }
 
         /// <summary>
-        /// Built only through the serialization constructor; GetObjectData throws, so Property
+        /// Built only through the deserializing constructors; GetObjectData throws, so Property
         /// supports reading but never writing.
         /// </summary>
         public class Property : ISerializable
@@ -133,6 +134,17 @@ namespace Lanmeno.Beltaro.Installation.License
             {
                 Name = info.GetString("Name");
                 Value = info.GetString("Value");
+            }
+
+            /// <summary>
+            /// Json.NET on .NET Core does not build objects through the ISerializable constructor
+            /// above, so it builds them through this one.
+            /// </summary>
+            [JsonConstructor]
+            private Property(string name, string value)
+            {
+                Name = name;
+                Value = value;
             }
 
             public string Name { get; private set; }

@@ -1,0 +1,9 @@
+namespace Lanmeno.Beltaro.Interfaces.Plugin.Contexts
+{
+    /// <summary>
+    /// The designer context of a service.
+    /// </summary>
+    public interface IServiceDesignerContext : IDesignerContext
+    {
+    }
+}

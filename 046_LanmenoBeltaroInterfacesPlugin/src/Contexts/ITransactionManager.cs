@@ -1,0 +1,9 @@
+namespace Lanmeno.Beltaro.Interfaces.Plugin.Contexts
+{
+    /// <summary>
+    /// Groups designer edits into transactions that can be undone.
+    /// </summary>
+    public interface ITransactionManager
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lanmeno.Beltaro.Interfaces.Plugin.ServiceProvider
+{
+    /// <summary>
+    /// Writes the code of a service.
+    /// </summary>
+    public interface IServiceCodeGenerator
+    {
+    }
+}
