@@ -11,6 +11,7 @@ using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using System.Collections.Immutable;
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
+using Lanmeno.Beltaro.Sdk.Core.PluginData;
 
 namespace Lanmeno.Beltaro.Sdk.Core.BeltaroFunctionProvider
 {
@@ -106,6 +107,20 @@ namespace Lanmeno.Beltaro.Sdk.Core.BeltaroFunctionProvider
         /// Validates the state of the function designer.
         /// </summary>
         public virtual void Validate(IValidationResults validations, Func<object, (bool IsValid, string ValidationMessage)> validationMethod) { }
+
+        /// <summary>
+        /// Returns the designer's current state as function data: the properties as they are now, and the execution
+        /// paths with their position as Order.
+        /// </summary>
+        public IFunctionData GetFunctionData() =>
+            new UpdatedFunctionData(
+                Properties.ToDictionary(p => p.Id, p => Context.CreatePropertyData(p)),
+                ExecutionPaths
+                    .Select((p, index) => (IExecutionPathData)new ExecutionPathData(p.Id, p.Name, p.Result, index, p.IterationHint, p.ConstitutesControlFlow))
+                    .ToDictionary(p => p.Id),
+                Result,
+                RuntimeCharacteristics,
+                Version);
 
         /// <summary>
         /// Initializes function properties with initial values.

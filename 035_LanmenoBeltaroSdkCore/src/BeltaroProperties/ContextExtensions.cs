@@ -262,5 +262,21 @@ namespace Lanmeno.Beltaro.Sdk.Core.BeltaroProperties
             // Snapshot of the property's current state; see the designer-context overload.
             return context.CreatePropertyData(property.Id, property.TypeReference, property.ValueUsage, property.Value);
         }
+    
+        /// <summary>
+        /// Creates a designer property that holds the given property data.
+        /// </summary>
+        public static DesignerProperty CreateProperty(this IDesignerContext context, IPropertyData data)
+        {
+            return new DesignerProperty(data.Id, data.TypeReference, data.ValueUsage, data.Value);
+        }
+
+        /// <summary>
+        /// Creates a designer property; its display name starts equal to its id.
+        /// </summary>
+        public static DesignerProperty CreateProperty(this IDesignerContext context, string id, ITypeReference typeReference, ValueUseOption valueUsage, object defaultValue)
+        {
+            return new DesignerProperty(id, typeReference, valueUsage, defaultValue);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Interfaces.Plugin.ServiceProvider;
+using IServiceProvider = Lanmeno.Beltaro.Interfaces.Plugin.ServiceProvider.IServiceProvider;
 
 namespace Lanmeno.Beltaro.Sdk.Core.BeltaroServiceProvider
 {
