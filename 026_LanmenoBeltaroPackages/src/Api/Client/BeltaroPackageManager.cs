@@ -4,6 +4,7 @@ using System.Runtime.Versioning;
 using NuGet.Packaging.Core;
 using Lanmeno.Beltaro.Packages.Api.Client.NuGet;
 using Lanmeno.Beltaro.Packages.Api.Extensions;
+using Lanmeno.Beltaro.Packages.Api.Server;
 
 namespace Lanmeno.Beltaro.Packages.Api.Client
 {

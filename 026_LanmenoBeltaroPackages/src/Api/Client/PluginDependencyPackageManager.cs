@@ -22,7 +22,7 @@ namespace Lanmeno.Beltaro.Packages.Api.Client
             return new PluginDependencyPackage(existingPackage, GetAssemblyFilePath(existingPackage), resolveInLoadContext, packageLoadContextProvider);
         }
 
-        private static string GetAssemblyFilePath(IPackage package)
+        internal static string GetAssemblyFilePath(IPackage package)
         {
             // Exactly one resolve path and one DLL in it are required, since the package is loaded
             // from a single entry assembly.

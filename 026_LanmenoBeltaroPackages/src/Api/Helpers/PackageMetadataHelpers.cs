@@ -28,57 +28,57 @@ namespace Lanmeno.Beltaro.Packages.Api.Helpers
         private static readonly Regex breakingChangePluginRegex = new(@"\bBeltaro6_BreakingChange\b", RegexOptions.Compiled);
         private static readonly Regex solutionDependencyRegex = new(@"\bBeltaro6_SolutionDependency\b", RegexOptions.Compiled);
 
-        public static bool IsPlugin(string tags, out NuGetVersion pluginInterfacesVersion)
+        public static bool IsPlugin(this string tags, out NuGetVersion pluginInterfacesVersion)
         {
             return TryMatchVersion(beltaroPluginRegex, tags, out pluginInterfacesVersion);
         }
 
-        public static bool IsStandardPlugin(string tags, out NuGetVersion standardInterfacesVersion)
+        public static bool IsStandardPlugin(this string tags, out NuGetVersion standardInterfacesVersion)
         {
             return TryMatchVersion(beltaroStandardPluginRegex, tags, out standardInterfacesVersion);
         }
 
-        public static bool IsAsyncPlugin(string tags, out NuGetVersion asyncInterfacesVersion)
+        public static bool IsAsyncPlugin(this string tags, out NuGetVersion asyncInterfacesVersion)
         {
             return TryMatchVersion(beltaroAsyncPluginRegex, tags, out asyncInterfacesVersion);
         }
 
-        public static bool HasPluginInterfacesReference(string tags, out NuGetVersion pluginInterfacesVersion)
+        public static bool HasPluginInterfacesReference(this string tags, out NuGetVersion pluginInterfacesVersion)
         {
             return TryMatchVersion(beltaroPluginReferenceRegex, tags, out pluginInterfacesVersion);
         }
 
-        public static bool HasStandardInterfacesReference(string tags, out NuGetVersion standardInterfacesVersion)
+        public static bool HasStandardInterfacesReference(this string tags, out NuGetVersion standardInterfacesVersion)
         {
             return TryMatchVersion(beltaroStandardPluginReferenceRegex, tags, out standardInterfacesVersion);
         }
 
-        public static bool HasAsyncInterfacesReference(string tags, out NuGetVersion asyncInterfacesVersion)
+        public static bool HasAsyncInterfacesReference(this string tags, out NuGetVersion asyncInterfacesVersion)
         {
             return TryMatchVersion(beltaroAsyncPluginReferenceRegex, tags, out asyncInterfacesVersion);
         }
 
-        public static bool HasCompilationInterfacesReference(string tags, out NuGetVersion compilationInterfacesVersion)
+        public static bool HasCompilationInterfacesReference(this string tags, out NuGetVersion compilationInterfacesVersion)
         {
             return TryMatchVersion(compilationRegex, tags, out compilationInterfacesVersion);
         }
 
-        public static bool IsObsolete(string tags)
+        public static bool IsObsolete(this string tags)
         {
             return obsoletePluginRegex.IsMatch(tags ?? string.Empty);
         }
 
-        public static bool IsBreakingChange(string tags)
+        public static bool IsBreakingChange(this string tags)
         {
             return breakingChangePluginRegex.IsMatch(tags ?? string.Empty);
         }
 
-        public static bool IsSolutionDependency(string tags)
+        public static bool IsSolutionDependency(this string tags)
         {
             return solutionDependencyRegex.IsMatch(tags ?? string.Empty);
         }
 
-        public static string GetTags(string tags, bool includeBeltaroPackageTags)
+        public static string GetTags(this string tags, bool includeBeltaroPackageTags)
         {
             // A null tag string is treated as empty, so the Replace calls below always get a
             // non-null input.

@@ -136,6 +136,16 @@ namespace Lanmeno.Beltaro.Packages.Api.Server
             get { throw new NotImplementedException(); }
         }
 
+        public IReadOnlyList<string> OwnersList
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public string ReadmeFileUrl
+        {
+            get { throw new NotImplementedException(); }
+        }
+
         #endregion
     }
 }
