@@ -11,6 +11,7 @@ namespace Lanmeno.Beltaro.Domain
     public partial class CustomTypeDefinition : ITypeDefinition
     {
         private readonly CustomType customType;
+        private readonly IImmutableList<ImmutableTypeProperty> properties;
 
         /// <summary>
         /// Instantiate type definition from type

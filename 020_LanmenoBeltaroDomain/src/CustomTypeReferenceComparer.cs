@@ -1,17 +1,18 @@
 using System.Collections.Generic;
+using Lanmeno.Beltaro.Domain.CustomTypeReference;
 
 namespace Lanmeno.Beltaro.Domain
 {
-    public class CustomTypeReferenceComparer : IEqualityComparer<CustomTypeReference>
+    public class ICustomTypeReferenceComparer : IEqualityComparer<ICustomTypeReference>
     {
-        public bool Equals(CustomTypeReference x, CustomTypeReference y)
+        public bool Equals(ICustomTypeReference x, ICustomTypeReference y)
         {
             // A null x is never equal to anything, even a null y.
             if (x == null) return false;
             return x.Equals(y);
         }
 
-        public int GetHashCode(CustomTypeReference obj)
+        public int GetHashCode(ICustomTypeReference obj)
         {
             // A constant hash puts every item in one bucket, so lookups fall back to Equals on
             // each item.

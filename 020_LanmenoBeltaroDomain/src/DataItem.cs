@@ -24,7 +24,7 @@ public class DataItem : ReferenceBase
     /// <param name="propertyPath">The property path of the data item reference</param>
     /// <param name="access">The access level of the data item that has been used</param>
     /// <param name="isValid">Is the referenced defined/valid?</param>
-    public DataItem(string id, string name, ITypeReference type, IEnumerable<IPropertySegment> propertyPath = null, AccessType access = AccessType.GetAndSet, bool isValid = true)
+    public DataItem(string id, string name, ITypeReference type, IEnumerable<IPropertySegment> propertyPath = null, AccessType access = AccessType.ReadWrite, bool isValid = true)
         : base(id, name, type, propertyPath ?? Enumerable.Empty<IPropertySegment>(), access, isValid)
     {
     }

@@ -10,6 +10,11 @@ namespace Lanmeno.Beltaro.Domain
     public interface IExpression : Interfaces.Plugin.Contexts.IExpression
     {
         /// <summary>
+        /// Gets the expression as written, with its references in full.
+        /// </summary>
+        string GetExpression();
+
+        /// <summary>
         /// Gets whether the expression contains one or more references to elements in the solution.
         /// </summary>
         bool HasReferences { get; }

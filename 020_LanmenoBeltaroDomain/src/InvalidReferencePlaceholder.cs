@@ -45,6 +45,18 @@ public sealed partial class InvalidReferencePlaceholder : IReference, IReference
     public bool IsValid => false;
     public IEnumerable<IReference> GetProperties() => Enumerable.Empty<IReference>();
 
+    /// <summary>
+    /// A property of an unresolved reference is unresolved as well; it keeps the name and extends
+    /// the unresolved text.
+    /// </summary>
+    public IReferenceExpressionData CreatePropertyReference(ITypeProperty property, string propertyOperator = ".")
+        => new InvalidReferencePlaceholder(Name, UnresolvedSlice + propertyOperator + property.Name);
+
+    /// <summary>
+    /// Nothing can be resolved against a reference that points at nothing.
+    /// </summary>
+    public IReference Resolve(IReference referenceToResolve) => null;
+
     public void GetObjectData(SerializationInfo info, StreamingContext context)
     {
         info.AddValue("Name", Name);

@@ -9,7 +9,6 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Lanmeno.Beltaro.Common.Sdk.Helpers;
-using Lanmeno.Beltaro.Domain.Services;
 using Lanmeno.Beltaro.Domain.TypePropertyHelpers;
 using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Interfaces.Compilation.Compiler;
@@ -193,7 +192,7 @@ public class JsonExpression : IExpression, Lanmeno.Beltaro.Interfaces.Plugin.Con
             info.AddValue("typePath", TypePath.Select(p => p.Type switch
             {
                 PathComponentType.Property => p.PropertyName,
-                PathComponentType.List => "[]",
+                PathComponentType.ListElement => "[]",
                 _ => throw new ArgumentOutOfRangeException("Unhandled path component type: " + p.Type),
             }).ToArray());
             info.AddValue("expression", Expression);
@@ -401,7 +400,7 @@ public class JsonExpression : IExpression, Lanmeno.Beltaro.Interfaces.Plugin.Con
                                 if (property == default) { return expressionPlaceholder; }
                                 typeReference = property.TypeReference;
                                 break;
-                            case PathComponentType.List:
+                            case PathComponentType.ListElement:
                                 if (!typeReference.IsList) { return expressionPlaceholder; }
                                 typeReference = typeReference.GetEnumerableContentType();
                                 break;
@@ -445,7 +444,7 @@ public class JsonExpression : IExpression, Lanmeno.Beltaro.Interfaces.Plugin.Con
                         if (property == default) { return false; }
                         typeReference = property.TypeReference;
                         break;
-                    case PathComponentType.List:
+                    case PathComponentType.ListElement:
                         if (!typeReference.IsList) { return false; }
                         typeReference = typeReference.GetEnumerableContentType();
                         break;

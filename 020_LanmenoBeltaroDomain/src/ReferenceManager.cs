@@ -502,9 +502,9 @@ internal class ReferenceManager
             // For any process kind, parameter and generated result properties are pushed to
             // property references. Pruning of vanished properties happens only for Process itself.
             case ProcessBase processBase:
-                if (processBase is Process process)
+                if (processBase is Process changedProcess)
                 {
-                    UpdateReferences(ProcessReference.Create(process));
+                    UpdateReferences(ProcessReference.Create(changedProcess));
                 }
                 IReference parameters = processBase.GetParameters();
                 // With no parameters, data references to the parameters Id become invalid instead

@@ -18,7 +18,7 @@ namespace Lanmeno.Beltaro.Domain
         }
 
         private SystemVariableReference(string id, string name, ITypeReference? type)
-            : base(id, name, type, Enumerable.Empty<IPropertySegment>(), AccessType.Get | AccessType.Set, true)
+            : base(id, name, type, Enumerable.Empty<IPropertySegment>(), AccessType.Read | AccessType.Write, true)
         {
         }
 
@@ -34,6 +34,14 @@ namespace Lanmeno.Beltaro.Domain
         public override IReferenceExpressionData CreatePropertyReference(ITypeProperty property, string propertyOperator = ".")
         {
             return new SystemVariableReference(this.Id, this.Name, property.TypeReference);
+        }
+
+        /// <summary>
+        /// A system variable has no property path, so it resolves to itself.
+        /// </summary>
+        public override IReference Resolve(IReference referenceToResolve)
+        {
+            return this;
         }
 
         #region Static

@@ -38,7 +38,7 @@ namespace Lanmeno.Beltaro.TypeImport.Api
                     }
                 }
 
-                return ImportInfo.ForDataType(DataType.Json);
+                return ImportInfo.ForDataType(DataType.JsonData);
             }
             catch (Exception ex)
             {

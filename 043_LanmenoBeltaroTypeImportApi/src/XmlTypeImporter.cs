@@ -39,7 +39,7 @@ namespace Lanmeno.Beltaro.TypeImport.Api
             if (!XmlHelpers.IsValidXml(data))
                 return ImportInfo.ForError("Data is not a Well formed XML");
 
-            return ImportInfo.ForDataType(DataType.XML);
+            return ImportInfo.ForDataType(DataType.Xml);
         }
 
         public override CustomType[] CreateFromData()

@@ -66,7 +66,7 @@ internal class XsdTypeImporter : TypeImporter
             return ImportInfo.ForError("Data is not a Well formed XSD");
         }
 
-        return ImportInfo.ForDataType(DataType.XML);
+        return ImportInfo.ForDataType(DataType.Xml);
     }
 
     /// <inheritdoc />

@@ -17,7 +17,7 @@ namespace Lanmeno.Beltaro.Domain.Contexts
         /// JSON text containing expressions becomes a JsonExpression, and anything else becomes a
         /// C# expression. Scope is read at creation time.
         /// </summary>
-        public IExpression CreateExpression(string expressionText)
+        public Interfaces.Plugin.Contexts.IExpression CreateExpression(string expressionText)
         {
             return expressionText.IsJsonWithExpression()
                 ? (IExpression)new JsonExpression(expressionText, getScopedData())

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using Lanmeno.Beltaro.Domain.Helpers;
-using Lanmeno.Beltaro.Interfaces.Plugin.DataModel;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 
 namespace Lanmeno.Beltaro.Domain.CustomTypeReference
@@ -79,6 +78,12 @@ namespace Lanmeno.Beltaro.Domain.CustomTypeReference
 		/// <value>Always <c>false</c>.</value>
 		public bool IsList => false;
 
+		/// <summary>
+		/// Indicates whether this type is generic.
+		/// </summary>
+		/// <value>Always <c>false</c>.</value>
+		public bool IsGenericType => false;
+
 		[DataMember(Name = "Id")]
 		internal string Id_UsedForSerializationOnly
         {
@@ -104,6 +109,30 @@ namespace Lanmeno.Beltaro.Domain.CustomTypeReference
         /// Not valid for non-enumerable types.
         /// </summary>
         public ITypeReference GetEnumerableContentType()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Not valid for non-generic types.
+        /// </summary>
+        public ITypeReference GetGenericTypeDefinition()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Not valid for non-generic types.
+        /// </summary>
+        public ITypeReference GetGenericArgument()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Not valid for non-generic types.
+        /// </summary>
+        public ITypeReference MakeGeneric(ITypeReference typeArgument)
         {
             return null;
         }

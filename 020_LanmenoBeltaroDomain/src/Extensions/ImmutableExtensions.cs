@@ -82,7 +82,7 @@ namespace Lanmeno.Beltaro.Domain.Extensions
                                 p.Id,
                                 p.Name,
                                 p.TypeReference,
-                                AccessType.ReadAndWrite)))
+                                AccessType.ReadWrite)))
                             .ToArray())
                 : null;
             return new ImmutableServiceFunctionData(

@@ -21,13 +21,13 @@ namespace Lanmeno.Beltaro.Domain.Extensions
                     ResourceIds.Parameters,
                     process.Parameters,
                     null,
-                    AccessType.ReadAndWrite,
+                    AccessType.ReadWrite,
                     true);
         }
 
         internal static IReference GetResult(this Function function)
         {
-            return function.Result == null ? null : new DataItem(function.Id, function.Name, function.Result, null, AccessType.ReadAndWrite, true);
+            return function.Result == null ? null : new DataItem(function.Id, function.Name, function.Result, null, AccessType.ReadWrite, true);
         }
 
         internal static IReference GetResult(this ExecutionPath executionPath)
@@ -38,7 +38,7 @@ namespace Lanmeno.Beltaro.Domain.Extensions
                 // single iterated item.
                 var dataType = executionPath.Result.IsEnumerable ? executionPath.Result.GetEnumerableContentType() : executionPath.Result;
                 if (dataType != null)
-                    return new DataItem(executionPath.Id, executionPath.Parent.Name + "." + executionPath.Name, dataType, null, AccessType.ReadAndWrite, true);
+                    return new DataItem(executionPath.Id, executionPath.Parent.Name + "." + executionPath.Name, dataType, null, AccessType.ReadWrite, true);
             }
             return null;
         }

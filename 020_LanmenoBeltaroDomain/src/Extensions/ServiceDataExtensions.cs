@@ -1,6 +1,4 @@
 using System.Collections.Immutable;
-using Lanmeno.Beltaro.Interfaces.Async.ExecutionFlow;
-using Lanmeno.Beltaro.Interfaces.Plugin.Common;
 using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
 using Lanmeno.Beltaro.Interfaces.Plugin.ServiceProvider;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;

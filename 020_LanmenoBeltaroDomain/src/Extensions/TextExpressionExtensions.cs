@@ -1,6 +1,5 @@
 namespace Lanmeno.Beltaro.Domain.Extensions
 {
-    using Compilation.Expressions;
     using Lanmeno.Beltaro.AssemblyResolution;
     using Lanmeno.Beltaro.Interfaces.Compilation.Expressions;
 

@@ -9,7 +9,7 @@ namespace Lanmeno.Beltaro.Domain.Helpers
     /// </summary>
     public static class CustomTypeReferenceHelpers
     {
-        public static IEnumerable<CustomTypeReference.ICustomTypeReference> GetCustomTypeReferences(object item)
+        public static IEnumerable<CustomTypeReference.ICustomTypeReference> GetCustomTypeReferences(this object item)
         {
             var customTypeReferences = new List<CustomTypeReference.ICustomTypeReference>();
             if (item is ITypeReference typeReference)
@@ -23,7 +23,7 @@ namespace Lanmeno.Beltaro.Domain.Helpers
         /// enumerableCount is how many list layers wrap the custom type; a list of lists of it
         /// gives 2. Returns false when no custom type sits at the core.
         /// </summary>
-        public static bool TryGetEnumerableCustomTypeReference(object item, out CustomTypeReference.ICustomTypeReference customTypeReference, out int enumerableCount)
+        public static bool TryGetEnumerableCustomTypeReference(this object item, out CustomTypeReference.ICustomTypeReference customTypeReference, out int enumerableCount)
         {
             enumerableCount = 0;
             customTypeReference = GetEnumerableCustomTypeReference(item, ref enumerableCount);

@@ -95,7 +95,7 @@ namespace Lanmeno.Beltaro.Domain.Helpers
         /// Accepts either path form. Arrow paths split on the arrow; otherwise the path splits on
         /// dots. Type identifiers are dropped from each segment either way.
         /// </summary>
-        public static string GetDisplayQualifiedPath(string qualifiedPath, string delimiter = QualifiedPathDelimiter)
+        public static string GetDisplayQualifiedPath(this string qualifiedPath, string delimiter = QualifiedPathDelimiter)
         {
             var isWebQualifiedPath = false;
 

@@ -8,7 +8,7 @@ namespace Lanmeno.Beltaro.Domain.TypePropertyHelpers
         /// <summary>
         /// A null type reference always gives the no-op parser, whatever the value is.
         /// </summary>
-        public static ITypePropertyReferenceParser GetTypePropertyReferenceParser(object value, ITypeReference typeReference)
+        public static ITypePropertyReferenceParser GetTypePropertyReferenceParser(this object value, ITypeReference typeReference)
         {
             if (typeReference is null)
             {

@@ -15,7 +15,7 @@ namespace Lanmeno.Beltaro.Runtime.SDK
     using System.Xml.Linq;
     using System.Xml.Serialization;
     using Lanmeno.Beltaro.Common.SDK.Extensions;
-    using Lanmeno.Beltaro.Common.SDK.Helpers;
+    using Lanmeno.Beltaro.Common.Sdk.Helpers;
 
     /// <summary>
     /// Converts an arbitrary runtime value into a target type by trying strategies in a fixed

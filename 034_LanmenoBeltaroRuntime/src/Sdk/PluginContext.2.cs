@@ -1,13 +1,13 @@
 namespace Lanmeno.Beltaro.Runtime.SDK
 {
-    using Lanmeno.Beltaro.Common.SDK.Logging;
+    using Lanmeno.Beltaro.Common.Sdk.Logging;
     using Lanmeno.Beltaro.Plugin.Common;
 
     /// <summary>
     /// Base for plugin contexts; each context logs under a logger named by the prefix plus the
     /// component id.
     /// </summary>
-    public abstract class PluginContext : IRunContext
+    public abstract class PluginContext
     {
         // Logger name prefix for plugin loggers
         public const string LoggerNamePrefix = "plugin_";

@@ -5,7 +5,7 @@ namespace Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider
     /// <summary>
     /// A function provider that stands for a type.
     /// </summary>
-    public interface ITypeProvider
+    public interface ITypeProvider : IFunctionProvider
     {
         ITypeReference CreateTypeReference(ITypeReferenceFactory typeReferenceFactory);
     }

@@ -14,6 +14,7 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Lanmeno.Beltaro.Common.SDK.Helpers;
+using Lanmeno.Beltaro.Common.Sdk.Helpers;
 using Lanmeno.Beltaro.Plugin.Common.Types;
 
 namespace Lanmeno.Beltaro.Common.SDK.Extensions
@@ -316,6 +317,25 @@ namespace Lanmeno.Beltaro.Common.SDK.Extensions
                 throw new Exception("Cannot convert [" + name + "] value [" + value + "] to a datetime using format [" + originalFormat + "].");
 
             return (DateTime)GetDefaultValue(typeof(DateTime));
+        }
+
+        /// <summary>
+        /// Converts a Base-64 value to an array of bytes. Without throwOnError a value that is not
+        /// Base-64 gives an empty array.
+        /// </summary>
+        private static byte[] ConvertToByteArray(string name, object value, bool throwOnError)
+        {
+            try
+            {
+                return Convert.FromBase64String(value == null ? string.Empty : value.ToString());
+            }
+            catch (Exception ex)
+            {
+                if (throwOnError)
+                    throw new Exception("Cannot convert [" + name + "] value [" + value + "] to type [byte[]].", ex);
+
+                return new byte[0];
+            }
         }
 
         private static DateTime ConvertToDateTime(string name, string value, bool throwOnError)

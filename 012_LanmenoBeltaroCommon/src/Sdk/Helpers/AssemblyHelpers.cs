@@ -1,10 +1,10 @@
 namespace Lanmeno.Beltaro.Common.SDK.Helpers
 {
-    using System;
-    using System.Collections.Generic;
-    using System.IO;
-    using System.Linq;
-    using System.Reflection;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.IO;
+    using global::System.Linq;
+    using global::System.Reflection;
     using Mono.Cecil;
 
     /// <summary>
@@ -160,7 +160,7 @@ namespace Lanmeno.Beltaro.Common.SDK.Helpers
                     .OrderBy(a => a.Item2)
                     .FirstOrDefault();
 
-                var allowMissingPackageUpdates = Configuration.AllowMissingPackageUpdates;
+                var allowMissingPackageUpdates = Sdk.Configuration.AllowMissingPackageUpdates;
                 if (assemblyEqualOrHigherVersion == null && allowMissingPackageUpdates)
                 {
                     // When nothing is new enough and the setting allows it, the highest older

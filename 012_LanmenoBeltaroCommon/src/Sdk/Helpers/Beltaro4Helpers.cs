@@ -1,9 +1,9 @@
 namespace Lanmeno.Beltaro.Common.SDK.Helpers
 {
-    using System;
-    using System.Diagnostics;
-    using System.IO;
-    using System.IO.Compression;
+    using global::System;
+    using global::System.Diagnostics;
+    using global::System.IO;
+    using global::System.IO.Compression;
 
     /// <summary>
     /// Helpers for dealing with Beltaro 4 related stuff.

@@ -1,8 +1,8 @@
 namespace Lanmeno.Beltaro.Common.SDK.Helpers
 {
-    using System;
-    using System.Configuration;
-    using System.Runtime.CompilerServices;
+    using global::System;
+    using global::System.Configuration;
+    using global::System.Runtime.CompilerServices;
 
     /// <summary>
     /// Configuration values helpers.
@@ -42,7 +42,7 @@ namespace Lanmeno.Beltaro.Common.SDK.Helpers
                 // The failure is logged before being thrown so it is recorded even if the caller
                 // handles the exception.
                 string str = $"Cannot convert value [{value}] for key [{key}] to type [{typeof(T).Name}].";
-                Logging.LogManager.Instance.GetCurrentClassLogger().Log(Logging.LogLevel.Error, str);
+                Sdk.Logging.LogManager.Instance.GetCurrentClassLogger().Log(Sdk.Logging.LogLevel.Error, str);
                 throw new Exception(str);
             }
         }

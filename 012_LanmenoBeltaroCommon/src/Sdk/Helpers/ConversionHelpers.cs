@@ -1,7 +1,7 @@
 namespace Lanmeno.Beltaro.Common.SDK.Helpers
 {
     using Newtonsoft.Json;
-    using System;
+    using global::System;
     using Lanmeno.Beltaro.Common.SDK.Extensions;
 
     /// <summary>
@@ -46,7 +46,7 @@ namespace Lanmeno.Beltaro.Common.SDK.Helpers
 
             // A type converter that can produce a string takes priority; JSON is the fallback, and
             // then the indented flag has no effect.
-            if (!value.GetType().HasTypeConverter(out System.ComponentModel.TypeConverter converter) || !converter.CanConvertTo(typeof(string)))
+            if (!value.GetType().HasTypeConverter(out global::System.ComponentModel.TypeConverter converter) || !converter.CanConvertTo(typeof(string)))
                 return JsonConvert.SerializeObject(value, indented ? Formatting.Indented : Formatting.None, serializerSettings);
 
             return converter.ConvertToString(value);

@@ -1,8 +1,8 @@
 namespace Lanmeno.Beltaro.Common.SDK.Helpers
 {
-    using System.Collections.Generic;
-    using System.Linq;
-    using System.Text.RegularExpressions;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
+    using global::System.Text.RegularExpressions;
 
     /// <summary>
     /// Setting helpers.

@@ -33,7 +33,7 @@ namespace Lanmeno.Beltaro.Common.Sdk.Logging
             }
             parametersList[index] = logEvent.LogEvent.LoggerName;
             index++;
-            DoInvoke(parametersList, logEvent.Continuation);
+            base.DoInvoke(parametersList, logEvent);
         }
 
         /// <summary>

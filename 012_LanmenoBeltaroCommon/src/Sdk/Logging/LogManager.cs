@@ -97,10 +97,9 @@ namespace Lanmeno.Beltaro.Common.Sdk.Logging
                 // ".NLog.NLog.config". For example, assembly Foo looks up Foo.NLog.NLog.config.
                 var nlogResourceName = callingAssembly.GetName().Name + ".NLog.NLog.config";
                 using (var stream = callingAssembly.GetManifestResourceStream(nlogResourceName))
-                using (var reader = System.Xml.XmlReader.Create(stream))
                 using (var _reader = new StreamReader(stream))
                 {
-                    NLog.LogManager.Configuration = new XmlLoggingConfiguration(reader, null);
+                    NLog.LogManager.Configuration = new XmlLoggingConfiguration(_reader, null);
                     stream.Position = 0;
                 }
             }

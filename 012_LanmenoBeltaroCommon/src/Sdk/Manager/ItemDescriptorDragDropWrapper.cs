@@ -2,6 +2,7 @@ using System;
 using System.IO;
 
 using Lanmeno.Beltaro.Common.SDK.Serialization;
+using Lanmeno.Beltaro.Common.Sdk.Manager;
 
 namespace Lanmeno.Beltaro.Common.SDK.Manager
 {

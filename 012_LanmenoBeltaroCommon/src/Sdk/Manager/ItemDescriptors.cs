@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Linq;
+using Lanmeno.Beltaro.Common.Sdk.Manager;
 
 namespace Lanmeno.Beltaro.Common.SDK.Manager
 {

@@ -115,7 +115,7 @@ namespace Lanmeno.Beltaro.Common.Sdk.Manager
 
             // The package is restored before it is recorded, so a failed restore leaves nothing
             // staged for it.
-            await BeltaroPackageManager.RestoreAsync(new[] { package }, progress, cancellationToken, restoreWithRepositories: false);
+            await BeltaroPackageManager.RestoreAsync(new[] { package }, progress, cancellationToken);
 
             // The identity is taken from the restored package rather than the request, so the
             // stored identity matches what was restored.

@@ -4,7 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 
 using Lanmeno.Beltaro.Common.SDK.Interfaces;
-using Lanmeno.Beltaro.Common.SDK.Logging;
+using Lanmeno.Beltaro.Common.Sdk.Logging;
+using Lanmeno.Beltaro.Common.Sdk.Manager;
 using Lanmeno.Beltaro.Common.SDK.Serialization;
 using Lanmeno.Beltaro.Installation;
 

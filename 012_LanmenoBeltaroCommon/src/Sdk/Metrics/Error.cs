@@ -1,5 +1,6 @@
 using System;
 using Lanmeno.Beltaro.Common.SDK.Helpers;
+using Lanmeno.Beltaro.Common.Sdk.Helpers;
 
 namespace Lanmeno.Beltaro.Common.SDK.Metrics
 {

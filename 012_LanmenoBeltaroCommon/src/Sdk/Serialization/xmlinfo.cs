@@ -3,7 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Collections;
 using System.Reflection;
-using Lanmeno.Beltaro.Common.SDK.Logging;
+using Lanmeno.Beltaro.Common.Sdk.Logging;
 using System.Xml.Linq;
 using System.Linq;
 using Lanmeno.Beltaro.Common.SDK.Interfaces;

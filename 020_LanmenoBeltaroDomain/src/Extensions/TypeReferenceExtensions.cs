@@ -1,0 +1,80 @@
+using Lanmeno.Beltaro.AssemblyResolution;
+using Lanmeno.Beltaro.Common.SDK.Extensions;
+using Lanmeno.Beltaro.Domain.CustomTypeReference;
+using Lanmeno.Beltaro.Interfaces.Plugin.Types;
+
+namespace Lanmeno.Beltaro.Domain.Extensions
+{
+    /// <summary>
+    /// Extension methods for type references.
+    /// </summary>
+    public static class TypeReferenceExtensions
+    {
+        /// <summary>
+        /// Wraps the type in the given number of list layers, e.g. 2 gives a list of lists of it.
+        /// </summary>
+        public static ITypeReference CreateEnumerable(this ITypeReference typeReference, int depth)
+        {
+            var typeReferenceFactory = Resolver.Get<ITypeReferenceFactory>();
+            for (var i = 0; i < depth; i++)
+            {
+                typeReference = typeReferenceFactory.CreateList(typeReference);
+            }
+            return typeReference;
+        }
+
+        /// <summary>
+        /// Whether the type is made of properties defined for it alone, such as process parameters
+        /// entered one by one, rather than a custom type, a list or a compiled type. Null is not.
+        /// </summary>
+        public static bool IsCustomPropertiesType(this ITypeReference typeReference)
+        {
+            return typeReference != null && typeReference.IsGenerated && !typeReference.IsEnumerable && !(typeReference is ICustomTypeReference);
+        }
+
+        /// <summary>
+        /// Whether the type is a compiled class or struct with members of its own, rather than a
+        /// primitive, string, date, enum or similar scalar.
+        /// </summary>
+        public static bool IsComplexCompiledType(this ITypeReference typeReference)
+        {
+            return typeReference.IsCompiled && typeReference.GetUnderlyingType().IsComplexType();
+        }
+
+        /// <summary>
+        /// Whether a value of the type is made of fields that can be set one by one: a generated
+        /// type or a complex compiled type, but not a list.
+        /// </summary>
+        public static bool IsEditableComplexType(this ITypeReference typeReference)
+        {
+            return !typeReference.IsEnumerable && (typeReference.IsGenerated || typeReference.IsComplexCompiledType());
+        }
+
+        /// <summary>
+        /// Whether a value of the type may be null: any type but a compiled value type that is not
+        /// nullable.
+        /// </summary>
+        public static bool AllowNullValue(this ITypeReference typeReference)
+        {
+            return !typeReference.IsCompiled || typeReference.GetUnderlyingType().AllowNullValue();
+        }
+
+        /// <summary>
+        /// The value a new value of the type starts with: empty for a string, the default for a
+        /// compiled value type, and null otherwise.
+        /// </summary>
+        public static object GetDefaultValue(this ITypeReference typeReference)
+        {
+            return typeReference.IsCompiled ? typeReference.GetUnderlyingType().GetDefaultValue() : null;
+        }
+
+        /// <summary>
+        /// Whether the type is a compiled enum, giving the enum type.
+        /// </summary>
+        public static bool IsSimpleEnum(this ITypeReference typeReference, out Type enumType)
+        {
+            enumType = typeReference.IsCompiled && typeReference.GetUnderlyingType().IsEnum ? typeReference.GetUnderlyingType() : null;
+            return enumType != null;
+        }
+    }
+}

@@ -1,0 +1,111 @@
+using Lanmeno.Beltaro.AssemblyResolution;
+using Lanmeno.Beltaro.Domain.ReferenceFinding.Items;
+using Lanmeno.Beltaro.Domain.Search;
+using Lanmeno.Beltaro.Domain.Undo;
+using Lanmeno.Beltaro.Interfaces.Plugin.Types;
+using Lanmeno.Beltaro.TypeImport.Api;
+using Lanmeno.Beltaro.Undo;
+using Xunit;
+
+namespace Lanmeno.Beltaro.Domain.Tests;
+
+public class DomainTests
+{
+    private readonly Solution solution;
+    private readonly Folder folder;
+    private readonly Process process;
+    private readonly Function function;
+    private readonly Setting baseUrl;
+
+    public DomainTests()
+    {
+        TestServices.Register();
+        var stringType = Resolver.Get<ITypeReferenceFactory>().CreateCompiled(typeof(string));
+
+        solution = new Solution("Sales");
+        folder = new Folder("Orders");
+        process = new Process("Import");
+        function = Function.CreateNew(typeof(UrlFunctionProvider), solution);
+        function.Name = "FetchOrders";
+        baseUrl = new Setting("BaseUrl", stringType, "https://example.test", false);
+
+        solution.Items.Add(folder);
+        folder.Items.Add(process);
+        process.Functions.Add(function);
+        solution.Settings.Add(baseUrl);
+    }
+
+    [Fact]
+    public void SolutionReadsBackItsItemsByNameFullNameAndId()
+    {
+        Assert.Equal("Sales.Orders.Import.FetchOrders", function.FullName);
+        Assert.Same(solution, function.GetSolution());
+        Assert.Same(process, solution.AllProcesses.Single(p => p.Id == process.Id));
+        Assert.Same(folder, solution.AllFolders.Single(f => f.Id == folder.Id));
+        Assert.Same(function, process.AllFunctions.Single(f => f.Id == function.Id));
+        Assert.Same(baseUrl, solution.GetDescendantsOfType<Setting>().Single(s => s.Id == baseUrl.Id));
+        Assert.Equal("https://example.test", baseUrl.GetResolvedValue());
+    }
+
+    [Fact]
+    public void SearchFindsFunctionByName()
+    {
+        var result = new SolutionSearcher(solution).Search("fetch").Single();
+
+        Assert.Same(function, result.Item);
+        Assert.Equal("Name", result.PropertyName);
+        Assert.Equal("Orders.Import.FetchOrders", result.Path);
+    }
+
+    [Fact]
+    public void ReferenceFindingFindsTheUsesOfASetting()
+    {
+        var ordersUrl = new Setting("OrdersUrl", baseUrl.TypeReference, "{BaseUrl}/orders", false);
+        solution.Settings.Add(ordersUrl);
+
+        var result = new ItemReferenceFinder(baseUrl).FindReferences().Single();
+
+        Assert.Same(ordersUrl, result.Item);
+        Assert.Equal("OrdersUrl.Value", result.Path);
+        Assert.Equal("https://example.test/orders", ordersUrl.GetResolvedValue());
+    }
+
+    [Fact]
+    public void UndoOfRenameRestoresTheOldName()
+    {
+        var undoController = new UndoController(EventAdapter.Create(solution.PropertyChanges));
+
+        undoController.Do(() => process.Name = "ImportAll");
+        undoController.Undo();
+
+        Assert.Equal("Import", process.Name);
+        Assert.Equal("Sales.Orders.Import.FetchOrders", function.FullName);
+    }
+
+    [Fact]
+    public void UndoOfRemoveRestoresTheItemToItsContainer()
+    {
+        var undoController = new UndoController(EventAdapter.Create(solution.PropertyChanges));
+
+        undoController.Do(() => folder.Items.Remove(process));
+        undoController.Undo();
+
+        Assert.Same(folder, process.Parent);
+        Assert.Contains(process, solution.AllProcesses);
+    }
+
+    [Fact]
+    public void JsonSampleImportsAsCustomTypeWithItsProperties()
+    {
+        var customTypes = new TypeImporterFactory()
+            .Create("Order", """{ "Number": 12, "Customer": "Ann", "Lines": [ { "Sku": "A1" } ] }""", (name, allowNameWithoutSeed) => name)
+            .CreateFromData();
+
+        var order = customTypes.Single(t => t.Name == "Order");
+        Assert.Equal(["Number", "Customer", "Lines"], order.Properties.Select(p => p.Name));
+        Assert.Equal(typeof(long), order.Properties[0].TypeReference.GetUnderlyingType());
+        var lines = order.Properties[2].TypeReference;
+        Assert.True(lines.IsList);
+        Assert.Equal("Sku", Assert.Single(lines.GetEnumerableContentType().GetProperties()).Name);
+    }
+}
