@@ -24,9 +24,9 @@ public sealed class PluginManager : PackageManager<PluginPackageManager, PluginP
     /// Matches a package folder segment shaped "\&lt;id&gt;\&lt;version&gt;\", where the version
     /// has three or four numeric parts and an optional prerelease tag. For example
     /// "...\Lanmeno.Beltaro.Interfaces.Plugins\1.2.3\lib" yields that id and version 1.2.3. The
-    /// lookarounds demand a backslash on both sides, so forward-slash paths do not match.
+    /// lookarounds demand a path separator (backslash or slash) on both sides.
     /// </summary>
-    private static readonly Regex packageIdentityRegex = new(@"(?<=\\)(?<packageId>[\w\.-]+)\\(?<packageVersion>\d+(\.\d+){2,3}(-[\w\.-]+)?)(?=\\)", RegexOptions.Compiled);
+    private static readonly Regex packageIdentityRegex = new(@"(?<=[\\/])(?<packageId>[\w\.-]+)[\\/](?<packageVersion>\d+(\.\d+){2,3}(-[\w\.-]+)?)(?=[\\/])", RegexOptions.Compiled);
 
     private readonly IApplicationContext context;
     private readonly Action<string, TraceLevel> loggerCallback;
