@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Lanmeno.Beltaro.Common.SDK.Logging;
+using Lanmeno.Beltaro.Common.Sdk.Logging;
 using Lanmeno.Beltaro.Installation;
 using Lanmeno.Beltaro.Persistence.Database;
 using Lanmeno.Beltaro.Persistence.Updater;
@@ -36,7 +36,7 @@ namespace Lanmeno.Beltaro.Persistence
         {
             if (FileUpdater.ShouldUpdate(beltaroFile))
             {
-                logger.Log(LogLevel.Debug, "Solution must be updated.");
+                logger.Log(LogLevel.Trace, "Solution must be updated.");
                 await FileUpdater.UpdateAsync(beltaroFile, context, progress);
             }
         }
@@ -57,7 +57,7 @@ namespace Lanmeno.Beltaro.Persistence
         /// </summary>
         private static (bool opened, IBeltaroFile file) OpenFile(string filePath)
         {
-            logger.Log(LogLevel.Debug, "Open filePath {0}.", filePath);
+            logger.Log(LogLevel.Trace, "Open filePath {0}.", filePath);
             // The database is created before the file, and its blank state is read only after
             // SqlBeltaroFile has been built around it.
             var db = new ZippedSQLiteDatabase(filePath);
@@ -66,7 +66,7 @@ namespace Lanmeno.Beltaro.Persistence
         }
         private static void SetFileVersion(IBeltaroFile beltaroFile)
         {
-            logger.Log(LogLevel.Debug, "Set solution version to {0}.", VersionManager.Instance.ApplicationVersion);
+            logger.Log(LogLevel.Trace, "Set solution version to {0}.", VersionManager.Instance.ApplicationVersion);
             beltaroFile.SetVersion(VersionManager.Instance.ApplicationVersion);
         }
 

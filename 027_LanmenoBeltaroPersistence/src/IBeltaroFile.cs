@@ -15,7 +15,7 @@ namespace Lanmeno.Beltaro.Persistence
 
         IEnumerable<Model.Project> Projects { get; }
 
-        IEnumerable<Model.Setting> Settings { get; }
+        IEnumerable<Model.Beltaro5.Setting> Settings { get; }
 
         Model.Metadata Metadata { get; }
 
@@ -35,23 +35,23 @@ namespace Lanmeno.Beltaro.Persistence
         /// </summary>
         void BackupOldAndCreateNew();
         void AddProject(params Model.Project[] items);
-        IEnumerable<Model.Service> GetServices(string parentId);
-        void AddService(params Model.Service[] items);
-        IEnumerable<Model.ServiceEvent> GetServiceEvents(string parentId);
-        void AddServiceEvent(params Model.ServiceEvent[] items);
-        IEnumerable<Model.CustomType> GetCustomTypes(string parentId);
-        void AddCustomType(params Model.CustomType[] items);
-        IEnumerable<Model.CustomTypeProperty> GetCustomTypeProperties(string customTypeId);
-        void AddCustomTypeProperty(params Model.CustomTypeProperty[] items);
-        IEnumerable<Model.Process> GetProcesses(string parentId);
-        void AddProcess(params Model.Process[] items);
-        IEnumerable<Model.Folder> GetFolders(string parentId);
-        void AddFolder(params Model.Folder[] items);
-        IEnumerable<Model.Function> GetFunctions(string parentId);
-        void AddFunction(params Model.Function[] items);
-        IEnumerable<Model.ExecutionPath> GetExecutionPaths(string parentId);
-        void AddExecutionPath(params Model.ExecutionPath[] items);
-        void AddSettings(params Model.Setting[] items);
+        IEnumerable<Model.Beltaro5.Service> GetServices(string parentId);
+        void AddService(params Model.Beltaro5.Service[] items);
+        IEnumerable<Model.Beltaro5.ServiceEvent> GetServiceEvents(string parentId);
+        void AddServiceEvent(params Model.Beltaro5.ServiceEvent[] items);
+        IEnumerable<Model.Beltaro5.CustomType> GetCustomTypes(string parentId);
+        void AddCustomType(params Model.Beltaro5.CustomType[] items);
+        IEnumerable<Model.Beltaro5.CustomTypeProperty> GetCustomTypeProperties(string customTypeId);
+        void AddCustomTypeProperty(params Model.Beltaro5.CustomTypeProperty[] items);
+        IEnumerable<Model.Beltaro5.Process> GetProcesses(string parentId);
+        void AddProcess(params Model.Beltaro5.Process[] items);
+        IEnumerable<Model.Beltaro5.Folder> GetFolders(string parentId);
+        void AddFolder(params Model.Beltaro5.Folder[] items);
+        IEnumerable<Model.Beltaro5.Function> GetFunctions(string parentId);
+        void AddFunction(params Model.Beltaro5.Function[] items);
+        IEnumerable<Model.Beltaro5.ExecutionPath> GetExecutionPaths(string parentId);
+        void AddExecutionPath(params Model.Beltaro5.ExecutionPath[] items);
+        void AddSettings(params Model.Beltaro5.Setting[] items);
         Model.Package GetPackageForPackageId(string packageId);
         void AddPackages(params Model.Package[] items);
         void ClearPackages();

@@ -9,6 +9,9 @@ using Lanmeno.Beltaro.Persistence.Model;
 
 namespace Lanmeno.Beltaro.Persistence
 {
+    // The previous major version's file rows, which share their names with the folder format's models.
+    using Lanmeno.Beltaro.Persistence.Model.Beltaro5;
+
     /// <summary>
     /// A memory representation of a solution file that can be serialized.
     /// </summary>

@@ -406,7 +406,7 @@ namespace Lanmeno.Beltaro.Persistence
                     // on a writer type silently breaks it here. The writer gets a new Serializer
                     // that shares this serializer's options, and whatever it returns is stored
                     // as-is.
-                    var serialisedValue = typeReference.GetType().GetMethod("GetExtendedData").Invoke(typeReference, new object[] { new Serializer(serializer.Options) });
+                    var serialisedValue = typeReference.GetType().GetMethod("GetExtendedData").Invoke(typeReference, new object[] { new Converters.Serializer(serializer.Options) });
                     persistenceTypeSources.Add(serialisedValue);
                 }
             }

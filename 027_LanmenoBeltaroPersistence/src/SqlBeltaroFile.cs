@@ -3,12 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Lanmeno.Beltaro.Persistence.Database;
+using Lanmeno.Beltaro.Persistence.Helpers;
 using Lanmeno.Beltaro.Persistence.Model;
 using Lanmeno.Beltaro.Persistence.Updater;
 using Lanmeno.Beltaro.Installation;
 
 namespace Lanmeno.Beltaro.Persistence
 {
+	// The previous major version's file rows, which share their names with the folder format's models.
+	using Lanmeno.Beltaro.Persistence.Model.Beltaro5;
+
 	public class SqlBeltaroFile : IBeltaroFile
 	{
 		private readonly string filePath;

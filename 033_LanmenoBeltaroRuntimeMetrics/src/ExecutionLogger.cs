@@ -15,9 +15,9 @@ namespace Lanmeno.Beltaro.Runtime.Metrics
 
 		public void ProcessLog(ProcessLogType logType, string displayName, Func<object> getData)
 		{
-			// Only error log entries that carry an ExecutionContext are recorded; getData is
-			// called only for those.
-			if (logType == ProcessLogType.Error && getData() is ExecutionContext executionContext)
+			// Only process end entries that carry an ExecutionContext (its Error set when the run
+			// failed) are recorded; getData is called only for those.
+			if (logType == ProcessLogType.ProcessEnd && getData() is ExecutionContext executionContext)
 			{
 				ProcessExecutionContext(executionContext);
 			}

@@ -63,7 +63,7 @@ namespace Lanmeno.Beltaro.Runtime.Metrics
 			{
 				try
 				{
-					logger.Log(LogLevel.Info, "Metrics database cleanup has started.");
+					logger.Log(LogLevel.Information, "Metrics database cleanup has started.");
 					// The writer is stopped so its connection does not clash with the delete and
 					// VACUUM; it is restarted in finally even when cleanup fails.
 					metricsStoreLogger.Stop();
@@ -82,7 +82,7 @@ namespace Lanmeno.Beltaro.Runtime.Metrics
 				}
 				finally
 				{
-					logger.Log(LogLevel.Info, "Metrics database cleanup has ended.");
+					logger.Log(LogLevel.Information, "Metrics database cleanup has ended.");
 					metricsStoreLogger.Start();
 				}
 			}

@@ -6,6 +6,9 @@ using Lanmeno.Beltaro.Persistence.Model;
 
 namespace Lanmeno.Beltaro.Persistence.Helpers
 {
+    // The previous major version's file rows, which share their names with the folder format's models.
+    using Lanmeno.Beltaro.Persistence.Model.Beltaro5;
+
     /// <summary>
     /// Keeps the per-user encrypted values of secret settings in a separate list; on Dispose the
     /// changed list is passed to secretAction so the caller can store it.

@@ -1,5 +1,3 @@
-using Lanmeno.Beltaro.Interfaces.Packages.Api.Package;
-
 namespace Lanmeno.Beltaro.Persistence.Model
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using Lanmeno.Beltaro.Common.SDK.Extensions;
 using Lanmeno.Beltaro.Common.Sdk.Extensions;
 
 namespace Lanmeno.Beltaro.Persistence.ServerSupport;
@@ -40,7 +41,7 @@ public sealed class PersistenceSetting
     public object? ConvertValue()
     {
         // Conversion runs on each call; Name is passed along with the value.
-        return dotnetType.ConvertValue(Name, Value);
+        return dotnetType.ConvertValue(Name, Value, false);
     }
 
     /// <summary>

@@ -99,33 +99,33 @@ namespace Lanmeno.Beltaro.Runtime.Api
         {
             switch (logType)
             {
-                case ProcessLogType.ACTIVITY_START:
+                case ProcessLogType.ProcessStart:
                     // Start increments and finish decrements the depth; an unpaired start or
                     // finish leaves the depth off for later calls on the same thread.
                     currentExecutionLevel++;
-                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, fullName);
+                    logger.Log(LogLevel.Trace, "{0}, {1}", logType, fullName);
                     break;
-                case ProcessLogType.ACTIVITY_FINISH:
+                case ProcessLogType.ProcessEnd:
                     currentExecutionLevel--;
-                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, fullName);
+                    logger.Log(LogLevel.Trace, "{0}, {1}", logType, fullName);
                     break;
-                case ProcessLogType.ACTIVITY_ERROR:
-                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, fullName);
+                case ProcessLogType.ProcessException:
+                    logger.Log(LogLevel.Trace, "{0}, {1}", logType, fullName);
                     break;
-                case ProcessLogType.DATA_OUTPUT:
-                    // Data output is logged at INFO only for the outermost execution, where the
-                    // depth is exactly 1; nested outputs are dropped.
+                case ProcessLogType.ProcessReturning:
+                    // The returned data is logged at Information only for the outermost execution,
+                    // where the depth is exactly 1; nested outputs are dropped.
                     if (currentExecutionLevel == TopExecutionLevel)
                     {
-                        logger.Log(LogLevel.INFO, "{0}, {1}, {2}", logType, fullName, data);
+                        logger.Log(LogLevel.Information, "{0}, {1}, {2}", logType, fullName, data);
                     }
                     break;
-                case ProcessLogType.CASE_TRUE:
-                case ProcessLogType.CASE_FALSE:
-                case ProcessLogType.CASE_SWITCH:
-                case ProcessLogType.CASE_ERROR:
-                case ProcessLogType.DECISION_NODE_CASE_ENTER:
-                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, fullName);
+                case ProcessLogType.ProcessInputCreated:
+                case ProcessLogType.StatementStart:
+                case ProcessLogType.StatementEnd:
+                case ProcessLogType.SectionStart:
+                case ProcessLogType.SectionEnd:
+                    logger.Log(LogLevel.Trace, "{0}, {1}", logType, fullName);
                     break;
                 default:
                     // Any process log type without a case fails loudly instead of being ignored.
@@ -144,38 +144,38 @@ namespace Lanmeno.Beltaro.Runtime.Api
             switch (logType)
             {
                 case ServiceLogType.ServiceStart:
-                case ServiceLogType.ServiceFinish:
-                case ServiceLogType.ServiceActionStart:
-                case ServiceLogType.ServiceActionFinish:
+                case ServiceLogType.ServiceStarted:
+                case ServiceLogType.ServiceStop:
+                case ServiceLogType.ServiceStopped:
                     // Indexer lookup throws KeyNotFoundException if the service ID is missing from
                     // the lookup.
-                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, serviceNameLookup[id]);
+                    logger.Log(LogLevel.Trace, "{0}, {1}", logType, serviceNameLookup[id]);
                     break;
-                case ServiceLogType.ServiceResult:
+                case ServiceLogType.ServiceException:
                     // A null data array logs an empty string; a null element inside the array
                     // throws when ToString is called.
-                    logger.Log(LogLevel.INFO, "{0}, {1}, {2}", logType, serviceNameLookup[id], data == null ? string.Empty : string.Join(", ", data.Select(d => d.ToString())));
+                    logger.Log(LogLevel.Information, "{0}, {1}, {2}", logType, serviceNameLookup[id], data == null ? string.Empty : string.Join(", ", data.Select(d => d.ToString())));
                     break;
-                case ServiceLogType.ProcessResult:
-                case ServiceLogType.ProcessError:
-                    // Unlike the other event cases, result and error fall back to the raw ID when
-                    // the event name is unknown.
-                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, eventNameLookup.TryGetValue(id, out string evName) ? evName : id);
+                case ServiceLogType.EventRejected:
+                case ServiceLogType.EventException:
+                    // Unlike the other event cases, rejections and errors fall back to the raw ID
+                    // when the event name is unknown.
+                    logger.Log(LogLevel.Trace, "{0}, {1}", logType, eventNameLookup.TryGetValue(id, out string evName) ? evName : id);
                     break;
-                case ServiceLogType.ProcessStart:
-                    // Process start and finish share the same per-thread depth as activity start
-                    // and finish, so mixing the two must still pair up.
+                case ServiceLogType.EventStart:
+                    // Event start and end share the same per-thread depth as process start and
+                    // end, so mixing the two must still pair up.
                     currentExecutionLevel++;
-                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, eventNameLookup[id]);
+                    logger.Log(LogLevel.Trace, "{0}, {1}", logType, eventNameLookup[id]);
                     break;
-                case ServiceLogType.ProcessFinish:
+                case ServiceLogType.EventEnd:
                     currentExecutionLevel--;
-                    logger.Log(LogLevel.TRACE, "{0}, {1}", logType, eventNameLookup[id]);
+                    logger.Log(LogLevel.Trace, "{0}, {1}", logType, eventNameLookup[id]);
                     break;
-                case ServiceLogType.ProcessData:
-                    // Event data is always logged at INFO regardless of nesting depth, unlike
+                case ServiceLogType.EventFired:
+                    // Event data is always logged at Information regardless of nesting depth, unlike
                     // process data output.
-                    logger.Log(LogLevel.INFO, "{0}, {1}, {2}", logType, eventNameLookup[id], data == null ? string.Empty : string.Join(", ", data.Select(d => d.ToString())));
+                    logger.Log(LogLevel.Information, "{0}, {1}, {2}", logType, eventNameLookup[id], data == null ? string.Empty : string.Join(", ", data.Select(d => d.ToString())));
                     break;
                 default:
                     throw new Exception($"Unknown service log type [{logType}] specified.");

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using Lanmeno.Beltaro.Common.Sdk.Logging;
 using Lanmeno.Beltaro.Runtime.Metrics.Database;
-using Lanmeno.Beltaro.Runtime.Metrics.HostUtilization;
 
 namespace Lanmeno.Beltaro.Runtime.Metrics.Reports
 {

@@ -2,7 +2,6 @@ using System.Text.Json.Nodes;
 using NuGet.Versioning;
 using Lanmeno.Beltaro.Common.Sdk.Extensions;
 using Lanmeno.Beltaro.Domain.Helpers;
-using Lanmeno.Beltaro.Interfaces.Plugin.Functions;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using Lanmeno.Beltaro.Packages.Api;
 

@@ -1,8 +1,6 @@
 using System.Collections.Immutable;
 using System.Text.Json.Nodes;
 using Lanmeno.Beltaro.Plugin.Common;
-using Lanmeno.Beltaro.Plugin.Interfaces;
-using Lanmeno.Prism.PropertyExpressions;
 
 namespace Lanmeno.Beltaro.Persistence.SolutionUpdate.Update04;
 

@@ -8,7 +8,7 @@ namespace Lanmeno.Beltaro.Persistence.Updater.Versions.v006
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using Lanmeno.Beltaro.Packages.API.Server;
+    using Lanmeno.Beltaro.Packages.Api.Server;
 
     public class Updater : IAsyncVersionUpdater
     {
@@ -40,19 +40,19 @@ namespace Lanmeno.Beltaro.Persistence.Updater.Versions.v006
         {
             progress?.Report("Retrieving latest plugins from server.");
 
-            var packageManager = new PackageManager
+            // The plugin feed is where this version looks up the latest plugin packages.
+            var pluginFeed = new PluginFeed
             (
-                null,
-                null,
-                context.Data.UserDataPath,
-                context.Info.ApplicationVersion,
+                context.Settings.BeltaroNuGetUri,
+                context.Settings.IsOfflinePackageSource,
+                true,
                 context.Info.PluginVersion,
-                context.Info.FrameworkVersion,
-                context.Settings.PluginUpdateRepository
+                context.Info.StandardPluginVersion,
+                context.Info.AsyncPluginVersion
             );
 
             // Fetched once, then matched against every stored package.
-            var packages = await packageManager.GetLatestPackagesAsync(string.Empty, true, null, CancellationToken.None);
+            var packages = await pluginFeed.GetLatestPackagesAsync(string.Empty, CancellationToken.None);
 
             // ToList reads all rows before any UPDATE runs against the same table.
             var currentPackages = database.Query<Package>(@"SELECT Id, Version FROM Package").ToList();
