@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using Lanmeno.Beltaro.Plugin.Common;
-using Lanmeno.Beltaro.Plugin.Common.Service;
 using Lanmeno.Beltaro.Plugin.Common.Types;
 using Lanmeno.Beltaro.Plugin.Common.CodeGeneration;
 using Lanmeno.Beltaro.Plugin.Common.Validation;
 using Lanmeno.Beltaro.Common.SDK.System.Properties;
 using Lanmeno.Beltaro.Plugin.Common.Validation.Custom;
 using Lanmeno.Beltaro.Plugin.Utilities;
-using Lanmeno.Beltaro.Common.SDK.Types;
 
 namespace Lanmeno.Beltaro.Components.Standard
 {

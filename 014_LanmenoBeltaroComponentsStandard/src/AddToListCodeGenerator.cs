@@ -18,7 +18,7 @@ namespace Lanmeno.Beltaro.Components.Standard
         public override void GenerateCode(IFunctionBuilder functionBuilder)
         {
             functionBuilder.AddCode(
-            string.Format(@"{0}.Log(""Adding "" + Lanmeno.Beltaro.Common.SDK.Logging.LogExtensions.DisplayValue({1}) + "" to the list"");
+            string.Format(@"{0}.Log(""Adding "" + Lanmeno.Beltaro.Common.Sdk.Logging.LogExtensions.DisplayValue({1}) + "" to the list"");
 
 				if({2} == null)
 					throw new Exception(""Cannot add to list "" + {3} + "" as it is null."");
@@ -27,7 +27,7 @@ namespace Lanmeno.Beltaro.Components.Standard
 				functionBuilder.ContextParamName,
 				functionBuilder.GetParamName("Value"),
 				functionBuilder.GetParamName("List"),
-				GetReferenceName(FunctionData.Properties["List"].Value).ToVerbatimString())
+				CSharpUtilities.ToVerbatimString(GetReferenceName(FunctionData.Properties["List"].Value)))
             );
         }
 
@@ -41,7 +41,8 @@ namespace Lanmeno.Beltaro.Components.Standard
             if (expr != null && expr.IsSimpleExpression && expr.HasReferences)
             {
                 var reference = expr.References.First();
-                return string.IsNullOrEmpty(reference.PropertyName) ? reference.Name : reference.PropertyName;
+                var propertyName = reference.PropertyPath.LastOrDefault()?.Name;
+                return string.IsNullOrEmpty(propertyName) ? reference.Name : propertyName;
             }
             return "Data";
         }

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Lanmeno.Beltaro.Plugin.Common;
-using Lanmeno.Beltaro.Plugin.Common.Service;
 using Lanmeno.Beltaro.Plugin.Common.Types;
 using Lanmeno.Beltaro.Plugin.Common.CodeGeneration;
 using Lanmeno.Beltaro.Plugin.Common.Validation;
 using Lanmeno.Beltaro.Common.SDK.System.Properties;
 using Lanmeno.Beltaro.Domain;
-using Lanmeno.Beltaro.Common.SDK.Types;
 using Lanmeno.Beltaro.Plugin.Common.Validation.Custom;
 using Lanmeno.Beltaro.Plugin.Utilities;
 
@@ -95,7 +93,7 @@ namespace Lanmeno.Beltaro.Components.Standard
         private bool IsValidListType(out ITypeReference listReference)
         {
             return AddToListShared.IsValidListType(this.Properties["List"].Value,
-                (DesignerContext)this.Context, out listReference);
+                this.Context, out listReference);
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Lanmeno.Beltaro.Components.Standard
         private void List_ValueChanged(object sender, System.EventArgs e)
         {
             this.Properties["List"].TypeReference =
-                 ((DesignerContext)this.Context).GetExpressionResultType(this.Properties["List"].Value);
+                 this.Context.GetTypeReference(this.Properties["List"].Value);
         }
     }
 }

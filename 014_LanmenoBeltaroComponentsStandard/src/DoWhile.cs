@@ -1,5 +1,4 @@
 using Lanmeno.Beltaro.Plugin.Common;
-using Lanmeno.Beltaro.Plugin.Common.Service;
 using Lanmeno.Beltaro.Plugin.Common.Types;
 using Lanmeno.Beltaro.Plugin.Common.CodeGeneration;
 

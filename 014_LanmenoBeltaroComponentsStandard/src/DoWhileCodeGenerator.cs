@@ -8,10 +8,9 @@ namespace Lanmeno.Beltaro.Components.Standard
     internal partial class DoWhileCodeGenerator : FunctionCodeGenerator, IReferencePropertyCodeGenerator
     {
         private static readonly string[] referencePropertyIds = { "Condition" };
-        /// <summary>
-        /// This auto-property is never assigned, so it stays null.
-        /// </summary>
-        IEnumerable<string> IReferencePropertyCodeGenerator.ReferencePropertyIds { get; }
+        IEnumerable<string> IReferencePropertyCodeGenerator.ReferencePropertyIds => referencePropertyIds;
+
+        public DoWhileCodeGenerator(IFunctionData data) : base(data) { }
 
         /// <summary>
         /// The execution path result comes from DoWhileX, which gives one "Loop" result for each

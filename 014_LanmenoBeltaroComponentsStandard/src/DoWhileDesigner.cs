@@ -1,8 +1,6 @@
 using Lanmeno.Beltaro.Plugin.Common;
-using Lanmeno.Beltaro.Plugin.Common.Service;
 using Lanmeno.Beltaro.Plugin.Common.Types;
 using Lanmeno.Beltaro.Plugin.Common.CodeGeneration;
-using Lanmeno.Beltaro.Plugin.Common.Collections;
 
 namespace Lanmeno.Beltaro.Components.Standard
 {
@@ -15,12 +13,12 @@ namespace Lanmeno.Beltaro.Components.Standard
         public DoWhileDesigner(IDesignerContext context)
             : base(context)
         {
-            this.Properties.Add(new Property("Test", typeof(DoWhileShared.DoWhileConditionType), ValueUseOption.Static, DoWhileShared.DoWhileConditionType.Before));
+            this.Properties.Add(new Property("Test", typeof(DoWhileShared.DoWhileConditionType), ValueUseOption.StaticOnly, DoWhileShared.DoWhileConditionType.Before));
             this.Properties.Add(new Property("Condition", typeof(bool), ValueUseOption.Dynamic, false));
             SetPropertyAttributes();
 
             // The "Loop" path is only added for a new block; loaded data already carries it.
-            this.ExecutionPaths.Add("Loop", "Loop");
+            this.ExecutionPaths.Add("Loop", "Loop", null);
             SetExecutionPathAttributes();
         }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lanmeno.Beltaro.Plugin.Common;
-using Lanmeno.Beltaro.Plugin.Common.Service;
 using Lanmeno.Beltaro.Plugin.Common.Types;
 using Lanmeno.Beltaro.Plugin.Common.Validation;
 using Lanmeno.Beltaro.Plugin.Utilities;

@@ -17,7 +17,7 @@ namespace Lanmeno.Beltaro.Components.Standard
             functionBuilder.AddCode(
             string.Format(@"{0} = new NextResult[] {{ 
 				new NextResult(""{1}"", {2}.Select(x => {{ 
-					string valueString = Lanmeno.Beltaro.Common.SDK.Logging.LogExtensions.DisplayValue(x); 
+					string valueString = Lanmeno.Beltaro.Common.Sdk.Logging.LogExtensions.DisplayValue(x); 
 					{3}.Log(""Next item: "" + valueString); 
 					return x; }}))
 				}}; ",

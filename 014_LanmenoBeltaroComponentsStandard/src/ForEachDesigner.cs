@@ -17,8 +17,8 @@ namespace Lanmeno.Beltaro.Components.Standard
         public ForEachDesigner(IDesignerContext context)
             : base(context)
         {
-            this.Properties.Add(new Property("List", typeof(object), ValueUseOption.Dynamic));
-            this.ExecutionPaths.Add("Loop", "Loop");
+            this.Properties.Add(new Property("List", typeof(object), ValueUseOption.Dynamic, null));
+            this.ExecutionPaths.Add("Loop", "Loop", null);
             
             SetExecutionPathAttributes();
             InitializeProperties();
@@ -47,7 +47,7 @@ namespace Lanmeno.Beltaro.Components.Standard
                 return;
 
             ITypeReference itemType;
-            if (!ForEachShared.IsValidListType(listProperty.Value, (DesignerContext)this.Context, out itemType))
+            if (!ForEachShared.IsValidListType(listProperty.Value, this.Context, out itemType))
                 validations.AddValidationResult("List", "Value must be a list type.",
                     CustomValidationType.Warning);
         }
@@ -80,7 +80,7 @@ namespace Lanmeno.Beltaro.Components.Standard
             var list = this.Properties["List"];
             ITypeReference listType, itemType;
 
-            ForEachShared.GetItemTypes(list.Value, (DesignerContext)this.Context, out listType, out itemType);
+            ForEachShared.GetItemTypes(list.Value, this.Context, out listType, out itemType);
 
             list.TypeReference = listType;
             // Single() throws unless the block has exactly one execution path.

@@ -1,8 +1,6 @@
 using Lanmeno.Beltaro.Plugin.Common;
-using Lanmeno.Beltaro.Plugin.Common.Service;
 using Lanmeno.Beltaro.Plugin.Common.Types;
 using Lanmeno.Beltaro.Plugin.Common.CodeGeneration;
-using Lanmeno.Beltaro.Plugin.Common.Collections;
 
 namespace Lanmeno.Beltaro.Components.Standard
 {

@@ -26,7 +26,7 @@ namespace Lanmeno.Beltaro.Components.Standard
 			{
                 // The name is emitted as a verbatim string literal, and the matching Expression_i
                 // parameter is emitted as a Reference<bool>.
-                functionBuilder.AddCode(string.Format("conditions.Add({0}, {1});", FunctionData.Properties[string.Format("Name_{0}", i)].Value.ToString().ToVerbatimString(), functionBuilder.GetParamName(string.Format("Expression_{0}", i))));
+                functionBuilder.AddCode(string.Format("conditions.Add({0}, {1});", CSharpUtilities.ToVerbatimString(FunctionData.Properties[string.Format("Name_{0}", i)].Value.ToString()), functionBuilder.GetParamName(string.Format("Expression_{0}", i))));
 			}
 
             // "Stop when true" and "Show else" are static booleans, emitted as literals that are
@@ -34,8 +34,8 @@ namespace Lanmeno.Beltaro.Components.Standard
             functionBuilder.AddCode(
                 string.Format("{0} = Lanmeno.Beltaro.Components.Standard.IfElseX.EvaluateConditions(conditions, {1}, {2}, message => {3}.Log(message));",
                     functionBuilder.ExecutionPathOutParamName,
-                    FunctionData.Properties["Stop when true"].GetValue<bool>().BoolAsString(),
-                    FunctionData.Properties["Show else"].GetValue<bool>().BoolAsString(),
+                    CSharpUtilities.BoolAsString(FunctionData.Properties["Stop when true"].GetValue<bool>()),
+                    CSharpUtilities.BoolAsString(FunctionData.Properties["Show else"].GetValue<bool>()),
                     functionBuilder.ContextParamName)
             );
         }

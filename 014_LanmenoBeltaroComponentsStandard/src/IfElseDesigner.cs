@@ -71,7 +71,9 @@ namespace Lanmeno.Beltaro.Components.Standard
             // custom editor is attached only here.
             var conditionsProperty = new Property("Conditions", typeof(List<Condition>), ValueUseOption.Design, newConditions)
             {
+#if WINDOWS
                 Editor = typeof(Editors.ConditionsEditor.ConditionsEditor),
+#endif
             };
 
             // Properties must exist before SetPropertyAttributes, because it indexes them by name

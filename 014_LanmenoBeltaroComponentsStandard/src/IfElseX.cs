@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Lanmeno.Beltaro.Common.SDK.Extensions.System;
 using Lanmeno.Beltaro.Common.SDK.Interfaces.System.Components;
 using Lanmeno.Beltaro.Common.SDK.System.Properties;
 using Lanmeno.Beltaro.Plugin.Common;
 using Lanmeno.Beltaro.Plugin.Common.CodeGeneration;
-using Lanmeno.Beltaro.Plugin.Common.Diagnostics;
 using Lanmeno.Beltaro.Plugin.Common.Types;
 using Lanmeno.Beltaro.Plugin.Utilities;
 

@@ -3,14 +3,11 @@ using System.Linq;
 using System.Collections.Generic;
 using Lanmeno.Beltaro.Plugin.Common;
 using Lanmeno.Beltaro.Plugin.Utilities;
-using Lanmeno.Beltaro.Common.SDK.Enums.System.Properties;
-using Lanmeno.Beltaro.Common.SDK.Extensions.System;
 using Lanmeno.Beltaro.Common.SDK.Interfaces;
 using Lanmeno.Beltaro.Common.SDK.Interfaces.System.Components;
 using Lanmeno.Beltaro.Common.SDK.Interfaces.System.Functions;
 using Lanmeno.Beltaro.Common.SDK.System.Functions;
 using Lanmeno.Beltaro.Plugin.Common.CodeGeneration;
-using Lanmeno.Beltaro.Plugin.Common.Diagnostics;
 using Lanmeno.Beltaro.Plugin.Common.Types;
 
 namespace Lanmeno.Beltaro.Components.Standard

@@ -168,7 +168,9 @@ namespace Lanmeno.Beltaro.Components.Standard
             if (processProperty != null)
             {
                 processProperty.Category = "Details";
+#if WINDOWS
                 processProperty.Editor = typeof(Editors.ProcessToRunEditor.ProcessToRunEditor);
+#endif
             }
         }
 

@@ -1,7 +1,6 @@
 using Lanmeno.Beltaro.Components.Standard.UpdaterSetValue;
 using Lanmeno.Beltaro.Plugin.Common;
 using Lanmeno.Beltaro.Plugin.Common.CodeGeneration;
-using Lanmeno.Beltaro.Plugin.Common.Diagnostics;
 using Lanmeno.Beltaro.Plugin.Common.Types;
 using Lanmeno.Beltaro.Plugin.Utilities;
 

@@ -13,12 +13,14 @@ namespace Lanmeno.Beltaro.Components.Standard
 		private static readonly string[] referencePropertyIds = new[] {"Target"};
 		IEnumerable<string> IReferencePropertyCodeGenerator.ReferencePropertyIds => referencePropertyIds;
 
+		public SetValueCodeGenerator(IFunctionData data) : base(data) { }
+
 		public override void GenerateCode(IFunctionBuilder functionBuilder)
 		{
             // The old value is logged before the assignment, since afterwards Target would already
             // hold Source.
             functionBuilder.AddCode(string.Format(@"
-				{2}.Log(""Value changed from "" + Lanmeno.Beltaro.Common.SDK.Logging.LogExtensions.DisplayValue({0}.Value) + "" to "" + Lanmeno.Beltaro.Common.SDK.Logging.LogExtensions.DisplayValue({1}));
+				{2}.Log(""Value changed from "" + Lanmeno.Beltaro.Common.Sdk.Logging.LogExtensions.DisplayValue({0}.Value) + "" to "" + Lanmeno.Beltaro.Common.Sdk.Logging.LogExtensions.DisplayValue({1}));
 				{0}.Value = {1};", functionBuilder.GetParamName("Target"), functionBuilder.GetParamName("Source"), functionBuilder.ContextParamName));
 		}
 	}

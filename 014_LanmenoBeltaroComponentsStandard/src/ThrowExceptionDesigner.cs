@@ -8,7 +8,7 @@ namespace Lanmeno.Beltaro.Components.Standard
             : base(context)
         {
             // Defaults to an empty string, so an unset Message still yields a valid exception.
-            Property messageProperty = new Property("Message", typeof(string), ValueUseOption.CodeOrValue, string.Empty);
+            Property messageProperty = new Property("Message", typeof(string), ValueUseOption.Dynamic, string.Empty);
             Properties.Add(messageProperty);
 
             SetPropertyAttributes();

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Lanmeno.Beltaro.Plugin.Common;
 using Lanmeno.Beltaro.Plugin.Common.Types;
-using TryCatchShared;
+using static Lanmeno.Beltaro.Components.Standard.TryCatchShared;
 
 namespace Lanmeno.Beltaro.Components.Standard
 {
@@ -12,7 +12,7 @@ namespace Lanmeno.Beltaro.Components.Standard
             : base(context)
         {
             // A new block starts as Try plus Catch.
-            var optionsProperty = new Property("Options", TypeReference.Create(typeof(TryCatchOption)), ValueUseOption.Value, TryCatchOption.TryCatch);
+            var optionsProperty = new Property("Options", TypeReference.Create(typeof(TryCatchOption)), ValueUseOption.StaticOnly, TryCatchOption.TryCatch);
             Properties.Add(optionsProperty);
 
             SetPropertyAttributes();
@@ -51,7 +51,7 @@ namespace Lanmeno.Beltaro.Components.Standard
             // Try is added only once, on the first build, and is never removed afterwards.
             if (!ExecutionPaths.Any())
             {
-                ExecutionPaths.Add("Try", "Try");
+                ExecutionPaths.Add("Try", "Try", null);
             }
 
             // Stale paths are removed before any are added, so switching between TryCatch and
@@ -84,7 +84,7 @@ namespace Lanmeno.Beltaro.Components.Standard
             {
                 if (!ExecutionPaths.Contains("Finally"))
                 {
-                    ExecutionPaths.Add("Finally", "Finally");
+                    ExecutionPaths.Add("Finally", "Finally", null);
                 }
             }
 

@@ -20,10 +20,10 @@ namespace Lanmeno.Beltaro.Components.Standard.Types
             // upgraded later.
             Version = ListTypeFunctionUpdater.Instance.CurrentVersion;
 
-            Properties.Add(new Property("Type", typeof(ITypeReference), ValueUseOption.Value, typeReference.GetEnumerableContentType()));
+            Properties.Add(new Property("Type", typeof(ITypeReference), ValueUseOption.StaticOnly, typeReference.GetEnumerableContentType()));
             // Value is created before Output is set, and GetValueTypeReference already reads Type
             // here.
-            Properties.Add(new Property("Value", GetValueTypeReference(), ValueUseOption.CodeOrValue, null));
+            Properties.Add(new Property("Value", GetValueTypeReference(), ValueUseOption.Dynamic, null));
 
             Output = typeReference;
 

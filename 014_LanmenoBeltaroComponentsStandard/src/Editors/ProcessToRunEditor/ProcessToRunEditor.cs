@@ -1,4 +1,3 @@
-using GongSolutions.Wpf.DragDrop;
 using System;
 using System.Linq;
 using Lanmeno.Beltaro.Plugin.Common;
