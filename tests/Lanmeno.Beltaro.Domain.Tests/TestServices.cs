@@ -6,77 +6,28 @@ using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using Lanmeno.Beltaro.Interfaces.Plugin.Validation;
+using Lanmeno.Beltaro.SolutionDependencies.Types;
 
 namespace Lanmeno.Beltaro.Domain.Tests;
 
 /// <summary>
-/// Small stand-ins for the services that the Beltaro compiler package registers at run time
-/// (name rules, the type system, setting references), and a plugin function with one property.
+/// Registers the solution dependency types package (name rules, the type system) as the programs'
+/// SolutionDependencyRegistration does. Setting references come from the compilation package,
+/// which is not among these dependencies, so a small stand-in serves them.
 /// </summary>
 internal static class TestServices
 {
     public static void Register()
     {
-        var services = new Dictionary<Type, object>
-        {
-            [typeof(INameUtility)] = new NameUtility(),
-            [typeof(ITypeReferenceFactory)] = new TypeReferenceFactory(),
-            [typeof(ISettingReferenceExtractor)] = new SettingReferenceExtractor(),
-        };
-        Resolver.SetRegistration(type => services[type]);
-    }
-
-    private sealed class NameUtility : INameUtility
-    {
-        public string GetValidName(string name) => Regex.Replace(name, @"\W", "_");
-
-        public bool IsNameValid(string name, out string errorMessage)
-        {
-            var valid = !string.IsNullOrEmpty(name) && GetValidName(name) == name;
-            errorMessage = valid ? null : $"Invalid name [{name}].";
-            return valid;
-        }
+        var registration = DependencyRegistration.Create([typeof(TypeReferenceFactory).Assembly, typeof(TypeRegister).Assembly]);
+        var settingReferenceExtractor = new SettingReferenceExtractor();
+        Resolver.SetRegistration(type => type == typeof(ISettingReferenceExtractor) ? settingReferenceExtractor : registration.GetInstance(type));
     }
 
     private sealed class SettingReferenceExtractor : ISettingReferenceExtractor
     {
         public IReadOnlyList<SettingReference> ExtractReferences(string settingValue) =>
             Regex.Matches(settingValue ?? "", @"\{(\w+)\}").Select(m => new SettingReference(m.Value, m.Groups[1].Value)).ToList();
-    }
-
-    private sealed class TypeReferenceFactory : ITypeReferenceFactory
-    {
-        public ITypeReference CreateCompiled(Type type) => new TypeReference(type.Name, type, null, null);
-        public ITypeReference CreateList(ITypeReference enumerableType) => new TypeReference("List", null, enumerableType, null);
-        public ITypeReference CreateGenerated(params ITypeProperty[] properties) => new TypeReference(Guid.NewGuid().ToString("N"), null, null, properties);
-        public ITypeProperty CreateTypeProperty(TypePropertyDetail detail) => new TypeProperty(detail.Id, detail.Name, detail.TypeReference, detail.Access);
-        public ITypeReferenceBuilder CreateBuilder() => throw new NotSupportedException();
-    }
-
-    private sealed record TypeProperty(string Id, string Name, ITypeReference TypeReference, AccessType Access) : ITypeProperty
-    {
-        public string DisplayName => Name;
-    }
-
-    private sealed class TypeReference(string id, Type type, ITypeReference contentType, ITypeProperty[] properties) : ITypeReference
-    {
-        public string Id => id;
-        public string Name => id;
-        public bool IsResource => false;
-        public bool IsCompiled => type != null;
-        public bool IsEnumerable => contentType != null;
-        public bool IsList => contentType != null;
-        public bool IsGenerated => properties != null;
-        public bool IsGenericType => false;
-        public bool IsValid => true;
-        public ITypeReference GetEnumerableContentType() => contentType;
-        public ITypeReference GetGenericTypeDefinition() => null;
-        public ITypeReference GetGenericArgument() => null;
-        public ITypeReference MakeGeneric(ITypeReference typeArgument) => null;
-        public Type GetUnderlyingType() => type;
-        public IEnumerable<ITypeProperty> GetProperties() => properties ?? [];
-        public ITypeProperty GetProperty(string name) => GetProperties().FirstOrDefault(p => p.Name == name);
-        public bool Equals(ITypeReference other) => ReferenceEquals(this, other);
     }
 }
 
