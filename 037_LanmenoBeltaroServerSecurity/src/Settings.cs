@@ -365,8 +365,46 @@ namespace Lanmeno.Beltaro.Server.Security
 	}
 
 	[Serializable]
-	public class UserCollection: System.Collections.CollectionBase
+	public class UserCollection: System.Collections.CollectionBase, ISerializable, IDeserializationCallback
 	{
+		#region FIELDS
+
+		private System.Collections.ArrayList deserializedList;
+
+		#endregion
+
+		#region CONSTRUCTORS & FINALIZER
+
+		public UserCollection()
+		{
+		}
+
+		/// <summary>
+		/// Custom serialization constructor (CollectionBase is not serializable on .NET Core)
+		/// </summary>
+		private UserCollection(SerializationInfo info, StreamingContext context)
+		{
+			deserializedList = (System.Collections.ArrayList)info.GetValue("CollectionBase+list", typeof(System.Collections.ArrayList));
+		}
+
+		#endregion
+
+		#region CUSTOM SERIALIZATION
+
+		public void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			info.AddValue("CollectionBase+list", InnerList);
+		}
+
+		// The users in the list are only complete once the whole graph is read
+		public void OnDeserialization(object sender)
+		{
+			InnerList.AddRange(deserializedList);
+			deserializedList = null;
+		}
+
+		#endregion
+
 		#region METHODS
 
 		public User Add(string name, string password)

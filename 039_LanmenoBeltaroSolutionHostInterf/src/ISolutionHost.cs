@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.ServiceModel;
-using Lanmeno.Beltaro.Common.SDK.Logging;
+using Lanmeno.Beltaro.Common.Sdk.Logging;
 
 namespace Lanmeno.Beltaro.SolutionHost.Interfaces
 {
