@@ -24,6 +24,12 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Domain
         protected abstract FailureType FailureType { get; }
 
         /// <summary>
+        /// The message for services of this step failing to start or stop; the global, fixture
+        /// and test steps each name their own.
+        /// </summary>
+        protected virtual string ServicesFailureMessage => null;
+
+        /// <summary>
         /// The dictionary is changed in place. Completed fires whether the step succeeds or fails,
         /// and the return value is true only when there was no failure.
         /// </summary>

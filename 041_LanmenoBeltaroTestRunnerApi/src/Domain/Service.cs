@@ -62,7 +62,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Domain
             }
         }
 
-        protected override string Id
+        public override string Id
         {
             get
             {

@@ -128,7 +128,7 @@ public class TestFixture : Folder
     private TestCase[] GetTestCases()
     {
         return this.Solution.Processes
-            .Where(function => function.FolderId == this.Id && function.ProcessType == ProcessType.BeltaroTest)
+            .Where(function => function.FolderId == this.Id && function.ProcessType == ProcessType.Test)
             .Select(testCaseFunction => new TestCase(this, this.Solution, this.SolutionTestHost, testCaseFunction, this.SetUps, this.TearDowns))
             .ToArray();
     }
@@ -137,7 +137,7 @@ public class TestFixture : Folder
     {
         // Setups run in ascending name order, e.g. "A_Init" before "B_Seed".
         return (this.Solution.Processes
-            .Where(function => function.FolderId == this.Id && function.ProcessType == ProcessType.TestFixtureOneTimeSetUp)
+            .Where(function => function.FolderId == this.Id && function.ProcessType == ProcessType.OneTimeSetUp)
             .OrderBy(function => function.Name))
             .Select(oneTimeSetUpFunction => new OneTimeSetUp(this.Solution, this.SolutionTestHost, oneTimeSetUpFunction))
             .ToArray();
@@ -148,7 +148,7 @@ public class TestFixture : Folder
         // Teardowns run in descending name order, undoing setups in reverse, e.g. "B_Seed" before
         // "A_Init".
         return (this.Solution.Processes
-            .Where(function => function.FolderId == this.Id && function.ProcessType == ProcessType.TestFixtureOneTimeTearDown)
+            .Where(function => function.FolderId == this.Id && function.ProcessType == ProcessType.OneTimeTearDown)
             .OrderByDescending(function => function.Name))
             .Select(oneTimeTearDownFunction => new OneTimeTearDown(this.Solution, this.SolutionTestHost, oneTimeTearDownFunction))
             .ToArray();
@@ -157,7 +157,7 @@ public class TestFixture : Folder
     private SetUp[] GetSetUps()
     {
         return (this.Solution.Processes
-            .Where(function => function.FolderId == this.Id && function.ProcessType == ProcessType.TestFixtureSetUp)
+            .Where(function => function.FolderId == this.Id && function.ProcessType == ProcessType.SetUp)
             .OrderBy(function => function.Name))
             .Select(setupFunction => new SetUp(this.Solution, this.SolutionTestHost, setupFunction))
             .ToArray();
@@ -166,7 +166,7 @@ public class TestFixture : Folder
     private TearDown[] GetTearDowns()
     {
         return (this.Solution.Processes
-            .Where(function => function.FolderId == this.Id && function.ProcessType == ProcessType.TestFixtureTearDown)
+            .Where(function => function.FolderId == this.Id && function.ProcessType == ProcessType.TearDown)
             .OrderByDescending(function => function.Name))
             .Select(tearDownFunction => new TearDown(this.Solution, this.SolutionTestHost, tearDownFunction))
             .ToArray();

@@ -1,4 +1,3 @@
-using Lanmeno.Beltaro.Common.Sdk.DependencyInjection;
 using Lanmeno.Beltaro.Common.Sdk.Logging;
 using Lanmeno.Beltaro.Installation;
 using Lanmeno.Beltaro.Packages.Api.Client;
@@ -44,10 +43,10 @@ public sealed class TestList : IDisposable
         this.solutionTestHost.Dispose();
     }
 
-    public async Task StartSolutionAsync(string solutionDirectory, string settingsFilePath = null, string secretsFilePath = null, string[] debugPackageArguments = null)
+    public async Task StartSolutionAsync(string solutionDirectory, string settingsFilePath = null, string secretsFilePath = null, LogLevel level = LogLevel.Information, string[] debugPackageArguments = null)
     {
         var startSolutionStartTime = DateTime.Now;
-        this.solution = await this.solutionTestHost.StartSolutionAsync(solutionDirectory, settingsFilePath, secretsFilePath, debugPackageArguments: debugPackageArguments);
+        this.solution = await this.solutionTestHost.StartSolutionAsync(solutionDirectory, settingsFilePath, secretsFilePath, level, debugPackageArguments: debugPackageArguments);
         this.startSolutionDuration = DateTime.Now.Subtract(startSolutionStartTime);
     }
 

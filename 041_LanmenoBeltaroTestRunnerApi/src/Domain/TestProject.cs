@@ -23,7 +23,7 @@ public class TestProject : TestFixture
     /// <param name="solutionHostFolder">
     /// The folder that represents the project in the host.
     /// </param>
-    internal TestProject (Solution solution, SolutionTestHost solutionTestHost, Folder solutionHostFolder)
+    internal TestProject (Solution solution, SolutionTestHost solutionTestHost, SolutionHost.Model.Folder solutionHostFolder)
         : base(solution, solutionTestHost, solutionHostFolder) { }
 
     /// <summary>

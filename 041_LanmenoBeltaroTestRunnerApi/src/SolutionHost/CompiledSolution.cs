@@ -42,6 +42,10 @@ internal sealed class CompiledSolution
         compiledSolution.StopService(service.Id!);
   }
 
+  public void StartService(string serviceId) => compiledSolution.StartService(serviceId);
+
+  public void StopService(string serviceId) => compiledSolution.StopService(serviceId);
+
   public ProcessOutcome ExecuteProcess(string processId, IDictionary<string, string> parameters)
   {
     var process = GetProcess(processId);
@@ -112,7 +116,7 @@ internal sealed class CompiledSolution
       settings: settings,
       executionContextFactory: contextFactory,
       serviceContextFactory: contextManager.GetPluginServiceContextFactory(),
-      wrapResolvedServiceContext: contextManager.GetServiceContext);
+      createServiceContext: contextManager.GetServiceContext);
 
     // The key must match the one used when compiling, where the descriptor is passed in as
     // additional data.

@@ -5,6 +5,7 @@ using Lanmeno.Beltaro.Persistence;
 using Lanmeno.Beltaro.Runtime.Api;
 using Lanmeno.Beltaro.AssemblyResolution;
 using Lanmeno.Beltaro.Runtime.Api.SolutionMetadata;
+using Solution = Lanmeno.Beltaro.Domain.Solution;
 
 namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost;
 

@@ -75,7 +75,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost
 		{
 			string message = $"{nameof(StartSolutionAsync)}: {nameof(solutionDirectory)} = {solutionDirectory}, " +
 				$"{nameof(settingsFilePath)} = {settingsFilePath}, {nameof(secretsFilePath)} = {secretsFilePath}, {nameof(level)} = {level}.";
-			logger.Log(LogLevel.Debug, message);
+			logger.Log(LogLevel.Trace, message);
 			return await RunAsync(async () =>
 			{
 				if (IsLoaded)
@@ -100,7 +100,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost
 				await SolutionDependencyRegistration.RegisterDependenciesAsync(
 					solutionDependencyManager, solutionPackageInfo.Dependencies).ConfigureAwait(false);
 				await pluginManager.ResetAndUsePackagesAsync(solutionPackageInfo.Plugins, null, CancellationToken.None,
-					registerDependencies: false).ConfigureAwait(false);
+					allowWarnings: false).ConfigureAwait(false);
 
 				// Compilation is skipped when the checksum says the folder is unchanged; the
 				// existing binaries in BinariesDirectory are then loaded as they are.
@@ -133,7 +133,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost
 		public ProcessOutcome ExecuteProcess(string processId, IDictionary<string, string?> parameters,
 			out IReadOnlyList<string>? failureCallStackProcessIds)
 		{
-			logger.Log(LogLevel.Debug, $"{nameof(ExecuteProcess)}: {nameof(processId)} = {processId}, {nameof(parameters)} = {parameters}.");
+			logger.Log(LogLevel.Trace, $"{nameof(ExecuteProcess)}: {nameof(processId)} = {processId}, {nameof(parameters)} = {parameters}.");
 			try
 			{
 				WaitForNoLocks();
@@ -173,6 +173,31 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost
 			{
 				logger.Log(ex);
 				throw;
+			}
+		}
+
+		public bool StartService(string serviceId) => RunService(serviceId, compiledSolution => compiledSolution.StartService(serviceId));
+
+		public bool StopService(string serviceId) => RunService(serviceId, compiledSolution => compiledSolution.StopService(serviceId));
+
+		/// <summary>
+		/// A service that fails to start or stop is logged and reported as false, not thrown.
+		/// </summary>
+		private bool RunService(string serviceId, Action<CompiledSolution> action)
+		{
+			logger.Log(LogLevel.Trace, $"{nameof(RunService)}: {nameof(serviceId)} = {serviceId}.");
+			try
+			{
+				if (!IsLoaded)
+					throw new Exception("No solution is loaded.");
+
+				action(compiledSolution!);
+				return true;
+			}
+			catch (Exception ex)
+			{
+				logger.Log(ex);
+				return false;
 			}
 		}
 
@@ -225,7 +250,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost
 				}
 			};
 
-			compiledSolution = CompiledSolution.Create(binFolderPath, packageAssembliesLoadingScope, contextManager);
+			compiledSolution = CompiledSolution.Create(binFolderPath, packageAssembliesLoadingScope, contextManager, null);
 		}
 
 		private void CompileSolution(SolutionReader solutionReader, TestRunnerFolder testRunnerFolder)
@@ -242,7 +267,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost
 			InitializeContextManager();
 
 			compiledSolution = CompiledSolution.Create(testRunnerFolder.BinariesDirectory, packageAssembliesLoadingScope, contextManager,
-				Settings.Load(settingsFilePath));
+				Persistence.Settings.Load(settingsFilePath));
 
 			// Runs after Create because the logger's service and event maps are read from
 			// compiledSolution.Solution.

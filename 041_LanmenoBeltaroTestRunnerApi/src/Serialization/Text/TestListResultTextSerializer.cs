@@ -17,8 +17,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Serialization.Text
 
         /// <summary>
         /// Builds the human-readable run report: a heading, counts and durations, then any test
-        /// path errors, then failures per test project in run order (global set up, folder tree,
-        /// global tear down).
+        /// path errors, then the test project's failures in run order down its folder tree.
         /// </summary>
         public static string ToText(this TestListResult testListResult)
         {
@@ -51,37 +50,11 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Serialization.Text
             // for example "MySolution" plus the delimiter.
             string qualifiedPathSolutionPrefix = testListResult.SolutionName + QualifiedPath.delimiter;
 
-            foreach (var testProjectResult in testListResult.TestProjectResults)
+            // The test project result is null when no tests ran; its own one-time set up and tear
+            // down failures are written as the fixture-level failures of its folder tree.
+            if (testListResult.TestProjectResult != null)
             {
-                foreach (var globalSetUpFailure in testProjectResult.GlobalSetUpFailures)
-                {
-                    string globalSetUpFailureMessage = FormatFailureMessage(globalSetUpFailure.Message, qualifiedPathSolutionPrefix);
-                    string globalSetUpFailureText = $"Global set up {globalSetUpFailure.QualifiedPath} failed:{Environment.NewLine}{globalSetUpFailureMessage}";
-                    text += Environment.NewLine + Environment.NewLine + globalSetUpFailureText;
-                    foreach (var serviceFailure in globalSetUpFailure.ServiceFailures)
-                    {
-                        string serviceFailureMessage = FormatFailureMessage(serviceFailure.Message, qualifiedPathSolutionPrefix);
-                        string serviceFailureText = $"Service {serviceFailure.QualifiedPath} failed to start:{Environment.NewLine}{serviceFailureMessage}";
-                        text += Environment.NewLine + serviceFailureText;
-                    }
-                }
-
-                // The folder tree is written between global set up and global tear down failures
-                // so the report follows the order of execution.
-                text += GetFolderResultText(testProjectResult, qualifiedPathSolutionPrefix);
-
-                foreach (var globalTearDownFailure in testProjectResult.GlobalTearDownFailures)
-                {
-                    string globalTearDownFailureMessage = FormatFailureMessage(globalTearDownFailure.Message, qualifiedPathSolutionPrefix);
-                    string globalTearDownFailureText = $"Global tear down {globalTearDownFailure.QualifiedPath} failed:{Environment.NewLine}{globalTearDownFailureMessage}";
-                    text += Environment.NewLine + Environment.NewLine + globalTearDownFailureText;
-                    foreach (var serviceFailure in globalTearDownFailure.ServiceFailures)
-                    {
-                        string serviceFailureMessage = FormatFailureMessage(serviceFailure.Message, qualifiedPathSolutionPrefix);
-                        string serviceFailureText = $"Service {serviceFailure.QualifiedPath} failed to stop:{Environment.NewLine}{serviceFailureMessage}";
-                        text += Environment.NewLine + serviceFailureText;
-                    }
-                }
+                text += GetFolderResultText(testListResult.TestProjectResult, qualifiedPathSolutionPrefix);
             }
 
             return text;
@@ -111,67 +84,44 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Serialization.Text
             string text = null;
 
             //Fixture-level failures
-            foreach (var fixtureSetUpFailure in testFixtureResult.FixtureSetUpFailures)
+            if (testFixtureResult.OneTimeSetUpFailure is { } fixtureSetUpFailure)
             {
                 string fixtureSetUpFailureMessage = FormatFailureMessage(fixtureSetUpFailure.Message, qualifiedPathSolutionPrefix);
                 string fixtureSetUpFailureText = $"Fixture set up {fixtureSetUpFailure.QualifiedPath} failed:{Environment.NewLine}{fixtureSetUpFailureMessage}";
                 text += Environment.NewLine + Environment.NewLine + fixtureSetUpFailureText;
-                foreach (var serviceFailure in fixtureSetUpFailure.ServiceFailures)
-                {
-                    string serviceFailureMessage = FormatFailureMessage(serviceFailure.Message, qualifiedPathSolutionPrefix);
-                    string serviceFailureText = $"Service {serviceFailure.QualifiedPath} failed to start:{Environment.NewLine}{serviceFailureMessage}";
-                    text += Environment.NewLine + serviceFailureText;
-                }
             }
 
-            //Test-level failures
+            //Test-level failures (a test that failed for its fixture's set up is told there)
             foreach (var failedTestCase in testFixtureResult.FailedTests)
             {
-                foreach (var testSetUpFailure in failedTestCase.TestSetUpFailures)
+                foreach (var testSetUpFailure in failedTestCase.Failures.Where(failure => failure.Type == FailureType.SetUp))
                 {
                     string testSetUpFailureMessage = FormatFailureMessage(testSetUpFailure.Message, qualifiedPathSolutionPrefix);
                     string testSetUpFailureText = $"Test set up {testSetUpFailure.QualifiedPath} failed:{Environment.NewLine}{testSetUpFailureMessage}";
                     text += Environment.NewLine + Environment.NewLine + testSetUpFailureText;
-                    foreach (var serviceFailure in testSetUpFailure.ServiceFailures)
-                    {
-                        string serviceFailureMessage = FormatFailureMessage(serviceFailure.Message, qualifiedPathSolutionPrefix);
-                        string serviceFailureText = $"Service {serviceFailure.QualifiedPath} failed to start:{Environment.NewLine}{serviceFailureMessage}";
-                        text += Environment.NewLine + serviceFailureText;
-                    }
                 }
 
+                foreach (var testFailure in failedTestCase.Failures.Where(failure => failure.Type == FailureType.Test))
                 {
-                    string failureMessage = FormatFailureMessage(failedTestCase.Message, qualifiedPathSolutionPrefix);
+                    string failureMessage = FormatFailureMessage(testFailure.Message, qualifiedPathSolutionPrefix);
                     string failureText = $"Test {failedTestCase.QualifiedPath} failed:{Environment.NewLine}{failureMessage}";
                     text += Environment.NewLine + Environment.NewLine + failureText;
+                }
 
-                    foreach (var testTearDownFailure in failedTestCase.TestTearDownFailures)
-                    {
-                        string testTearDownFailureMessage = FormatFailureMessage(testTearDownFailure.Message, qualifiedPathSolutionPrefix);
-                        string testTearDownFailureText = $"Test tear down {testTearDownFailure.QualifiedPath} failed:{Environment.NewLine}{testTearDownFailureMessage}";
-                        text += Environment.NewLine + Environment.NewLine + testTearDownFailureText;
-                        foreach (var serviceFailure in testTearDownFailure.ServiceFailures)
-                        {
-                            string serviceFailureMessage = FormatFailureMessage(serviceFailure.Message, qualifiedPathSolutionPrefix);
-                            string serviceFailureText = $"Service {serviceFailure.QualifiedPath} failed to stop:{Environment.NewLine}{serviceFailureMessage}";
-                            text += Environment.NewLine + serviceFailureText;
-                        }
-                    }
+                foreach (var testTearDownFailure in failedTestCase.Failures.Where(failure => failure.Type == FailureType.TearDown))
+                {
+                    string testTearDownFailureMessage = FormatFailureMessage(testTearDownFailure.Message, qualifiedPathSolutionPrefix);
+                    string testTearDownFailureText = $"Test tear down {testTearDownFailure.QualifiedPath} failed:{Environment.NewLine}{testTearDownFailureMessage}";
+                    text += Environment.NewLine + Environment.NewLine + testTearDownFailureText;
                 }
             }
 
             //Fixture-level failures
-            foreach (var fixtureTearDownFailure in testFixtureResult.FixtureTearDownFailures)
+            if (testFixtureResult.OneTimeTearDownFailure is { } fixtureTearDownFailure)
             {
                 string fixtureTearDownFailureMessage = FormatFailureMessage(fixtureTearDownFailure.Message, qualifiedPathSolutionPrefix);
                 string fixtureTearDownFailureText = $"Fixture tear down function {fixtureTearDownFailure.QualifiedPath} failed:{Environment.NewLine}{fixtureTearDownFailureMessage}";
                 text += Environment.NewLine + Environment.NewLine + fixtureTearDownFailureText;
-                foreach (var serviceFailure in fixtureTearDownFailure.ServiceFailures)
-                {
-                    string serviceFailureMessage = FormatFailureMessage(serviceFailure.Message, qualifiedPathSolutionPrefix);
-                    string serviceFailureText = $"Service {serviceFailure.QualifiedPath} failed to stop:{Environment.NewLine}{serviceFailureMessage}";
-                    text += Environment.NewLine + serviceFailureText;
-                }
             }
 
             return text;

@@ -68,7 +68,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost.Compilation
         internal static bool ShouldRecompile(TestRunnerFolder testRunnerFolder, IApplicationContext context)
         {
             var shouldRecompileMessage = $"{nameof(ShouldRecompile)}: {nameof(testRunnerFolder.SolutionDirectory)} = {testRunnerFolder.SolutionDirectory}.";
-            logger.Log(LogLevel.Debug, shouldRecompileMessage);
+            logger.Log(LogLevel.Trace, shouldRecompileMessage);
 
             var checksum = Load(testRunnerFolder.BinariesDirectory);
             if (checksum == null)
@@ -95,7 +95,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost.Compilation
                                                  $" {nameof(calculatedSolutionChecksum)} = {calculatedSolutionChecksum}, savedSolutionChecksum = {checksum.SolutionChecksum}," +
                                                  $" {nameof(calculatedCompiledChecksum)} = {calculatedCompiledChecksum}, savedCompiledChecksum = {checksum.CompiledChecksum}," +
                                                  $" {nameof(currentApplicationVersion)} = {currentApplicationVersion}, savedVersion: {checksum.Version}.";
-                logger.Log(LogLevel.Debug, shouldRecompileInfoMessage);
+                logger.Log(LogLevel.Trace, shouldRecompileInfoMessage);
             }
 
             return shouldRecompile;
@@ -137,7 +137,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost.Compilation
             if (!File.Exists(checksumFilePath))
             {
                 var loadChecksumMessage = $"Load Checksum: File \"{checksumFilePath}\" does not exist.";
-                logger.Log(LogLevel.Debug, loadChecksumMessage);
+                logger.Log(LogLevel.Trace, loadChecksumMessage);
                 return null;
             }
 
@@ -150,7 +150,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost.Compilation
             catch (Exception exception)
             {
                 var loadChecksumFailedMessage = $"Load Checksum: {exception}";
-                logger.Log(LogLevel.Debug, loadChecksumFailedMessage);
+                logger.Log(LogLevel.Trace, loadChecksumFailedMessage);
                 return null;
             }
         }

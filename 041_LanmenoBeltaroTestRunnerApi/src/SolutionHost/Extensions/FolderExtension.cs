@@ -36,7 +36,7 @@ internal static class FolderExtension
         return GetRootFolder(solution.Folders.First((solutionFolder) => solutionFolder.Id == folder.FolderId), solution);
     }
 
-    internal static Folder[] Create(FolderDescriptor[] folderDescriptors, TestProjectDescriptor testProjectDescriptor)
+    internal static Folder[] Create(this FolderDescriptor[] folderDescriptors, TestProjectDescriptor testProjectDescriptor)
     {
         var folders = (folderDescriptors.Select
         (

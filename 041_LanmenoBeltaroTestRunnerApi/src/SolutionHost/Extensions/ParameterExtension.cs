@@ -1,7 +1,7 @@
 using System;
 using System.Text.Json;
 using System.Linq;
-using Lanmeno.Beltaro.Common.Sdk.Extensions;
+using Lanmeno.Beltaro.Common.SDK.Extensions;
 using Lanmeno.Beltaro.Runtime.Api.SolutionMetadata;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -25,7 +25,7 @@ internal static class ParameterExtension
             return DeserializeJson(value);
         }
 
-        return parameterType.ConvertValue(parameter.Name, value);
+        return parameterType.ConvertValue(parameter.Name, value, true);
     }
 
     internal static Model.Parameter[] Create(ParameterDescriptor[] parameters) => parameters.Select

@@ -37,7 +37,7 @@ internal static class ProcessExtension
         return folder.GetRootFolder(solution);
     }
 
-    internal static Model.Process[] Create(ProcessDescriptor[] processes)
+    internal static Model.Process[] Create(this ProcessDescriptor[] processes)
     {
         return processes.Select
         (

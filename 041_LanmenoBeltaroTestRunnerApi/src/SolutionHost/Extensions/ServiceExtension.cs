@@ -22,7 +22,7 @@ internal static class ServiceExtension
         return folder.GetQualifiedPath(solution) + QualifiedPath.delimiter + service.Name;
     }
 
-    internal static Model.Service[] Create(ServiceDescriptor[] serviceDescriptors)
+    internal static Model.Service[] Create(this ServiceDescriptor[] serviceDescriptors)
     {
         // The flags always start false. Events are built and sorted by EventExtension, and
         // services are sorted by Name.

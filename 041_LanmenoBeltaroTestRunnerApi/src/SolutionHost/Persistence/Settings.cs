@@ -43,7 +43,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost.Persistence
 		{
 			var id = Json.GetProperty<string>(nameof(PersistenceSetting.Id), element);
 			var name = Json.GetProperty<string>(nameof(PersistenceSetting.Name), element);
-			var type = Json.GetProperty<string>(nameof(PersistenceSetting.Type), element);
+			var type = Json.GetProperty<string>("Type", element);
 			var value = Json.GetProperty<string>(nameof(PersistenceSetting.Value), element);
 			// The flag is read from "Secret" rather than a member name, and defaults to false when
 			// absent.
