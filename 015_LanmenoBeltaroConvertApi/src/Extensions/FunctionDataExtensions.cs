@@ -7,7 +7,6 @@ using System.Text.Json;
 using Lanmeno.Beltaro.Convert.Api.Context;
 using Lanmeno.Beltaro.Convert.Api.Data;
 using Lanmeno.Beltaro.Convert.Api.Helpers;
-using Lanmeno.Beltaro.Convert.Api.Json;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider;
@@ -816,7 +815,7 @@ namespace Lanmeno.Beltaro.Convert.Api.Extensions
             var headersTypeProperty = typeRef.GetProperties().SingleOrDefault(p => p.Name == "Headers");
             if (headersTypeProperty is not null)
             {
-                var context = new Domain.Contexts.FunctionDesignerContext(domainFunction);
+                var context = new FunctionDesignerContext(domainFunction);
 
                 var headersProperty = data.Properties.First(p => p.Id == "Headers");
                 dynamic headersValue = headersProperty.Value;
@@ -855,7 +854,7 @@ namespace Lanmeno.Beltaro.Convert.Api.Extensions
             // on a match, so unmatched headers leave no gap.
             if (data.Properties.First(p => p.Id == "Headers").Value is IList headersList && headersList.Count > 0)
             {
-                var context = new Domain.Contexts.FunctionDesignerContext(domainFunction);
+                var context = new FunctionDesignerContext(domainFunction);
                 int headerCounter = 0;
                 foreach (dynamic header in headersList)
                 {

@@ -14,9 +14,9 @@ internal static class FunctionExtensions
     /// name matches the mapped component name, so an earlier list wins on a duplicate name. Throws
     /// when nothing matches.
     /// </summary>
-    public static Type GetFunctionType(this Function function, Common.Sdk.Manager.PluginManager pluginManager)
+    public static Type GetFunctionType(this Function function, global::Lanmeno.Beltaro.Common.Sdk.Manager.PluginManager pluginManager)
     {
-        return (pluginManager.Functions.OfType<Common.Sdk.Manager.ItemDescriptor>()
+        return (pluginManager.Functions.OfType<global::Lanmeno.Beltaro.Common.Sdk.Manager.ItemDescriptor>()
             .Concat(pluginManager.Services)
             .Concat(pluginManager.Types)
             .FirstOrDefault(i => i.Type.FullName == ConversionMaps.GetComponentTypeFullName(function.TypeFullName))

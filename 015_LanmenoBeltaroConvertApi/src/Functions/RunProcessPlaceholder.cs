@@ -1,6 +1,5 @@
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider;
-using Lanmeno.Beltaro.Interfaces.Plugin.UI;
 using Lanmeno.Beltaro.Sdk.Core.BeltaroFunctionProvider;
 
 namespace Lanmeno.Beltaro.Convert.Api.Functions;

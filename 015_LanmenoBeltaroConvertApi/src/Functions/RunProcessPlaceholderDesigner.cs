@@ -10,7 +10,7 @@ namespace Lanmeno.Beltaro.Convert.Api.Functions
     /// Both constructors only pass their arguments to the base designer; this class adds no
     /// behaviour.
     /// </summary>
-    internal class RunProcessPlaceholderDesigner : BeltaroFunctionProvider.FunctionDesigner
+    internal class RunProcessPlaceholderDesigner : Sdk.Core.BeltaroFunctionProvider.FunctionDesigner
     {
         public RunProcessPlaceholderDesigner(IFunctionDesignerContext context)
             : base(context) { }

@@ -1,6 +1,3 @@
-using Lanmeno.Beltaro.Convert.Common.Api.Domain.Data;
-using Lanmeno.Beltaro.Shared.Data.Constants;
-
 namespace Lanmeno.Beltaro.Convert.Api.Helpers;
 
 internal static partial class ConversionMaps

@@ -1,5 +1,4 @@
 using Lanmeno.Beltaro.Domain;
-using Lanmeno.Beltaro.Interfaces.Plugin.FunctionBlock;
 
 namespace Lanmeno.Beltaro.Convert.Api.Helpers
 {

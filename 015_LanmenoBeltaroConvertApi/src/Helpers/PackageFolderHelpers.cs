@@ -10,7 +10,7 @@ static class PackageFolderHelpers
 
     static PackageFolderHelpers()
     {
-        packageFolderRegex = new Regex(@"^[\w\-]+(\.[\w\-]+)*\\\d{1,5}(\.\d{1,5}){2,3}(-[\w\-\.]+)?$", RegexOptions.Compiled);
+        packageFolderRegex = new Regex(@"^[\w\-]+(\.[\w\-]+)*[\\/]\d{1,5}(\.\d{1,5}){2,3}(-[\w\-\.]+)?$", RegexOptions.Compiled);
     }
 
     /// <summary>
