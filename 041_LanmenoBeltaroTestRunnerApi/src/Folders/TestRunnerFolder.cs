@@ -4,7 +4,7 @@ using System.IO;
 namespace Lanmeno.Beltaro.TestRunner.Api.Folders
 {
     /// <summary>
-    /// Lays out the working folders beside a solution: &lt;solution&gt;\.test_runner with Packages,
+    /// Lays out the working folders beside a solution: &lt;solution&gt;/.test_runner with Packages,
     /// Binaries and Log inside, all created on construction.
     /// </summary>
     public class TestRunnerFolder
@@ -19,10 +19,9 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Folders
             SolutionDirectory = solutionDirectory;
             InitializeRootDirectory();
 
-            // Paths are joined with a backslash, so the layout assumes Windows-style separators.
-            PackagesDirectory = $"{RootDirectory}\\{packagesFolderName}";
-            BinariesDirectory = $"{RootDirectory}\\{binariesFolderName}";
-            LogDirectory = $"{RootDirectory}\\{logFolderName}";
+            PackagesDirectory = Path.Combine(RootDirectory, packagesFolderName);
+            BinariesDirectory = Path.Combine(RootDirectory, binariesFolderName);
+            LogDirectory = Path.Combine(RootDirectory, logFolderName);
 
             Directory.CreateDirectory(PackagesDirectory);
             Directory.CreateDirectory(BinariesDirectory);
@@ -45,12 +44,11 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Folders
         public string LogDirectory { get; }
 
         /// <summary>
-        /// Strips trailing separators first, so "C:\Sln\" and "C:\Sln" both give
-        /// "C:\Sln\.test_runner".
+        /// Strips trailing separators first, so "/Sln/" and "/Sln" both give "/Sln/.test_runner".
         /// </summary>
         public static string GetRootDirectory(string solutionDirectory)
         {
-            return $"{solutionDirectory.TrimEnd('\\').TrimEnd('/')}\\{rootFolderName}";
+            return Path.Combine(solutionDirectory.TrimEnd('\\').TrimEnd('/'), rootFolderName);
         }
 
         private void InitializeRootDirectory()

@@ -188,9 +188,6 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost
 			logger.Log(LogLevel.Trace, $"{nameof(RunService)}: {nameof(serviceId)} = {serviceId}.");
 			try
 			{
-				if (!IsLoaded)
-					throw new Exception("No solution is loaded.");
-
 				action(compiledSolution!);
 				return true;
 			}

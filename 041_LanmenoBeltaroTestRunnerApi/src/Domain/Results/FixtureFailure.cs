@@ -26,8 +26,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Domain.Results
         /// <param name="serviceFailures">Service failures that occurred as a result of this failure</param>
         public FixtureFailure(string qualifiedPath, string message, IEnumerable<ServiceFailure> serviceFailures) : this(qualifiedPath, message)
         {
-            // Replaces the default empty list; passing null makes ServiceFailures null, and the
-            // text serializer iterates it unchecked.
+            // Replaces the default empty list; passing null makes ServiceFailures null.
             this.ServiceFailures = serviceFailures;
         }
 

@@ -12,8 +12,6 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Domain.Results
         /// <param name="message">The failure message</param>
         public ServiceFailure(string qualifiedPath, string message)
         {
-            // Message may contain the solution-qualified prefix; the text serializer strips it
-            // when writing the report.
             this.QualifiedPath = qualifiedPath;
             this.Message = message;
         }
