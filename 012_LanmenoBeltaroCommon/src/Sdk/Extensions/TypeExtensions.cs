@@ -117,7 +117,7 @@ namespace Lanmeno.Beltaro.Common.SDK.Extensions
         /// Byte sequences are handled first: to a string they become Base64, for example bytes
         /// 1,2,3 become "AQID".
         /// </summary>
-        public static object ConvertValue(this Type type, string name, object value, bool throwOnError)
+        public static object ConvertValue(this Type type, string name, object value, bool throwOnError = true)
         {
             if (type == typeof(string) && value is IEnumerable<byte>)
                 return Convert.ToBase64String((value as IEnumerable<byte>).ToArray());
