@@ -1,7 +1,9 @@
 using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
+#if WINDOWS
 using System.Windows;
+#endif
 using Mixpanel;
 using Lanmeno.Beltaro.Installation;
 
@@ -74,13 +76,17 @@ namespace Lanmeno.Beltaro.Analytics
 
         private void RegisterProfile()
         {
+#if WINDOWS
             // Values are in device-independent units, so a 1920-pixel screen at 150% scaling
             // reports as 1280x720.
             var screenResolution = SystemParameters.PrimaryScreenWidth + "x" + SystemParameters.PrimaryScreenHeight;
+#endif
 
             var profile = new ProfileUpdate(token, InstallationDetails.Instance.InstallationId, ProfileUpdateOperation.SetOperation);
             profile.OperationValues.Add("AppVersion", LocalResources.ApplicationVersion.ToString());
+#if WINDOWS
             profile.OperationValues.Add("ScreenResolution", screenResolution);
+#endif
             // Uses the user's default locale from Windows rather than the thread culture, which
             // the application may have changed.
             profile.OperationValues.Add("UserLanguage", new CultureInfo((int)GetUserDefaultLCID()).Name);
