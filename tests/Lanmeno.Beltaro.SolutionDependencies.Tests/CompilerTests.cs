@@ -1,0 +1,247 @@
+using System.Reflection;
+using Lanmeno.Beltaro.AssemblyResolution;
+using Lanmeno.Beltaro.Domain;
+using Lanmeno.Beltaro.Domain.Contexts;
+using Lanmeno.Beltaro.Domain.Expressions;
+using CompilerParams = Lanmeno.Beltaro.Interfaces.Compilation.Compiler.CompilerParams;
+using ICompiler = Lanmeno.Beltaro.Interfaces.Compilation.Compiler.ICompiler;
+using Lanmeno.Beltaro.Interfaces.Compilation.Runtime;
+using Lanmeno.Beltaro.Interfaces.Compilation.Settings;
+using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
+using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
+using Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider;
+using Lanmeno.Beltaro.Interfaces.Plugin.Types;
+using Lanmeno.Beltaro.Interfaces.Plugin.Validation;
+using Lanmeno.Beltaro.Interfaces.StandardComponent;
+using Lanmeno.Beltaro.Runtime.Api;
+using Lanmeno.Beltaro.Runtime.Api.SolutionMetadata;
+using Lanmeno.Beltaro.Runtime.Sdk;
+using Xunit;
+using Process = Lanmeno.Beltaro.Domain.Process;
+using Settings = Lanmeno.Beltaro.Runtime.Sdk.Settings;
+
+// The Domain's id generator is not safe across threads (the designer builds solutions on one), so
+// the test classes of this project, which all build solutions, run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Lanmeno.Beltaro.SolutionDependencies.Tests;
+
+/// <summary>
+/// A plugin function whose properties are texts and whose designer is its data.
+/// </summary>
+public abstract class TextFunctionProvider(Action<IFunctionBuilder> generateCode, params (string Id, ValueUseOption Usage)[] properties) : IFunctionProvider
+{
+    public string Name => GetType().Name;
+    public string SearchKeywords => "";
+    public string Category => "";
+
+    public IFunctionDesigner CreateDesigner(IFunctionDesignerContext context, IFunctionData data) =>
+        new Designer(properties.ToDictionary(p => p.Id, p => new Property(p.Id, context.TypeReferenceFactory.CreateCompiled(typeof(string)), p.Usage)
+            { Value = data?.Properties[p.Id].Value }));
+
+    public IFunctionCodeGenerator CreateCodeGenerator() => new CodeGenerator(generateCode);
+    public IFunctionData ReferencesChanged(IFunctionData data, IReferenceContext context) => data;
+
+    public bool TryUpdateToLatestVersion(IFunctionData data, IUpdateContext context, out IFunctionData updatedData)
+    {
+        updatedData = null;
+        return false;
+    }
+
+    private sealed class CodeGenerator(Action<IFunctionBuilder> generateCode) : IFunctionCodeGenerator
+    {
+        public void GenerateCode(IFunctionBuilder builder) => generateCode(builder);
+    }
+
+    private sealed class Designer(Dictionary<string, Property> properties) : IFunctionDesigner, IFunctionData
+    {
+        public IReadOnlyDictionary<string, IDesignerProperty> Properties => properties.ToDictionary(p => p.Key, p => (IDesignerProperty)p.Value);
+        IReadOnlyDictionary<string, IPropertyData> IFunctionData.Properties => properties.ToDictionary(p => p.Key, p => (IPropertyData)p.Value);
+        public IReadOnlyDictionary<string, IExecutionPathData> ExecutionPaths => new Dictionary<string, IExecutionPathData>();
+        public ITypeReference Result => null;
+        public RuntimeCharacteristics RuntimeCharacteristics => RuntimeCharacteristics.Default;
+        public string Version => "1";
+        public IFunctionData GetFunctionData() => this;
+        public void Validate(IValidationResults validations, Func<object, (bool IsValid, string ValidationMessage)> validationMethod) { }
+
+        public bool TryGetDataForTypeReference<T>(ITypeReference typeReference, out T data)
+        {
+            data = default;
+            return false;
+        }
+
+        public event EventHandler DataChanged;
+    }
+
+    private sealed class Property(string id, ITypeReference typeReference, ValueUseOption valueUsage) : IDesignerProperty, IPropertyData
+    {
+        public string Id => id;
+        public string DisplayName => id;
+        public ITypeReference TypeReference => typeReference;
+        public ValueUseOption ValueUsage => valueUsage;
+        public object Value { get; set; }
+        public IPropertyEditor Editor => null;
+        public IReadOnlyList<IValidator> Validations => [];
+        public event EventHandler ValueChanged;
+    }
+}
+
+/// <summary>
+/// Returns the value of its "Value" property as the process's result.
+/// </summary>
+[Return("Value")]
+public sealed class ReturnFunctionProvider() : TextFunctionProvider(
+    builder => builder.AddCode($"{builder.ContextParamName}.Log(\"Returning {{0}}\", {builder.GetParamName("Value")});"),
+    ("Value", ValueUseOption.Dynamic));
+
+/// <summary>
+/// Writes the value of its "Source" property to its "Target".
+/// </summary>
+public sealed class SetFunctionProvider() : TextFunctionProvider(
+    builder => builder.AddCode($"{builder.GetParamName("Target")}.Value = {builder.GetParamName("Source")};"),
+    ("Target", ValueUseOption.ValueWriting), ("Source", ValueUseOption.Dynamic));
+
+public class CompilerTests : IDisposable
+{
+    private readonly string binFolder = Directory.CreateTempSubdirectory("bin").FullName;
+    private readonly Solution solution;
+    private readonly Process process;
+
+    public CompilerTests()
+    {
+        SolutionDependencyServices.Register();
+        var types = Resolver.Get<ITypeReferenceFactory>();
+        var stringType = types.CreateCompiled(typeof(string));
+        solution = new Solution("Greetings");
+        process = new Process("Greet")
+        {
+            Parameters = types.CreateGenerated(types.CreateTypeProperty(new TypePropertyDetail("Name", stringType, AccessType.ReadWrite))),
+            Result = stringType
+        };
+        solution.Items.Add(process);
+    }
+
+    public void Dispose() => Directory.Delete(binFolder, true);
+
+    /// <summary>
+    /// Adds a function to the process (which has a "Name" parameter and a text result), its
+    /// properties set to expressions as the designer's expression editor writes them.
+    /// </summary>
+    private Function AddFunction<TProvider>(string name, params (string Id, string Expression)[] values)
+    {
+        var function = Function.CreateNew(typeof(TProvider), solution);
+        function.Name = name;
+        process.Functions.Add(function);
+        var context = new FunctionDesignerContext(solution, function);
+        var designer = function.CreateDesigner(context);
+        foreach (var (id, expression) in values)
+            designer.Properties[id].Value = context.ExpressionFactory.CreateExpression(expression);
+        function.SetData(designer.GetFunctionData());
+        return function;
+    }
+
+    private Function CreateProcessReturning(string expression) => AddFunction<ReturnFunctionProvider>("Reply", ("Value", expression));
+
+    private string Compile() =>
+        Resolver.Get<ICompiler>().CompileSolution(new CompilerParams(new CompilerClient(solution), binFolder,
+            new Dictionary<string, object> { [SolutionDescriptor.Key] = SolutionDescriptor.Create(solution) },
+            Resolver.Get<ITypeReferenceFactory>(), false));
+
+    /// <summary>
+    /// Loads the compiled solution and runs the process with the given "Name" parameter, as the solution host does.
+    /// </summary>
+    private (ICompiledSolution CompiledSolution, ProcessOutcome Outcome) CompileAndRun(string name, Dictionary<string, object> settings = null)
+    {
+        var assembly = Assembly.LoadFrom(Compile());
+        var contextManager = new ContextManager();
+        var compiledSolution = Resolver.Get<ICompiledSolutionFactory>().Create(assembly,
+            new Settings(settings ?? new Dictionary<string, object>(), Resolver.Get<ISettingReferenceExtractor>()),
+            new ExecutionContextFactory(), contextManager.GetPluginServiceContextFactory(), contextManager.GetServiceContext);
+        return (compiledSolution, compiledSolution.ExecuteProcess(process.Id, new Dictionary<string, object> { ["Name"] = name },
+            contextManager.GetProcessContextFactory()));
+    }
+
+    [Fact]
+    public void AProcessRunsAndReturnsTheValueOfAnExpressionOfItsInput()
+    {
+        CreateProcessReturning("=\"Hello \" + $.Parameters.Name");
+
+        var (compiledSolution, outcome) = CompileAndRun("Ann");
+
+        Assert.True(outcome.DidSucceed(out var result, out var failure), failure?.Error.ToString());
+        Assert.Equal("Hello Ann", result);
+        Assert.Equal(typeof(string), compiledSolution.GetProcessInfo(process.Id).ParameterInfo["Name"]);
+        Assert.Equal(process.Id, compiledSolution.GetResource<SolutionDescriptor>(SolutionDescriptor.Key).Processes.Single().Id);
+    }
+
+    [Fact]
+    public void ASettingGivenToTheCompiledSolutionReplacesTheSolutionsValueAlsoWhereAnotherSettingRefersToIt()
+    {
+        var stringType = Resolver.Get<ITypeReferenceFactory>().CreateCompiled(typeof(string));
+        solution.Settings.Add(new Setting("Word", stringType, "Hello", false));
+        solution.Settings.Add(new Setting("Greeting", stringType, "{Word}!", false));
+        CreateProcessReturning("=$.Settings.Greeting + \" \" + $.Parameters.Name");
+
+        var (_, outcome) = CompileAndRun("Ann", new Dictionary<string, object> { ["Word"] = "Hi" });
+
+        Assert.True(outcome.DidSucceed(out var result, out var failure), failure?.Error.ToString());
+        Assert.Equal("Hi! Ann", result);
+    }
+
+    [Fact]
+    public void ASystemFunctionThatTheValuesTypeLacksRunsAsItsRewrittenCall()
+    {
+        CreateProcessReturning("=$.Parameters.Name + (2.6).ToInt64()");
+
+        var (_, outcome) = CompileAndRun("Ann");
+
+        Assert.True(outcome.DidSucceed(out var result, out var failure), failure?.Error.ToString());
+        Assert.Equal("Ann3", result);
+    }
+
+    [Fact]
+    public void AFunctionWritesToTheTargetThatItsWritingPropertysExpressionNames()
+    {
+        AddFunction<SetFunctionProvider>("Rename", ("Target", "=$.Parameters.Name"), ("Source", "=\"Bob\""));
+        CreateProcessReturning("=$.Parameters.Name");
+
+        var (_, outcome) = CompileAndRun("Ann");
+
+        Assert.True(outcome.DidSucceed(out var result, out var failure), failure?.Error.ToString());
+        Assert.Equal("Bob", result);
+    }
+
+    [Fact]
+    public void AFailingFunctionFailsTheProcessNamingTheFunction()
+    {
+        CreateProcessReturning("=$.Parameters.Name.Substring(10)");
+
+        var (_, outcome) = CompileAndRun("Ann");
+
+        Assert.False(outcome.DidSucceed(out _, out var failure));
+        Assert.Equal("Greetings.Greet.Reply", failure.FunctionName);
+        Assert.IsType<ArgumentOutOfRangeException>(failure.Error);
+    }
+
+    [Fact]
+    public async Task TheExpressionTesterEvaluatesAnExpressionWithTheValuesGivenForItsReferences()
+    {
+        var function = CreateProcessReturning("=$.Parameters.Name");
+        using var evaluator = new ExpressionEvaluator("=$\"{$.Parameters.Name.ToUpper()}}}\"", function.GetDataInScope());
+
+        using var result = await evaluator.EvaluateAsync(new Dictionary<string, object> { ["$.Parameters.Name"] = "ann" });
+
+        Assert.Equal("ANN}", result.Result);
+    }
+
+    [Fact]
+    public void AnExpressionWithASyntaxErrorIsReportedAsACompileErrorOfItsFunction()
+    {
+        CreateProcessReturning("=\"Hello \" + $.Parameters.Name +");
+
+        var error = Assert.Throws<Exception>(Compile);
+
+        Assert.Contains("Greetings.Greet.Reply.Value", error.Message);
+        Assert.Empty(Directory.GetFiles(binFolder, "*.dll"));
+    }
+}
