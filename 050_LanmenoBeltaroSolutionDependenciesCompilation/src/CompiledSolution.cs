@@ -48,7 +48,8 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Compilation
             }
             finally
             {
-                processContext.Log(ProcessLogType.ProcessEnd, processId, fullName);
+                // The metrics logger records a run from the execution context that ends it.
+                processContext.Log(ProcessLogType.ProcessEnd, processId, fullName, () => executionContext);
             }
         }
 

@@ -1,36 +1,59 @@
+using System.Reflection;
+using Lanmeno.Beltaro.AssemblyResolution;
+using Lanmeno.Beltaro.Domain;
+using CompilerParams = Lanmeno.Beltaro.Interfaces.Compilation.Compiler.CompilerParams;
+using ICompiler = Lanmeno.Beltaro.Interfaces.Compilation.Compiler.ICompiler;
 using Lanmeno.Beltaro.Interfaces.Compilation.Runtime;
+using Lanmeno.Beltaro.Interfaces.Compilation.Settings;
+using Lanmeno.Beltaro.Interfaces.Plugin.Types;
+using Lanmeno.Beltaro.Runtime.Api;
+using Lanmeno.Beltaro.Runtime.Api.SolutionMetadata;
 using Lanmeno.Beltaro.Runtime.Metrics;
 using Lanmeno.Beltaro.Runtime.Metrics.Reports;
 using Lanmeno.Beltaro.Runtime.Sdk;
+using Lanmeno.Beltaro.SolutionDependencies.Tests;
 using Xunit;
+using Process = Lanmeno.Beltaro.Domain.Process;
+using Settings = Lanmeno.Beltaro.Runtime.Sdk.Settings;
+
+// The Domain's id generator is not safe across threads (the designer builds solutions on one), so
+// the test classes of this project, which build solutions, run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Lanmeno.Beltaro.Runtime.Tests
 {
     public class ExecutionMetricsTests : IDisposable
     {
-        private readonly string metricsFolder = Directory.CreateTempSubdirectory("metrics").FullName;
+        private readonly string folder = Directory.CreateTempSubdirectory("metrics").FullName;
 
-        public void Dispose() => Directory.Delete(metricsFolder, true);
+        public void Dispose() => Directory.Delete(folder, true);
 
         [Fact]
-        public void AFinishedProcessRunIsStoredAndReportedAsASuccess()
+        public void AProcessRunIsStoredAndReportedAsASuccess()
         {
-            var contextManager = new ContextManager();
+            SolutionDependencyServices.Register();
+            var solution = new Solution("Metrics");
+            var process = new Process("Run");
+            solution.Items.Add(process);
+            var assembly = Assembly.LoadFrom(Resolver.Get<ICompiler>().CompileSolution(new CompilerParams(new CompilerClient(solution), folder,
+                new Dictionary<string, object> { [SolutionDescriptor.Key] = SolutionDescriptor.Create(solution) }, Resolver.Get<ITypeReferenceFactory>(), false)));
+            var metricsFolder = Path.Combine(folder, "metrics");
             var metricsManager = new MetricsManager(metricsFolder);
             metricsManager.Start();
             // As the solution host does: every process context reports its log to the metrics.
+            var contextManager = new ContextManager();
             contextManager.ProcessContextCreated += (_, e) =>
                 e.NewProcessContext.ProcessLogOccurred += (_, log) => metricsManager.ProcessLog(log.LogType, log.Id, log.FullName, () => log.HasData ? log.GetData() : null);
+            var compiledSolution = Resolver.Get<ICompiledSolutionFactory>().Create(assembly,
+                new Settings(new Dictionary<string, object>(), Resolver.Get<ISettingReferenceExtractor>()),
+                new ExecutionContextFactory(), contextManager.GetPluginServiceContextFactory(), contextManager.GetServiceContext);
 
-            var processContext = contextManager.GetProcessContextFactory().Create(null);
-            var execution = new ExecutionContextFactory().Create("process-1", null, new { Value = 1 }, null);
-            processContext.Log(ProcessLogType.ProcessStart, "process-1", "Main.Process", null);
-            processContext.Log(ProcessLogType.ProcessEnd, "process-1", "Main.Process", () => execution);
+            Assert.True(compiledSolution.ExecuteProcess(process.Id, new Dictionary<string, object>(), contextManager.GetProcessContextFactory()).DidSucceed(out _, out _));
             // Stopping writes what is still buffered.
             metricsManager.Dispose();
 
             var results = ReportRepository.RunReport(metricsFolder, new ExecutionSummaryReportRunner(
-                new ExecutionSummaryReport(DateTime.UtcNow.AddHours(-1), beltaroItemCriterion: new BeltaroItemCriterion { ProcessId = "process-1" })));
+                new ExecutionSummaryReport(DateTime.UtcNow.AddHours(-1), beltaroItemCriterion: new BeltaroItemCriterion { ProcessId = process.Id })));
 
             var result = Assert.Single(results);
             Assert.True(result.Success);

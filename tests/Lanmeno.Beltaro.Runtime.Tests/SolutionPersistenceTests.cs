@@ -10,6 +10,7 @@ using Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider;
 using Lanmeno.Beltaro.Packages.Api.Client;
 using Lanmeno.Beltaro.Persistence;
 using Lanmeno.Beltaro.Sdk.Core.BeltaroFunctionProvider;
+using Lanmeno.Beltaro.SolutionDependencies.Tests;
 using Xunit;
 
 namespace Lanmeno.Beltaro.Runtime.Tests
@@ -53,7 +54,7 @@ namespace Lanmeno.Beltaro.Runtime.Tests
 
         public SolutionPersistenceTests()
         {
-            CoreServices.Register();
+            SolutionDependencyServices.Register();
         }
 
         public void Dispose() => Directory.Delete(folder, true);
