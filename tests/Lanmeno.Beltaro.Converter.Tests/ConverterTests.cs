@@ -10,6 +10,7 @@ using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using Lanmeno.Beltaro.Packages.Api;
 using Lanmeno.Beltaro.Packages.Api.Client;
 using Lanmeno.Beltaro.Persistence;
+using Lanmeno.Beltaro.SolutionDependencies.Tests;
 using Xunit;
 
 namespace Lanmeno.Beltaro.Converter.Tests
@@ -30,7 +31,7 @@ namespace Lanmeno.Beltaro.Converter.Tests
 
         private readonly string folder = Directory.CreateTempSubdirectory("converter").FullName;
 
-        public ConverterTests() => CoreServices.Register();
+        public ConverterTests() => SolutionDependencyServices.Register();
 
         public void Dispose() => Directory.Delete(folder, true);
 
