@@ -17,7 +17,10 @@ using Lanmeno.Beltaro.Runtime.Sdk;
 using Lanmeno.Beltaro.SolutionHost.Api.Helpers;
 using Lanmeno.Beltaro.SolutionHost.Api.Model;
 using Service = Lanmeno.Beltaro.SolutionHost.Api.Model.Service;
+using Solution = Lanmeno.Beltaro.SolutionHost.Api.Model.Solution;
+using Process = Lanmeno.Beltaro.SolutionHost.Api.Model.Process;
 using FailureInfo = Lanmeno.Beltaro.SolutionHost.Api.Model.FailureInfo;
+using ProcessOutcome = Lanmeno.Beltaro.SolutionHost.Api.Model.ProcessOutcome;
 
 namespace Lanmeno.Beltaro.SolutionHost.Api
 {

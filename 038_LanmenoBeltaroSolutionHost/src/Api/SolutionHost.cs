@@ -8,14 +8,15 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+#if WINDOWS
 using System.Windows;
+#endif
 using Lanmeno.Beltaro.Common.Sdk;
 using Lanmeno.Beltaro.Common.Sdk.Helpers;
 using Lanmeno.Beltaro.Common.Sdk.Logging;
 using Lanmeno.Beltaro.Common.Sdk.Manager;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Installation;
-using Lanmeno.Beltaro.Interfaces.Compilation.Persistence;
 using Lanmeno.Beltaro.Interfaces.Compilation.Runtime;
 using Lanmeno.Beltaro.Interfaces.Plugin;
 using Lanmeno.Beltaro.Packages.Api.Client;
@@ -25,11 +26,12 @@ using Lanmeno.Beltaro.Persistence.ServerSupport;
 using Lanmeno.Beltaro.Runtime.Api;
 using Lanmeno.Beltaro.Runtime.Metrics;
 using Lanmeno.Beltaro.Runtime.Sdk;
-using Lanmeno.Beltaro.Runtime.Sdk.ActionHandlers;
-using Lanmeno.Beltaro.Runtime.Sdk.EntityHandlers;
 using Lanmeno.Beltaro.SolutionHost.Api.Helpers;
 using Lanmeno.Beltaro.SolutionHost.Api.Model;
 using Service = Lanmeno.Beltaro.SolutionHost.Api.Model.Service;
+using Solution = Lanmeno.Beltaro.SolutionHost.Api.Model.Solution;
+using Setting = Lanmeno.Beltaro.SolutionHost.Api.Model.Setting;
+using ProcessOutcome = Lanmeno.Beltaro.SolutionHost.Api.Model.ProcessOutcome;
 
 namespace Lanmeno.Beltaro.SolutionHost.Api
 {
@@ -92,9 +94,11 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 			// Initialize logger instance
 			logger = LogManager.Instance.GetCurrentClassLogger();
 
+#if WINDOWS
 			// Ensures those DLLs that require a WPF application can be loaded
 			if (Application.Current == null)
 				_ = new Application();
+#endif
 
 			// Ensure pack URLs can be parsed
 			if (!UriParser.IsKnownScheme("pack"))
@@ -131,7 +135,7 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 		{
 			try
 			{
-				logger.Log(LogLevel.Info, "{0}. level: {1}", nameof(SetSolutionLoggingLevel), level);
+				logger.Log(LogLevel.Information, "{0}. level: {1}", nameof(SetSolutionLoggingLevel), level);
 
 				using (GetLockObject())
 				{
@@ -173,7 +177,7 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 
 			try
 			{
-				logger.Log(LogLevel.Info, "{0}. " +
+				logger.Log(LogLevel.Information, "{0}. " +
 					"solutionFilePath: {1}, " +
 					"settingsFilePath: {2}, " +
 					"binFolderPath: {3}, " +
@@ -442,7 +446,7 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 
 			try
 			{
-				logger.Log(LogLevel.Info, "{0}.", nameof(RefreshSettingValues));
+				logger.Log(LogLevel.Information, "{0}.", nameof(RefreshSettingValues));
 
 				using (GetLockObject())
 				{
@@ -482,7 +486,7 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 		{
 			try
 			{
-				logger.Log(LogLevel.Info, "{0}. serviceId: {1}", nameof(StartService), serviceId);
+				logger.Log(LogLevel.Information, "{0}. serviceId: {1}", nameof(StartService), serviceId);
 
 				using (GetLockObject())
 				{
@@ -511,7 +515,7 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 		{
 			try
 			{
-				logger.Log(LogLevel.Info, "{0}. serviceId: {1}", nameof(StopService), serviceId);
+				logger.Log(LogLevel.Information, "{0}. serviceId: {1}", nameof(StopService), serviceId);
 
 				using (GetLockObject())
 				{
@@ -546,7 +550,7 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 			{
 				// We cannot lock here because this function can be called from within a lock
 
-				logger.Log(LogLevel.Info, "{0}. processId: {1}, parameter: {2}", nameof(ExecuteProcess), processId, parameters);
+				logger.Log(LogLevel.Information, "{0}. processId: {1}, parameter: {2}", nameof(ExecuteProcess), processId, parameters);
 
 				Locking.WaitForNoLocks(lockObject);
 

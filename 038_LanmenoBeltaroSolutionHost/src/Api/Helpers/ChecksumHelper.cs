@@ -65,7 +65,7 @@ namespace Lanmeno.Beltaro.SolutionHost.Api.Helpers
         /// </summary>
         internal static bool ShouldRecompile(string archiveFilePath, string binPath, IApplicationContext context)
         {
-            logger.Log(LogLevel.Debug, "{0}. solutionFilePath: {1}, binPath: {2}", nameof(ShouldRecompile), archiveFilePath, binPath);
+            logger.Log(LogLevel.Trace, "{0}. solutionFilePath: {1}, binPath: {2}", nameof(ShouldRecompile), archiveFilePath, binPath);
 
             var checksumFile = Path.Combine(binPath, checksumFileName);
 
@@ -85,7 +85,7 @@ namespace Lanmeno.Beltaro.SolutionHost.Api.Helpers
 
                 if (recompile)
                 {
-                    logger.Log(LogLevel.Debug, "{0}: Recompilation necessary. calculatedSolutionChecksum: {1}, savedSolutionChecksum: {2}, calculatedCompiledChecksum: {3}, savedCompiledChecksum: {4}, currentVersion: {5}, savedVersion: {6}",
+                    logger.Log(LogLevel.Trace, "{0}: Recompilation necessary. calculatedSolutionChecksum: {1}, savedSolutionChecksum: {2}, calculatedCompiledChecksum: {3}, savedCompiledChecksum: {4}, currentVersion: {5}, savedVersion: {6}",
                         nameof(ShouldRecompile), calculatedSolutionChecksum, checksumHelper.SolutionChecksum, calculatedCompiledChecksum,
                         checksumHelper.CompiledChecksum, context.Info.ApplicationVersion.ToString(), checksumHelper.Version);
                 }
@@ -170,10 +170,10 @@ namespace Lanmeno.Beltaro.SolutionHost.Api.Helpers
         /// </summary>
         private static ChecksumHelper LoadFile(string checksumFile)
         {
-            if (!File.Exists(checksumFile)) { logger.Log(LogLevel.Debug, $"{nameof(LoadFile)}: File \"{checksumFile}\" does not exist."); return null; }
+            if (!File.Exists(checksumFile)) { logger.Log(LogLevel.Trace, $"{nameof(LoadFile)}: File \"{checksumFile}\" does not exist."); return null; }
 
             try { return JsonSerializer.Deserialize<ChecksumHelper>(File.ReadAllText(checksumFile), options); }
-            catch (Exception ex) { logger.Log(LogLevel.Debug, $"{nameof(LoadFile)}: {ex}"); }
+            catch (Exception ex) { logger.Log(LogLevel.Trace, $"{nameof(LoadFile)}: {ex}"); }
             return null;
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Text.Json;
+using Lanmeno.Beltaro.Common.SDK.Extensions;
 using Lanmeno.Beltaro.Common.Sdk.Extensions;
 using Lanmeno.Beltaro.Runtime.Api.SolutionMetadata;
 using Lanmeno.Beltaro.SolutionHost.Api.Model;
