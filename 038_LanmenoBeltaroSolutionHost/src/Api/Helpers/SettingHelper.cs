@@ -5,14 +5,14 @@ using Lanmeno.Beltaro.SolutionHost.Api.Model;
 
 namespace Lanmeno.Beltaro.SolutionHost.Api.Helpers
 {
-    internal static class SettingHelper
+    public static class SettingHelper
     {
         /// <summary>
         /// A server setting with the same name overrides the solution value, while SolutionValue
         /// keeps the original. For example, if the solution has A=1 and the server has A=2, the
         /// result is Value 2, SolutionValue 1, Overridden true.
         /// </summary>
-        internal static Setting[] Create(
+        public static Setting[] Create(
             IEnumerable<PersistenceSetting> solutionSettings,
             IEnumerable<PersistenceSetting> currentServerSettings)
         {
