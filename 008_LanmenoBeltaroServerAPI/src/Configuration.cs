@@ -1,8 +1,8 @@
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using Lanmeno.Beltaro.Common.SDK;
 using Lanmeno.Beltaro.Common.SDK.Helpers;
+using Lanmeno.Beltaro.Installation;
 
 namespace Lanmeno.Beltaro.Server.API
 {
@@ -11,6 +11,12 @@ namespace Lanmeno.Beltaro.Server.API
     /// </summary>
     public static class Configuration
     {
+        /// <summary>
+        /// The server's application context, whose data folder is the default ServerDataPath; set
+        /// by the server when it is created.
+        /// </summary>
+        internal static IApplicationContext Context { get; set; }
+
         /// <summary>
         /// The number of seconds between pings to solution hosts.
         /// Set the SolutionHostPingSeconds appSetting to set a different value.
@@ -31,10 +37,9 @@ namespace Lanmeno.Beltaro.Server.API
         public static string SolutionsPath
         {
             // The global:: prefix is needed because this class is itself named Configuration, so
-            // an unqualified Configuration.ServerDataPath would resolve to this class and not to
-            // the SDK one. The default path is rebuilt on every read, so it follows
-            // ServerDataPath.
-            get { return ConfigurationHelpers.GetConfigValue(Path.Combine(global::Lanmeno.Beltaro.Common.SDK.Configuration.ServerDataPath, "Solutions"), "SolutionsPath"); }
+            // an unqualified Configuration would resolve to this class and not to the SDK one. The
+            // default path is rebuilt on every read, so it follows ServerDataPath.
+            get { return ConfigurationHelpers.GetConfigValue(Path.Combine(new global::Lanmeno.Beltaro.Common.Sdk.Configuration(Context).ServerDataPath, "Solutions"), "SolutionsPath"); }
         }
 
         /// <summary>
@@ -46,7 +51,7 @@ namespace Lanmeno.Beltaro.Server.API
         {
             // Same global:: qualification as SolutionsPath. For example, a ServerDataPath of
             // D:\BeltaroData gives D:\BeltaroData\Metrics.
-            get { return ConfigurationHelpers.GetConfigValue(Path.Combine(global::Lanmeno.Beltaro.Common.SDK.Configuration.ServerDataPath, "Metrics"), "MetricsDBPath"); }
+            get { return ConfigurationHelpers.GetConfigValue(Path.Combine(new global::Lanmeno.Beltaro.Common.Sdk.Configuration(Context).ServerDataPath, "Metrics"), "MetricsDBPath"); }
         }
 
         /// <summary>

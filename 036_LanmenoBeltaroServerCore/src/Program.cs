@@ -3,18 +3,18 @@ using System.IO;
 using System.Net.Sockets;
 using System.ServiceProcess;
 using System.Linq;
-using Lanmeno.Beltaro.Server.API;
+using System.Threading;
+using Lanmeno.Beltaro.Installation;
+using Lanmeno.Beltaro.Server.Api;
 using Lanmeno.Beltaro.Server.Core.Web;
-using Lanmeno.Beltaro.Server.Core.SignalR;
-using Lanmeno.Beltaro.Common.SDK.Logging;
+using Lanmeno.Beltaro.Common.Sdk.Logging;
 
 namespace Lanmeno.Beltaro.Server.Core
 {
     public class Program : ServiceBase
     {
-        private Lanmeno.Beltaro.Server.API.Server apiServer;
+        private Lanmeno.Beltaro.Server.Api.Server apiServer;
         private WebServer webServer;
-        private EventBroadcaster broadcaster;
 
         /// <summary>
         /// This main method handles any command line arguments, which at the moment will just start it up
@@ -39,10 +39,17 @@ namespace Lanmeno.Beltaro.Server.Core
                     // them, so this stays valid only while that holds.
                     s.OnStart(null);
                     while (true)
-                        if (Console.ReadLine().ToLower() == "exit")
+                    {
+                        var command = Console.ReadLine();
+                        // A closed standard input (service manager, CI) gives null: no console
+                        // commands then, the server keeps running until the process is stopped.
+                        if (command == null)
+                            Thread.Sleep(Timeout.Infinite);
+                        else if (command.ToLower() == "exit")
                             break;
                         else
                             Console.WriteLine("unknown command - type 'exit' to close server");
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -61,29 +68,22 @@ namespace Lanmeno.Beltaro.Server.Core
         {
             LogManager.Instance.Initialize("");
 
-            apiServer = new Lanmeno.Beltaro.Server.API.Server();
+            apiServer = new Lanmeno.Beltaro.Server.Api.Server(new ApplicationContext("Server", (level, message) => LogManager.Instance.GetCurrentClassLogger().Log(level, message)));
             apiServer.Start();
 
+            // The web server's Startup registers the SignalR event broadcaster for this server.
             webServer = new WebServer();
             webServer.Start();
-
-            broadcaster = new EventBroadcaster(apiServer);
         }
 
         /// <summary>
-        /// Teardown runs in the reverse order of OnStart: the broadcaster depends on the API
-        /// server, so it goes first and the API server goes last.
+        /// Teardown runs in the reverse order of OnStart: the web server (with the broadcaster)
+        /// depends on the API server, so it goes first and the API server goes last.
         /// </summary>
         protected override void OnStop()
         {
             // Each field is nulled after disposal, so a second call, such as the finally block
             // after a failed start, skips parts already released.
-            if (broadcaster != null)
-            {
-                broadcaster.Dispose();
-                broadcaster = null;
-            }
-
             if (webServer != null)
             {
                 webServer.Dispose();
@@ -105,7 +105,8 @@ namespace Lanmeno.Beltaro.Server.Core
         {
             // The analytics client is only set when running as a service and settings allow it;
             // console runs never send analytics.
-            if (Installation.Settings.Instance.SendAnalytics)
+            // The settings live in the application context; the server makes its own in OnStart.
+            if (new ApplicationContext("Server", (level, message) => LogManager.Instance.GetCurrentClassLogger().Log(level, message)).Settings.SendAnalytics)
                 // initialise the analytics client
                 Lanmeno.Beltaro.Server.API.Analytics.AnalyticsClient.SetClient(new Lanmeno.Beltaro.Server.API.Analytics.ServerAnalytics());
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Lanmeno.Beltaro.Common.SDK.Helpers;
-using Lanmeno.Beltaro.Common.SDK.Logging;
+using Lanmeno.Beltaro.Common.Sdk.Logging;
 using Lanmeno.Beltaro.Server.API.Manager;
 
 namespace Lanmeno.Beltaro.Server.API.Helpers
@@ -53,7 +53,7 @@ namespace Lanmeno.Beltaro.Server.API.Helpers
         public static void CreateNewSolutionStructure(string uploadedSolutionFileName, Stream uploadedSolutionFile, string comments,
             string user, out SolutionRuntimeInfo solutionInfo)
         {
-            logger.Log(LogLevel.Info, "CreateNewSolutionStructure. uploadedSolutionFileName: {0}, uploadedSolutionFile: {1}, comments: {2}, user: {3}",
+            logger.Log(LogLevel.Information, "CreateNewSolutionStructure. uploadedSolutionFileName: {0}, uploadedSolutionFile: {1}, comments: {2}, user: {3}",
                 uploadedSolutionFileName, uploadedSolutionFile, comments, user);
 
             // Create the file system structure for the solution.
@@ -103,7 +103,7 @@ namespace Lanmeno.Beltaro.Server.API.Helpers
         public static void UpdateSolutionStructure(string solutionName, string uploadedSolutionFileName, Stream uploadedSolutionFile,
             string comments, string user, out string solutionFilePath)
         {
-            logger.Log(LogLevel.Info, "UpdateSolutionStructure. solutionName: {0}, uploadedSolutionFileName: {1}, uploadedSolutionFile: {2}, comments: {3}, user: {4}",
+            logger.Log(LogLevel.Information, "UpdateSolutionStructure. solutionName: {0}, uploadedSolutionFileName: {1}, uploadedSolutionFile: {2}, comments: {3}, user: {4}",
                 solutionName, uploadedSolutionFileName, uploadedSolutionFile, comments, user);
 
             // Create the next structure in the history path.  This will also create any missing underlying structures.
@@ -140,7 +140,7 @@ namespace Lanmeno.Beltaro.Server.API.Helpers
         /// <param name="fileContentType">Content Type of the the solution file.</param>
         public static void DownloadSolution(string solutionName, out string filePath, out string fileContentType)
         {
-            logger.Log(LogLevel.Info, "DownloadSolution. solutionName: {0}", solutionName);
+            logger.Log(LogLevel.Information, "DownloadSolution. solutionName: {0}", solutionName);
             fileContentType = "application/lsoz";
 
             string solutionSettingsFilePath;
@@ -153,7 +153,7 @@ namespace Lanmeno.Beltaro.Server.API.Helpers
         /// <param name="solutionName">The unique name of the solution to remove.</param>
         public static void RemoveSolutionStructure(string solutionName)
         {
-            logger.Log(LogLevel.Info, "RemoveSolutionStructure. solutionName: {0}", solutionName);
+            logger.Log(LogLevel.Information, "RemoveSolutionStructure. solutionName: {0}", solutionName);
 
             // Move the current solution structure to the removed path.
 
@@ -194,7 +194,7 @@ namespace Lanmeno.Beltaro.Server.API.Helpers
         /// <param name="solutionName">The solution to roll back.</param>
         public static void RollbackSolutionStructure(string solutionName, string comments, string user)
         {
-            logger.Log(LogLevel.Info, "RollbackSolutionStructure. solutionName: {0}, comments: {1}, user: {2}", solutionName, comments, user);
+            logger.Log(LogLevel.Information, "RollbackSolutionStructure. solutionName: {0}, comments: {1}, user: {2}", solutionName, comments, user);
             if (!CanRollbackSolution(solutionName))
             {
                 throw new Exception(string.Format("Cannot roll back solution [{0}]. ", solutionName));

@@ -83,7 +83,10 @@ namespace Lanmeno.Beltaro.Server.API.Manager {
         /// <summary>
         /// Start the ResourceMonitor at default intervals of 5 seconds.
         /// </summary>
-        public ResourceMonitor() {
+        private readonly Func<IEnumerable<SolutionIdentifier>> getSolutionIdentifiers;
+
+        public ResourceMonitor(Func<IEnumerable<SolutionIdentifier>> getSolutionIdentifiers) {
+            this.getSolutionIdentifiers = getSolutionIdentifiers;
 			// Background thread, so it does not keep the process alive; it runs for the process
 			// lifetime with no stop.
 			Thread statisticsUpdater = new Thread(delegate () {
@@ -100,7 +103,7 @@ namespace Lanmeno.Beltaro.Server.API.Manager {
 		private void Update() {
             // Replaces the whole list rather than mutating it, so readers see the old or the new
             // list. The previous snapshot is matched by solution name.
-            this.ResourceStatistics = Server.CurrentServer.SolutionIdentifiers.Select(solution => {
+            this.ResourceStatistics = getSolutionIdentifiers().Select(solution => {
                 return new SolutionResourceSnapshot(solution, ResourceStatistics.FirstOrDefault(v => v.SolutionName == solution.Name));
             }).ToList();
 		}

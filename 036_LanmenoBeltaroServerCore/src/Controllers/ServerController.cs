@@ -13,7 +13,6 @@ namespace Lanmeno.Beltaro.Server.Core.Controllers
     using Lanmeno.Beltaro.Server.Core.Helpers;
     using Lanmeno.Beltaro.Server.Core.Models;
     using Lanmeno.Licensing;
-    using Lanmeno.Beltaro.Server.Api.Extensions;
 
     [Route("api/[controller]/[action]")]
     [ValidateAntiForgeryToken]

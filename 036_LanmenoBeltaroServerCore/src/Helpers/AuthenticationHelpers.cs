@@ -39,7 +39,7 @@ namespace Lanmeno.Beltaro.Server.Core.Helpers
             // installation do not validate on another with a different id.
             var claims = new List<Claim> { new Claim(ClaimTypes.Name, user.UserName) };
             var tokenCredentials = new SigningCredentials(
-                key: new SymmetricSecurityKey(bytes: Encoding.UTF8.GetBytes(server.Context.Info.InstallationId)),
+                key: new SymmetricSecurityKey(key: Encoding.UTF8.GetBytes(server.Context.Info.InstallationId)),
                 algorithm: SecurityAlgorithms.HmacSha256Signature);
             var tokenIssuer = "Beltaro Server";
             var tokenAudience = "Beltaro Server";

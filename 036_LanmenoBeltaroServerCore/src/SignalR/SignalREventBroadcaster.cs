@@ -52,6 +52,10 @@ namespace Lanmeno.Beltaro.Server.Core.SignalR
 
         protected override Task ExecuteAsync(CancellationToken stoppingToken)
         {
+            // Stopping the host must wake a loop blocked in WaitOne as well, or the host waits
+            // out its whole shutdown timeout before Dispose sets the handle.
+            stoppingToken.Register(() => waitHandle.Set());
+
             // LongRunning gives the loop its own thread because WaitOne blocks synchronously.
             return Task.Factory.StartNew(
                 async () => await ProcessEventMessages(stoppingToken),
@@ -84,8 +88,9 @@ namespace Lanmeno.Beltaro.Server.Core.SignalR
         private void CommandStatusChange(ICommand command, System.Collections.Generic.IDictionary<string, object> additionalCommandInfo)
         {
             // Serialization runs on the thread raising the event, so an exception from
-            // EventDataBuilder reaches the raiser and nothing is queued.
-            var message = JsonSerializer.Serialize(EventDataBuilder.GetDataObject(beltaroServer, command, additionalCommandInfo));
+            // EventDataBuilder reaches the raiser and nothing is queued. The names are camel-cased
+            // (data.solutionName, status, type, message) as the designer reads them.
+            var message = JsonSerializer.Serialize(EventDataBuilder.GetDataObject(beltaroServer, command, additionalCommandInfo), new JsonSerializerOptions(JsonSerializerDefaults.Web));
 
             messages.Enqueue(message);
             waitHandle.Set();

@@ -1,4 +1,4 @@
-namespace Lanmeno.Beltaro.Server.API.Manager
+namespace Lanmeno.Beltaro.Server.Api.Manager
 {
     // Text status summarising the status of the last update that was performed on a Solution.
     public enum UpdateSummaryStatus
