@@ -1,7 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Reflection;
-using System.Text;
 using Lanmeno.Beltaro.Plugin.Common;
 using Lanmeno.Beltaro.Plugin.Common.CodeGeneration;
 
@@ -10,14 +6,8 @@ namespace Lanmeno.Beltaro.Plugin.Compiler
     /// <summary>
     /// Collects the method body that a service's code generator writes, and the assemblies that body needs.
     /// </summary>
-    public class ServiceBuilder : IServiceBuilder
+    public class ServiceBuilder : MethodBodyBuilder, IServiceBuilder
     {
-        private readonly IServiceData serviceData;
-        private readonly TypeResolver typeResolver;
-        private readonly CodeDomHelpers helpers;
-        private readonly StringBuilder methodBody = new StringBuilder();
-        private readonly List<Assembly> assembliesToReference = new List<Assembly>();
-
         /// <summary>
         /// Initializes a new instance of the <see cref="ServiceBuilder"/> class
         /// </summary>
@@ -26,32 +16,6 @@ namespace Lanmeno.Beltaro.Plugin.Compiler
         /// <param name="helpers">Makes the identifiers of the method parameters.</param>
         public ServiceBuilder(IServiceData serviceData, TypeResolver typeResolver, CodeDomHelpers helpers)
         {
-            this.serviceData = serviceData;
-            this.typeResolver = typeResolver;
-            this.helpers = helpers;
-        }
-
-        /// <summary>
-        /// Gets the method body written so far.
-        /// </summary>
-        public string MethodBody => methodBody.ToString();
-
-        /// <summary>
-        /// Gets the assemblies that the method body needs.
-        /// </summary>
-        public IEnumerable<Assembly> AssembliesToReference => assembliesToReference;
-
-        /// <inheritdoc/>
-        public void AddCode(string code)
-        {
-            methodBody.AppendLine(code);
-        }
-
-        /// <inheritdoc/>
-        public void AddAssemblyReference(Type type)
-        {
-            if (!assembliesToReference.Contains(type.Assembly))
-                assembliesToReference.Add(type.Assembly);
         }
     }
 }
