@@ -2,12 +2,12 @@ using System;
 using System.ComponentModel;
 using AvalonDock.Layout;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// Base class for all content that appears in the AvalonDock.DockManager area's.
     /// </summary>
-    public abstract class ADockableContent
+    internal abstract class ADockableContent
     {
         // Reference to main view controller
         protected MainViewController mainViewController;
@@ -24,7 +24,7 @@ namespace Lanmeno.IxnoTo.Process
         /// <summary>
         /// The default dock side, which is used if the dock doens't exist.
         /// </summary>
-        protected abstract MainViewDocker.DockSide DefaultDockSide { get; }
+        protected abstract Layout.DockingLayout.DockSide DefaultDockSide { get; }
 
         /// <summary>
         /// Initialise the anchor element.
@@ -225,7 +225,7 @@ namespace Lanmeno.IxnoTo.Process
         /// <returns>The <see cref="LayoutAnchorable"/>, or null if not found.</returns>
         private LayoutAnchorable GetAnchor()
         {
-            return mainViewController.Docker.GetAnchor(ContentId);
+            return mainViewController.DockingLayout.GetAnchor(ContentId);
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace Lanmeno.IxnoTo.Process
             LayoutAnchorable anchor = CreateAnchor();
 
             // Dock the anchor using the default position
-            mainViewController.Docker.DockAnchor(anchor, DefaultDockSide);
+            mainViewController.DockingLayout.DockAnchor(anchor, DefaultDockSide);
 
             return anchor;
         }

@@ -2,12 +2,12 @@ using System;
 using System.Linq;
 using AvalonDock.Layout;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// Base class for all content that appears in the AvalonDock.DockManager document area.
     /// </summary>
-    public abstract class ADocumentContent : LayoutDocument
+    internal abstract class ADocumentContent : LayoutDocument
     {
         // Reference to main view controller
         protected MainViewController mainViewController;

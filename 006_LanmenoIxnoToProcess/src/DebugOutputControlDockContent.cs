@@ -1,17 +1,17 @@
 using AvalonDock.Layout;
-using Lanmeno.IxnoTo.Process.Controls.DebugOutputControl;
+using Lanmeno.IxnoTo.UI.Controls.DebugOutputControl;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// The dockable container for the debug output window.
     /// </summary>
-    public class DebugOutputControlDockContent : ADockableContent
+    internal class DebugOutputControlDockContent : ADockableContent
     {
         private DebugOutputControl debugOutputControl;
 
         public override string ContentId => "DebugOutputControlDockContent";
-        protected override MainViewDocker.DockSide DefaultDockSide => MainViewDocker.DockSide.Bottom;
+        protected override Layout.DockingLayout.DockSide DefaultDockSide => Layout.DockingLayout.DockSide.Bottom;
 
         /// <summary>
         /// Initializes a new instance of the DebugOutputControlDockContent class.

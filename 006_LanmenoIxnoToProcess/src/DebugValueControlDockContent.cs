@@ -1,17 +1,17 @@
 using AvalonDock.Layout;
-using Lanmeno.IxnoTo.Process.Controls.DebugValueControl;
+using Lanmeno.IxnoTo.UI.Controls.DebugValueControl;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// The dockable container for the debug variable window.
     /// </summary>
-    public class DebugValueControlDockContent : ADockableContent
+    internal class DebugValueControlDockContent : ADockableContent
     {
         public DebugValueControl DebugValueControl { get; private set; }
 
         public override string ContentId => "DebugValueControlDockContent";
-        protected override MainViewDocker.DockSide DefaultDockSide => MainViewDocker.DockSide.Right;
+        protected override Layout.DockingLayout.DockSide DefaultDockSide => Layout.DockingLayout.DockSide.Right;
 
         /// <summary>
         /// Initializes a new instance of the DebugValueControlDockContent class.

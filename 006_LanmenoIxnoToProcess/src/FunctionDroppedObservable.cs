@@ -2,7 +2,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Lanmeno.Beltaro.Common.UI;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>Subject class which is used to signal that a function was dropped onto the current model canvas.</summary>
     internal static class FunctionDroppedObservable

@@ -1,14 +1,14 @@
 using AvalonDock.Layout;
 using System.ComponentModel;
-using Lanmeno.IxnoTo.API.Model;
-using Lanmeno.IxnoTo.Process.Controls.OutputControl;
+using Lanmeno.IxnoTo.Api.Model;
+using Lanmeno.IxnoTo.UI.Controls.OutputControl;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// The dockable container for the output window.
     /// </summary>
-    public class OutputControlDockContent : ADockableContent
+    internal class OutputControlDockContent : ADockableContent
     {
         private OutputControl outputControl;
         private LayoutAnchorable anchor;
@@ -16,7 +16,7 @@ namespace Lanmeno.IxnoTo.Process
         private UIItem currentItem = null;
 
         public override string ContentId => "OutputControlDockContent";
-        protected override MainViewDocker.DockSide DefaultDockSide => MainViewDocker.DockSide.Left;
+        protected override Layout.DockingLayout.DockSide DefaultDockSide => Layout.DockingLayout.DockSide.Left;
 
         /// <summary>
         /// Initializes a new instance of the OutputControlDockContent class.
@@ -35,7 +35,7 @@ namespace Lanmeno.IxnoTo.Process
             if (currentItem != null)
                 currentItem.PropertyChanged -= CurrentItem_PropertyChanged;
 
-            if (currentObject is Function || currentObject is ProcessBaseCustomType)
+            if (currentObject is Function || currentObject is ProcessBaseParameter)
                 currentItem = currentObject;
             else
                 currentItem = null;

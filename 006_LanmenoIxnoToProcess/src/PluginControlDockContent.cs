@@ -1,17 +1,17 @@
 using AvalonDock.Layout;
-using Lanmeno.IxnoTo.Process.Controls.PluginControl;
+using Lanmeno.IxnoTo.UI.Controls.PluginControl;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// The dockable container for the plugins dialog.
     /// </summary>
-    public class PluginControlDockContent : ADockableContent
+    internal class PluginControlDockContent : ADockableContent
     {
         public PluginControl PluginControl { get; private set; }
 
         public override string ContentId => "PluginControlDockContent";
-        protected override MainViewDocker.DockSide DefaultDockSide => MainViewDocker.DockSide.Right;
+        protected override Layout.DockingLayout.DockSide DefaultDockSide => Layout.DockingLayout.DockSide.Right;
 
         /// <summary>
         /// Initializes a new instance of the PluginControlDockContent class.

@@ -1,14 +1,14 @@
 using System.ComponentModel;
 using System.Windows.Controls;
-using Lanmeno.IxnoTo.API.Model;
-using Lanmeno.IxnoTo.Process.Controls.ProcessControl;
+using Lanmeno.IxnoTo.Api.Model;
+using Lanmeno.IxnoTo.UI.Controls.ProcessControl;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// The dockable container for the process editing window.
     /// </summary>
-    public class ProcessControlDockContent : ADocumentContent
+    internal class ProcessControlDockContent : ADocumentContent
     {
         private ProcessBase process; // Reference to the underlying process entity
         private MainViewController controller;
@@ -113,7 +113,7 @@ namespace Lanmeno.IxnoTo.Process
                         controller.CloseReadModeProcessEditorTab();
                     }
                     // Select input or output using the saved selection
-                    if (selectedItem == process.Input || selectedItem == process.Output)
+                    if (selectedItem == process.Parameters || selectedItem == process.Result)
                     {
                         controller.UIController.CurrentObject = selectedItem;
                         return;

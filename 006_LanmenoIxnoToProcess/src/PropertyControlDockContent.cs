@@ -2,17 +2,16 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using AvalonDock.Layout;
-using Lanmeno.Beltaro.Components.Standard;
-using Lanmeno.Beltaro.Components.Standard.Types;
-using Lanmeno.IxnoTo.API.Model;
-using Lanmeno.IxnoTo.Process.Controls.PropertyControl;
+using Lanmeno.IxnoTo.Api.CustomTypes;
+using Lanmeno.IxnoTo.Api.Model;
+using Lanmeno.IxnoTo.UI.Controls.PropertyControl;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// The dockable container for the properties window.
     /// </summary>
-    public class PropertyControlDockContent : ADockableContent
+    internal class PropertyControlDockContent : ADockableContent
     {
         private MainViewController controller;
         private LayoutAnchorable anchor;
@@ -20,7 +19,7 @@ namespace Lanmeno.IxnoTo.Process
 
         public override string ContentId => "PropertyControlDockContent";
         public PropertyControl PropertyControl { get; private set; }
-        protected override MainViewDocker.DockSide DefaultDockSide => MainViewDocker.DockSide.Left;
+        protected override Layout.DockingLayout.DockSide DefaultDockSide => Layout.DockingLayout.DockSide.Left;
 
         /// <summary>
         /// Initializes a new instance of the PropertyControlDockContent class.
@@ -70,13 +69,13 @@ namespace Lanmeno.IxnoTo.Process
 
                 // Instanced custom types are grouped together - get the type name from the Value property
                 Type componentType = function.ComponentType;
-                if (componentType == typeof(CustomType))
+                if (CustomTypeReflection.IsCustomType(componentType))
                 {
-                    return function.GetProperty("Value").TypeReference.Name;
+                    return function.GetProperty(CustomTypeReflection.GetValuePropertyName(componentType)).TypeReference.Name;
                 }
 
                 // RunProcess type is displayed differently in the UI - so treat it as a special case (must be never be appended with "Function" even if the process name ends in it)
-                else if (componentType == typeof(RunProcess))
+                else if (function.IsRunProcessFunction(out _))
                 {
                     return "RunFunction";
                 }

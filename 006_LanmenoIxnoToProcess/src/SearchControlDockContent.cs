@@ -1,17 +1,17 @@
 using AvalonDock.Layout;
-using Lanmeno.IxnoTo.Process.Controls.SearchControl;
+using Lanmeno.IxnoTo.UI.Controls.SearchControl;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// The dockable container for the search window.
     /// </summary>
-    public class SearchControlDockContent : ADockableContent
+    internal class SearchControlDockContent : ADockableContent
     {
         private readonly SearchControl searchControl;
 
         public override string ContentId => "SearchControlDockContent";
-        protected override MainViewDocker.DockSide DefaultDockSide => MainViewDocker.DockSide.Bottom;
+        protected override Layout.DockingLayout.DockSide DefaultDockSide => Layout.DockingLayout.DockSide.Bottom;
 
         public SearchControlDockContent(MainViewController mainViewController) : base(mainViewController)
         {

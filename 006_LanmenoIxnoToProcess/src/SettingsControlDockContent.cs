@@ -1,13 +1,13 @@
 using System.Linq;
-using Lanmeno.IxnoTo.Process.Controls.SettingsControl;
-using Lanmeno.IxnoTo.API.Model;
+using Lanmeno.IxnoTo.UI.Controls.SettingsControl;
+using Lanmeno.IxnoTo.Api.Model;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// The dockable container for the solution settings window.
     /// </summary>
-    public class SettingsControlDockContent : ADocumentContent
+    internal class SettingsControlDockContent : ADocumentContent
     {
         private MainViewController controller;
         SettingsControl settings;
@@ -24,8 +24,8 @@ namespace Lanmeno.IxnoTo.Process
             this.controller = controller;
 
             settings = new SettingsControl(controller.UIController, this);
-            this.controller.DebugController.DebugModeEntered += debugger_DebugModeEntered;
-            this.controller.DebugController.DebugModeFinished += debugger_DebugModeFinished;
+            this.controller.DebugModeEntered += debugger_DebugModeEntered;
+            this.controller.DebugModeExited += debugger_DebugModeFinished;
 
             var title = "Settings";
             Title = title;
@@ -73,12 +73,12 @@ namespace Lanmeno.IxnoTo.Process
             settings.Dispose(); // Dispose of the settings to unregister from the Settings Changed UIController event
         }
 
-        private void debugger_DebugModeEntered(ProcessBase processtodebug)
+        private void debugger_DebugModeEntered(object sender, System.EventArgs e)
         {
             settings.IsEnabled = false;
         }
 
-        private void debugger_DebugModeFinished()
+        private void debugger_DebugModeFinished(object sender, System.EventArgs e)
         {
             settings.IsEnabled = true;
         }

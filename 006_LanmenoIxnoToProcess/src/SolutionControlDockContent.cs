@@ -1,19 +1,18 @@
 using AvalonDock.Layout;
-using Lanmeno.IxnoTo.Process.Controls.SolutionControl;
+using Lanmeno.IxnoTo.UI.Controls.SolutionControl;
 using System.Security.Policy;
-using Lanmeno.IxnoTo.API;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// The dockable container for the solution explorer window.
     /// </summary>
-    public class SolutionControlDockContent : ADockableContent
+    internal class SolutionControlDockContent : ADockableContent
     {
         public SolutionControl SolutionControl { get; private set; }
 
         public override string ContentId => "SolutionControlDockContent";
-        protected override MainViewDocker.DockSide DefaultDockSide => MainViewDocker.DockSide.Left;
+        protected override Layout.DockingLayout.DockSide DefaultDockSide => Layout.DockingLayout.DockSide.Left;
 
         /// <summary>
         /// Initializes a new instance of the SolutionControlDockContent class.

@@ -1,17 +1,17 @@
 using AvalonDock.Layout;
-using Lanmeno.IxnoTo.Process.Controls.ValidationControl;
+using Lanmeno.IxnoTo.UI.Controls.ValidationControl;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// The dockable container for the validation window.
     /// </summary>
-    public class ValidationControlDockContent : ADockableContent
+    internal class ValidationControlDockContent : ADockableContent
     {
         private ValidationControl validationControl;
 
         public override string ContentId => "ValidationControlDockContent";
-        protected override MainViewDocker.DockSide DefaultDockSide => MainViewDocker.DockSide.Bottom;
+        protected override Layout.DockingLayout.DockSide DefaultDockSide => Layout.DockingLayout.DockSide.Bottom;
 
         /// <summary>
         /// Initializes a new instance of the ValidationControlDockContent class.

@@ -1,13 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
-using Lanmeno.IxnoTo.Process.Controls.WelcomePageControl;
+using Lanmeno.IxnoTo.UI.Controls.WelcomePageControl;
 
-namespace Lanmeno.IxnoTo.Process
+namespace Lanmeno.IxnoTo.UI
 {
     /// <summary>
     /// The dockable container for the welcome page.
     /// </summary>
-    public class WelcomePageControlDockContent : ADocumentContent
+    internal class WelcomePageControlDockContent : ADocumentContent
     {
         internal const string WelcomePageIdentifier = "Welcome Page";
 

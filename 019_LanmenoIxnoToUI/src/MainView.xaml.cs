@@ -377,9 +377,9 @@ internal partial class MainView : CustomWindow
 
     private UIItem GetCurrentItem(IProcessThreadInfo threadInfo)
     {
-        // During step over, the location is taken from the step over end, not from the current
-        // function.
-        if (threadInfo.PauseReason == ProcessPauseReason.RunningStepOver)
+        // At the pause that ends a step over, the location is taken from the step over end, not
+        // from the current function.
+        if (threadInfo.PauseReason == ProcessPauseReason.PauseAtEndOfLastFunction)
             return controller.UIController.Get(threadInfo.StepOverFunctionEndLocation);
 
         // A paused thread is shown at its current function and a running one at its main process.

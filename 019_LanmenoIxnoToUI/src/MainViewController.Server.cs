@@ -42,7 +42,7 @@ namespace Lanmeno.IxnoTo.UI
 
         public void StartRefreshServerPackages()
         {
-            var beltaroFeed = (Packages.Api.Server.BeltaroFeed)Context.CreatePluginFeed();
+            var beltaroFeed = (Packages.Api.Server.BeltaroFeed)Context.CreatePluginFeed(UIController.DebugPluginPackage, (message, level) => Common.Sdk.Logging.LogManager.Instance.GetCurrentClassLogger().Log(level, message));
             beltaroFeed.StartRefresh(CancellationToken.None);
         }
 

@@ -76,7 +76,7 @@ namespace Lanmeno.IxnoTo.UI
 
         public DebugOutputControlDockContent DebugOutputDockContent { get; private set; }
         public DebugCallStackControlDockContent DebugCallStackDockContent { get; private set; }
-        public DebugValuesControlDockContent DebugValuesDockContent { get; private set; }
+        public DebugValueControlDockContent DebugValuesDockContent { get; private set; }
 
         public SearchControlDockContent SearchDockContent { get; private set; }
         public bool SearchDockContentVisible
@@ -298,7 +298,7 @@ namespace Lanmeno.IxnoTo.UI
             ValidationDockContent = new ValidationControlDockContent(this);
             DebugOutputDockContent = new DebugOutputControlDockContent(this);
             DebugCallStackDockContent = new DebugCallStackControlDockContent(this);
-            DebugValuesDockContent = new DebugValuesControlDockContent(this);
+            DebugValuesDockContent = new DebugValueControlDockContent(this);
             SearchDockContent = new SearchControlDockContent(this);
             FindReferencesDockContent = new FindReferencesControlDockContent(this);
             TestExplorerDockContent = new TestExplorerControlDockContent(this);

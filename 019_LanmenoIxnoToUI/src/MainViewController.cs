@@ -89,7 +89,7 @@ namespace Lanmeno.IxnoTo.UI
                 {
                     // A pause caused by an error brings the debug output panel forward before the
                     // info is refreshed.
-                    if (e.ThreadInfo.PauseReason == ProcessPauseReason.Error)
+                    if (e.ThreadInfo.PauseReason == ProcessPauseReason.Exception)
                     {
                         DebugOutputDockContent.IsActive = true;
                     }
@@ -111,7 +111,7 @@ namespace Lanmeno.IxnoTo.UI
             ComponentDebugController.InfoUpdate += HandleProcessDebugInfoChange;
             ComponentDebugController.ProcessPaused += threadInfo =>
             {
-                if (threadInfo.PauseReason == ProcessPauseReason.Error)
+                if (threadInfo.PauseReason == ProcessPauseReason.Exception)
                 {
                     DebugOutputDockContent.IsActive = true;
                 }

@@ -11,7 +11,7 @@ namespace Lanmeno.Beltaro.Domain
     /// behind as invalid when the process is removed.
     /// </summary>
     [Serializable]
-    public class ProcessReference : IProcessReference, ISerializable
+    public class ProcessReference : IProcessReference, Interfaces.Async.IProcessReference, ISerializable
     {
         private ProcessReference(string id, string name, string qualifiedPath, ITypeReference parameters, ITypeReference result, bool isValid)
         {

@@ -42,6 +42,28 @@ namespace Lanmeno.Beltaro.Domain
         }
 
         /// <summary>
+        /// Used by Copy. The items are copied as the solution reader adds them, under a loading
+        /// context, so their references are only indexed until Copy points them at the copies. The
+        /// settings keep their IDs, which expressions refer to them by.
+        /// </summary>
+        private Solution(Solution copyFrom, ref Dictionary<string, string> idMap)
+            : this(copyFrom.Name)
+        {
+            idMap.Add(copyFrom.Id, Id);
+            using (GetLoadingContext())
+            {
+                foreach (var setting in copyFrom.Settings)
+                {
+                    Settings.Add(new Setting(setting.Name, setting.TypeReference, setting.Value, setting.Secret, setting.Id));
+                }
+                foreach (var item in copyFrom.Items)
+                {
+                    Items.Add(item.Copy(ref idMap));
+                }
+            }
+        }
+
+        /// <summary>
         /// The settings of the solution.
         /// </summary>
         public Settings Settings { get; }
@@ -102,6 +124,15 @@ namespace Lanmeno.Beltaro.Domain
         public void RefreshDataReferences()
         {
             referenceManager.RefreshDataReferences(this);
+        }
+
+        /// <summary>
+        /// Copies the solution with its items and settings; newId is ignored, the copy gets a new
+        /// ID.
+        /// </summary>
+        internal override DomainItem Copy(ref Dictionary<string, string> idMap, string newId = null)
+        {
+            return new Solution(this, ref idMap);
         }
     }
 }

@@ -95,6 +95,20 @@ public class DomainTests
     }
 
     [Fact]
+    public void CopyOfSolutionForSaveAsHoldsItsItemsAndSettings()
+    {
+        var copy = (Solution)solution.Copy();
+
+        var copiedFunction = copy.AllProcesses.Single().AllFunctions.Single();
+        Assert.Equal("Sales.Orders.Import.FetchOrders", copiedFunction.FullName);
+        Assert.NotEqual(function.Id, copiedFunction.Id);
+        var copiedSetting = Assert.Single(copy.Settings);
+        Assert.Equal(baseUrl.Id, copiedSetting.Id);
+        Assert.Equal("https://example.test", copiedSetting.GetResolvedValue());
+        Assert.Same(copy, copiedSetting.GetSolution());
+    }
+
+    [Fact]
     public void JsonSampleImportsAsCustomTypeWithItsProperties()
     {
         var customTypes = new TypeImporterFactory()

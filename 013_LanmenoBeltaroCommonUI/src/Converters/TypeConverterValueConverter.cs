@@ -67,7 +67,7 @@ namespace Lanmeno.Beltaro.Common.UI.Converters {
 
             // ParentProperty is read by reflection; anything that is not a PropertyEntry counts as
             // having no converter.
-            var propertyEntry = parentPropertyPropertyInfo.GetValue(propertyValue) as System.Activities.Presentation.PropertyEditing.PropertyEntry;
+            var propertyEntry = parentPropertyPropertyInfo.GetValue(propertyValue) as Lanmeno.Wpf.PropertyGrid.PropertyEditing.PropertyEntry;
             if (propertyEntry == null) return false; // no PropertyValue, therefore no TypeConverter
 
             // Awkward: PropertyValues do not have a Converter property because they might not have a TypeConverter, and only

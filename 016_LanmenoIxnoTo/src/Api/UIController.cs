@@ -18,7 +18,6 @@ using System.Windows.Interop;
 using Lanmeno.Beltaro.Common.Sdk;
 using Lanmeno.Beltaro.Common.Sdk.Logging;
 using Lanmeno.Beltaro.Common.Sdk.Manager;
-using Lanmeno.Beltaro.Common.Sdk.Versioning;
 using Lanmeno.IxnoTo.Api.Analytics;
 using Lanmeno.IxnoTo.Api.Debug;
 using Lanmeno.IxnoTo.Api.Editors.CustomTypeEditor;
@@ -33,11 +32,10 @@ using Lanmeno.IxnoTo.Api.Update;
 using Lanmeno.IxnoTo.Api.Validation;
 using Lanmeno.IxnoTo.Icons;
 using Lanmeno.Beltaro.Domain;
+using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Domain.Helpers;
 using Lanmeno.Beltaro.Domain.Search;
-using Lanmeno.Beltaro.Domain.Search.SearchVisitors;
 using Lanmeno.Beltaro.Domain.Undo;
-using Lanmeno.Beltaro.Domain.Visitor;
 using Lanmeno.Beltaro.Installation;
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Packages.Api;
@@ -59,7 +57,7 @@ namespace Lanmeno.IxnoTo.Api
     /// <summary>
     /// This class represents the entry point for all user interface functionality
     /// </summary>
-    public sealed class UIController : Lanmeno.Wpf.PropertyGrid.Transactioning.ITransactionManager, Interfaces.Plugin.Contexts.ITransactionManager, IDisposable
+    public sealed class UIController : Lanmeno.Wpf.PropertyGrid.Transactioning.ITransactionManager, Lanmeno.Beltaro.Interfaces.Plugin.Contexts.ITransactionManager, IDisposable
     {
         /// <summary>
         /// The default solution file extension
@@ -707,13 +705,13 @@ namespace Lanmeno.IxnoTo.Api
             var solutionMetadata = SolutionMetadata.Load(solutionFilePath);
             var solutionPackageInfoUpdater = new SolutionPackageInfoUpdater(solutionMetadata, Context);
 
-            // A PreRelease scenario cannot be opened by this build, so it aborts with an exception
+            // An unsupported version cannot be opened by this build, so it aborts with an exception
             // rather than a prompt.
-            if (solutionPackageInfoUpdater.SolutionUpdateScenario == SolutionUpdateScenario.PreRelease)
+            if (solutionPackageInfoUpdater.SolutionUpdateScenario == SolutionUpdateScenario.UnsupportedVersion)
                 throw new Exception("Unsupported solution version. Please update Beltaro.");
 
             SolutionPackageInfo updatedSolutionPackageInfo;
-            if (solutionPackageInfoUpdater.SolutionUpdateScenario == SolutionUpdateScenario.Release)
+            if (solutionPackageInfoUpdater.SolutionUpdateScenario == SolutionUpdateScenario.UpdateRequired)
             {
                 var solutionUpdateMessage =
                     await GetSolutionUpdateMessageAsync(
@@ -1509,7 +1507,7 @@ namespace Lanmeno.IxnoTo.Api
             var referenceResults = referenceFinder.FindReferences();
 
             var displayName = itemDescriptor.GetDisplayName(new Domain.Extensions.ItemDescriptorExtensions.DisplayNameOptions(
-                Domain.Extensions.ItemDescriptorExtensions.IncludePluginTitleOption.AlwaysInclude, isFullyQualified: false));
+                Domain.Extensions.ItemDescriptorExtensions.IncludePluginTitleOption.Always, false));
 
             FindReferencesComplete?.Invoke(displayName, referenceResults);
         }

@@ -12,6 +12,17 @@ namespace Lanmeno.IxnoTo.Api
     {
         readonly Model.UIItem item;
 
+        /// <summary>
+        /// Expressions are edited in the designer's expression editor, over the data in scope of the
+        /// function.
+        /// </summary>
+        public UIFunctionDesignerContext(Model.Function item)
+            : base(item.DomainItem.GetSolution(), item.DomainItem)
+        {
+            this.item = item;
+            ExpressionEditor = new Editors.ExpressionEditorDriver(item.Controller, () => item.GetDataInScope());
+        }
+
         public override ITransactionManager TransactionManager
         {
             // Edits made through this context join the controller's transactions, so undo covers

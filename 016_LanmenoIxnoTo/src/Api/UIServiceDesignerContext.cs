@@ -12,6 +12,17 @@ namespace Lanmeno.IxnoTo.Api
     {
         readonly Model.UIItem item;
 
+        /// <summary>
+        /// Expressions are edited in the designer's expression editor, over the data in scope of the
+        /// service.
+        /// </summary>
+        public UIServiceDesignerContext(Model.Service item)
+            : base(item.DomainItem)
+        {
+            this.item = item;
+            ExpressionEditor = new Editors.ExpressionEditorDriver(item.Controller, () => item.DataInScope);
+        }
+
         public override ITransactionManager TransactionManager
         {
             // Edits made through this context join the controller's transactions, so undo covers

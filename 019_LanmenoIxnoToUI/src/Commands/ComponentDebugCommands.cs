@@ -384,11 +384,10 @@ namespace Lanmeno.IxnoTo.UI.Commands
 
         private bool CanStepOrResume()
         {
-            // A pause caused by a step is not treated as a resting point, so resume and the step
-            // commands stay disabled until the thread reports a different pause reason. They are
-            // also blocked once debug mode has begun exiting.
+            // Resume and the step commands need a paused thread. They are also blocked once debug
+            // mode has begun exiting.
             return DebugController.IsDebuggerAttached && !isFinishingDebug && currentProcessThreadInfo is not null &&
-                  currentProcessThreadInfo.IsPaused && (currentProcessThreadInfo.PauseReason != ProcessPauseReason.Step);
+                  currentProcessThreadInfo.IsPaused;
         }
 
         private bool CanStepInto()
@@ -397,8 +396,7 @@ namespace Lanmeno.IxnoTo.UI.Commands
                 return false;
 
             var componentFunction = currentProcessThreadInfo.CurrentFunctionId == null ? null : controller.UIController.Get<Function>(currentProcessThreadInfo.CurrentFunctionId);
-            return componentFunction != null && RunProcessHelpers.IsRunProcess(componentFunction.ComponentType) &&
-                  (currentProcessThreadInfo.PauseReason != ProcessPauseReason.StepIntoFunction);
+            return componentFunction != null && RunProcessHelpers.IsRunProcess(componentFunction.ComponentType);
         }
     }
 }

@@ -183,18 +183,15 @@ namespace Lanmeno.IxnoTo.UI.Commands
     }
 
     /// <summary>
-    /// A thread paused by the user must not be stepped or resumed here; only pauses with some other
-    /// reason, such as a breakpoint or a previous step, qualify.
+    /// Stepping and resuming need the active thread to be paused.
     /// </summary>
     private bool CanStepOrResume()
     {
-      return DebugController.IsDebuggerAttached && ActiveThread != null && ActiveThread.IsPaused &&
-             ActiveThread.PauseReason != Lanmeno.IxnoTo.Api.Debug.ProcessPauseReason.UserPaused;
+      return DebugController.IsDebuggerAttached && ActiveThread != null && ActiveThread.IsPaused;
     }
 
     /// <summary>
-    /// Stepping into requires the current function to be a run-process component, and it is refused
-    /// right after a step over.
+    /// Stepping into requires the current function to be a run-process component.
     /// </summary>
     private bool CanStepInto()
     {
@@ -204,8 +201,7 @@ namespace Lanmeno.IxnoTo.UI.Commands
       {
         // A null function id yields null rather than a lookup, so the step is disabled.
         var currentFunction = ActiveThread.CurrentFunctionId == null ? null : controller.UIController.Get<Lanmeno.IxnoTo.Api.Model.Function>(ActiveThread.CurrentFunctionId);
-        return currentFunction != null && RunProcessHelpers.IsRunProcess(currentFunction.ComponentType) &&
-               ActiveThread.PauseReason != Lanmeno.IxnoTo.Api.Debug.ProcessPauseReason.StepOver;
+        return currentFunction != null && RunProcessHelpers.IsRunProcess(currentFunction.ComponentType);
       }
     }
   }

@@ -1,5 +1,6 @@
 using System.Collections.Immutable;
 using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using Microsoft.AspNetCore.SignalR.Client;
 using Lanmeno.Beltaro.AssemblyResolution;
@@ -13,6 +14,7 @@ using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using Lanmeno.Beltaro.Packages.Api.Client;
 using Lanmeno.Beltaro.Runtime.Api;
 using ProcessThread = Lanmeno.IxnoTo.Api.Debug.ProcessThread;
+using Service = Lanmeno.IxnoTo.Api.Model.Service;
 
 namespace Lanmeno.IxnoTo.UI.Debug;
 

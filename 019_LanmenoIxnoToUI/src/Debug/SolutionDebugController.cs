@@ -18,6 +18,8 @@ using Lanmeno.IxnoTo.UI.Editors.Debug.InputParameterValuesEditor;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Interfaces.Compilation.Compiler;
 using Lanmeno.Beltaro.Packages.Api.Client;
+using Service = Lanmeno.Beltaro.Domain.Service;
+using Solution = Lanmeno.Beltaro.Domain.Solution;
 using Lanmeno.Beltaro.Runtime.Api;
 using ProcessThread = Lanmeno.IxnoTo.Api.Debug.ProcessThread;
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Lanmeno.IxnoTo.UI.Configuration;
+using Lanmeno.IxnoTo.UI.Windows.DeployWindow.ViewModels;
 using Lanmeno.Beltaro.Sdk.UI.Commands;
 
 namespace Lanmeno.IxnoTo.UI.ViewModels

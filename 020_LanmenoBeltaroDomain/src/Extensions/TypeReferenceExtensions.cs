@@ -1,5 +1,6 @@
 using Lanmeno.Beltaro.AssemblyResolution;
 using Lanmeno.Beltaro.Common.SDK.Extensions;
+using Lanmeno.Beltaro.Common.Sdk.Manager;
 using Lanmeno.Beltaro.Domain.CustomTypeReference;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 
@@ -75,6 +76,53 @@ namespace Lanmeno.Beltaro.Domain.Extensions
         {
             enumType = typeReference.IsCompiled && typeReference.GetUnderlyingType().IsEnum ? typeReference.GetUnderlyingType() : null;
             return enumType != null;
+        }
+
+        /// <summary>
+        /// Whether the type is the compiled type T, or with <paramref name="allowNullable"/> also
+        /// T?.
+        /// </summary>
+        public static bool IsCompiledType<T>(this ITypeReference typeReference, bool allowNullable = false)
+        {
+            if (!typeReference.IsCompiled)
+                return false;
+
+            var underlyingType = typeReference.GetUnderlyingType();
+            return underlyingType == typeof(T) || (allowNullable && Nullable.GetUnderlyingType(underlyingType) == typeof(T));
+        }
+
+        /// <summary>
+        /// Converts a value to the compiled type, throwing when it cannot; expressions and values
+        /// of other types are returned unchanged.
+        /// </summary>
+        public static object ConvertValueToType(this ITypeReference typeReference, string name, object value)
+        {
+            // Expressions are evaluated later, so their result is converted then.
+            if (value is IExpression || !typeReference.IsCompiled)
+                return value;
+
+            return typeReference.GetUnderlyingType().ConvertValue(name, value);
+        }
+
+        /// <summary>
+        /// The name the designer shows for the type: the display name of the plugin type that
+        /// declares it (lists and generics with their type argument), else the type's own name.
+        /// </summary>
+        public static string GetDisplayType(this ITypeReference typeReference, PluginManager pluginManager)
+        {
+            if (typeReference.IsList)
+                return "List<" + typeReference.GetEnumerableContentType().GetDisplayType(pluginManager) + ">";
+
+            if (typeReference.IsGenericType)
+            {
+                var genericTypeDefinition = typeReference.GetGenericTypeDefinition();
+                var genericDescriptor = pluginManager.Types.FirstOrDefault(t => t.TypeReference.IsGenericType && t.TypeReference.GetGenericTypeDefinition().Equals(genericTypeDefinition));
+                if (genericDescriptor != null)
+                    return genericDescriptor.GetDisplayName() + "<" + typeReference.GetGenericArgument().GetDisplayType(pluginManager) + ">";
+            }
+
+            var descriptor = pluginManager.Types.FirstOrDefault(t => t.TypeReference.Equals(typeReference));
+            return descriptor != null ? descriptor.GetDisplayName() : typeReference.Name;
         }
     }
 }

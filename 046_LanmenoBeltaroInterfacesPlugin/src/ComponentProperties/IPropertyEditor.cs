@@ -1,3 +1,5 @@
+using System.Threading.Tasks;
+
 namespace Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties
 {
     /// <summary>
@@ -6,5 +8,11 @@ namespace Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties
     public interface IPropertyEditor
     {
         string Name { get; }
+
+        /// <summary>
+        /// Edits the property's value for the given designer; editingTask is the editing still
+        /// running when this returns, or null.
+        /// </summary>
+        void EditValue(IDesignerProperty property, object designer, out Task editingTask);
     }
 }

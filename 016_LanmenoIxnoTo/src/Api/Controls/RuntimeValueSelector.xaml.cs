@@ -23,6 +23,7 @@ using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Domain.CustomTypeReference;
 using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
+using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using Lanmeno.Beltaro.Sdk.UI.Controls;
 
@@ -34,8 +35,8 @@ namespace Lanmeno.IxnoTo.Api.Controls
     public partial class RuntimeValueSelector
     {
         /// <summary>
-        /// Set only through no shown path, so the getters fall back to the ResourceSelectorBase
-        /// data context whenever this stays null.
+        /// Set only by the designer-context constructor; otherwise the getters fall back to the
+        /// ResourceSelectorBase data context.
         /// </summary>
         private readonly ScopedData scopedData;
         private readonly UIController controller;
@@ -80,6 +81,17 @@ namespace Lanmeno.IxnoTo.Api.Controls
         {
             InitializeComponent();
             DataContextChanged += DataContextChangedHandler;
+        }
+
+        /// <summary>
+        /// Made for the SDK's RuntimeValueSelector of a plugin designer: the data in scope comes
+        /// from the designer context, which for the designer's functions and services is a domain
+        /// context.
+        /// </summary>
+        public RuntimeValueSelector(IDesignerContext designerContext, UIController controller) : this()
+        {
+            scopedData = (designerContext as Lanmeno.Beltaro.Domain.Contexts.Context)?.GetScopedData();
+            this.controller = controller;
         }
 
         /// <summary>
@@ -252,7 +264,7 @@ namespace Lanmeno.IxnoTo.Api.Controls
             if (controlText.IsItemReferenceExpression())
                 valueOptionControl.FocusControl(controlText.NormalizeItemReferenceExpression());
             else
-                valueOptionControl.FocusControl();
+                valueOptionControl.FocusControl(null);
 
             popupToggle.IsChecked = true;
         }

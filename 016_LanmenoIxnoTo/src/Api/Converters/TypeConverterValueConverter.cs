@@ -3,7 +3,7 @@ using System.Reflection;
 using System.Windows.Data;
 using System.ComponentModel;
 using System.Globalization;
-using System.Activities.Presentation.PropertyEditing;
+using Lanmeno.Wpf.PropertyGrid.PropertyEditing;
 using Lanmeno.Wpf.PropertyGrid;
 
 namespace Lanmeno.IxnoTo.API.Converters

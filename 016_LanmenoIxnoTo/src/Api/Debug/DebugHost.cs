@@ -166,9 +166,9 @@ namespace Lanmeno.IxnoTo.Api.Debug
                     .Get<ICompiledSolutionFactory>()
                     .Create(
                         loadContext.Assembly,
-                        new Runtime.Sdk.Settings(
+                        new Lanmeno.Beltaro.Runtime.Sdk.Settings(
                             ImmutableDictionary<string, object>.Empty,
-                            Resolver.Get<Interfaces.Compilation.Settings.ISettingReferenceExtractor>()
+                            Resolver.Get<Lanmeno.Beltaro.Interfaces.Compilation.Settings.ISettingReferenceExtractor>()
                         ),
                         new ExecutionContextFactory(),
                         contextManager.GetPluginServiceContextFactory(),
@@ -699,13 +699,13 @@ namespace Lanmeno.IxnoTo.Api.Debug
             // Request cancellation for all threads first
             foreach (var t in processThreads)
             {
-                t.Stop(sync: false);
+                t.Stop(waitForStop: false);
             }
 
             // Now wait for all of them to cancel
             foreach (var t in processThreads)
             {
-                t.Stop(sync: true);
+                t.Stop(waitForStop: true);
             }
         }
 

@@ -6,6 +6,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Lanmeno.Json;
 using Lanmeno.Beltaro.Common.Sdk.Extensions;
+using Lanmeno.Beltaro.Common.SDK.Extensions;
 using Lanmeno.Beltaro.Interfaces.Async;
 using Lanmeno.Beltaro.Interfaces.Compilation.Runtime;
 
@@ -266,7 +267,7 @@ namespace Lanmeno.IxnoTo.Api.Debug
 
                 switch (e.LogType)
                 {
-                    case ProcessLogType.Start:
+                    case ProcessLogType.ProcessStart:
                         // Push a new process context...
                         processCallStack.Push(new ProcessCallContext(e.Id));
 
@@ -283,17 +284,17 @@ namespace Lanmeno.IxnoTo.Api.Debug
 
                         break;
 
-                    case ProcessLogType.BeginExecutionPath:
+                    case ProcessLogType.SectionStart:
                         // Store the new execution path function Id in the current context ID object...
                         CurrentContext.PushFunction();
                         break;
 
-                    case ProcessLogType.EndExecutionPath:
+                    case ProcessLogType.SectionEnd:
                         // Restore the parent execution path function Id...
                         CurrentContext.PopFunction();
                         break;
 
-                    case ProcessLogType.BeginStatement:
+                    case ProcessLogType.StatementStart:
                         // Store the step ID in the current context Id object... 
                         CurrentFunctionId = e.Id;
                         NextStatement?.Invoke(this, EventArgs.Empty);
@@ -302,7 +303,7 @@ namespace Lanmeno.IxnoTo.Api.Debug
                         currentFunctionLog.Clear();
                         break;
 
-                    case ProcessLogType.Exception:
+                    case ProcessLogType.ProcessException:
                         // Was the exception in the last process on the stack?...
                         if (CurrentContext == rootContext)
                         {
@@ -330,7 +331,7 @@ namespace Lanmeno.IxnoTo.Api.Debug
             finally
             {
                 // Pop the context off the stack when it finishes...
-                if (e.LogType == ProcessLogType.End)
+                if (e.LogType == ProcessLogType.ProcessEnd)
                     Trace.Assert(processCallStack.TryPop(out _), "The process call stack is empty.");
 
                 // Have there been no more contexts then this service has completed?
@@ -346,7 +347,7 @@ namespace Lanmeno.IxnoTo.Api.Debug
 
             switch (logType)
             {
-                case ProcessLogType.End:
+                case ProcessLogType.ProcessEnd:
                     if (CanStepOverToEndOfExecutionPathOrProcess())
                         PauseAndWaitForResume(ProcessPauseReason.PauseAtEndOfLastFunction);
 
@@ -359,20 +360,20 @@ namespace Lanmeno.IxnoTo.Api.Debug
                     }
                     break;
 
-                case ProcessLogType.EndExecutionPath:
+                case ProcessLogType.SectionEnd:
                     if (CanStepOverToEndOfExecutionPathOrProcess())
                         PauseAndWaitForResume(ProcessPauseReason.PauseAtEndOfLastFunction);
 
                     break;
 
-                case ProcessLogType.Exception:
+                case ProcessLogType.ProcessException:
                     // Was the exception in the last process on the stack?...
                     canStepOverToEndOfFunction = false;
                     if (CurrentContext == rootContext && IsPrimaryThread())
                         PauseAndWaitForResume(ProcessPauseReason.Exception);
                     break;
 
-                case ProcessLogType.BeginStatement:
+                case ProcessLogType.StatementStart:
                     if (breakpoints.Contains(id))
                     {
                         // Remembering the context lets a later StepOver, which does not allow
@@ -387,7 +388,7 @@ namespace Lanmeno.IxnoTo.Api.Debug
                     }
                     break;
 
-                case ProcessLogType.BeginExecution:
+                case ProcessLogType.StatementEnd:
                     // Entering a function's execution arms a step over to pause at the end of the
                     // execution path or process.
                     canStepOverToEndOfFunction = true;
@@ -400,7 +401,7 @@ namespace Lanmeno.IxnoTo.Api.Debug
         {
             // Without pausing, breakpoints and logpoints cannot take effect, so each one hit
             // produces a warning.
-            if (logType == ProcessLogType.BeginStatement && TraceLog is not null)
+            if (logType == ProcessLogType.StatementStart && TraceLog is not null)
             {
                 if (breakpoints.Contains(id))
                     TraceLog(this, new TraceLogEventArgs { FunctionId = id, Message = "Breakpoint won't activate within a process started using a RunTask function." });
@@ -503,14 +504,14 @@ namespace Lanmeno.IxnoTo.Api.Debug
         private void UpdateDebugStartStatistics(ProcessLogType logType, string functionId)
         {
             // Track the functions that were run in the debug session...
-            if (logType == ProcessLogType.BeginStatement)
+            if (logType == ProcessLogType.StatementStart)
                 GetStatisticsForFunction(functionId).UpdateStartStatistics();
         }
 
         private void UpdateDebugEndStatistics(ProcessLogType logType, string functionId)
         {
             // Track the time taken by functions run in the debug session...
-            if (logType == ProcessLogType.BeginExecution)
+            if (logType == ProcessLogType.StatementEnd)
                 GetStatisticsForFunction(functionId).UpdateEndStatistics();
         }
 

@@ -258,25 +258,25 @@ public sealed class ServiceThread : IServiceThreadInfo
     {
         switch (e.LogType)
         {
-            case ServiceLogType.Start:
+            case ServiceLogType.ServiceStart:
                 // Start does not clear IsStopped. The thread only counts as running once Started
                 // arrives.
                 this.HasStarted = false;
                 this.ServiceName = serviceNameLookup[e.Id];
                 this.Starting?.Invoke(this, EventArgs.Empty);
                 break;
-            case ServiceLogType.Started:
+            case ServiceLogType.ServiceStarted:
                 this.HasStarted = true;
                 this.IsStopped = false;
                 this.Started?.Invoke(this, EventArgs.Empty);
                 break;
             // Stopping leaves IsStopped false, so IsRunning stays true until Stopped or Exception
             // arrives.
-            case ServiceLogType.Stopping:
+            case ServiceLogType.ServiceStop:
                 this.IsStopping = true;
                 this.Stopping?.Invoke(this, EventArgs.Empty);
                 break;
-            case ServiceLogType.Stopped:
+            case ServiceLogType.ServiceStopped:
                 this.IsStopping = false;
                 this.IsStopped = true;
                 this.Stopped?.Invoke(this, EventArgs.Empty);
@@ -284,7 +284,7 @@ public sealed class ServiceThread : IServiceThreadInfo
             // An exception is terminal and leaves the same state as Stopped, but only
             // ServiceException is raised, not Stopped. First() throws InvalidOperationException if
             // Data holds no Exception.
-            case ServiceLogType.Exception:
+            case ServiceLogType.ServiceException:
                 this.IsStopping = false;
                 this.IsStopped = true;
                 this.ServiceException?.Invoke(this, new ServiceExceptionEventArgs
@@ -293,10 +293,10 @@ public sealed class ServiceThread : IServiceThreadInfo
                 });
                 break;
             // Names fall back to the raw event ID, so an unknown event is still reported.
-            case ServiceLogType.Fired:
+            case ServiceLogType.EventFired:
                 this.EventFired?.Invoke(this, new EventFiredEventArgs(this.eventNameLookup.TryGetValue(e.Id, out var name) ? name : e.Id));
                 break;
-            case ServiceLogType.Rejected:
+            case ServiceLogType.EventRejected:
                 // All switch sections share one scope, so this out variable needs a name distinct
                 // from the one above.
                 this.EventRejected?.Invoke(this, new EventRejectedEventArgs(this.eventNameLookup.TryGetValue(e.Id, out var name2) ? name2 : e.Id));

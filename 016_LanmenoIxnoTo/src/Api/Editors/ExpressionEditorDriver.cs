@@ -3,6 +3,7 @@ using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.IxnoTo.Api.Editors.ExpressionEditor;
 using Lanmeno.Beltaro.Domain.Extensions;
+using IExpression = Lanmeno.Beltaro.Interfaces.Plugin.Contexts.IExpression;
 
 namespace Lanmeno.IxnoTo.Api.Editors
 {

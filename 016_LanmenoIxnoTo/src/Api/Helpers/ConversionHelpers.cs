@@ -2,6 +2,7 @@ using System;
 using System.Text.Json;
 using Lanmeno.Json;
 using Lanmeno.Beltaro.Common.Sdk.Extensions;
+using Lanmeno.Beltaro.Common.SDK.Extensions;
 
 namespace Lanmeno.IxnoTo.Api.Helpers
 {

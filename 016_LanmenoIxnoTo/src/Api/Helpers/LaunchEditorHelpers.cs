@@ -63,18 +63,18 @@ namespace Lanmeno.IxnoTo.Api.Helpers
 
         private static IDesignerProperty GetWrapperProperty(ITypeReference typeReference, object value)
         {
-            return new PlaceHolderProperty(Guid.NewGuid().ToString(), typeReference, ValueUseOption.Value, value);
+            return new PlaceHolderProperty(Guid.NewGuid().ToString(), typeReference, ValueUseOption.Dynamic, value);
         }
 
         private static bool PreferExpressionEditor(IDesignerProperty property)
         {
-            return property.ValueUsage == ValueUseOption.Value &&
+            return property.ValueUsage == ValueUseOption.Dynamic &&
                    property.Value is Domain.CSharpExpression;
         }
 
         private static bool PreferTextEditor(IDesignerProperty property)
         {
-            if (property.ValueUsage != ValueUseOption.Value) return false;
+            if (property.ValueUsage != ValueUseOption.Dynamic) return false;
             var value = property.Value;
 
             // Long means over 30 characters or containing a newline. A 31-character string
@@ -85,12 +85,12 @@ namespace Lanmeno.IxnoTo.Api.Helpers
         private static bool PreferSetCollectionEditor(IDesignerProperty property)
         {
             // A null TypeReference counts as not enumerable.
-            return property.ValueUsage == ValueUseOption.Value && property.TypeReference?.IsEnumerable == true;
+            return property.ValueUsage == ValueUseOption.Dynamic && property.TypeReference?.IsEnumerable == true;
         }
 
         private static bool PreferSetFieldsEditor(IDesignerProperty property)
         {
-            return property.ValueUsage == ValueUseOption.Value && property.TypeReference.IsEditableComplexType();
+            return property.ValueUsage == ValueUseOption.Dynamic && property.TypeReference.IsEditableComplexType();
         }
 
         private static bool PreferCustomEditor(IDesignerProperty property)

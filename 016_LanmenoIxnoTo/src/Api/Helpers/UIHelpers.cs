@@ -184,7 +184,7 @@ namespace Lanmeno.IxnoTo.Api.Helpers
         /// Returns the child itself when it is already a T. Content elements start from their
         /// logical parent, because VisualTreeHelper only accepts Visual objects.
         /// </summary>
-        public static T FindParent<T>(DependencyObject child) where T : DependencyObject
+        public static T FindParent<T>(this DependencyObject child) where T : DependencyObject
         {
 
             T parent = child as T;
@@ -207,7 +207,7 @@ namespace Lanmeno.IxnoTo.Api.Helpers
         /// Depth-first search that returns the first T found, or null when there is none or when
         /// the parent is null.
         /// </summary>
-        public static T FindChild<T>(DependencyObject parent) where T : DependencyObject
+        public static T FindChild<T>(this DependencyObject parent) where T : DependencyObject
         {
             if (parent == null)
                 return null;
@@ -232,7 +232,7 @@ namespace Lanmeno.IxnoTo.Api.Helpers
         /// Lazily yields every T beneath parent in depth-first order, including Ts nested inside
         /// other Ts.
         /// </summary>
-        public static IEnumerable<T> FindChildren<T>(DependencyObject parent) where T : DependencyObject
+        public static IEnumerable<T> FindChildren<T>(this DependencyObject parent) where T : DependencyObject
         {
             if (parent != null)
             {

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Windows.Controls;
-using Lanmeno.Beltaro.Capabilities.Domain.Extensions;
 using Lanmeno.IxnoTo.Api.Editors.CustomTypeEditor;
 using Lanmeno.IxnoTo.Api.Helpers;
 using Lanmeno.IxnoTo.Api.Interfaces;

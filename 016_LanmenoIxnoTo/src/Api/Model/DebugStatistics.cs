@@ -1,4 +1,4 @@
-namespace Lanmeno.IxnoTo.API.Model
+namespace Lanmeno.IxnoTo.Api.Model
 {
     /// <summary>
     /// Preformatted run statistics for one step: a short summary and a multi-line detail.

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Input;
 using Lanmeno.IxnoTo.Api.Interfaces;
-using Lanmeno.IxnoTo.Api.ProcessDebugging;
 using Lanmeno.Beltaro.Domain;
 
 namespace Lanmeno.IxnoTo.Api.Model

@@ -81,7 +81,7 @@ namespace Lanmeno.IxnoTo.Api.Model
 
         public Type ComponentType => null;
 
-        public ProcessDebugging.DebugStatistics DebugStatistics => null;
+        public DebugStatistics DebugStatistics => null;
 
         public bool IsLoggingEnabled => false;
 

@@ -49,10 +49,10 @@ namespace Lanmeno.IxnoTo.Api.Model
             else
             {
                 // Inside a test project, new processes are named from "Test", unique within this
-                // folder, and typed AnyTest.
+                // folder, and typed Test.
                 return new Domain.Process(NameBuilder.GetUniqueName<Domain.Process>("Test", DomainItem, false, false), null)
                 {                    
-                    ProcessType = ProcessType.AnyTest
+                    ProcessType = ProcessType.Test
                 };
             }
         }

@@ -22,7 +22,6 @@ using Lanmeno.IxnoTo.Api.Helpers;
 using Lanmeno.IxnoTo.Api.Interfaces;
 using Lanmeno.IxnoTo.Api.Model.PropertyDescriptors;
 using Lanmeno.IxnoTo.Api.Validation;
-using Lanmeno.IxnoTo.Api.ViewModels;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Domain.CustomTypeReference;
 using Lanmeno.Beltaro.Domain.Extensions;
@@ -32,7 +31,6 @@ using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using Lanmeno.Beltaro.Interfaces.StandardComponent;
-using Lanmeno.Beltaro.Sdk.UI;
 using Lanmeno.Beltaro.Sdk.UI.Commands;
 
 namespace Lanmeno.IxnoTo.Api.Model

@@ -78,7 +78,7 @@ public class Service : UIItem<Domain.Service>, IInPlaceNameEditorItem, IProperty
 
     public ScopedData DataInScope => DomainItem.GetDataInScope();
 
-    public Interfaces.Plugin.ComponentProperties.IDesignerProperty GetProperty(string name)
+    public Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties.IDesignerProperty GetProperty(string name)
     {
         return ServiceDesigner.Properties[name];
     }

@@ -17,6 +17,11 @@ namespace Lanmeno.IxnoTo.Api.Model
         /// <summary>
         /// The service thread has started. The designer can attempt to stop the debugger by calling stop when the service is in this state
         /// </summary>
-        Started
+        Started,
+        /// <summary>
+        /// The service has no debug thread: the debugger is not attached or the service is not
+        /// active in it.
+        /// </summary>
+        NotStarted
     }
 }

@@ -11,6 +11,7 @@ using Lanmeno.Beltaro.Packages.Api.Client;
 using Lanmeno.Beltaro.TestRunner.Api.Domain;
 using Lanmeno.Beltaro.TestRunner.Api.Domain.Events;
 using Lanmeno.Beltaro.TestRunner.Api.Domain.Results;
+using Folder = Lanmeno.Beltaro.TestRunner.Api.Domain.Folder;
 
 namespace Lanmeno.IxnoTo.Api.TestExplorer
 {

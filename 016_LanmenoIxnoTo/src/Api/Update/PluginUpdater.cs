@@ -73,7 +73,7 @@ namespace Lanmeno.IxnoTo.Api.Update
         private async Task<(bool, IEnumerable<Persistence.SolutionReader.DataError>)> TryUpdateSolutionAsync(SolutionPackageInfo solutionPackageInfo, DebugPluginPackage debugPluginPackage)
         {
             using var loadContextProvider = new PackageLoadContextProvider();
-            var solutionDependencyManager = new SolutionDependencyManager(new Configuration(context).PackageInstallPath, context, loadContextProvider, resolveInLoadContext);
+            var solutionDependencyManager = new SolutionDependencyManager(new Configuration(context).PackageInstallPath, context, loadContextProvider, resolveInLoadContext, null);
             var pluginManager = CreatePluginManager(loadContextProvider, debugPluginPackage);
             using var packageAssembliesLoadingScope = PackageAssembliesLoadingScopeHelpers.Create(solutionDependencyManager, pluginManager);
             (var solution, var dataErrors) = await LoadSolutionAsync(solutionPackageInfo, solutionDependencyManager, pluginManager).ConfigureAwait(false);
@@ -115,9 +115,9 @@ namespace Lanmeno.IxnoTo.Api.Update
         {
             // Plugins and dependencies must be in place before reading, since the reader resolves
             // solution content through the plugin manager.
-            await pluginManager.ResetAndUsePackagesAsync(solutionPackageInfo.Plugins, progress).ConfigureAwait(false);
-            await SolutionDependencyRegistration.ForExistingSolutionAsync(solutionDependencyManager, solutionPackageInfo.Dependencies, progress).ConfigureAwait(false);
-            return await new SolutionReader(solutionFilePath, new SecretPersistence(context), pluginManager).LoadAsync(progress).ConfigureAwait(false);
+            await pluginManager.ResetAndUsePackagesAsync(solutionPackageInfo.Plugins, progress, CancellationToken.None).ConfigureAwait(false);
+            await SolutionDependencyRegistration.ForExistingSolutionAsync(solutionDependencyManager, solutionPackageInfo.Dependencies, progress, CancellationToken.None).ConfigureAwait(false);
+            return await new SolutionReader(solutionFilePath, new SecretPersistence(context), pluginManager).LoadAsync(progress, CancellationToken.None).ConfigureAwait(false);
         }
 
         private void SaveSolutionPackageInfo(SolutionPackageInfo solutionPackageInfo)

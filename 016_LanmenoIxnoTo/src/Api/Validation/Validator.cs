@@ -14,16 +14,12 @@ using Lanmeno.Beltaro.Interfaces.StandardComponent;
 using Lanmeno.Beltaro.Common.Sdk.Extensions;
 using Lanmeno.Beltaro.Common.Sdk.Helpers;
 using Lanmeno.Beltaro.Domain.Contexts;
-using Lanmeno.Beltaro.Domain.Interfaces;
 using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
-using Lanmeno.Beltaro.Interfaces.Plugin.Constants;
-using Lanmeno.Beltaro.Interfaces.Plugin.Compatibility;
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
-using Lanmeno.Beltaro.Interfaces.Plugin.ManagedProperties;
-using Lanmeno.Beltaro.Interfaces.Plugin.Packages;
 using Lanmeno.Beltaro.Interfaces.Plugin.ServiceProvider;
 using Lanmeno.Beltaro.Interfaces.Plugin.Validation;
 using Lanmeno.IxnoTo.Api.Extensions;
+using IExpression = Lanmeno.Beltaro.Domain.IExpression;
 
 namespace Lanmeno.IxnoTo.Api.Validation
 {
@@ -162,7 +158,7 @@ namespace Lanmeno.IxnoTo.Api.Validation
 
             if (setting.TypeReference == null)
             {
-                validations.Add(nameof(setting.Type), new SimpleValidationRecord(ValidationType.Error, "Setting must have a valid type."));
+                validations.Add(nameof(setting.TypeReference), new SimpleValidationRecord(ValidationType.Error, "Setting must have a valid type."));
             }
 
             // Type errors are stored under the Type key, so value resolution is still attempted
@@ -560,7 +556,7 @@ namespace Lanmeno.IxnoTo.Api.Validation
             // rejected before any expression validation runs.
             switch (property.Value)
             {
-                case IExpression _ when property.ValueUsage == ValueUseOption.Never:
+                case IExpression _ when property.ValueUsage == ValueUseOption.Static:
                     validationErrors.Add((ValidationType.Error, "An expression cannot be assigned to a static property."));
                     break;
                 case IExpression _:
@@ -598,7 +594,7 @@ namespace Lanmeno.IxnoTo.Api.Validation
 
                 // JSON structure is checked only for string values that are valid JSON and only
                 // when a target type is known.
-                if (property.TypeReference != null && property.Value is string valueString && valueString.IsValidJson(out var jsonElement))
+                if (property.TypeReference != null && property.Value is string valueString && JsonHelpers.IsValidJson(valueString, out var jsonElement))
                 {
                     if (!ValidateJson(jsonElement, property.TypeReference, out var jsonValidationErrors))
                     {
@@ -880,7 +876,7 @@ namespace Lanmeno.IxnoTo.Api.Validation
                         continue;
                     }
 
-                    if (propertyType.Access == AccessType.Get)
+                    if (propertyType.Access == AccessType.Read)
                     {
                         validationErrors.Add((propertyName, $"Property [{property.Name}] is not settable in type [{typeReference.Name}]."));
                         continue;

@@ -7,11 +7,16 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Lanmeno.IxnoTo.Api.Model;
-using Lanmeno.IxnoTo.Api.Model.Solution;
 using Lanmeno.IxnoTo.Api.Validation;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Interfaces.Plugin.Validation;
 using Lanmeno.Wpf.PropertyGrid;
+using Function = Lanmeno.IxnoTo.Api.Model.Function;
+using Service = Lanmeno.IxnoTo.Api.Model.Service;
+using ExecutionPath = Lanmeno.IxnoTo.Api.Model.ExecutionPath;
+using Setting = Lanmeno.IxnoTo.Api.Model.Setting;
+using ServiceFunction = Lanmeno.IxnoTo.Api.Model.ServiceFunction;
+using SolutionRenameException = Lanmeno.IxnoTo.Api.Model.Solution.SolutionRenameException;
 using Lanmeno.Wpf.PropertyGrid.PropertyEditing;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 

@@ -6,8 +6,8 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Lanmeno.IxnoTo.Api.Helpers;
 using Lanmeno.IxnoTo.Api.Model;
-using Lanmeno.IxnoTo.Api.Model.Solution;
 using Lanmeno.IxnoTo.UI.Controls.CustomSelectionTreeView;
+using SolutionRenameException = Lanmeno.IxnoTo.Api.Model.Solution.SolutionRenameException;
 
 namespace Lanmeno.IxnoTo.UI.Controls.SolutionControl
 {

@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Lanmeno.Beltaro.DataStructures;
 using Lanmeno.IxnoTo.Api.Analytics;
 using Lanmeno.IxnoTo.UI.Windows.DeployWindow.ViewModels;
 using Lanmeno.Beltaro.Sdk.UI.Windows;

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Lanmeno.Beltaro.Common.Sdk.Manager;
 using Lanmeno.IxnoTo.Api.Controls.TypeOptionControl.ViewModel;
 using Lanmeno.IxnoTo.Api.Helpers;
-using Lanmeno.Beltaro.Sdk.UI.Controls.TypeReferenceSelector;
+using static Lanmeno.Beltaro.Sdk.UI.Controls.TypeReferenceSelector;
 
 namespace Lanmeno.IxnoTo.Api.Controls.TypeOptionControl;
 

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Lanmeno.IxnoTo.Api.Controls.Common.Models.ExpressionItems;
 using Lanmeno.IxnoTo.Api.Helpers;
 using Lanmeno.Beltaro.Domain;
-using Lanmeno.Beltaro.Sdk.UI.Controls.Reference.ViewModel;
 
 namespace Lanmeno.IxnoTo.Api.Controls.ValueOptionControl;
 
@@ -85,7 +84,7 @@ public partial class ValueOptionControl
     /// <summary>
     /// Populates the list options from the given values.
     /// </summary>
-        public void ShowValues(UIController controller, ScopedData scopedData, bool displaySystemVariables = true, Interfaces.Plugin.ComponentProperties.IDesignerProperty editedProperty = null) =>
+        public void ShowValues(UIController controller, ScopedData scopedData, bool displaySystemVariables = true, Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties.IDesignerProperty editedProperty = null) =>
             DataContext = new ControlViewModel(controller, scopedData, displaySystemVariables, editedProperty);
 
     public void ShowValues(UIController controller, ScopedData scopedData, bool displaySystemVariables, Func<IReference, bool> referenceSelector) =>

@@ -3,6 +3,8 @@ using GongSolutions.Wpf.DragDrop;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.IxnoTo.Icons;
 using Lanmeno.IxnoTo.Api.Controls.Common.Models.ExpressionItems;
+using Lanmeno.IxnoTo.Api.Controls.VariablesSelector.Models;
+using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Sdk.UI.Controls;
 
 namespace Lanmeno.IxnoTo.Api.Controls.VariablesSelector
@@ -19,6 +21,18 @@ namespace Lanmeno.IxnoTo.Api.Controls.VariablesSelector
         public VariablesSelector()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Made for the SDK's VariablesSelector of a plugin designer: shows the data in scope of
+        /// the designer context, which for the designer's functions and services is a domain
+        /// context.
+        /// </summary>
+        public VariablesSelector(IDesignerContext designerContext, UIController controller) : this()
+        {
+            var scopedData = (designerContext as Lanmeno.Beltaro.Domain.Contexts.Context)?.GetScopedData();
+            if (scopedData != null)
+                DataContext = new VariablesViewModel(scopedData, controller);
         }
     }
 }

@@ -267,8 +267,8 @@ namespace Lanmeno.IxnoTo.Api.DragDrop.Data
         {
             var result = new ServiceEvent(serviceEvent.Name, serviceEvent.Id);
             result.PluginId = serviceEvent.PluginId;
-            result.Parameters = Deserialize<Interfaces.Plugin.Types.ITypeReference>(serviceEvent.Parameters);
-            result.Result = Deserialize<Interfaces.Plugin.Types.ITypeReference>(serviceEvent.Result);
+            result.Parameters = Deserialize<Lanmeno.Beltaro.Interfaces.Plugin.Types.ITypeReference>(serviceEvent.Parameters);
+            result.Result = Deserialize<Lanmeno.Beltaro.Interfaces.Plugin.Types.ITypeReference>(serviceEvent.Result);
 
             foreach (var function in beltaroFile.GetFunctions(result.Id).OrderBy(x => x.Sequence))
             {
@@ -282,8 +282,8 @@ namespace Lanmeno.IxnoTo.Api.DragDrop.Data
         {
             var result = new ServiceFunction(serviceFunction.Name, serviceFunction.Id);
             result.PluginId = serviceFunction.PluginId;
-            result.Parameters = Deserialize<Interfaces.Plugin.Types.ITypeReference>(serviceFunction.Parameters);
-            result.Result = Deserialize<Interfaces.Plugin.Types.ITypeReference>(serviceFunction.Result);
+            result.Parameters = Deserialize<Lanmeno.Beltaro.Interfaces.Plugin.Types.ITypeReference>(serviceFunction.Parameters);
+            result.Result = Deserialize<Lanmeno.Beltaro.Interfaces.Plugin.Types.ITypeReference>(serviceFunction.Result);
 
             return result;
         }
@@ -299,7 +299,7 @@ namespace Lanmeno.IxnoTo.Api.DragDrop.Data
         {
             foreach (var customTypeProperty in beltaroFile.GetCustomTypeProperties(customType.Id))
             {
-                customType.Properties.Add(new CustomTypeProperty(customTypeProperty.Name, Deserialize<Interfaces.Plugin.Types.ITypeReference>(customTypeProperty.TypeReference), customTypeProperty.Id));
+                customType.Properties.Add(new CustomTypeProperty(customTypeProperty.Name, Deserialize<Lanmeno.Beltaro.Interfaces.Plugin.Types.ITypeReference>(customTypeProperty.TypeReference), customTypeProperty.Id));
             }
         }
 
@@ -307,8 +307,8 @@ namespace Lanmeno.IxnoTo.Api.DragDrop.Data
         {
             var result = new Process(process.Name, process.Id);
             result.SingleInstance = process.SingleInstance;
-            result.Parameters = Deserialize<Interfaces.Plugin.Types.ITypeReference>(process.Parameters);
-            result.Result = Deserialize<Interfaces.Plugin.Types.ITypeReference>(process.Result);
+            result.Parameters = Deserialize<Lanmeno.Beltaro.Interfaces.Plugin.Types.ITypeReference>(process.Parameters);
+            result.Result = Deserialize<Lanmeno.Beltaro.Interfaces.Plugin.Types.ITypeReference>(process.Result);
             result.ProcessType = process.ProcessType;
             result.TypeRegister.UpdateGeneratedIds(process.GeneratedIds);
 

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using Lanmeno.IxnoTo.Api.Editors.CustomTypeImportEditor.Models;
 using Lanmeno.Beltaro.Sdk.UI.Controls;
-using Lanmeno.Beltaro.Sdk.UI.Extensions;
 using Lanmeno.Beltaro.Sdk.UI.Windows;
 
 namespace Lanmeno.IxnoTo.Api.Editors.CustomTypeImportEditor;
@@ -57,5 +56,11 @@ public partial class CustomTypeImport : CustomWindow
 		// Replacing the DataObject makes the formatted text, not the clipboard text, what gets
 		// inserted.
 		e.DataObject = dataObject;
+	}
+
+	private void OKClick(object sender, RoutedEventArgs e)
+	{
+		// Setting the result closes the dialog.
+		DialogResult = true;
 	}
 }

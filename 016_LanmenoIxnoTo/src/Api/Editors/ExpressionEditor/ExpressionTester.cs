@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Lanmeno.Beltaro.Common.Sdk.Extensions;
+using Lanmeno.Beltaro.Common.SDK.Extensions;
 using Lanmeno.IxnoTo.Api.Helpers;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Domain.Expressions;
@@ -61,7 +62,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.ExpressionEditor
 
 					if (ConversionHelpers.IsComplexTypeValue(result.Result))
 					{
-						return ConversionHelpers.ConvertComplexTypeValueToString(result.Result, prettyPrint: true);
+						return ConversionHelpers.ConvertComplexTypeValueToString(result.Result, indented: true);
 					}
 
 					return (string)typeof(string).ConvertValue("Result", result.Result);

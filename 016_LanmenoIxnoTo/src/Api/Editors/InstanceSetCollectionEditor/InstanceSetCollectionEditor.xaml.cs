@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
-using Lanmeno.Beltaro.Domain.Attributes;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.IxnoTo.Api.Editors.InstanceSetCollectionEditor.Models;
 using Lanmeno.IxnoTo.Api.Editors.InstanceSetFieldsEditor.Models;

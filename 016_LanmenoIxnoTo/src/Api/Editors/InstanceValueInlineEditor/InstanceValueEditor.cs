@@ -1,5 +1,4 @@
 using Lanmeno.IxnoTo.Api.Editors.ProcessInlineEditor;
-using Lanmeno.IxnoTo.Api.Properties;
 using Lanmeno.Wpf.PropertyGrid;
 
 namespace Lanmeno.IxnoTo.Api.Editors.InstanceValueInlineEditor

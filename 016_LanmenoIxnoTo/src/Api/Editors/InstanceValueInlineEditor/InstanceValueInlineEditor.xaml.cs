@@ -19,6 +19,8 @@ using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using Lanmeno.Wpf.PropertyGrid;
+using Function = Lanmeno.IxnoTo.Api.Model.Function;
+using Service = Lanmeno.IxnoTo.Api.Model.Service;
 
 namespace Lanmeno.IxnoTo.Api.Editors.InstanceValueInlineEditor
 {
@@ -115,7 +117,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceValueInlineEditor
 
             // Scoped values are shown first and the optional editor items are added after them, so
             // the editors come after the values in the list.
-            this.valueOptionControl.ShowValues(this.Controller, this.ScopedData, this.DesignerProperty.ValueUsage == ValueUseOption.Expression, this.DesignerProperty);
+            this.valueOptionControl.ShowValues(this.Controller, this.ScopedData, this.DesignerProperty.ValueUsage == ValueUseOption.Dynamic, this.DesignerProperty);
 
             // Add optional items after showing scoped values
             this.AddOptionalItems();
@@ -176,7 +178,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceValueInlineEditor
 
                 //Set the launch editor button image template
                 ControlTemplate launchEditorImageTemplate
-                    = this.DesignerProperty.GetLaunchEditorIcon();
+                    = LaunchEditorHelpers.GetLaunchEditorIcon(this.DesignerProperty);
 
                 this.launchEditorImage.SetCurrentValue(ImageInverterControl.ImageTemplateProperty, launchEditorImageTemplate);
             }
@@ -216,13 +218,13 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceValueInlineEditor
             }
 
             // The ExpressionEditor is enabled for all types, but shown only if expressions are allowed
-            if (this.DesignerProperty.ValueUsage == ValueUseOption.Expression)
+            if (this.DesignerProperty.ValueUsage == ValueUseOption.Dynamic)
             {
                 this.valueOptionControl.AddOptionalItem(new ExpressionEditorEntry(this.Controller), IconManager.GetIcon(AppIcon.Expression), this.Controller);
 
                 if (this.DesignerProperty.TypeReference is not null)
                 {
-                    if (DesignerProperty.TypeReference.IsCompiledType<bool>(ignoreCase: true))
+                    if (DesignerProperty.TypeReference.IsCompiledType<bool>(allowNullable: true))
                     {
                         // For boolean types, add "True" and "False" values
                         this.valueOptionControl.AddOptionalItem(
@@ -235,7 +237,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceValueInlineEditor
                             Extensions.ImageExtensions.GetImageTemplate(typeof(bool), this.Controller.PluginManager),
                             this.Controller);
                     }
-                    else if (DesignerProperty.TypeReference.IsCompiledType<string>(ignoreCase: false))
+                    else if (DesignerProperty.TypeReference.IsCompiledType<string>(allowNullable: false))
                         this.valueOptionControl.AddOptionalItem(new TextEditorEntry(), IconManager.GetIcon(AppIcon.TextEditor), this.Controller);
 
                     // A custom editor replaces the built-in list and fields editors, so those are

@@ -10,6 +10,10 @@ using Lanmeno.Beltaro.Domain.Helpers;
 using Lanmeno.Beltaro.Interfaces.Async;
 using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
 using Lanmeno.Wpf.PropertyGrid;
+using Function = Lanmeno.IxnoTo.Api.Model.Function;
+using Process = Lanmeno.Beltaro.Domain.Process;
+using Service = Lanmeno.IxnoTo.Api.Model.Service;
+using Solution = Lanmeno.Beltaro.Domain.Solution;
 
 namespace Lanmeno.IxnoTo.Api.Editors.ProcessInlineEditor
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Lanmeno.IxnoTo.Api.Model.Extensions;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;

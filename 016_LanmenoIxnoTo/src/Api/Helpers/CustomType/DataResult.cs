@@ -1,3 +1,5 @@
+using Lanmeno.Beltaro.Domain.Helpers;
+
 namespace Lanmeno.IxnoTo.Api.Helpers.CustomType
 {
     /// <summary>

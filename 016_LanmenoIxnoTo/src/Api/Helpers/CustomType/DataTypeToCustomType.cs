@@ -4,6 +4,7 @@ using System.Linq;
 using TypeReferenceFactory = Lanmeno.Beltaro.AssemblyResolution.Resolver;
 using Lanmeno.Beltaro.Common.Sdk.Helpers;
 using Lanmeno.Beltaro.Domain;
+using Lanmeno.Beltaro.Domain.Helpers;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using Lanmeno.Beltaro.Domain.CustomTypeReference;
 

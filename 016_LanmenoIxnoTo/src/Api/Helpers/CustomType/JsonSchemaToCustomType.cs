@@ -5,6 +5,7 @@ using System.Threading;
 using Lanmeno.Beltaro.Common.Sdk.Helpers;
 using TypeResolver = Lanmeno.Beltaro.AssemblyResolution.Resolver;
 using Lanmeno.Beltaro.Domain;
+using Lanmeno.Beltaro.Domain.Helpers;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using NJsonSchema;
 using NJsonSchema.References;

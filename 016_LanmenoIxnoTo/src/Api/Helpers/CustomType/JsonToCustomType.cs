@@ -2,6 +2,7 @@ using System;
 using Lanmeno.Beltaro.AssemblyResolution;
 using Lanmeno.Beltaro.Common.Sdk.Helpers;
 using Lanmeno.Beltaro.Domain;
+using Lanmeno.Beltaro.Domain.Helpers;
 using System.Linq;
 using System.Text.Json;
 

@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using Lanmeno.Beltaro.AssemblyResolution;
 using Lanmeno.Beltaro.Common.Sdk.Helpers;
 using Lanmeno.Beltaro.Domain;
+using Lanmeno.Beltaro.Domain.Helpers;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 
 namespace Lanmeno.IxnoTo.Api.Helpers.CustomType

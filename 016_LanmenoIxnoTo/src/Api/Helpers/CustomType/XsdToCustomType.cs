@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Lanmeno.Beltaro.Common.Sdk.Helpers;
 using Lanmeno.Beltaro.Domain;
+using Lanmeno.Beltaro.Domain.Helpers;
 
 namespace Lanmeno.IxnoTo.Api.Helpers.CustomType;
 
@@ -79,7 +80,7 @@ internal class XsdToCustomType : DataTypeToCustomType
         };
     }
 
-    public override CustomType[] CreateFromData()
+    public override Beltaro.Domain.CustomType[] CreateFromData()
     {
         if (!CanCreateFromData().CanCreate)
         {
@@ -90,7 +91,7 @@ internal class XsdToCustomType : DataTypeToCustomType
         return CreateTypeFromXsd();
     }
 
-    CustomType[] CreateTypeFromXsd()
+    Beltaro.Domain.CustomType[] CreateTypeFromXsd()
     {
         // The order matters: every entry must exist before duplicates are merged and custom types
         // are built from the entries.

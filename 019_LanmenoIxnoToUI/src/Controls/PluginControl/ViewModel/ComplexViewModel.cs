@@ -13,7 +13,7 @@ namespace Lanmeno.IxnoTo.UI.Controls.PluginControl.ViewModel
         /// </summary>
         public ObservableCollection<NodeViewModel> Children { get; } = [];
 
-        public ComplexViewModel(NodeViewModel parent)
+        public ComplexViewModel(NodeViewModel parent = null)
             : base(parent)
         { }
 

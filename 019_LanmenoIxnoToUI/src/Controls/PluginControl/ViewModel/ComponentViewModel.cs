@@ -22,7 +22,7 @@ namespace Lanmeno.IxnoTo.UI.Controls.PluginControl.ViewModel
         /// <param name="uiController">The UI controller.</param>
         public ComponentViewModel(ItemDescriptor itemDescriptor, NodeViewModel parent, UIController uiController) : base(parent)
         {
-            Text = itemDescriptor.GetDisplayName(new ItemDescriptorExtensions.DisplayNameOptions(ItemDescriptorExtensions.IncludePluginTitleOption.None, true));
+            Text = itemDescriptor.GetDisplayName(new ItemDescriptorExtensions.DisplayNameOptions(ItemDescriptorExtensions.IncludePluginTitleOption.Never, true));
             Icon = itemDescriptor.GetImageTemplate();
             // ControlViewModel.StartDrag hands this Tag over as the drag data, so it must stay the
             // ItemDescriptor.

@@ -11,6 +11,8 @@ using System.Windows.Data;
 using Lanmeno.IxnoTo.Api;
 using Lanmeno.IxnoTo.Api.Model;
 using Lanmeno.Beltaro.Domain;
+using Setting = Lanmeno.IxnoTo.Api.Model.Setting;
+using Solution = Lanmeno.Beltaro.Domain.Solution;
 
 namespace Lanmeno.IxnoTo.UI.Controls.SettingsControl.Models;
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
+using Lanmeno.IxnoTo.Api;
 using Lanmeno.IxnoTo.Api.Helpers;
 using Lanmeno.IxnoTo.UI.Controls.TestExplorerControl.ViewModel;
 

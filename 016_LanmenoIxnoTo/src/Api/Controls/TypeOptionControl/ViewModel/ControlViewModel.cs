@@ -6,7 +6,7 @@ using Lanmeno.Beltaro.Common.Sdk.Manager;
 using Lanmeno.IxnoTo.Api.Extensions;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Domain.Extensions;
-using Lanmeno.Beltaro.Sdk.UI.Controls.TypeReferenceSelector;
+using static Lanmeno.Beltaro.Sdk.UI.Controls.TypeReferenceSelector;
 
 namespace Lanmeno.IxnoTo.Api.Controls.TypeOptionControl.ViewModel
 {

@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using ICSharpCode.AvalonEdit.CodeCompletion;
 using Lanmeno.Beltaro.Common.Sdk.Extensions;
+using Lanmeno.Beltaro.Common.SDK.Extensions;
 using Lanmeno.IxnoTo.Api.Helpers;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Domain.Extensions;

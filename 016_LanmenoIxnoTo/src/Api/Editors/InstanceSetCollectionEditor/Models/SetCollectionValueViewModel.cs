@@ -3,7 +3,6 @@ using Lanmeno.Json;
 using Lanmeno.Beltaro.AssemblyResolution;
 using Lanmeno.IxnoTo.Api.Editors.Common;
 using Lanmeno.Beltaro.Domain;
-using Lanmeno.Beltaro.Domain.Attributes;
 using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 

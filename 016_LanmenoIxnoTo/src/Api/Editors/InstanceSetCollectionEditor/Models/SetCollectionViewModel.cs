@@ -7,7 +7,6 @@ using Lanmeno.IxnoTo.Api.Editors.Common;
 using Lanmeno.IxnoTo.Api.Extensions;
 using Lanmeno.IxnoTo.Api.Helpers;
 using Lanmeno.Beltaro.Domain;
-using Lanmeno.Beltaro.Domain.Attributes;
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using Lanmeno.Beltaro.Sdk.UI.Commands;
@@ -110,7 +109,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceSetCollectionEditor.Models
         {
             Children.Add(
                 new SetCollectionValueViewModel(
-                    typeFactory.CreateTypeProperty(new TypePropertyDetail("Item", collectionType, AccessType.GetSet)),
+                    typeFactory.CreateTypeProperty(new TypePropertyDetail("Item", collectionType, AccessType.ReadWrite)),
                     null, Children.Count + 1, scopedData, controller));
         }
 
@@ -122,7 +121,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceSetCollectionEditor.Models
                     AddItemFromExpression(scopedData, item);
                 else
                     Children.Add(new SetCollectionValueViewModel(
-                        typeFactory.CreateTypeProperty(new TypePropertyDetail("Item", collectionType, AccessType.GetSet)),
+                        typeFactory.CreateTypeProperty(new TypePropertyDetail("Item", collectionType, AccessType.ReadWrite)),
                         item.ToString(), Children.Count + 1, scopedData, controller));
             }
         }
@@ -138,7 +137,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceSetCollectionEditor.Models
                 resolvedValue = item.ToString();
 
             Children.Add(new SetCollectionValueViewModel(
-                typeFactory.CreateTypeProperty(new TypePropertyDetail("Item", collectionType, AccessType.GetSet)),
+                typeFactory.CreateTypeProperty(new TypePropertyDetail("Item", collectionType, AccessType.ReadWrite)),
                 resolvedValue, Children.Count + 1, scopedData, controller));
         }
 

@@ -3,7 +3,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Lanmeno.Json;
 using Lanmeno.Beltaro.Domain;
-using Lanmeno.Beltaro.Domain.Attributes;
 using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;

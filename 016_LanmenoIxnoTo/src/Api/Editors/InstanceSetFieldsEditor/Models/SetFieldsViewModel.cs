@@ -6,7 +6,6 @@ using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.IxnoTo.Api.Editors.Common;
 using Lanmeno.IxnoTo.Api.Extensions;
-using Lanmeno.Beltaro.Domain.Attributes;
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using Lanmeno.Beltaro.Sdk.UI.Commands;
@@ -40,7 +39,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceSetFieldsEditor.Models
             else
                 valueString = value.ToString();
             // Set-only properties are skipped because they cannot be shown or round-tripped.
-            var properties = type.GetProperties().Where(prop => prop.Access.Equals(AccessType.Get) || prop.Access.Equals(AccessType.GetSet));
+            var properties = type.GetProperties().Where(prop => prop.Access.Equals(AccessType.Read) || prop.Access.Equals(AccessType.ReadWrite));
             // Null or empty input still produces a child per property, all with null values.
             if (string.IsNullOrEmpty(valueString))
             {

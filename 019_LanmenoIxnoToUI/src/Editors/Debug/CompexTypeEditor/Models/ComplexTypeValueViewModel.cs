@@ -3,6 +3,7 @@ using System.Text.Json;
 
 using Lanmeno.Json;
 using Lanmeno.Beltaro.Common.Sdk.Extensions;
+using Lanmeno.Beltaro.Common.SDK.Extensions;
 using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 

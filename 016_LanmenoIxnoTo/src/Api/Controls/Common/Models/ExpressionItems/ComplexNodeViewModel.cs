@@ -6,7 +6,6 @@ using Lanmeno.IxnoTo.Icons;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Interfaces.Compilation.BeltaroSystem;
-using Lanmeno.Beltaro.Interfaces.Plugin.Components;
 
 namespace Lanmeno.IxnoTo.Api.Controls.Common.Models.ExpressionItems
 {

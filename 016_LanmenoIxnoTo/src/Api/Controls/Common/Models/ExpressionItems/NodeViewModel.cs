@@ -16,7 +16,6 @@ using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Interfaces.Compilation.Expressions;
 using Lanmeno.Beltaro.Interfaces.Compilation.BeltaroSystem;
 using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
-using Lanmeno.Beltaro.Interfaces.Plugin.Data;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 
 namespace Lanmeno.IxnoTo.Api.Controls.Common.Models.ExpressionItems
@@ -38,7 +37,7 @@ namespace Lanmeno.IxnoTo.Api.Controls.Common.Models.ExpressionItems
         private static readonly IDesignerProperty defaultProperty = new PlaceHolderProperty(
                         "Default",
                         Resolver.Get<ITypeReferenceFactory>().CreateCompiled(typeof(object)),
-                        ValueUseOption.ValueReading, null);
+                        ValueUseOption.Dynamic, null);
 
         protected PluginManager pluginManager;
 
@@ -394,7 +393,7 @@ namespace Lanmeno.IxnoTo.Api.Controls.Common.Models.ExpressionItems
             // when writing. Because && binds tighter than ||, the trailing children check is an
             // alternative to all of this.
             return (
-                (editedProperty.ValueUsage == ValueUseOption.ValueReading
+                (editedProperty.ValueUsage == ValueUseOption.Dynamic
                     && (reference.Access == AccessType.Read || reference.Access == AccessType.ReadWrite)) ||
                 (editedProperty.ValueUsage == ValueUseOption.ValueWriting
                     && (reference.Access == AccessType.Write || reference.Access == AccessType.ReadWrite))) &&

@@ -1,0 +1,24 @@
+using System;
+
+namespace Lanmeno.IxnoTo.Api.DragDrop.Data.Model
+{
+    /// <summary>
+    /// The stored form of a service in a <see cref="SerializableBeltaroFile"/>: its values, with
+    /// types, data and parameters as JSON strings written by <see cref="Store"/>.
+    /// </summary>
+    [Serializable]
+    internal class Service
+    {
+        public string Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string ParentId { get; set; }
+
+        public string ServiceData { get; set; }
+
+        public string ServiceType { get; set; }
+
+        public string[] GeneratedIds { get; set; }
+    }
+}
