@@ -261,6 +261,9 @@ internal partial class MainView : CustomWindow
 
     private async void FileRecentFileMenuItem_Click(object sender, RoutedEventArgs e) => await OpenFileAsync((sender as MenuItem).Tag.ToString());
 
+    // Without a path, UIController asks for the solution file.
+    private async void FileOpenMenuItem_Click(object sender, RoutedEventArgs e) => await OpenFileAsync(null);
+
     private void FileConfigurationMenuItem_Click(object sender, RoutedEventArgs e) => SettingsWindow.Display(controller);
 
     private void fileExitMenuItem_Click(object sender, RoutedEventArgs e) => Close();

@@ -6,6 +6,7 @@ namespace Lanmeno.Wpf.PropertyGrid
     public enum ValidationClass
     {
         Information,
+        Warning,
         Error
     }
 }

@@ -1,4 +1,7 @@
 using System;
+using System.ComponentModel;
+using System.Windows.Input;
+using Lanmeno.Beltaro.Sdk.UI.Commands;
 using Lanmeno.IxnoTo.Icons;
 using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
@@ -13,7 +16,14 @@ public class Setting : UIItem<Domain.Setting>
     internal Setting(Domain.Setting domainItem, UIController controller) : base(domainItem, controller, AppIcon.Setting)
     {
         IsValid = true;
+        RemoveCommand = new DelegateCommand(Remove);
     }
+
+    /// <summary>
+    /// Removes the setting, from the settings page's row menu.
+    /// </summary>
+    [Browsable(false)]
+    public ICommand RemoveCommand { get; }
 
     public ITypeReference TypeReference
     {

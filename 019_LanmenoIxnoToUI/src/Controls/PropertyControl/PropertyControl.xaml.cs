@@ -177,6 +177,8 @@ namespace Lanmeno.IxnoTo.UI.Controls.PropertyControl
             {
                 case Lanmeno.Beltaro.Interfaces.Plugin.Validation.ValidationType.Information:
                     return Lanmeno.Wpf.PropertyGrid.ValidationClass.Information;
+                case Lanmeno.Beltaro.Interfaces.Plugin.Validation.ValidationType.Warning:
+                    return Lanmeno.Wpf.PropertyGrid.ValidationClass.Warning;
                 case Lanmeno.Beltaro.Interfaces.Plugin.Validation.ValidationType.Error:
                     return Lanmeno.Wpf.PropertyGrid.ValidationClass.Error;
             }
