@@ -4,14 +4,19 @@ using System.Globalization;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Domain.Extensions;
 using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
+using Lanmeno.Beltaro.Interfaces.Plugin.Types;
+using Lanmeno.Beltaro.Interfaces.StandardComponent;
 using Lanmeno.IxnoTo.Api.Editors.InstanceValueInlineEditor;
+using Lanmeno.IxnoTo.Api.Editors.ProcessInlineEditor;
+using Lanmeno.IxnoTo.Api.Editors.ServiceInlineEditor;
+using Lanmeno.IxnoTo.Api.Editors.TypeInlineEditor;
 using Lanmeno.Wpf.PropertyGrid.Metadata;
 
 namespace Lanmeno.IxnoTo.Api.Model.PropertyDescriptors
 {
     /// <summary>
     /// Property grid row for a designer property of a function or service, named by the property's
-    /// Id. Its value is the designer property itself, edited in the instance value editor, and its
+    /// Id. Its value is the designer property itself, edited in the editor <see cref="GetEditorType"/> picks, and its
     /// text is the text of the property's value; a property that takes only fixed values gets a
     /// <see cref="StaticCustomPropertyDescriptor"/>.
     /// </summary>
@@ -26,9 +31,9 @@ namespace Lanmeno.IxnoTo.Api.Model.PropertyDescriptors
             Type functionType,
             Func<string> getComponentName,
             LongRunningTaskManager longRunningTaskManager)
-            : base(property.Id, property.ValueUsage == ValueUseOption.Static
-                ? [new DisplayNameAttribute(property.DisplayName)]
-                : [new DisplayNameAttribute(property.DisplayName), new PropertyEditorAttribute(typeof(InstanceValueEditor))])
+            : base(property.Id, GetEditorType(property) is Type editorType
+                ? [new DisplayNameAttribute(property.DisplayName), new PropertyEditorAttribute(editorType)]
+                : [new DisplayNameAttribute(property.DisplayName)])
         {
             this.functionType = functionType;
             this.getComponentName = getComponentName;
@@ -60,6 +65,23 @@ namespace Lanmeno.IxnoTo.Api.Model.PropertyDescriptors
             return property.ValueUsage == ValueUseOption.Static
                 ? new StaticCustomPropertyDescriptor(property, functionType, getComponentName, longRunningTaskManager)
                 : new CustomPropertyDescriptor(property, functionType, getComponentName, longRunningTaskManager);
+        }
+
+        /// <summary>
+        /// Process and service references have their own inline editors (they take the designer
+        /// property or its bare value); a type reference taking only fixed values is picked with the
+        /// type editor, which binds the bare value; other values are edited as instance values, and
+        /// other fixed values in the grid's text box.
+        /// </summary>
+        private static Type GetEditorType(IDesignerProperty property)
+        {
+            if (property.TypeReference?.IsCompiledType<IProcessReference>() == true)
+                return typeof(ProcessEditor);
+            if (property.TypeReference?.IsCompiledType<IServiceReference>() == true)
+                return typeof(ServiceEditor);
+            if (property.ValueUsage == ValueUseOption.Static)
+                return property.TypeReference?.IsCompiledType<ITypeReference>() == true ? typeof(TypeEditor) : null;
+            return typeof(InstanceValueEditor);
         }
 
         public override object GetValue(object component)
