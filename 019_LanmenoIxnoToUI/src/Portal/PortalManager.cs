@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -43,8 +44,15 @@ namespace Lanmeno.IxnoTo.UI.Portal
             {
                 if (File.Exists(sessionFilePath))
                 {
-                    byte[] data = ProtectedData.Unprotect(File.ReadAllBytes(sessionFilePath), null, DataProtectionScope.CurrentUser);
-                    CurrentSession = new PortalSession(JsonSerializer.Deserialize<Credentials>(data));
+                    try
+                    {
+                        byte[] data = ProtectedData.Unprotect(File.ReadAllBytes(sessionFilePath), null, DataProtectionScope.CurrentUser);
+                        CurrentSession = new PortalSession(JsonSerializer.Deserialize<Credentials>(data));
+                    }
+                    catch (Exception)
+                    {
+                        // A damaged file, or one written by another user, leaves the session logged out.
+                    }
                 }
             });
         }
