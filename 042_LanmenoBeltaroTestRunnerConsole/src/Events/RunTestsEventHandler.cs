@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Lanmeno.Beltaro.TestRunner.Api.Domain;
+using Lanmeno.Beltaro.TestRunner.Api.Domain.Events;
 using Lanmeno.Beltaro.TestRunner.Api.Domain.Results;
 
 namespace Lanmeno.Beltaro.TestRunner.Console.Events
@@ -123,12 +124,12 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Events
 		/// </summary>
 		void SubscribeToEvents()
 		{
-			this.testList.RunTestsStarts += this.RunTestsStarts;
-			this.testList.RunTestsEnds += this.RunTestsEnds;
+			this.testList.Started += this.RunTestsStarts;
+			this.testList.Completed += this.RunTestsEnds;
 
-			foreach (TestProject testProject in this.testList.TestProjects)
+			if (this.testList.TestProject != null)
 			{
-				this.SubscribeToEvents(testProject);
+				this.SubscribeToEvents(this.testList.TestProject);
 			}
 		}
 
@@ -143,8 +144,8 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Events
 			TestProject testProject = folder as TestProject;
 			if (testProject != null)
 			{
-				testProject.RunTestsStarts += this.RunTestsStarts;
-				testProject.RunTestsEnds += this.RunTestsEnds;
+				testProject.Started += this.FolderStarts;
+				testProject.Completed += this.FolderEnds;
 				// A TestProject's test cases are subscribed through the TestFixture overload, so
 				// TestProject is treated as a kind of TestFixture here.
 				this.SubscribeToTestCaseEvents(testProject);
@@ -154,14 +155,14 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Events
 				TestFixture testFixture = folder as TestFixture;
 				if (testFixture != null)
 				{
-					testFixture.RunTestsStarts += this.RunTestsStarts;
-					testFixture.RunTestsEnds += this.RunTestsEnds;
+					testFixture.Started += this.FolderStarts;
+					testFixture.Completed += this.FolderEnds;
 					this.SubscribeToTestCaseEvents(testFixture);
 				}
 				else
 				{
-					folder.RunTestsStarts += this.RunTestsStarts;
-					folder.RunTestsEnds += this.RunTestsEnds;
+					folder.Started += this.FolderStarts;
+					folder.Completed += this.FolderEnds;
 				}
 			}
 
@@ -181,8 +182,8 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Events
 		{
 			foreach (TestCase testCase in testFixture.TestCases)
 			{
-				testCase.RunStarts += this.RunTestStarts;
-				testCase.RunEnds += this.RunTestEnds;
+				testCase.Started += this.RunTestStarts;
+				testCase.Completed += this.RunTestEnds;
 			}
 		}
 
@@ -194,7 +195,7 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Events
 		{
 			// The test list itself always raises one start and one end event.
 			int eventCountForTestList = 1;
-			int eventCountForTestProjects = testListResult.TestProjectResults.Count();
+			int eventCountForTestProjects = testListResult.TestProjectResult == null ? 0 : 1;
 			int eventCountForTestFixtures = GetResultItemCount(testListResult, typeof(TestFixtureResult));
 			int eventCountForFolders = GetResultItemCount(testListResult, typeof(FolderResult));
 			int eventCountForTestCases = testListResult.TotalTestCaseCount;
@@ -211,9 +212,9 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Events
 		static int GetResultItemCount(TestListResult testListResult, Type resultItemType)
 		{
 			int count = 0;
-			foreach (TestProjectResult testProjectResult in testListResult.TestProjectResults)
+			if (testListResult.TestProjectResult != null)
 			{
-				count += GetResultItemCount(testProjectResult, resultItemType);
+				count += GetResultItemCount(testListResult.TestProjectResult, resultItemType);
 			}
 			return count;
 		}
@@ -298,6 +299,45 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Events
 		#endregion
 
 		#region Event handlers
+
+		/// <summary>
+		/// Called when the tests in a folder are starting; a folder event names the folder as its
+		/// sender, which goes on to the handler for its kind.
+		/// </summary>
+		void FolderStarts(object sender, FolderStartedEventArgs e)
+		{
+			switch (sender)
+			{
+				case TestProject testProject:
+					this.RunTestsStarts(testProject);
+					break;
+				case TestFixture testFixture:
+					this.RunTestsStarts(testFixture);
+					break;
+				default:
+					this.RunTestsStarts((Folder)sender);
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Called when the tests in a folder are complete, with the result of its kind.
+		/// </summary>
+		void FolderEnds(object sender, FolderCompletedEventArgs e)
+		{
+			switch (sender)
+			{
+				case TestProject testProject:
+					this.RunTestsEnds(testProject, (TestProjectResult)e.FolderResult);
+					break;
+				case TestFixture testFixture:
+					this.RunTestsEnds(testFixture, (TestFixtureResult)e.FolderResult);
+					break;
+				default:
+					this.RunTestsEnds((Folder)sender, e.FolderResult);
+					break;
+			}
+		}
 
 		/// <summary>
 		/// Called when the tests in the TestList are starting.
@@ -637,12 +677,12 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Events
 		/// </summary>
 		void UnsubscribeFromEvents()
 		{
-			this.testList.RunTestsStarts -= this.RunTestsStarts;
-			this.testList.RunTestsEnds -= this.RunTestsEnds;
+			this.testList.Started -= this.RunTestsStarts;
+			this.testList.Completed -= this.RunTestsEnds;
 
-			foreach (TestProject testProject in this.testList.TestProjects)
+			if (this.testList.TestProject != null)
 			{
-				this.UnsubscribeFromEvents(testProject);
+				this.UnsubscribeFromEvents(this.testList.TestProject);
 			}
 		}
 
@@ -655,8 +695,8 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Events
 			TestProject testProject = folder as TestProject;
 			if (testProject != null)
 			{
-				testProject.RunTestsStarts -= this.RunTestsStarts;
-				testProject.RunTestsEnds -= this.RunTestsEnds;
+				testProject.Started -= this.FolderStarts;
+				testProject.Completed -= this.FolderEnds;
 				this.UnsubscribeFromTestCaseEvents(testProject);
 			}
 			else
@@ -664,14 +704,14 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Events
 				TestFixture testFixture = folder as TestFixture;
 				if (testFixture != null)
 				{
-					testFixture.RunTestsStarts -= this.RunTestsStarts;
-					testFixture.RunTestsEnds -= this.RunTestsEnds;
+					testFixture.Started -= this.FolderStarts;
+					testFixture.Completed -= this.FolderEnds;
 					this.UnsubscribeFromTestCaseEvents(testFixture);
 				}
 				else
 				{
-					folder.RunTestsStarts -= this.RunTestsStarts;
-					folder.RunTestsEnds -= this.RunTestsEnds;
+					folder.Started -= this.FolderStarts;
+					folder.Completed -= this.FolderEnds;
 				}
 			}
 
@@ -689,8 +729,8 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Events
 		{
 			foreach (TestCase testCase in testFixture.TestCases)
 			{
-				testCase.RunStarts -= this.RunTestStarts;
-				testCase.RunEnds -= this.RunTestEnds;
+				testCase.Started -= this.RunTestStarts;
+				testCase.Completed -= this.RunTestEnds;
 			}
 		}
 
