@@ -14,7 +14,9 @@ using Microsoft.IdentityModel.Tokens;
 using Lanmeno.Beltaro.Server.Core.SignalR;
 using Lanmeno.Beltaro.Server.Core.Controllers;
 using Lanmeno.Beltaro.Server.Core.Middleware;
+using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -23,6 +25,9 @@ namespace Lanmeno.Beltaro.Server.Core
 {
     public class Startup
     {
+        public const string AntiforgeryCookieName = "XSRF-TOKEN";
+        public const string AntiforgeryHeaderName = "X-XSRF-TOKEN";
+
         public Startup(IWebHostEnvironment env)
         {
         }
@@ -47,6 +52,8 @@ namespace Lanmeno.Beltaro.Server.Core
                     IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(BeltaroServer.Context.Info.InstallationId))
                 });
             services.AddResponseCompression();
+            // The [ValidateAntiForgeryToken] routes take the request token from this header.
+            services.AddAntiforgery(options => options.HeaderName = AntiforgeryHeaderName);
             // Clearing the naming strategy keeps JSON property names exactly as declared instead
             // of camel-casing them, which the web client relies on.
             // Controllers are services too, because SolutionController takes the MetricsController.
@@ -97,6 +104,17 @@ namespace Lanmeno.Beltaro.Server.Core
             app.UseRouting();
             app.UseAuthentication();
             app.UseAuthorization();
+
+            // Every response to a signed-in client hands out the antiforgery token: the antiforgery
+            // cookie, and the request token in the XSRF-TOKEN cookie, which the client sends back
+            // in the X-XSRF-TOKEN header. The token is bound to the user the bearer token names.
+            var antiforgery = app.ApplicationServices.GetRequiredService<IAntiforgery>();
+            app.Use((context, next) =>
+            {
+                if (context.User.Identity?.IsAuthenticated == true)
+                    context.Response.Cookies.Append(AntiforgeryCookieName, antiforgery.GetAndStoreTokens(context).RequestToken, new CookieOptions { HttpOnly = false });
+                return next(context);
+            });
 
             app.UseEndpoints(endpoints =>
             {

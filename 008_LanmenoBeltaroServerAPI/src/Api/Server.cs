@@ -410,11 +410,11 @@ namespace Lanmeno.Beltaro.Server.Api
                 [CommandInfoHelpers.ServiceIdKey] = serviceId
             };
             var command = new Command(type, user?.UserName, CommandStatus.InProgress, null);
-            runtime.ExecutingCommand = (command, additionalCommandInfo);
-            CommandStatusChange?.Invoke(command, additionalCommandInfo);
             bool succeeded = false;
             try
             {
+                runtime.ExecutingCommand = (command, additionalCommandInfo);
+                CommandStatusChange?.Invoke(command, additionalCommandInfo);
                 succeeded = action(host);
             }
             finally

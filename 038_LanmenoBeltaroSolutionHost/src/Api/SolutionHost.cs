@@ -366,6 +366,8 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 
 						contextManager = null;
 						contextLogger = null;
+						// The next start adds the target again, so the solution log has one writer.
+						LogManager.Instance.RemoveLogTarget("solutionlog");
 
 						// If loading stopped before the context logger was set up, metricsManager
 						// may be null here. The error is then logged and rethrown by HandleError.
