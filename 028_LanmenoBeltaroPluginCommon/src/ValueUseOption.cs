@@ -23,6 +23,11 @@ namespace Lanmeno.Beltaro.Plugin.Common
 		/// <summary>
 		/// The value is used by the designer only and is never passed to the generated code.
 		/// </summary>
-		DesignOnly
+		DesignOnly,
+
+		/// <summary>
+		/// The value is a constant, taken as it is: a text that looks like an expression is not parsed.
+		/// </summary>
+		Constant
 	}
 }
