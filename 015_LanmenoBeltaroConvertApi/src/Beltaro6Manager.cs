@@ -49,6 +49,7 @@ namespace Lanmeno.Beltaro.Convert.Api
             IApplicationContext context, PluginManager pluginManager, SolutionDependencyManager solutionDependencyManager)
         {
             logger.LogVerbose("Converting solution");
+            SolutionDependencyRegistration.Register();
             var domainSolution = new D.Solution(solution.Name);
 
             // Custom types and processes are all created before any type or function is converted,

@@ -10,7 +10,6 @@ using Lanmeno.Beltaro.Interfaces.Plugin.Types;
 using Lanmeno.Beltaro.Packages.Api;
 using Lanmeno.Beltaro.Packages.Api.Client;
 using Lanmeno.Beltaro.Persistence;
-using Lanmeno.Beltaro.SolutionDependencies.Tests;
 using Xunit;
 
 namespace Lanmeno.Beltaro.Converter.Tests
@@ -30,8 +29,6 @@ namespace Lanmeno.Beltaro.Converter.Tests
         }
 
         private readonly string folder = Directory.CreateTempSubdirectory("converter").FullName;
-
-        public ConverterTests() => SolutionDependencyServices.Register();
 
         public void Dispose() => Directory.Delete(folder, true);
 
