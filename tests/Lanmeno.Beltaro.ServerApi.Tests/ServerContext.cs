@@ -34,6 +34,7 @@ internal sealed class ServerContext : IApplicationContext, IDataLocation, ISetti
     public bool AllowCustomUpdates => false;
     public bool AllowDisableAnalytics => false;
     public string DefaultBeltaroNuGetUri => BeltaroNuGetUri;
+    public string PluginUpdateRepository => BeltaroNuGetUri;
     public bool AllowPrereleasePackages => false;
     public string BeltaroNuGetUri { get; set; }
     public bool IsOfflinePackageSource => true;

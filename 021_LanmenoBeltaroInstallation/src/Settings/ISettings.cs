@@ -30,6 +30,12 @@ namespace Lanmeno.Beltaro.Installation.Settings
         string DefaultBeltaroNuGetUri { get; }
 
         /// <summary>
+        /// Gets the previous version's plugin feed URI, which the previous version's loader asks
+        /// for plugin updates.
+        /// </summary>
+        string PluginUpdateRepository { get; }
+
+        /// <summary>
         /// Gets a value indicating whether prerelease packages are allowed.
         /// </summary>
         bool AllowPrereleasePackages { get; }

@@ -53,6 +53,8 @@ namespace Lanmeno.Beltaro.Installation.Settings
         /// </summary>
         public string DefaultBeltaroNuGetUri => "https://nuget.vendor.example/beltaro6/api/v3/index.json";
 
+        public string PluginUpdateRepository => "http://download.example/componentreleases/nuget";
+
         /// <summary>
         /// Gets a value indicating whether prerelease packages are allowed.
         /// </summary>

@@ -1,4 +1,3 @@
-using NuGet.ProjectModel;
 using NuGet.Protocol.Core.Types;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using NuGet.Packaging.Core;
 using Lanmeno.Beltaro.Packages.API.Logging;
-using NuGet.Commands;
 using NuGet.Common;
 using NuGet.Configuration;
 using NuGet.Packaging;
@@ -121,50 +119,12 @@ namespace Lanmeno.Beltaro.Packages.API
                 progress?.Report(progressMessage);
                 loggerCallback?.Invoke(message, traceLevel);
             }
-            // Only NuGet's restore runner is given the global TLS and connection-limit changes,
-            // and they are undone after it finishes.
-            using var cacheContext = new SourceCacheContext();
-            var restoreArgs = new RestoreArgs()
-            {
-                AllowNoOp = true,
-                CacheContext = cacheContext,
-                CachingSourceProvider = new CachingSourceProvider(new PackageSourceProvider(NuGetRepositories.DefaultSettings)),
-                ConfigFile = null,
-                DisableParallel = false,
-                FallbackRuntimes = new HashSet<string>(),
-                GlobalPackagesFolder = null,
-                HideWarningsAndErrors = false,
-                Inputs = new List<string>(),
-                IsLowercaseGlobalPackagesFolder = false,
-                LockFileVersion = null,
-                Log = new Logger(reportProgress),
-                MachineWideSettings = NuGetRepositories.MachineWideSettings,
-                PackageSaveMode = PackageSaveMode.Defaultv3,
-                PreLoadedRequestProviders =
-                {
-                    new DependencyGraphSpecRequestProvider(
-                        new RestoreCommandProvidersCache(),
-                        GetDependencyGraph(packages, progress))
-                },
-                RequestProviders = new List<IRestoreRequestProvider>(),
-                Runtimes = new HashSet<string>(),
-                Sources = new List<string>(),
-                ValidateRuntimeAssets = null
-            };
+            // The restore of the current package manager: the exact versions, with the lowest
+            // versions of their dependencies, into the package install path.
             progress?.Report(progressInfoBase);
-            IReadOnlyList<RestoreSummary> restoreSummaries = null;
-            using (var servicePointWrapper = new ServicePointManagerWrapper())
-                restoreSummaries = await RestoreRunner.RunAsync(restoreArgs, cancellationToken);
-
-            // Errors from all summaries are gathered into one AggregateException, so the caller
-            // sees every failure at once.
-            if (restoreSummaries?.SelectMany(rs => rs.Errors)?.Any() == true)
-            {
-                progress?.Report($"Restore completed with errors.");
-                throw
-                    new AggregateException(
-                        restoreSummaries.SelectMany(rs => rs.Errors).Select(e => new Exception(e.Message)).ToArray());
-            }
+            await new global::Lanmeno.Beltaro.Packages.Api.Client.NuGet.PackageManager(this.packageSettings.PackageInstallPath,
+                new global::Lanmeno.Beltaro.Packages.Api.Server.NuGetRepositories(this.pluginUpdateRepository, false),
+                frameworkVersion.ToNuGetFramework(), reportProgress).RestoreAsync(packages, progress, cancellationToken);
 
             progress?.Report($"Restore completed successfully.");
 
@@ -227,39 +187,6 @@ namespace Lanmeno.Beltaro.Packages.API
                 .Repeat(pluginPackage.GetPluginSearchDirectory(), 1)
                 .Concat(pluginPackage.GetDependenciesSearchDirectories())
                 .ToArray();
-        }
-
-        private DependencyGraphSpec GetDependencyGraph(IEnumerable<PackageIdentity> packages, IProgress<string> progress)
-        {
-            var dependencyGraphSpec = new DependencyGraphSpec();
-            var nugetRepositories = new NuGetRepositories(this.pluginUpdateRepository);
-            foreach (var package in packages)
-            {
-                progress?.Report("Calculating dependencies for plugin " + package.Id + ".");
-                // Each package becomes a synthetic tool project under the temp folder, named by id
-                // plus version. It is pinned to that exact version range and restored into
-                // PackageInstallPath.
-                var packageSpec = ToolRestoreUtility.GetSpec(
-                    Path.Combine(Path.GetTempPath(), $"{ package.Id }{ package.Version }" + ".csproj"),
-                    package.Id,
-                    new NuGet.Versioning.VersionRange(package.Version),
-                    frameworkVersion.ToNuGetFramework(),
-                    this.packageSettings.PackageInstallPath,
-                    new List<string>(),
-                    new List<PackageSource>
-                    {
-                        nugetRepositories.PluginPackageSource,
-                        nugetRepositories.BeltaroPluginPackageSource,
-                        nugetRepositories.NuGetPackageSource,
-                        nugetRepositories.LanmenoSharedPackageSource
-                    },
-                    new WarningProperties());
-
-                dependencyGraphSpec.AddProject(packageSpec);
-                dependencyGraphSpec.AddRestore(packageSpec.Name);
-            }
-
-            return dependencyGraphSpec;
         }
     }
 }

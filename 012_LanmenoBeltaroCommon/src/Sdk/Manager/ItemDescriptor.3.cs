@@ -3,6 +3,7 @@ using System.Linq;
 using Lanmeno.Beltaro.Common.SDK.Extensions;
 using Lanmeno.Beltaro.Common.SDK.Interfaces.System.Components;
 using Lanmeno.Beltaro.Plugin.Common;
+using WebResources = Lanmeno.Beltaro.Common.Sdk.WebResources;
 
 namespace Lanmeno.Beltaro.Common.SDK.Manager
 {

@@ -17,7 +17,7 @@ namespace Lanmeno.Beltaro.Common.SDK.Manager
                 nameParts = nameParts.Concat(new[] {descriptor.Plugin.Title});
             if (!string.IsNullOrEmpty(descriptor.Category))
                 nameParts = nameParts.Concat(
-                    descriptor.Category.Split(new[] {'\\'}, System.StringSplitOptions.RemoveEmptyEntries));
+                    descriptor.Category.Split(new[] {'\\'}, global::System.StringSplitOptions.RemoveEmptyEntries));
             NameParts = new List<string>(nameParts);
         }
 

@@ -1,14 +1,15 @@
 namespace Lanmeno.Beltaro.Common.SDK.Manager
 {
 	using NuGet.Packaging.Core;
-	using System;
-	using System.Collections.Generic;
-	using System.Linq;
-	using System.Reflection;
+	using global::System;
+	using global::System.Collections.Generic;
+	using global::System.Linq;
+	using global::System.Reflection;
 	using Lanmeno.Beltaro.Installation;
 	using Lanmeno.Beltaro.Packages.API;
 	using Lanmeno.Beltaro.Plugin.Common;
 	using Lanmeno.Beltaro.Plugin.Common.Types;
+	using WebResources = Lanmeno.Beltaro.Common.Sdk.WebResources;
 
 	/// <summary>
 	/// Describes a plugin assembly and contained function, service and type providers.

@@ -1,7 +1,5 @@
 using Lanmeno.Beltaro.Plugin.Common;
 using Lanmeno.Beltaro.Plugin.Common.Types;
-using Lanmeno.Beltaro.Plugin.Common.Exceptions;
-using Lanmeno.Beltaro.Plugin.Common.Extensions;
 
 namespace Lanmeno.Beltaro.Common.SDK.Manager
 {

@@ -22,7 +22,7 @@ namespace Lanmeno.Beltaro.Packages.API.Server
             Description = existingPackage?.Description ?? $"Debug plugin loaded from {debugPackage.Path}.";
             // The identity always comes from the debug settings, even when a feed package exists.
             Identity = debugPackage.Identity;
-            Tags = existingPackage.GetBeltaroPackageTags(showPrefix: true);
+            Tags = existingPackage.GetBeltaroPackageTags(includeBeltaroPackageTags: true);
             // A null title from the feed falls back to the title in the debug settings.
             Title = existingPackage?.Title ?? debugPackage.Title;
         }
@@ -61,6 +61,12 @@ namespace Lanmeno.Beltaro.Packages.API.Server
         public string Summary => throw new NotSupportedException();
 
         public IEnumerable<PackageVulnerabilityMetadata> Vulnerabilities => throw new NotSupportedException();
+
+        public Uri ReadmeUrl => throw new NotSupportedException();
+
+        public IReadOnlyList<string> OwnersList => throw new NotSupportedException();
+
+        public string ReadmeFileUrl => throw new NotSupportedException();
 
         public Task<PackageDeprecationMetadata> GetDeprecationMetadataAsync()
         {
