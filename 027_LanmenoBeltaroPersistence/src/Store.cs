@@ -11,7 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using P = Lanmeno.Beltaro.Persistence.Model;
+using P = Lanmeno.Beltaro.Persistence.Model.Beltaro5;
+using ExecutionPath = Lanmeno.Beltaro.Domain.ExecutionPath;
 
 namespace Lanmeno.Beltaro.Persistence
 {
@@ -91,7 +92,7 @@ namespace Lanmeno.Beltaro.Persistence
 
         public void SavePackages(IEnumerable<PackageIdentity> plugins)
         {
-            var packages = plugins.Select(p => new P.Package { Id = p.Id, Version = p.Version.ToString() }).ToArray();
+            var packages = plugins.Select(p => new Model.Package { Id = p.Id, Version = p.Version.ToString() }).ToArray();
 
             beltaroFile.AddPackages(packages);
         }
@@ -113,7 +114,7 @@ namespace Lanmeno.Beltaro.Persistence
             if (result == null)
                 return null;
 
-            if (result is P.Project)
+            if (result is Model.Project)
                 return LoadProject(result);
             else if (result is P.Folder)
                 return LoadFolder(result);
@@ -129,7 +130,11 @@ namespace Lanmeno.Beltaro.Persistence
                 throw new Exception("Unknown type " + result.GetType().Name);
         }
 
-        public (Solution Solution, IEnumerable<(string QualifiedPath, Exception Error)> DataErrors) LoadSolution(bool resolveSecrets)
+        /// <summary>
+        /// Loads the whole solution. A solution file no longer holds execution results, so
+        /// <paramref name="loadExecutionResults"/>, which the loader passes, loads nothing more.
+        /// </summary>
+        public (Solution Solution, IEnumerable<(string QualifiedPath, Exception Error)> DataErrors) LoadSolution(bool resolveSecrets = true, bool loadExecutionResults = false)
         {
             try
             {
@@ -173,7 +178,7 @@ namespace Lanmeno.Beltaro.Persistence
 
             beltaroFile.AddComponentTypePackage(
                 componentTypePackages.Select(ctp =>
-                    new P.ComponentTypePackage
+                    new Model.ComponentTypePackage
                     {
                         ComponentType = ctp.ComponentTypeName,
                         PackageId = ctp.PackageId,
@@ -183,7 +188,7 @@ namespace Lanmeno.Beltaro.Persistence
         private void SaveSolution(Solution solution)
         {
             foreach (var setting in solution.Settings)
-                beltaroFile.AddSettings(new Model.Setting
+                beltaroFile.AddSettings(new P.Setting
                 {
                     Id = setting.Id,
                     Name = setting.Name,
@@ -210,7 +215,7 @@ namespace Lanmeno.Beltaro.Persistence
 
         private void SaveFolder(Folder folder)
         {
-            beltaroFile.AddFolder(new Model.Folder
+            beltaroFile.AddFolder(new P.Folder
             {
                 Id = folder.Id,
                 Name = folder.Name,
@@ -223,7 +228,7 @@ namespace Lanmeno.Beltaro.Persistence
 
         private void SaveCustomType(CustomType customType, string nameToSave = null)
         {
-            beltaroFile.AddCustomType(new Model.CustomType
+            beltaroFile.AddCustomType(new P.CustomType
             {
                 Id = customType.Id,
                 Name = nameToSave ?? customType.Name,
@@ -236,7 +241,7 @@ namespace Lanmeno.Beltaro.Persistence
 
         private void SaveCustomTypeProperty(CustomTypeProperty customTypeProperty, string customTypeId)
         {
-            beltaroFile.AddCustomTypeProperty(new Model.CustomTypeProperty
+            beltaroFile.AddCustomTypeProperty(new P.CustomTypeProperty
             {
                 Id = customTypeProperty.Id,
                 Name = customTypeProperty.Name,
@@ -248,7 +253,7 @@ namespace Lanmeno.Beltaro.Persistence
 
         private void SaveService(Service service)
         {
-            beltaroFile.AddService(new Model.Service
+            beltaroFile.AddService(new P.Service
             {
                 Id = service.Id,
                 Name = service.Name,
@@ -263,7 +268,7 @@ namespace Lanmeno.Beltaro.Persistence
 
         private void SaveServiceEvent(ServiceEvent serviceEvent)
         {
-            beltaroFile.AddServiceEvent(new Model.ServiceEvent
+            beltaroFile.AddServiceEvent(new P.ServiceEvent
             {
                 Id = serviceEvent.Id,
                 Name = serviceEvent.Name,
@@ -281,7 +286,7 @@ namespace Lanmeno.Beltaro.Persistence
 
         private void SaveProcess(Process process)
         {
-            beltaroFile.AddProcess(new Model.Process
+            beltaroFile.AddProcess(new P.Process
             {
                 Id = process.Id,
                 Name = process.Name,
@@ -299,7 +304,7 @@ namespace Lanmeno.Beltaro.Persistence
 
         private void SaveFunction(Function function, int sequence)
         {
-            beltaroFile.AddFunction(new Model.Function
+            beltaroFile.AddFunction(new P.Function
             {
                 Id = function.Id,
                 Name = function.Name,
@@ -315,7 +320,7 @@ namespace Lanmeno.Beltaro.Persistence
 
         private void SaveExecutionPath(ExecutionPath executionPath, int sequence)
         {
-            beltaroFile.AddExecutionPath(new Model.ExecutionPath
+            beltaroFile.AddExecutionPath(new P.ExecutionPath
             {
                 Id = executionPath.Id,
                 Name = executionPath.Name,
@@ -328,7 +333,7 @@ namespace Lanmeno.Beltaro.Persistence
                 SaveFunction(executionPath.Functions[i], i);
         }
 
-        private Project LoadProject(P.Project project)
+        private Project LoadProject(Model.Project project)
         {
             var result = new Project(project.Name, project.Id);
 
@@ -555,7 +560,7 @@ namespace Lanmeno.Beltaro.Persistence
             return JsonConvert.DeserializeObject<T>(value, settings ?? defaultJsonSerializerSettings);
         }
 
-        private class ResolveClassBinder : DefaultSerializationBinder
+        private class ResolveClassBinder : DomainSerializationBinder
         {
             private readonly TypeResolver resolver;
 
@@ -596,7 +601,7 @@ namespace Lanmeno.Beltaro.Persistence
             return settings;
         }
 
-        private static string ResolveSettingValue(Model.Setting setting, ITypeReference typeReference)
+        private static string ResolveSettingValue(P.Setting setting, ITypeReference typeReference)
         {
             return setting.Secret ? (typeReference.GetUnderlyingType()?.GetDefaultValue()?.ToString() ?? string.Empty) : setting.Value;
         }
@@ -611,7 +616,7 @@ namespace Lanmeno.Beltaro.Persistence
                 ReferenceLoopHandling = ReferenceLoopHandling.Serialize,
                 TypeNameHandling = TypeNameHandling.Objects,
                 TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Full,
-                SerializationBinder = new PluginVersionSerializationBinder(),
+                SerializationBinder = new DomainSerializationBinder(),
                 Converters = new List<JsonConverter>() { CompiledTypeReferenceJsonConverter.Instance, ImmutablePropertyDataJsonConverter.Instance }
             };
         }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 
 namespace Lanmeno.Beltaro.Plugin.Common.Types
 {
@@ -41,6 +42,22 @@ namespace Lanmeno.Beltaro.Plugin.Common.Types
 			if (string.IsNullOrWhiteSpace(assemblyQualifiedName)) { throw new ArgumentNullException(nameof(assemblyQualifiedName)); }
 			this.isResource = isResource;
 			Id = assemblyQualifiedName;
+		}
+
+		/// <summary>
+		/// Constructs a reference from serialized data (the id and whether the type is a resource).
+		/// </summary>
+		protected CompiledTypeReference(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+			isResource = info.GetBoolean("isresource");
+		}
+
+		/// <inheritdoc/>
+		public override void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			base.GetObjectData(info, context);
+			info.AddValue("isresource", isResource);
 		}
 
 		/// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace Lanmeno.Beltaro.Plugin.Common.Types
 {
@@ -20,6 +21,22 @@ namespace Lanmeno.Beltaro.Plugin.Common.Types
 		{
 			this.elementType = elementType ?? throw new ArgumentNullException(nameof(elementType));
 			Id = "List<" + elementType.Id + ">";
+		}
+
+		/// <summary>
+		/// Constructs a reference from serialized data (the id and the element type).
+		/// </summary>
+		protected ListTypeReference(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+			elementType = (ITypeReference)info.GetValue("elementtype", typeof(ITypeReference));
+		}
+
+		/// <inheritdoc/>
+		public override void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			base.GetObjectData(info, context);
+			info.AddValue("elementtype", elementType);
 		}
 
 		/// <summary>

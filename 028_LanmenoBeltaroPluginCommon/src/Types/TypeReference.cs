@@ -9,7 +9,7 @@ namespace Lanmeno.Beltaro.Plugin.Common.Types
 	/// Represents a reference to a plugin or business object type.
 	/// </summary>
 	[Serializable]
-	public abstract class TypeReference : ITypeReference
+	public abstract class TypeReference : ITypeReference, ISerializable
 	{
 		/// Constructor
 
