@@ -17,7 +17,6 @@ using Lanmeno.Beltaro.Packages.API;
 using Lanmeno.Beltaro.Packages.API.Server;
 using Lanmeno.Beltaro.Persistence;
 using Lanmeno.Beltaro.Persistence.Model;
-using Lanmeno.Beltaro.Persistence.Server.Extensions;
 using Solution = Lanmeno.Beltaro.Domain.Solution;
 
 namespace Lanmeno.Beltaro.Beltaro5.Loader

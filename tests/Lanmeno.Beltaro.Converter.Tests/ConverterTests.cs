@@ -88,6 +88,73 @@ namespace Lanmeno.Beltaro.Converter.Tests
             return pluginManager;
         }
 
+        /// <summary>
+        /// A Beltaro 5 file as the previous version stores it: a project with a folder, a process in
+        /// each, a custom type and a setting, and no functions unless a function row is given.
+        /// </summary>
+        private string CreateSolutionFile(params Persistence.Model.Beltaro5.Function[] functions)
+        {
+            var stringType = Newtonsoft.Json.JsonConvert.SerializeObject(Plugin.Common.Types.TypeReference.Create(typeof(string)),
+                new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Objects });
+            var solutionFilePath = Path.Combine(folder, "Orders.lsoz");
+            using var beltaroFile = Factory.Open(solutionFilePath);
+            beltaroFile.BackupOldAndCreateNew();
+            beltaroFile.StartTransaction();
+            beltaroFile.AddProject(new Persistence.Model.Project { Id = "P", Name = "Orders" });
+            beltaroFile.AddFolder(new Persistence.Model.Beltaro5.Folder { Id = "F", Name = "Imports", ParentId = "P" });
+            beltaroFile.AddProcess(new Persistence.Model.Beltaro5.Process { Id = "I", Name = "Import", ParentId = "F" },
+                new Persistence.Model.Beltaro5.Process { Id = "E", Name = "Export", ParentId = "P" });
+            beltaroFile.AddCustomType(new Persistence.Model.Beltaro5.CustomType { Id = "T", Name = "Order", ParentId = "P" });
+            beltaroFile.AddCustomTypeProperty(new Persistence.Model.Beltaro5.CustomTypeProperty { Id = "N", Name = "Number", CustomTypeId = "T", TypeReference = stringType });
+            beltaroFile.AddSettings(new Persistence.Model.Beltaro5.Setting { Id = "S", Name = "Region", TypeReference = stringType, Value = "EU" });
+            beltaroFile.AddFunction(functions);
+            beltaroFile.CommitTransaction();
+            return solutionFilePath;
+        }
+
+        /// <summary>
+        /// Runs the converter's own start, as its command line does.
+        /// </summary>
+        private static int RunConverter(params string[] args) =>
+            (int)System.Reflection.Assembly.Load("Lanmeno.Beltaro.Convert.Process").EntryPoint.Invoke(null, [args]);
+
+        [Fact]
+        public async Task TheConverterTurnsAFunctionFreeBeltaro5FileIntoAFolderThatReadsBackWithAllItsItems()
+        {
+            var solutionFolder = Path.Combine(folder, "Orders");
+
+            Assert.Equal(0, RunConverter("-l5", CreateSolutionFile(), "-l6", solutionFolder));
+
+            var context = new ApplicationContext("Designer", null);
+            using var loadContextProvider = new PackageLoadContextProvider();
+            var pluginManager = new PluginManager(Path.Combine(folder, "packages"), context, loadContextProvider);
+            var solutionFile = Directory.GetFiles(solutionFolder, "*.solution").Single();
+            var (loaded, dataErrors) = await new SolutionReader(solutionFile, new Secrets(), pluginManager).LoadAsync(null, CancellationToken.None);
+            Assert.Empty(dataErrors);
+            Assert.Equal(["Export", "Import"], loaded.AllProcesses.Select(p => p.Name).Order());
+            var customType = Assert.Single(loaded.AllCustomTypes);
+            Assert.Equal(("Order", "Number", typeof(string)),
+                (customType.Name, Assert.Single(customType.Properties).Name, customType.Properties[0].TypeReference.GetUnderlyingType()));
+            Assert.Equal(("Region", "EU", false), Assert.Single(loaded.Settings.Select(s => (s.Name, s.Value, s.Secret))));
+        }
+
+        [Fact]
+        public void AFileWhoseRowsCannotBeReadEndsWithTheLoadersErrorAndNoFolder()
+        {
+            var solutionFolder = Path.Combine(folder, "Orders");
+            var logFile = Path.Combine(folder, "convert.log");
+            var solutionFilePath = CreateSolutionFile(new Persistence.Model.Beltaro5.Function
+            {
+                Id = "X", Name = "Repeat", ParentId = "I", FunctionType = "Lanmeno.Beltaro.Components.Standard.DoWhile, Lanmeno.Beltaro.Components.Standard",
+                FunctionData = "{ not function data"
+            });
+
+            Assert.Equal(1, RunConverter("-l5", solutionFilePath, "-l6", solutionFolder, "-log", logFile));
+
+            Assert.Contains("Solution loading failed!", File.ReadAllText(logFile));
+            Assert.False(Directory.Exists(solutionFolder));
+        }
+
         [Fact]
         public void AValueTypeOfBeltaro5IsReadAsTheTypeThatReplacesIt()
         {

@@ -146,7 +146,7 @@ namespace Lanmeno.Beltaro.Common.SDK.Manager
         /// <summary>
         /// Restores before clearing, so the current plugins stay in use until the restore succeeds.
         /// </summary>
-        public async Task ResetAndUsePackagesAsync(IEnumerable<PackageIdentity> packages, IProgress<string> progress, CancellationToken cancellationToken)
+        public async Task ResetAndUsePackagesAsync(IEnumerable<PackageIdentity> packages, IProgress<string> progress = null, CancellationToken cancellationToken = default)
         {
             await packageManager.RestoreAsync(packages, progress, cancellationToken);
             Reset();
