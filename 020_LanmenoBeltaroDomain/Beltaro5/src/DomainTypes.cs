@@ -25,6 +25,15 @@ namespace Lanmeno.Beltaro.Domain
         }
 
         /// <summary>
+        /// Gets the assembly-qualified name of a type as a solution file names it: a domain type by
+        /// the domain's assembly.
+        /// </summary>
+        public static string GetAssemblyQualifiedName(Type type)
+        {
+            return type.Assembly == typeof(DomainTypes).Assembly ? type.FullName + ", " + AssemblyName : type.AssemblyQualifiedName;
+        }
+
+        /// <summary>
         /// Gets the type of an assembly-qualified name: a domain type, a loaded type, or the type
         /// that the <see cref="ITypeResolver"/> of the streaming context maps the name to.
         /// </summary>

@@ -68,7 +68,7 @@ namespace Lanmeno.Beltaro.Domain
             info.AddValue("id", Id);
             info.AddValue("name", Name);
             info.AddValue("typereference", TypeReference);
-            info.AddValue("valuetype", Value?.GetType().AssemblyQualifiedName);
+            info.AddValue("valuetype", Value == null ? null : DomainTypes.GetAssemblyQualifiedName(Value.GetType()));
             info.AddValue("value", Value);
             info.AddValue("isvisible", IsVisible);
             info.AddValue("valueusage", ValueUsage);

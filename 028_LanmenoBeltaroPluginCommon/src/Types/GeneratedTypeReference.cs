@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace Lanmeno.Beltaro.Plugin.Common.Types
 {
@@ -22,6 +23,27 @@ namespace Lanmeno.Beltaro.Plugin.Common.Types
 			// The id is built from the properties, so two generated types with the same
 			// properties in the same order are the same type.
 			Id = "{" + string.Join(";", this.properties.Select(p => p.Name + ":" + p.Access + ":" + p.TypeReference.Id)) + "}";
+		}
+
+		/// <summary>
+		/// Constructs a reference from serialized data (the id and each property's name, type and access).
+		/// </summary>
+		protected GeneratedTypeReference(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+			var names = (string[])info.GetValue("names", typeof(string[]));
+			var types = (ITypeReference[])info.GetValue("types", typeof(ITypeReference[]));
+			var access = (AccessType[])info.GetValue("access", typeof(AccessType[]));
+			properties = names.Select((name, i) => (ITypeProperty)new TypeProperty(name, types[i], access[i])).ToList();
+		}
+
+		/// <inheritdoc/>
+		public override void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			base.GetObjectData(info, context);
+			info.AddValue("names", properties.Select(p => p.Name).ToArray());
+			info.AddValue("types", properties.Select(p => p.TypeReference).ToArray());
+			info.AddValue("access", properties.Select(p => p.Access).ToArray());
 		}
 
 		/// <summary>
