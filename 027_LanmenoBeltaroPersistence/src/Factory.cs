@@ -32,7 +32,7 @@ namespace Lanmeno.Beltaro.Persistence
             return beltaroFile;
         }
 
-        public static async Task UpgradeAsync(IBeltaroFile beltaroFile, IApplicationContext context, IProgress<string> progress)
+        public static async Task UpgradeAsync(IBeltaroFile beltaroFile, IApplicationContext context, IProgress<string> progress = null)
         {
             if (FileUpdater.ShouldUpdate(beltaroFile))
             {
@@ -44,7 +44,7 @@ namespace Lanmeno.Beltaro.Persistence
         /// <summary>
         /// Opens an new or existing file with automated structure upgrade.
         /// </summary>
-        public static async Task<IBeltaroFile> OpenAndUpgradeAsync(string filePath, IApplicationContext context, IProgress<string> progress)
+        public static async Task<IBeltaroFile> OpenAndUpgradeAsync(string filePath, IApplicationContext context, IProgress<string> progress = null)
         {
             var beltaroFile = Open(filePath);
             // The upgrade runs only after the version is set, so a new file is already current and
