@@ -16,12 +16,6 @@ namespace Lanmeno.Beltaro.Beltaro5.Loader
     {
         private static async Task<int> Main(string[] args)
         {
-            if (args.Length != 3)
-            {
-                Console.Error.WriteLine("Usage: Beltaro5.Loader <solution file> <packages folder> <result file>");
-                return 2;
-            }
-
             LoadResult result;
             try
             {
