@@ -12,6 +12,6 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Compilation
     {
         public ICompiledSolution Create(Assembly assembly, ISettings settings, IExecutionContextFactory executionContextFactory,
             IServiceContextFactory serviceContextFactory, Func<IPluginServiceContext, IServiceContext> createServiceContext) =>
-            new CompiledSolution(assembly, settings, executionContextFactory);
+            new CompiledSolution(assembly, settings, executionContextFactory, serviceContextFactory, createServiceContext);
     }
 }

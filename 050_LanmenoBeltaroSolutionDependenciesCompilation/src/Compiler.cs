@@ -24,22 +24,29 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Compilation
         public string CompileSolution(CompilerParams compilerParams)
         {
             var solution = compilerParams.CompilerClient.GetSolution();
-            return Compile(solution, solution.Processes, compilerParams);
+            return Compile(solution, solution.Processes, solution.Services, compilerParams);
         }
 
         public string CompileProcess(string processId, CompilerParams compilerParams)
         {
             var solution = compilerParams.CompilerClient.GetSolution();
-            return Compile(solution, solution.Processes.Where(p => p.Id == processId), compilerParams);
+            return Compile(solution, solution.Processes.Where(p => p.Id == processId), [], compilerParams);
         }
 
-        public string CompileService(string serviceId, CompilerParams compilerParams) =>
-            throw new NotSupportedException("Services are not compiled by this version of the compiler.");
+        public string CompileService(string serviceId, CompilerParams compilerParams)
+        {
+            var solution = compilerParams.CompilerClient.GetSolution();
+            return Compile(solution, [], solution.Services.Where(s => s.Id == serviceId), compilerParams);
+        }
 
-        private static string Compile(Solution solution, IEnumerable<Process> processes, CompilerParams compilerParams)
+        /// <summary>
+        /// The assembly file is named after the solution, which the hosts take the solution's name
+        /// from; the assembly's own name is made unique, so that each build loads beside the others.
+        /// </summary>
+        private static string Compile(Solution solution, IEnumerable<Process> processes, IEnumerable<Service> services, CompilerParams compilerParams)
         {
             var codeWriter = new SolutionCodeWriter(compilerParams.CompilerClient);
-            var code = codeWriter.Write(solution, processes);
+            var code = codeWriter.Write(solution, processes, services);
 
             var assemblyName = $"{CodeNames.GetIdentifier(solution.Name).TrimStart('@')}_{Guid.NewGuid():N}";
             var compilation = CSharpCompilation.Create(
@@ -49,7 +56,7 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Compilation
                 new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary,
                     optimizationLevel: compilerParams.DebugMode ? OptimizationLevel.Debug : OptimizationLevel.Release));
 
-            var assemblyPath = Path.Combine(compilerParams.BuildDir, assemblyName + ".dll");
+            var assemblyPath = Path.Combine(compilerParams.BuildDir, string.Concat(solution.Name.Split(Path.GetInvalidFileNameChars())) + ".dll");
             var resources = compilerParams.ResourcesToEmbed.Select(resource => new ResourceDescription(resource.Key,
                 () => new MemoryStream(JsonSerializer.SerializeToUtf8Bytes(resource.Value, resource.Value.GetType())), true));
             EmitResult result;

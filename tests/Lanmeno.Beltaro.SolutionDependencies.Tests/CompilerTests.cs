@@ -35,9 +35,21 @@ public abstract class TextFunctionProvider(Action<IFunctionBuilder> generateCode
     public string SearchKeywords => "";
     public string Category => "";
 
-    public IFunctionDesigner CreateDesigner(IFunctionDesignerContext context, IFunctionData data) =>
+    public virtual IFunctionDesigner CreateDesigner(IFunctionDesignerContext context, IFunctionData data) =>
         new Designer(properties.ToDictionary(p => p.Id, p => new Property(p.Id, context.TypeReferenceFactory.CreateCompiled(typeof(string)), p.Usage)
-            { Value = data?.Properties[p.Id].Value }));
+            { Value = data?.Properties[p.Id].Value }), GetExecutionPaths(context.TypeReferenceFactory), null);
+
+    /// <summary>
+    /// The execution paths of the function, by id.
+    /// </summary>
+    protected virtual Dictionary<string, IExecutionPathData> GetExecutionPaths(ITypeReferenceFactory types) => [];
+
+    /// <summary>
+    /// The name of the parameter that receives the paths the function takes, which the plugin
+    /// compiler's builder gives.
+    /// </summary>
+    protected static string PathsParamName(IFunctionBuilder builder) =>
+        ((Lanmeno.Beltaro.Plugin.Common.CodeGeneration.IFunctionBuilder)builder).ExecutionPathOutParamName;
 
     public IFunctionCodeGenerator CreateCodeGenerator() => new CodeGenerator(generateCode);
     public IFunctionData ReferencesChanged(IFunctionData data, IReferenceContext context) => data;
@@ -53,12 +65,12 @@ public abstract class TextFunctionProvider(Action<IFunctionBuilder> generateCode
         public void GenerateCode(IFunctionBuilder builder) => generateCode(builder);
     }
 
-    private sealed class Designer(Dictionary<string, Property> properties) : IFunctionDesigner, IFunctionData
+    protected sealed class Designer(Dictionary<string, Property> properties, Dictionary<string, IExecutionPathData> paths, ITypeReference result) : IFunctionDesigner, IFunctionData
     {
         public IReadOnlyDictionary<string, IDesignerProperty> Properties => properties.ToDictionary(p => p.Key, p => (IDesignerProperty)p.Value);
         IReadOnlyDictionary<string, IPropertyData> IFunctionData.Properties => properties.ToDictionary(p => p.Key, p => (IPropertyData)p.Value);
-        public IReadOnlyDictionary<string, IExecutionPathData> ExecutionPaths => new Dictionary<string, IExecutionPathData>();
-        public ITypeReference Result => null;
+        public IReadOnlyDictionary<string, IExecutionPathData> ExecutionPaths => paths;
+        public ITypeReference Result => result;
         public RuntimeCharacteristics RuntimeCharacteristics => RuntimeCharacteristics.Default;
         public string Version => "1";
         public IFunctionData GetFunctionData() => this;
@@ -73,7 +85,7 @@ public abstract class TextFunctionProvider(Action<IFunctionBuilder> generateCode
         public event EventHandler DataChanged;
     }
 
-    private sealed class Property(string id, ITypeReference typeReference, ValueUseOption valueUsage) : IDesignerProperty, IPropertyData
+    protected sealed class Property(string id, ITypeReference typeReference, ValueUseOption valueUsage) : IDesignerProperty, IPropertyData
     {
         public string Id => id;
         public string DisplayName => id;
@@ -84,6 +96,8 @@ public abstract class TextFunctionProvider(Action<IFunctionBuilder> generateCode
         public IReadOnlyList<IValidator> Validations => [];
         public event EventHandler ValueChanged;
     }
+
+    protected sealed record Path(string Id, string Name, ITypeReference Result, int Order, IterationHint IterationHint, bool ConstitutesControlFlow) : IExecutionPathData;
 }
 
 /// <summary>
@@ -100,6 +114,49 @@ public sealed class ReturnFunctionProvider() : TextFunctionProvider(
 public sealed class SetFunctionProvider() : TextFunctionProvider(
     builder => builder.AddCode($"{builder.GetParamName("Target")}.Value = {builder.GetParamName("Source")};"),
     ("Target", ValueUseOption.ValueWriting), ("Source", ValueUseOption.Dynamic));
+
+/// <summary>
+/// Takes its path "Then" when its "Condition" is "yes" and its path "Else" otherwise.
+/// </summary>
+public sealed class BranchFunctionProvider() : TextFunctionProvider(
+    builder => builder.AddCode($"{PathsParamName(builder)} = new[] {{ new NextResult({builder.GetParamName("Condition")} == \"yes\" ? \"Then\" : \"Else\", null) }};"),
+    ("Condition", ValueUseOption.Dynamic))
+{
+    protected override Dictionary<string, IExecutionPathData> GetExecutionPaths(ITypeReferenceFactory types) => new()
+    {
+        ["Then"] = new Path("Then", "Then", null, 0, IterationHint.Line, true),
+        ["Else"] = new Path("Else", "Else", null, 1, IterationHint.Line, true)
+    };
+}
+
+/// <summary>
+/// Takes its path "Each" once for each of the comma separated items of its "Items".
+/// </summary>
+public sealed class LoopFunctionProvider() : TextFunctionProvider(
+    builder => builder.AddCode($"{PathsParamName(builder)} = new[] {{ new NextResult(\"Each\", {builder.GetParamName("Items")}.Split(',')) }};"),
+    ("Items", ValueUseOption.Dynamic))
+{
+    protected override Dictionary<string, IExecutionPathData> GetExecutionPaths(ITypeReferenceFactory types) => new()
+    {
+        ["Each"] = new Path("Each", "Each", types.CreateCompiled(typeof(List<string>)), 0, IterationHint.Iterate, true)
+    };
+}
+
+/// <summary>
+/// Runs the process it is made for, as the designer makes it when a process is dropped into
+/// another: a property holding the process and one per parameter of the process.
+/// </summary>
+[RunProcess("Process")]
+public sealed class RunProcessFunctionProvider(IProcessReference process) : TextFunctionProvider(_ => { })
+{
+    public override IFunctionDesigner CreateDesigner(IFunctionDesignerContext context, IFunctionData data)
+    {
+        var properties = process.Parameters.GetProperties().ToDictionary(p => p.Name, p => new Property(p.Name, p.TypeReference, ValueUseOption.Dynamic)
+            { Value = data?.Properties[p.Name].Value });
+        properties["Process"] = new Property("Process", context.TypeReferenceFactory.CreateCompiled(typeof(IProcessReference)), ValueUseOption.Static) { Value = process };
+        return new Designer(properties, [], process.Result);
+    }
+}
 
 public class CompilerTests : IDisposable
 {
@@ -127,11 +184,13 @@ public class CompilerTests : IDisposable
     /// Adds a function to the process (which has a "Name" parameter and a text result), its
     /// properties set to expressions as the designer's expression editor writes them.
     /// </summary>
-    private Function AddFunction<TProvider>(string name, params (string Id, string Expression)[] values)
+    private Function AddFunction<TProvider>(string name, params (string Id, string Expression)[] values) =>
+        AddFunction(process, Function.CreateNew(typeof(TProvider), solution), name, values);
+
+    private Function AddFunction(FunctionContainer container, Function function, string name, params (string Id, string Expression)[] values)
     {
-        var function = Function.CreateNew(typeof(TProvider), solution);
         function.Name = name;
-        process.Functions.Add(function);
+        container.Functions.Add(function);
         var context = new FunctionDesignerContext(solution, function);
         var designer = function.CreateDesigner(context);
         foreach (var (id, expression) in values)
@@ -150,15 +209,23 @@ public class CompilerTests : IDisposable
     /// <summary>
     /// Loads the compiled solution and runs the process with the given "Name" parameter, as the solution host does.
     /// </summary>
-    private (ICompiledSolution CompiledSolution, ProcessOutcome Outcome) CompileAndRun(string name, Dictionary<string, object> settings = null)
+    private (ICompiledSolution CompiledSolution, ProcessOutcome Outcome) CompileAndRun(string name, Dictionary<string, object> settings = null) =>
+        CompileAndRun(new Dictionary<string, object> { ["Name"] = name }, settings);
+
+    private (ICompiledSolution CompiledSolution, ProcessOutcome Outcome) CompileAndRun(Dictionary<string, object> parameters, Dictionary<string, object> settings = null)
     {
         var assembly = Assembly.LoadFrom(Compile());
         var contextManager = new ContextManager();
         var compiledSolution = Resolver.Get<ICompiledSolutionFactory>().Create(assembly,
             new Settings(settings ?? new Dictionary<string, object>(), Resolver.Get<ISettingReferenceExtractor>()),
             new ExecutionContextFactory(), contextManager.GetPluginServiceContextFactory(), contextManager.GetServiceContext);
-        return (compiledSolution, compiledSolution.ExecuteProcess(process.Id, new Dictionary<string, object> { ["Name"] = name },
-            contextManager.GetProcessContextFactory()));
+        return (compiledSolution, compiledSolution.ExecuteProcess(process.Id, parameters, contextManager.GetProcessContextFactory()));
+    }
+
+    private static object ResultOf(ProcessOutcome outcome)
+    {
+        Assert.True(outcome.DidSucceed(out var result, out var failure), failure?.Error.ToString());
+        return result;
     }
 
     [Fact]
@@ -243,5 +310,57 @@ public class CompilerTests : IDisposable
 
         Assert.Contains("Greetings.Greet.Reply.Value", error.Message);
         Assert.Empty(Directory.GetFiles(binFolder, "*.dll"));
+    }
+
+    [Fact]
+    public void ABranchingFunctionRunsTheFunctionsOfThePathItsInputSelects()
+    {
+        var branch = AddFunction<BranchFunctionProvider>("Known", ("Condition", "=$.Parameters.Name == \"Ann\" ? \"yes\" : \"no\""));
+        AddFunction(branch.ExecutionPaths[0], Function.CreateNew(typeof(ReturnFunctionProvider), solution), "Greet", ("Value", "=\"Hello \" + $.Parameters.Name"));
+        AddFunction(branch.ExecutionPaths[1], Function.CreateNew(typeof(ReturnFunctionProvider), solution), "Ask", ("Value", "=\"Who are you?\""));
+
+        var compiledSolution = CompileAndRun("Ann").CompiledSolution;
+
+        Assert.Equal("Hello Ann", ResultOf(compiledSolution.ExecuteProcess(process.Id, new Dictionary<string, object> { ["Name"] = "Ann" }, new ContextManager().GetProcessContextFactory())));
+        Assert.Equal("Who are you?", ResultOf(compiledSolution.ExecuteProcess(process.Id, new Dictionary<string, object> { ["Name"] = "Bob" }, new ContextManager().GetProcessContextFactory())));
+    }
+
+    [Fact]
+    public void ALoopingFunctionRunsItsPathOnceForEachItemWithTheItem()
+    {
+        var loop = AddFunction<LoopFunctionProvider>("Loop", ("Items", "=$.Parameters.Name"));
+        AddFunction(loop.ExecutionPaths[0], Function.CreateNew(typeof(SetFunctionProvider), solution), "Append",
+            ("Target", "=$.Parameters.Name"), ("Source", "=$.Parameters.Name + \"+\" + Loop.Each"));
+        CreateProcessReturning("=$.Parameters.Name");
+
+        Assert.Equal("a,b+a+b", ResultOf(CompileAndRun("a,b").Outcome));
+    }
+
+    [Fact]
+    public void AProcessDroppedIntoAnotherRunsWithItsInputsAndHandsBackItsResult()
+    {
+        var types = Resolver.Get<ITypeReferenceFactory>();
+        var stringType = types.CreateCompiled(typeof(string));
+        var twice = new Process("Twice")
+        {
+            Parameters = types.CreateGenerated(types.CreateTypeProperty(new TypePropertyDetail("Word", stringType, AccessType.ReadWrite))),
+            Result = stringType
+        };
+        solution.Items.Add(twice);
+        AddFunction(twice, Function.CreateNew(typeof(ReturnFunctionProvider), solution), "Reply", ("Value", "=$.Parameters.Word + $.Parameters.Word"));
+        AddFunction(process, Function.CreateNew(typeof(RunProcessFunctionProvider), solution, [ProcessReference.Create(twice)]), "Call", ("Word", "=$.Parameters.Name"));
+        CreateProcessReturning("=Call + \"!\"");
+
+        Assert.Equal("AnnAnn!", ResultOf(CompileAndRun("Ann").Outcome));
+    }
+
+    [Fact]
+    public void StartValuesKeyedByParameterIdAsTheDesignerKeysThemReachTheProcess()
+    {
+        CreateProcessReturning("=$.Parameters.Name");
+
+        var (_, outcome) = CompileAndRun(new Dictionary<string, object> { [process.Parameters.GetProperties().Single().Id] = "Ann" });
+
+        Assert.Equal("Ann", ResultOf(outcome));
     }
 }
