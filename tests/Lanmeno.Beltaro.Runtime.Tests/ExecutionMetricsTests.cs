@@ -5,7 +5,10 @@ using CompilerParams = Lanmeno.Beltaro.Interfaces.Compilation.Compiler.CompilerP
 using ICompiler = Lanmeno.Beltaro.Interfaces.Compilation.Compiler.ICompiler;
 using Lanmeno.Beltaro.Interfaces.Compilation.Runtime;
 using Lanmeno.Beltaro.Interfaces.Compilation.Settings;
+using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
+using Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
+using Lanmeno.Beltaro.Sdk.Core.BeltaroFunctionProvider;
 using Lanmeno.Beltaro.Runtime.Api;
 using Lanmeno.Beltaro.Runtime.Api.SolutionMetadata;
 using Lanmeno.Beltaro.Runtime.Metrics;
@@ -22,6 +25,30 @@ using Settings = Lanmeno.Beltaro.Runtime.Sdk.Settings;
 
 namespace Lanmeno.Beltaro.Runtime.Tests
 {
+    /// <summary>
+    /// A plugin function that always fails.
+    /// </summary>
+    public sealed class FailFunction : FunctionProvider
+    {
+        public override IFunctionDesigner CreateDesigner(IFunctionDesignerContext context) => new Designer(context);
+
+        public override IFunctionDesigner CreateDesigner(IFunctionData data, IFunctionDesignerContext context) => new Designer(data, context);
+
+        public override IFunctionCodeGenerator CreateCodeGenerator() => new CodeGenerator();
+
+        private sealed class CodeGenerator : IFunctionCodeGenerator
+        {
+            public void GenerateCode(IFunctionBuilder builder) => builder.AddCode("throw new global::System.Exception(\"No\");");
+        }
+
+        private sealed class Designer : FunctionDesigner
+        {
+            public Designer(IFunctionDesignerContext context) : base(context) { }
+
+            public Designer(IFunctionData data, IFunctionDesignerContext context) : base(data, context) { }
+        }
+    }
+
     public class ExecutionMetricsTests : IDisposable
     {
         private readonly string folder = Directory.CreateTempSubdirectory("metrics").FullName;
@@ -29,12 +56,19 @@ namespace Lanmeno.Beltaro.Runtime.Tests
         public void Dispose() => Directory.Delete(folder, true);
 
         [Fact]
-        public void AProcessRunIsStoredAndReportedAsASuccess()
+        public void AFailedRunWithItsInputAndAGoodRunAreBothStoredAndReported()
         {
             SolutionDependencyServices.Register();
             var solution = new Solution("Metrics");
             var process = new Process("Run");
+            var types = Resolver.Get<ITypeReferenceFactory>();
+            var failing = new Process("Fail")
+            {
+                Parameters = types.CreateGenerated(types.CreateTypeProperty(new TypePropertyDetail("Name", types.CreateCompiled(typeof(string)), AccessType.ReadWrite)))
+            };
+            failing.Functions.Add(Function.CreateNew(typeof(FailFunction), solution));
             solution.Items.Add(process);
+            solution.Items.Add(failing);
             var assembly = Assembly.LoadFrom(Resolver.Get<ICompiler>().CompileSolution(new CompilerParams(new CompilerClient(solution), folder,
                 new Dictionary<string, object> { [SolutionDescriptor.Key] = SolutionDescriptor.Create(solution) }, Resolver.Get<ITypeReferenceFactory>(), false)));
             var metricsFolder = Path.Combine(folder, "metrics");
@@ -48,16 +82,14 @@ namespace Lanmeno.Beltaro.Runtime.Tests
                 new Settings(new Dictionary<string, object>(), Resolver.Get<ISettingReferenceExtractor>()),
                 new ExecutionContextFactory(), contextManager.GetPluginServiceContextFactory(), contextManager.GetServiceContext);
 
+            Assert.False(compiledSolution.ExecuteProcess(failing.Id, new Dictionary<string, object> { ["Name"] = "Ann" }, contextManager.GetProcessContextFactory()).DidSucceed(out _, out _));
             Assert.True(compiledSolution.ExecuteProcess(process.Id, new Dictionary<string, object>(), contextManager.GetProcessContextFactory()).DidSucceed(out _, out _));
             // Stopping writes what is still buffered.
             metricsManager.Dispose();
 
-            var results = ReportRepository.RunReport(metricsFolder, new ExecutionSummaryReportRunner(
-                new ExecutionSummaryReport(DateTime.UtcNow.AddHours(-1), beltaroItemCriterion: new BeltaroItemCriterion { ProcessId = process.Id })));
+            var results = ReportRepository.RunReport(metricsFolder, new ExecutionSummaryReportRunner(new ExecutionSummaryReport(DateTime.UtcNow.AddHours(-1), beltaroItemCriterion: new BeltaroItemCriterion())));
 
-            var result = Assert.Single(results);
-            Assert.True(result.Success);
-            Assert.Equal(1, result.Count);
+            Assert.Equal(new[] { (false, 1), (true, 1) }, results.Select(r => (r.Success, r.Count)).OrderBy(r => r.Success));
         }
     }
 }

@@ -164,6 +164,20 @@ namespace Lanmeno.Beltaro.TestRunner.Tests
         }
 
         [Fact]
+        public void ATestRunOfTheSolutionCompiledByTheSolutionCompilerNamesTheSolution()
+        {
+            Resolver.SetRegistration(DependencyRegistration.Create([typeof(TypeReferenceFactory).Assembly,
+                typeof(SolutionDependencies.Compilation.Compiler).Assembly, typeof(TypeRegister).Assembly]).GetInstance);
+            using var testList = new TestList(new ApplicationContext("Designer", null));
+            testList.CompileSolution(CreateSolution(), [], folder);
+
+            var result = testList.RunTests();
+
+            Assert.Equal(2, result.PassedTestCaseCount);
+            Assert.StartsWith($"{NL}Test run result for solution Shop:", result.ToText());
+        }
+
+        [Fact]
         public void AFailedOneTimeSetUpFailsTheFixturesTestsWithoutRunningThemAndIsReportedOnce()
         {
             var failure = ProcessOutcome.Failure("Shop.Tests.Orders.Prepare.Connect", new Exception("No database"));
