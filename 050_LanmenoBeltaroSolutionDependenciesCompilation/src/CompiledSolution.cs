@@ -60,14 +60,20 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Compilation
         {
             var processType = GetProcessType(processId);
             var fullName = (string)processType.GetField(CodeNames.FullNameFieldName).GetValue(null);
-            IExecutionContext executionContext = null;
-            object parameters = null;
-            processContext.Log(ProcessLogType.ProcessStart, processId, fullName, () => parameters);
+            object parameters;
             try
             {
                 parameters = createParameters(processType);
-                // The metrics read a failed run's input parameters from the parameters object.
-                executionContext = executionContextFactory.Create(processId, serviceId, parameters, parentContext);
+            }
+            catch (Exception exception)
+            {
+                throw new FunctionFailedException(fullName, exception);
+            }
+            // The metrics read a failed run's input parameters from the parameters object.
+            var executionContext = executionContextFactory.Create(processId, serviceId, parameters, parentContext);
+            processContext.Log(ProcessLogType.ProcessStart, processId, fullName, () => parameters);
+            try
+            {
                 var runner = new ProcessRunner(settingValues, (calledProcessId, calledParameters, callerContext) =>
                     Run(calledProcessId, _ => calledParameters, processContextFactory.Create(callerContext), processContextFactory, executionContext, serviceId));
                 var result = Invoke(processType, CodeNames.ExecuteMethodName, runner, processContext, parameters);
@@ -78,8 +84,7 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Compilation
             {
                 // A function's failure names the function; any other error is the process's own.
                 var failure = exception as FunctionFailedException ?? new FunctionFailedException(fullName, exception);
-                if (executionContext != null)
-                    executionContext.Error = failure.InnerException;
+                executionContext.Error = failure.InnerException;
                 processContext.Log(ProcessLogType.ProcessException, processId, fullName, () => failure.InnerException);
                 throw failure;
             }

@@ -225,7 +225,7 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
             // model below merges solution and server settings.
             ISettings configSettings = CreateSettings(serverSettingsArray);
             ICompiledSolution compiledSolution = Resolver.Get<ICompiledSolutionFactory>().Create(
-                assembliesLoadingScope.LoadFromAssemblyPath(assemblies[0]),
+                LoadAssembly(assembliesLoadingScope, assemblies[0]),
                 configSettings,
                 new ExecutionContextFactory(),
                 contextManager.GetPluginServiceContextFactory(),
@@ -254,6 +254,16 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
             return new CompiledSolution(contextManager, compiledSolution, solution);
         }
         
+        /// <summary>
+        /// Loads the compiled solution from the file's content: each build of a solution has the
+        /// same file name, and the runtime keeps the image of a path it has loaded.
+        /// </summary>
+        private static System.Reflection.Assembly LoadAssembly(PackageAssembliesLoadingScope assembliesLoadingScope, string assemblyPath)
+        {
+            using var assemblyStream = File.OpenRead(assemblyPath);
+            return assembliesLoadingScope.LoadFromStream(assemblyStream);
+        }
+
         /// <summary>
         /// Names become dictionary keys, so two settings with the same name make
         /// ToImmutableDictionary throw.
