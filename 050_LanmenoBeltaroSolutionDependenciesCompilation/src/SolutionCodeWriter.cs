@@ -215,7 +215,7 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Compilation
                 ? $"{methodName}(processContext.GetFunctionContext({Literal(function.Id)}){string.Concat(properties.Select(p => $", {ArgumentName(index, p.Id)}"))}{(hasExecutionPaths ? $", out {pathsVariable}" : string.Empty)})"
                 : WriteProcessCall(code, function, functionData.Properties[runProcess.ProcessReferencePropertyId].Value as IProcessReference, properties, index);
             code.AppendLine(function.Output != null
-                    ? $"                {resultVariable} = {ConverterName}.To<{returnType}>({call});"
+                    ? $"                {resultVariable} = {call};"
                     : $"                {call};")
                 .AppendLine($"                processContext.Log({ProcessLogTypeName}.StatementEnd, {Literal(function.Id)}, {Literal(function.FullName)});");
             // A return function ends the process with the value of the property its attribute
@@ -294,7 +294,8 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Compilation
                         code.AppendLine($"                {inputVariable}.{CodeNames.GetIdentifier(parameter.Name)} = {ConverterName}.To<{typeNames.GetTypeName(parameter.TypeReference)}>({ArgumentName(index, property.Id)});");
                 }
             }
-            return $"runner.RunProcess({Literal(calledProcess.Id)}, {inputVariable}, processContext)";
+            var call = $"runner.RunProcess({Literal(calledProcess.Id)}, {inputVariable}, processContext)";
+            return function.Output == null ? call : $"{ConverterName}.To<{typeNames.GetTypeName(function.Output)}>({call})";
         }
 
         /// <summary>
