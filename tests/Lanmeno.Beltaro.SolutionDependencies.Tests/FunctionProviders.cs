@@ -130,6 +130,11 @@ public sealed class LoopFunctionProvider() : TextFunctionProvider(
 [RunProcess("Process")]
 public sealed class RunProcessFunctionProvider(IProcessReference process) : TextFunctionProvider(_ => { })
 {
+    /// <summary>
+    /// The plugin manager lists a plugin's functions by creating each.
+    /// </summary>
+    public RunProcessFunctionProvider() : this(null) { }
+
     public override IFunctionDesigner CreateDesigner(IFunctionDesignerContext context, IFunctionData data)
     {
         var properties = process.Parameters.GetProperties().ToDictionary(p => p.Name, p => new Property(p.Name, p.TypeReference, ValueUseOption.Dynamic)

@@ -250,6 +250,7 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 						InitializeSolution(solutionFilePath, settingsFilePath, binFolderPath, activeServices, autoStartServices, currentServices);
 						InitializeContextLogger(logFolderPath, level);
 						InitializeMetrics(metricsFolderPath);
+						StartActiveServices();
 					}
 
 					recompiled = shouldRecompile;
@@ -319,6 +320,26 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 				var activeService = compiledSolution.Solution.Services.First(service => service.Id == activeServiceId);
 				activeService.IsActive = true;
 			}
+		}
+
+		/// <summary>
+		/// The active services start with the solution, once their logs have somewhere to go. One
+		/// that fails to start stays active, its error shown among the solution's warnings.
+		/// </summary>
+		private void StartActiveServices()
+		{
+			foreach (var activeServiceId in compiledSolution.Solution.ActiveServices)
+			{
+				try
+				{
+					compiledSolution.StartService(activeServiceId);
+				}
+				catch (Exception ex)
+				{
+					LogException(ex, nameof(StartService), activeServiceId);
+				}
+			}
+			compiledSolution.RefreshWarnings();
 		}
 
 		private void InitializeContextLogger(string logFolderPath, LogLevel level)
