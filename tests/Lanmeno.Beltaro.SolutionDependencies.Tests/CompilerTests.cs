@@ -7,11 +7,8 @@ using CompilerParams = Lanmeno.Beltaro.Interfaces.Compilation.Compiler.CompilerP
 using ICompiler = Lanmeno.Beltaro.Interfaces.Compilation.Compiler.ICompiler;
 using Lanmeno.Beltaro.Interfaces.Compilation.Runtime;
 using Lanmeno.Beltaro.Interfaces.Compilation.Settings;
-using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
-using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
-using Lanmeno.Beltaro.Interfaces.Plugin.Validation;
 using Lanmeno.Beltaro.Interfaces.StandardComponent;
 using Lanmeno.Beltaro.Runtime.Api;
 using Lanmeno.Beltaro.Runtime.Api.SolutionMetadata;
@@ -25,81 +22,6 @@ using Settings = Lanmeno.Beltaro.Runtime.Sdk.Settings;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Lanmeno.Beltaro.SolutionDependencies.Tests;
-
-/// <summary>
-/// A plugin function whose properties are texts and whose designer is its data.
-/// </summary>
-public abstract class TextFunctionProvider(Action<IFunctionBuilder> generateCode, params (string Id, ValueUseOption Usage)[] properties) : IFunctionProvider
-{
-    public string Name => GetType().Name;
-    public string SearchKeywords => "";
-    public string Category => "";
-
-    public IFunctionDesigner CreateDesigner(IFunctionDesignerContext context, IFunctionData data) =>
-        new Designer(properties.ToDictionary(p => p.Id, p => new Property(p.Id, context.TypeReferenceFactory.CreateCompiled(typeof(string)), p.Usage)
-            { Value = data?.Properties[p.Id].Value }));
-
-    public IFunctionCodeGenerator CreateCodeGenerator() => new CodeGenerator(generateCode);
-    public IFunctionData ReferencesChanged(IFunctionData data, IReferenceContext context) => data;
-
-    public bool TryUpdateToLatestVersion(IFunctionData data, IUpdateContext context, out IFunctionData updatedData)
-    {
-        updatedData = null;
-        return false;
-    }
-
-    private sealed class CodeGenerator(Action<IFunctionBuilder> generateCode) : IFunctionCodeGenerator
-    {
-        public void GenerateCode(IFunctionBuilder builder) => generateCode(builder);
-    }
-
-    private sealed class Designer(Dictionary<string, Property> properties) : IFunctionDesigner, IFunctionData
-    {
-        public IReadOnlyDictionary<string, IDesignerProperty> Properties => properties.ToDictionary(p => p.Key, p => (IDesignerProperty)p.Value);
-        IReadOnlyDictionary<string, IPropertyData> IFunctionData.Properties => properties.ToDictionary(p => p.Key, p => (IPropertyData)p.Value);
-        public IReadOnlyDictionary<string, IExecutionPathData> ExecutionPaths => new Dictionary<string, IExecutionPathData>();
-        public ITypeReference Result => null;
-        public RuntimeCharacteristics RuntimeCharacteristics => RuntimeCharacteristics.Default;
-        public string Version => "1";
-        public IFunctionData GetFunctionData() => this;
-        public void Validate(IValidationResults validations, Func<object, (bool IsValid, string ValidationMessage)> validationMethod) { }
-
-        public bool TryGetDataForTypeReference<T>(ITypeReference typeReference, out T data)
-        {
-            data = default;
-            return false;
-        }
-
-        public event EventHandler DataChanged;
-    }
-
-    private sealed class Property(string id, ITypeReference typeReference, ValueUseOption valueUsage) : IDesignerProperty, IPropertyData
-    {
-        public string Id => id;
-        public string DisplayName => id;
-        public ITypeReference TypeReference => typeReference;
-        public ValueUseOption ValueUsage => valueUsage;
-        public object Value { get; set; }
-        public IPropertyEditor Editor => null;
-        public IReadOnlyList<IValidator> Validations => [];
-        public event EventHandler ValueChanged;
-    }
-}
-
-/// <summary>
-/// Returns the value of its "Value" property as the process's result.
-/// </summary>
-[Return("Value")]
-public sealed class ReturnFunctionProvider() : TextFunctionProvider(
-    builder => builder.AddCode($"{builder.ContextParamName}.Log(\"Returning {{0}}\", {builder.GetParamName("Value")});"),
-    ("Value", ValueUseOption.Dynamic));
-
-/// <summary>
-/// Writes the value of its "Source" property to its "Target".
-/// </summary>
-public sealed class SetFunctionProvider() : TextFunctionProvider(
-    builder => builder.AddCode($"{builder.GetParamName("Target")}.Value = {builder.GetParamName("Source")};"),
-    ("Target", ValueUseOption.ValueWriting), ("Source", ValueUseOption.Dynamic));
 
 public class CompilerTests : IDisposable
 {
@@ -127,11 +49,13 @@ public class CompilerTests : IDisposable
     /// Adds a function to the process (which has a "Name" parameter and a text result), its
     /// properties set to expressions as the designer's expression editor writes them.
     /// </summary>
-    private Function AddFunction<TProvider>(string name, params (string Id, string Expression)[] values)
+    private Function AddFunction<TProvider>(string name, params (string Id, string Expression)[] values) =>
+        AddFunction(process, Function.CreateNew(typeof(TProvider), solution), name, values);
+
+    private Function AddFunction(FunctionContainer container, Function function, string name, params (string Id, string Expression)[] values)
     {
-        var function = Function.CreateNew(typeof(TProvider), solution);
         function.Name = name;
-        process.Functions.Add(function);
+        container.Functions.Add(function);
         var context = new FunctionDesignerContext(solution, function);
         var designer = function.CreateDesigner(context);
         foreach (var (id, expression) in values)
@@ -150,15 +74,23 @@ public class CompilerTests : IDisposable
     /// <summary>
     /// Loads the compiled solution and runs the process with the given "Name" parameter, as the solution host does.
     /// </summary>
-    private (ICompiledSolution CompiledSolution, ProcessOutcome Outcome) CompileAndRun(string name, Dictionary<string, object> settings = null)
+    private (ICompiledSolution CompiledSolution, ProcessOutcome Outcome) CompileAndRun(string name, Dictionary<string, object> settings = null) =>
+        CompileAndRun(new Dictionary<string, object> { ["Name"] = name }, settings);
+
+    private (ICompiledSolution CompiledSolution, ProcessOutcome Outcome) CompileAndRun(Dictionary<string, object> parameters, Dictionary<string, object> settings = null)
     {
         var assembly = Assembly.LoadFrom(Compile());
         var contextManager = new ContextManager();
         var compiledSolution = Resolver.Get<ICompiledSolutionFactory>().Create(assembly,
             new Settings(settings ?? new Dictionary<string, object>(), Resolver.Get<ISettingReferenceExtractor>()),
             new ExecutionContextFactory(), contextManager.GetPluginServiceContextFactory(), contextManager.GetServiceContext);
-        return (compiledSolution, compiledSolution.ExecuteProcess(process.Id, new Dictionary<string, object> { ["Name"] = name },
-            contextManager.GetProcessContextFactory()));
+        return (compiledSolution, compiledSolution.ExecuteProcess(process.Id, parameters, contextManager.GetProcessContextFactory()));
+    }
+
+    private static object ResultOf(ProcessOutcome outcome)
+    {
+        Assert.True(outcome.DidSucceed(out var result, out var failure), failure?.Error.ToString());
+        return result;
     }
 
     [Fact]
@@ -243,5 +175,57 @@ public class CompilerTests : IDisposable
 
         Assert.Contains("Greetings.Greet.Reply.Value", error.Message);
         Assert.Empty(Directory.GetFiles(binFolder, "*.dll"));
+    }
+
+    [Fact]
+    public void ABranchingFunctionRunsTheFunctionsOfThePathItsInputSelects()
+    {
+        var branch = AddFunction<BranchFunctionProvider>("Known", ("Condition", "=$.Parameters.Name == \"Ann\" ? \"yes\" : \"no\""));
+        AddFunction(branch.ExecutionPaths[0], Function.CreateNew(typeof(ReturnFunctionProvider), solution), "Greet", ("Value", "=\"Hello \" + $.Parameters.Name"));
+        AddFunction(branch.ExecutionPaths[1], Function.CreateNew(typeof(ReturnFunctionProvider), solution), "Ask", ("Value", "=\"Who are you?\""));
+
+        var compiledSolution = CompileAndRun("Ann").CompiledSolution;
+
+        Assert.Equal("Hello Ann", ResultOf(compiledSolution.ExecuteProcess(process.Id, new Dictionary<string, object> { ["Name"] = "Ann" }, new ContextManager().GetProcessContextFactory())));
+        Assert.Equal("Who are you?", ResultOf(compiledSolution.ExecuteProcess(process.Id, new Dictionary<string, object> { ["Name"] = "Bob" }, new ContextManager().GetProcessContextFactory())));
+    }
+
+    [Fact]
+    public void ALoopingFunctionRunsItsPathOnceForEachItemWithTheItem()
+    {
+        var loop = AddFunction<LoopFunctionProvider>("Loop", ("Items", "=$.Parameters.Name"));
+        AddFunction(loop.ExecutionPaths[0], Function.CreateNew(typeof(SetFunctionProvider), solution), "Append",
+            ("Target", "=$.Parameters.Name"), ("Source", "=$.Parameters.Name + \"+\" + Loop.Each"));
+        CreateProcessReturning("=$.Parameters.Name");
+
+        Assert.Equal("a,b+a+b", ResultOf(CompileAndRun("a,b").Outcome));
+    }
+
+    [Fact]
+    public void AProcessDroppedIntoAnotherRunsWithItsInputsAndHandsBackItsResult()
+    {
+        var types = Resolver.Get<ITypeReferenceFactory>();
+        var stringType = types.CreateCompiled(typeof(string));
+        var twice = new Process("Twice")
+        {
+            Parameters = types.CreateGenerated(types.CreateTypeProperty(new TypePropertyDetail("Word", stringType, AccessType.ReadWrite))),
+            Result = stringType
+        };
+        solution.Items.Add(twice);
+        AddFunction(twice, Function.CreateNew(typeof(ReturnFunctionProvider), solution), "Reply", ("Value", "=$.Parameters.Word + $.Parameters.Word"));
+        AddFunction(process, Function.CreateNew(typeof(RunProcessFunctionProvider), solution, [ProcessReference.Create(twice)]), "Call", ("Word", "=$.Parameters.Name"));
+        CreateProcessReturning("=Call + \"!\"");
+
+        Assert.Equal("AnnAnn!", ResultOf(CompileAndRun("Ann").Outcome));
+    }
+
+    [Fact]
+    public void StartValuesKeyedByParameterIdAsTheDesignerKeysThemReachTheProcess()
+    {
+        CreateProcessReturning("=$.Parameters.Name");
+
+        var (_, outcome) = CompileAndRun(new Dictionary<string, object> { [process.Parameters.GetProperties().Single().Id] = "Ann" });
+
+        Assert.Equal("Ann", ResultOf(outcome));
     }
 }
