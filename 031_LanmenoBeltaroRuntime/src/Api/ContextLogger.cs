@@ -12,8 +12,8 @@ namespace Lanmeno.Beltaro.Runtime.Api
     public class ContextLogger
     {
         /// <summary>
-        /// The logger is looked up and bound by this name, so every instance shares one logger
-        /// binding and the last SetLoggingLevel call wins.
+        /// The logger is looked up and bound by this name and the target's, so the instances of
+        /// one target share one logger binding and the last SetLoggingLevel call wins.
         /// </summary>
         private const string LoggerName = "ContextLogger";
         private const int TopExecutionLevel = 1;
@@ -44,7 +44,7 @@ namespace Lanmeno.Beltaro.Runtime.Api
                              IReadOnlyDictionary<string, string> serviceNameLookup,
                              IReadOnlyDictionary<string, string> eventNameLookup)
         {
-            this.logger = LogManager.Instance.GetLogger(LoggerName);
+            this.logger = LogManager.Instance.GetLogger(LoggerName + "." + logTargetName);
 
             this.logTargetName = logTargetName;
 
@@ -60,9 +60,9 @@ namespace Lanmeno.Beltaro.Runtime.Api
         /// <param name="level">The log level to set.</param>
         public void SetLoggingLevel(LogLevel level)
         {
-            // Rebinds the shared named logger to this instance's target at the given level, which
-            // also affects any other ContextLogger sharing the name.
-            LogManager.Instance.BindLogger(LoggerName, logTargetName, level);
+            // Rebinds the target's logger to the target at the given level, which also affects any
+            // other ContextLogger of the same target.
+            LogManager.Instance.BindLogger(LoggerName + "." + logTargetName, logTargetName, level);
         }
 
         /// <summary>

@@ -61,6 +61,10 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 
 		private const string LogFileName = "Solution_${shortdate}.txt";
 
+		// The server hosts several solutions in its process: each host logs its solution to a
+		// target of its own.
+		private readonly string solutionLogTargetName = "solutionlog" + Guid.NewGuid().ToString("N");
+
 		/// <summary>
 		/// Delegate to handle TryGetResolvedTypeNameHandler events
 		/// </summary>
@@ -359,9 +363,9 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 
 			// The file name holds the logging layout's date token, so the log file changes each
 			// day.
-			LogManager.Instance.InitializeLogTarget("solutionlog", Path.Combine(logFolderPath, LogFileName), true, null, true);
+			LogManager.Instance.InitializeLogTarget(solutionLogTargetName, Path.Combine(logFolderPath, LogFileName), true, null, true);
 
-			contextLogger = new ContextLogger("solutionlog", level, GetServiceNameLookup(), GetEventNameLookup());
+			contextLogger = new ContextLogger(solutionLogTargetName, level, GetServiceNameLookup(), GetEventNameLookup());
 		}
 
 		private void InitializeMetrics(string metricsFolderPath)
@@ -388,7 +392,7 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 						contextManager = null;
 						contextLogger = null;
 						// The next start adds the target again, so the solution log has one writer.
-						LogManager.Instance.RemoveLogTarget("solutionlog");
+						LogManager.Instance.RemoveLogTarget(solutionLogTargetName);
 
 						// If loading stopped before the context logger was set up, metricsManager
 						// may be null here. The error is then logged and rethrown by HandleError.
