@@ -23,14 +23,15 @@ public sealed class GreetingsServer : IDisposable
     }
 
     private readonly string folder = Directory.CreateTempSubdirectory("serverapi").FullName;
+    private const string SolutionDependencyTag = "Beltaro6_SolutionDependency";
     private readonly PackageIdentity[] dependencies;
 
     public GreetingsServer()
     {
         SolutionDependencyServices.Register();
         Server = new Server.Api.Server(new ServerContext(folder, Path.Combine(folder, "feed")));
-        dependencies = [CreateSolutionDependencyPackage(typeof(SolutionDependencies.Types.TypeReferenceFactory)),
-            CreateSolutionDependencyPackage(typeof(SolutionDependencies.Compilation.Compiler))];
+        dependencies = [CreatePackage(SolutionDependencyTag, typeof(SolutionDependencies.Types.TypeReferenceFactory).Assembly),
+            CreatePackage(SolutionDependencyTag, typeof(SolutionDependencies.Compilation.Compiler).Assembly)];
         Administrator = Server.Login("admin", "changethis");
         Greet = new Process("Greet");
         using var upload = File.OpenRead(WriteArchive(Greet));
@@ -55,18 +56,26 @@ public sealed class GreetingsServer : IDisposable
     /// Saves a solution "Greetings" with the given processes, as the designer does, and returns its
     /// archive.
     /// </summary>
-    public string WriteArchive(params Process[] processes)
+    public string WriteArchive(params Process[] processes) =>
+        WriteArchive("Greetings", (_, solution) => { foreach (var process in processes) solution.Items.Add(process); });
+
+    /// <summary>
+    /// Saves a solution of the given name, its items added with the designer's plugin manager
+    /// using the given plugin packages, as the designer does, and returns its archive.
+    /// </summary>
+    public string WriteArchive(string name, Action<PluginManager, Solution> addItems, params PackageIdentity[] plugins)
     {
-        var solution = new Solution("Greetings");
-        foreach (var process in processes)
-            solution.Items.Add(process);
+        var solution = new Solution(name);
         var context = Server.Context;
         using var loadContextProvider = new PackageLoadContextProvider();
         var packages = Path.Combine(folder, "designer packages");
         var dependencyManager = new SolutionDependencyManager(packages, context, loadContextProvider, null, null);
         dependencyManager.ResetAndUsePackagesAsync(dependencies, null, CancellationToken.None).GetAwaiter().GetResult();
-        var solutionFolder = Directory.CreateTempSubdirectory("Greetings").FullName;
-        new SolutionWriter(solutionFolder, new Secrets(), new PluginManager(packages, context, loadContextProvider), dependencyManager, context).Save(solution);
+        var pluginManager = new PluginManager(packages, context, loadContextProvider);
+        pluginManager.ResetAndUsePackagesAsync(plugins, null, CancellationToken.None).GetAwaiter().GetResult();
+        addItems(pluginManager, solution);
+        var solutionFolder = Directory.CreateTempSubdirectory(name).FullName;
+        new SolutionWriter(solutionFolder, new Secrets(), pluginManager, dependencyManager, context).Save(solution);
         var archive = Path.Combine(folder, $"{Guid.NewGuid():N}.lsoz");
         Deployment.Compress(solutionFolder, archive);
         Directory.Delete(solutionFolder, true);
@@ -74,18 +83,20 @@ public sealed class GreetingsServer : IDisposable
     }
 
     /// <summary>
-    /// Writes a package of the solution dependency assembly holding the type into the local feed,
-    /// as the solution dependencies are published, for the framework the host runs on.
+    /// Writes a package of the given assemblies, named after the first, into the local feed, as
+    /// the solution dependencies (tagged "Beltaro6_SolutionDependency") and plugins (tagged
+    /// "Beltaro6_Plugin_" and their version) are published, for the framework the host runs on.
     /// </summary>
-    private PackageIdentity CreateSolutionDependencyPackage(Type type)
+    public PackageIdentity CreatePackage(string tag, params System.Reflection.Assembly[] assemblies)
     {
-        var id = type.Assembly.GetName().Name;
+        var id = assemblies[0].GetName().Name;
         var framework = NuGetFramework.ParseFrameworkName(Server.Context.Info.FrameworkVersion.FullName, DefaultFrameworkNameProvider.Instance);
         var builder = new PackageBuilder { Id = id, Version = NuGetVersion.Parse("1.0.0"), Description = id };
         builder.Authors.Add("Tests");
-        builder.Tags.Add("Beltaro6_SolutionDependency");
+        builder.Tags.Add(tag);
         builder.DependencyGroups.Add(new PackageDependencyGroup(framework, []));
-        builder.Files.Add(new PhysicalPackageFile { SourcePath = type.Assembly.Location, TargetPath = $"lib/{framework.GetShortFolderName()}/{id}.dll" });
+        foreach (var assembly in assemblies)
+            builder.Files.Add(new PhysicalPackageFile { SourcePath = assembly.Location, TargetPath = $"lib/{framework.GetShortFolderName()}/{Path.GetFileName(assembly.Location)}" });
         using var stream = File.Create(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "feed")).FullName, $"{id}.1.0.0.nupkg"));
         builder.Save(stream);
         return new PackageIdentity(id, builder.Version);

@@ -1,11 +1,16 @@
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text.Json;
+using Lanmeno.Beltaro.Domain;
+using Lanmeno.Beltaro.Server.Api.Interfaces;
 using Lanmeno.Beltaro.Server.Core;
 using Lanmeno.Beltaro.Server.Core.Web;
 using Lanmeno.Beltaro.ServerApi.Tests;
+using Lanmeno.Beltaro.SolutionHost.Tests;
+using Microsoft.AspNetCore.SignalR.Client;
 using Xunit;
 
 namespace Lanmeno.Beltaro.ServerCore.Tests
@@ -88,7 +93,7 @@ namespace Lanmeno.Beltaro.ServerCore.Tests
             using (var solutions = await designer.GetAsync("/api/solution/list"))
             {
                 Assert.Equal(HttpStatusCode.OK, solutions.StatusCode);
-                Assert.Equal("Greetings", JsonDocument.Parse(await solutions.Content.ReadAsStringAsync()).RootElement[0].GetProperty("Name").GetString());
+                Assert.Contains("Greetings", JsonDocument.Parse(await solutions.Content.ReadAsStringAsync()).RootElement.EnumerateArray().Select(s => s.GetProperty("Name").GetString()));
             }
         }
 
@@ -142,6 +147,48 @@ namespace Lanmeno.Beltaro.ServerCore.Tests
                     Assert.False(start.IsSuccessStatusCode);
                 using (var solutions = await client.GetAsync("/api/solution/list"))
                     Assert.Equal(HttpStatusCode.OK, solutions.StatusCode);
+            }
+        }
+    
+        [Fact]
+        public async Task AServiceStoppedAndStartedThroughTheRoutesIsReportedByTheHub()
+        {
+            var greeter = server.Greetings.CreatePackage("Beltaro6_Plugin_1.0.0", typeof(GreeterServiceProvider).Assembly, typeof(Sdk.Core.BeltaroServiceProvider.ServiceProvider).Assembly);
+            string serviceId = null;
+            var archive = server.Greetings.WriteArchive("Greeter", (plugins, solution) =>
+            {
+                var service = Service.CreateNew(plugins.Services.Single().Type);
+                solution.Items.Add(service);
+                serviceId = service.Id;
+            }, greeter);
+            var (client, antiforgeryToken) = await server.LogIn("admin", "changethis");
+            using (client)
+            {
+                client.DefaultRequestHeaders.Add(Startup.AntiforgeryHeaderName, antiforgeryToken);
+                using (var upload = new MultipartFormDataContent { { new StreamContent(File.OpenRead(archive)), "file", "Greeter.lsoz" } })
+                    (await client.PostAsync("/api/solution/modifysolutionsdesigner", upload)).EnsureSuccessStatusCode();
+                var reports = new BlockingCollection<JsonElement>();
+                await using var hub = new HubConnectionBuilder().WithUrl(new Uri(server.Address, "/signalr"),
+                    options => options.AccessTokenProvider = () => Task.FromResult(client.DefaultRequestHeaders.Authorization.Parameter)).Build();
+                hub.On<string>("eventReceived", message => reports.Add(JsonDocument.Parse(message).RootElement));
+                await hub.StartAsync();
+
+                foreach (var (command, running) in new[] { ("stop", false), ("start", true) })
+                {
+                    (await client.GetAsync($"/api/solution/{command}service/Greeter/{serviceId}")).EnsureSuccessStatusCode();
+                    var service = await client.GetFromJsonAsync<JsonElement>($"/api/solution/serviceinfo/Greeter/{serviceId}");
+                    Assert.Equal(running, service.GetProperty("IsRunning").GetBoolean());
+                }
+
+                var completed = new List<CommandType>();
+                using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+                while (completed.Count < 2)
+                {
+                    var report = reports.Take(timeout.Token);
+                    if (report.GetProperty("status").GetInt32() == (int)CommandStatus.Completed && report.GetProperty("data").GetProperty("serviceId").GetString() == serviceId)
+                        completed.Add((CommandType)report.GetProperty("type").GetInt32());
+                }
+                Assert.Equal([CommandType.StopService, CommandType.StartService], completed);
             }
         }
     }
