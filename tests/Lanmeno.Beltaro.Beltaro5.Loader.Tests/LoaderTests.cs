@@ -17,8 +17,13 @@ namespace Lanmeno.Beltaro.Beltaro5.Loader.Tests
         public void Dispose() => Directory.Delete(folder, true);
 
         /// <summary>
+        /// A type named as the previous version stored it: its assembly version is not the one here.
+        /// </summary>
+        private const string StoredTypeName = "Lanmeno.Beltaro.Components.Standard.DoWhileShared+DoWhileConditionType, Lanmeno.Beltaro.Components.Standard, Version=5.0.0.0, Culture=neutral, PublicKeyToken=null";
+
+        /// <summary>
         /// A project with a folder, a process in each with a built-in function whose property is
-        /// set, and a setting, saved as the previous version saves a solution.
+        /// set, and settings, saved as the previous version saves a solution.
         /// </summary>
         private string SaveSolution()
         {
@@ -34,6 +39,7 @@ namespace Lanmeno.Beltaro.Beltaro5.Loader.Tests
             import.Functions.Add(CreateFunction<DoWhile>("Repeat", "Test", DoWhileShared.DoWhileConditionType.After));
             export.Functions.Add(CreateFunction<AddToList>("Add", "Value", "Order"));
             solution.Settings.Add(new Setting("Region", TypeReference.Create(typeof(string)), "EU", false));
+            solution.Settings.Add(new Setting("Condition", new CompiledTypeReference(StoredTypeName, false), "After", false));
 
             var context = new ApplicationContext("Designer", null);
             var componentManager = ComponentManager.Initialize(Path.Combine(folder, "packages"), context);
@@ -57,7 +63,7 @@ namespace Lanmeno.Beltaro.Beltaro5.Loader.Tests
         }
 
         [Fact]
-        public void TheLoaderWritesBothProcessesWithTheirFunctionsAndTheSetting()
+        public void TheLoaderWritesBothProcessesWithTheirFunctionsAndTheSettings()
         {
             var solutionFilePath = SaveSolution();
             var resultFilePath = Path.Combine(folder, "Orders.converted");
@@ -74,8 +80,9 @@ namespace Lanmeno.Beltaro.Beltaro5.Loader.Tests
             Assert.Equal((int)DoWhileShared.DoWhileConditionType.After, GetValue(functions["Import"], "Test").GetInt32());
             Assert.Equal(typeof(AddToList).FullName, functions["Export"].GetProperty("TypeFullName").GetString());
             Assert.Equal("Order", GetValue(functions["Export"], "Value").GetString());
-            var setting = Assert.Single(solution.GetProperty("Settings").EnumerateArray());
-            Assert.Equal(("Region", "EU"), (setting.GetProperty("Name").GetString(), setting.GetProperty("Value").GetString()));
+            var settings = solution.GetProperty("Settings").EnumerateArray().ToDictionary(s => s.GetProperty("Name").GetString());
+            Assert.Equal("EU", settings["Region"].GetProperty("Value").GetString());
+            Assert.Equal(StoredTypeName, settings["Condition"].GetProperty("TypeReference").GetProperty("TypeName").GetString());
         }
 
         private static JsonElement GetValue(JsonElement function, string propertyId) =>

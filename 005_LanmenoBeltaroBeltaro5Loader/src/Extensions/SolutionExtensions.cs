@@ -121,12 +121,16 @@ namespace Lanmeno.Beltaro.Beltaro5.Loader.Extensions
             _ => new Data.PropertyDataValue { ValueType = value.GetType().AssemblyQualifiedName, Value = value }
         };
 
+        /// <summary>
+        /// A compiled type keeps the name it was stored under, which the converter maps: a type of
+        /// the previous version's assemblies or plugins need not load here.
+        /// </summary>
         private static Data.TypeReference Convert(this ITypeReference typeReference) => typeReference switch
         {
             null => null,
             CustomTypeReference customTypeReference => new Data.TypeReference { CustomTypeId = customTypeReference.Id },
             { IsList: true } => new Data.TypeReference { ListItemType = typeReference.GetEnumerableContentType().Convert() },
-            { IsCompiled: true } => new Data.TypeReference { TypeName = typeReference.GetUnderlyingType().AssemblyQualifiedName },
+            { IsCompiled: true } => new Data.TypeReference { TypeName = typeReference.Id },
             _ => new Data.TypeReference
             {
                 Properties = typeReference.GetProperties().Select(p => new Data.TypeProperty { Name = p.Name, Type = p.TypeReference.Convert() }).ToArray()
