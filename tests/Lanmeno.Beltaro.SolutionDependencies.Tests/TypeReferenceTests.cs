@@ -4,11 +4,9 @@ using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Domain.CustomTypeReference;
 using Lanmeno.Beltaro.Domain.Helpers;
 using Lanmeno.Beltaro.Installation;
-using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
 using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
 using Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider;
 using Lanmeno.Beltaro.Interfaces.Plugin.Types;
-using Lanmeno.Beltaro.Interfaces.Plugin.Validation;
 using Lanmeno.Beltaro.Packages.Api.Client;
 using Lanmeno.Beltaro.Persistence;
 using Xunit;
@@ -18,48 +16,15 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Tests;
 /// <summary>
 /// A plugin function whose result is a list of orders, an order being a type it generates.
 /// </summary>
-public sealed class OrdersFunctionProvider : IFunctionProvider
+public sealed class OrdersFunctionProvider() : TextFunctionProvider(_ => { })
 {
-    public string Name => "Orders";
-    public string SearchKeywords => "";
-    public string Category => "";
-
-    public IFunctionDesigner CreateDesigner(IFunctionDesignerContext context, IFunctionData data)
+    public override IFunctionDesigner CreateDesigner(IFunctionDesignerContext context, IFunctionData data)
     {
         var types = context.TypeReferenceFactory;
         var order = types.CreateGenerated(
             types.CreateTypeProperty(new TypePropertyDetail("Number", types.CreateCompiled(typeof(long)), AccessType.ReadWrite)),
             types.CreateTypeProperty(new TypePropertyDetail("Lines", types.CreateList(types.CreateCompiled(typeof(string))), AccessType.Read)));
-        return new Designer(types.CreateList(order));
-    }
-
-    public IFunctionCodeGenerator CreateCodeGenerator() => throw new NotSupportedException();
-    public IFunctionData ReferencesChanged(IFunctionData data, IReferenceContext context) => data;
-
-    public bool TryUpdateToLatestVersion(IFunctionData data, IUpdateContext context, out IFunctionData updatedData)
-    {
-        updatedData = null;
-        return false;
-    }
-
-    private sealed class Designer(ITypeReference result) : IFunctionDesigner, IFunctionData
-    {
-        public IReadOnlyDictionary<string, IDesignerProperty> Properties => new Dictionary<string, IDesignerProperty>();
-        IReadOnlyDictionary<string, IPropertyData> IFunctionData.Properties => new Dictionary<string, IPropertyData>();
-        public IReadOnlyDictionary<string, IExecutionPathData> ExecutionPaths => new Dictionary<string, IExecutionPathData>();
-        public ITypeReference Result => result;
-        public RuntimeCharacteristics RuntimeCharacteristics => RuntimeCharacteristics.Default;
-        public string Version => "1";
-        public IFunctionData GetFunctionData() => this;
-        public void Validate(IValidationResults validations, Func<object, (bool IsValid, string ValidationMessage)> validationMethod) { }
-
-        public bool TryGetDataForTypeReference<T>(ITypeReference typeReference, out T data)
-        {
-            data = default;
-            return false;
-        }
-
-        public event EventHandler DataChanged;
+        return new Designer([], [], types.CreateList(order));
     }
 }
 

@@ -9,11 +9,6 @@ using NuGet.Versioning;
 using Lanmeno.Beltaro.Common.Sdk.Manager;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Installation;
-using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
-using Lanmeno.Beltaro.Interfaces.Plugin.Contexts;
-using Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider;
-using Lanmeno.Beltaro.Interfaces.Plugin.Types;
-using Lanmeno.Beltaro.Interfaces.Plugin.Validation;
 using Lanmeno.Beltaro.Packages.Api.Client;
 using Lanmeno.Beltaro.Persistence;
 using Lanmeno.Beltaro.SolutionDependencies.Tests;
@@ -26,42 +21,8 @@ namespace Lanmeno.Beltaro.TestRunner.Console.Tests;
 /// <summary>
 /// A plugin function that fails its process with the message "expected 10, got 0".
 /// </summary>
-public sealed class FailFunctionProvider : IFunctionProvider, IFunctionCodeGenerator
-{
-    public string Name => "Fail";
-    public string SearchKeywords => "";
-    public string Category => "";
-    public IFunctionDesigner CreateDesigner(IFunctionDesignerContext context, IFunctionData data) => new Designer();
-    public IFunctionCodeGenerator CreateCodeGenerator() => this;
-    public void GenerateCode(IFunctionBuilder builder) => builder.AddCode("throw new System.Exception(\"expected 10, got 0\");");
-    public IFunctionData ReferencesChanged(IFunctionData data, IReferenceContext context) => data;
-
-    public bool TryUpdateToLatestVersion(IFunctionData data, IUpdateContext context, out IFunctionData updatedData)
-    {
-        updatedData = null;
-        return false;
-    }
-
-    private sealed class Designer : IFunctionDesigner, IFunctionData
-    {
-        public IReadOnlyDictionary<string, IDesignerProperty> Properties { get; } = new Dictionary<string, IDesignerProperty>();
-        IReadOnlyDictionary<string, IPropertyData> IFunctionData.Properties { get; } = new Dictionary<string, IPropertyData>();
-        public IReadOnlyDictionary<string, IExecutionPathData> ExecutionPaths { get; } = new Dictionary<string, IExecutionPathData>();
-        public ITypeReference Result => null;
-        public RuntimeCharacteristics RuntimeCharacteristics => RuntimeCharacteristics.Default;
-        public string Version => "1";
-        public IFunctionData GetFunctionData() => this;
-        public void Validate(IValidationResults validations, Func<object, (bool IsValid, string ValidationMessage)> validationMethod) { }
-
-        public bool TryGetDataForTypeReference<T>(ITypeReference typeReference, out T data)
-        {
-            data = default;
-            return false;
-        }
-
-        public event EventHandler DataChanged;
-    }
-}
+public sealed class FailFunctionProvider() : TextFunctionProvider(
+    builder => builder.AddCode("throw new System.Exception(\"expected 10, got 0\");"));
 
 /// <summary>
 /// The solution folder "Shop" as the designer saves it: test project Tests with fixture Orders,
