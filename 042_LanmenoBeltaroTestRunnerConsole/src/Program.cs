@@ -34,7 +34,7 @@ namespace Lanmeno.Beltaro.TestRunner.Console
 				switch (command)
 				{
 					case Command.TestList:
-						System.Console.WriteLine(json ? testList.ToJson(true) : string.Join(Environment.NewLine, GetTestPaths(testList.TestProject)));
+						System.Console.WriteLine(json ? testList.ToJson(true) : string.Join(Environment.NewLine, testList.TestProject?.GetAllTestPathsAtThisLevelAndBelow() ?? []));
 						return (int)(testList.TotalTestCaseCount == 0 ? Result.NoTestsFound : Result.Success);
 					case Command.RunTests:
 						var testListResult = testList.RunTests(testPaths);
@@ -65,12 +65,6 @@ namespace Lanmeno.Beltaro.TestRunner.Console
 		private static Result GetResult(TestListResult testListResult) =>
 			(testListResult.FailedTestCaseCount > 0 ? Result.TestFailures : Result.Success) |
 			(testListResult.TotalTestCaseCount == 0 ? Result.NoTestsFound : Result.Success);
-
-		/// <summary>
-		/// The qualified paths of the test cases at and below the folder, in the order the test list holds them.
-		/// </summary>
-		private static IEnumerable<string> GetTestPaths(Folder folder) => folder == null ? [] :
-			((folder as TestFixture)?.TestCases.Select(testCase => testCase.QualifiedPath) ?? []).Concat(folder.SubFolders.SelectMany(GetTestPaths));
 
 		/// <summary>
 		/// Written as the test list result is, with the folder results' kinds named.
