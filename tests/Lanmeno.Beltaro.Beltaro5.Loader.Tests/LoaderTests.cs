@@ -4,7 +4,6 @@ using Lanmeno.Beltaro.Components.Standard;
 using Lanmeno.Beltaro.Domain;
 using Lanmeno.Beltaro.Installation;
 using Lanmeno.Beltaro.Persistence;
-using Lanmeno.Beltaro.Plugin.Common;
 using Lanmeno.Beltaro.Plugin.Common.Types;
 using Xunit;
 
