@@ -233,7 +233,7 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Compilation
                     context.Log(ServiceLogType.EventRejected, args.Name);
                     throw new Exception($"Unknown event name [{args.Name}] specified.");
                 }
-                context.Log(ServiceLogType.EventFired, processId);
+                context.Log(ServiceLogType.EventFired, processId, args.Data);
                 context.Log(ServiceLogType.EventStart, processId, args.Data);
                 try
                 {

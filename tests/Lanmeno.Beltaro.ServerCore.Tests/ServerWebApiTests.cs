@@ -161,6 +161,7 @@ namespace Lanmeno.Beltaro.ServerCore.Tests
                 solution.Items.Add(service);
                 serviceId = service.Id;
             }, greeter);
+            var from = DateTime.UtcNow.AddMinutes(-1).ToString("o");
             var (client, antiforgeryToken) = await server.LogIn("admin", "changethis");
             using (client)
             {
@@ -189,6 +190,12 @@ namespace Lanmeno.Beltaro.ServerCore.Tests
                         completed.Add((CommandType)report.GetProperty("type").GetInt32());
                 }
                 Assert.Equal([CommandType.StopService, CommandType.StartService], completed);
+
+                // The service raises its event with its name, "Ann": the event's log line carries it.
+                var to = DateTime.UtcNow.AddMinutes(1).ToString("o");
+                var entries = await client.GetFromJsonAsync<JsonElement>($"/api/solution/logentries/Greeter?fromDate={from}&toDate={to}&skip=0&take=100");
+                Assert.Contains(entries.EnumerateArray(), entry => entry.GetProperty("Description").GetString() is var line
+                    && line.StartsWith("EventFired, Greeter.") && line.EndsWith(".Greeted, Ann"));
             }
         }
     }
