@@ -374,9 +374,13 @@ namespace Lanmeno.Beltaro.Beltaro5.Loader
                         TryResolveType = componentManager.TryGetResolvedTypeName
                     };
 
-                    // Data errors are discarded here; the caller's next LoadSolution in the main
-                    // domain checks them through ThrowLoadingErrors.
-                    var (solution, _) = store.LoadSolution(loadExecutionResults: true);
+                    // Data errors are raised here, before the file is rewritten with the loaded
+                    // solution.
+                    var (solution, dataErrors) = store.LoadSolution(loadExecutionResults: true);
+                    if (dataErrors.Any())
+                    {
+                        throw new Exception("Solution loading failed!" + string.Concat(dataErrors.Select(e => Environment.NewLine + $"{e.Item1}: {e.Item2}")));
+                    }
                     solution.Name = Path.GetFileNameWithoutExtension(solutionFilePath);
 
                     return solution;
