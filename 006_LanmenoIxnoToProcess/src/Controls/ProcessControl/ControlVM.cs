@@ -448,6 +448,10 @@ namespace Lanmeno.IxnoTo.Process.Controls.ProcessControl
         private void ApplyPlaceHolderAdorner(TreeListViewItem itemContainer)
         {
             var placeHolderAdornerItem = GetPlaceHolderAdornerItem(itemContainer);
+            if (placeHolderAdornerItem == null)
+            {
+                return;
+            }
             ApplyAdorner(placeHolderAdornerItem, placeHolderAdornerItem, false, PlaceHolderAdorner.BoxDrawStyle.PlaceHolderStyle, itemContainer.Level);
 
             var adornerLayer = AdornerLayer.GetAdornerLayer(itemContainer);
@@ -896,11 +900,11 @@ namespace Lanmeno.IxnoTo.Process.Controls.ProcessControl
             // DragOver there scrolls another. The bottom edge is checked first.
             if (Math.Abs(dropInfo.DropPosition.Y - TreeListView.ActualHeight) < scrollViewerThreshold)
             {
-                treeViewScrollViewer.Value.LineDown();
+                treeViewScrollViewer.Value?.LineDown();
             }
             else if (Math.Abs(dropInfo.DropPosition.Y) < scrollViewerThreshold)
             {
-                treeViewScrollViewer.Value.LineUp();
+                treeViewScrollViewer.Value?.LineUp();
             }
         }
     }

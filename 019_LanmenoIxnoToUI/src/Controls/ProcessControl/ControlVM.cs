@@ -380,6 +380,11 @@ internal class ControlVM : INotifyPropertyChanged, IDragSource, IDropTarget, IDi
     private void ApplyPlaceHolderAdorner(TreeListViewItem itemContainer)
     {
         var itemToAdorn = GetPlaceHolderAdornerItem(itemContainer);
+        if (itemToAdorn == null)
+        {
+            return;
+        }
+
         ApplyAdorner(
             itemToAdorn,
             itemToAdorn,
@@ -916,11 +921,11 @@ internal class ControlVM : INotifyPropertyChanged, IDragSource, IDropTarget, IDi
         // with a height of 400, Y = 395 scrolls down and Y = 4 scrolls up.
         if (Math.Abs(dropInfo.DropPosition.Y - TreeListView.ActualHeight) < ScrollViewerThreshold)
         {
-            treeViewScrollViewer.Value.LineDown();
+            treeViewScrollViewer.Value?.LineDown();
         }
         else if (Math.Abs(dropInfo.DropPosition.Y) < ScrollViewerThreshold)
         {
-            treeViewScrollViewer.Value.LineUp();
+            treeViewScrollViewer.Value?.LineUp();
         }
     }
 }
