@@ -67,7 +67,13 @@ namespace Lanmeno.IxnoTo.Process.Controls.ValidationControl.ViewModel
                 // views bound to it stay attached.
                 if (item.item.InCurrentList)
                 {
-                    this.Validations[item.index].RefreshValidationRecord(item.item.newItem.SimpleValidationRecord);
+                    var currentItem = item.item.missingCurrentItem;
+                    currentItem.RefreshValidationRecord(item.item.newItem.SimpleValidationRecord);
+                    int oldIndex = this.Validations.IndexOf(currentItem);
+                    if (oldIndex != item.index)
+                    {
+                        this.Validations.Move(oldIndex, item.index);
+                    }
                 }
                 else
                 {

@@ -83,7 +83,13 @@ namespace Lanmeno.IxnoTo.UI.Controls.ValidationControl.ViewModel
                 if (newMatch.item.InCurrentList)
                 {
                     // this causes the UI to indicate the node/group's validation status changing
-                    Validations[newMatch.index].RefreshValidationRecord(newMatch.item.newItem.SimpleValidationRecord);
+                    var currentItem = newMatch.item.missingCurrentItem;
+                    currentItem.RefreshValidationRecord(newMatch.item.newItem.SimpleValidationRecord);
+                    int oldIndex = Validations.IndexOf(currentItem);
+                    if (oldIndex != newMatch.index)
+                    {
+                        Validations.Move(oldIndex, newMatch.index);
+                    }
                 }
                 else
                 {
