@@ -61,7 +61,7 @@ namespace Lanmeno.IxnoTo.Process.Helpers
         {
             Inlines.Clear();
 
-            string[] textParts = TextParts.ToArray();
+            string[] textParts = (TextParts ?? Enumerable.Empty<string>()).ToArray();
 
             if (textParts.Length == 0)
             {
