@@ -70,7 +70,7 @@ namespace Lanmeno.IxnoTo.Process
                 // This is case-insensitive to match Equals, so "A" and "a" produce the same hash.
                 // Multiplication binds before XOR, and unchecked lets the product wrap on
                 // overflow.
-                return StringComparer.OrdinalIgnoreCase.GetHashCode(Name) * 397 ^ StringComparer.OrdinalIgnoreCase.GetHashCode(Path);
+                return (Name != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(Name) : 0) * 397 ^ (Path != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(Path) : 0);
             }
         }
 
