@@ -242,13 +242,18 @@ namespace Lanmeno.IxnoTo.Process
         /// <summary>
         /// Ensures at least one project exists before the action runs. The project is created
         /// without a default process because the action adds the requested item itself. The action
-        /// still runs if project creation did not succeed.
+        /// is skipped if project creation did not succeed.
         /// </summary>
         private async Task ExecuteNewProjectIfNoneExists(IProgress<string> progress, CancellationToken token, Action action)
         {
             if ((controller.UIController.CurrentSolution == null) || !controller.UIController.CurrentSolution.Projects.Any())
             {
                 await ExecuteNewProject(progress, token, false);
+
+                if ((controller.UIController.CurrentSolution == null) || !controller.UIController.CurrentSolution.Projects.Any())
+                {
+                    return;
+                }
             }
 
             if (action != null)
