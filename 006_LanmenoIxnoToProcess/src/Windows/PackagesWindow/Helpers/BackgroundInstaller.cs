@@ -95,7 +95,19 @@ namespace Lanmeno.IxnoTo.Process.Windows.PackagesWindow.Helpers
                         Dispatcher.CurrentDispatcher.Invoke((Action<BackgroundInstaller>)(v => v.Busy = true), this);
                         if (command.Action == PackageAction.Uninstall)
                         {
-                            viewModel.Controller.UIController.ComponentManager.Remove(command.Model.Package);
+                            try
+                            {
+                                viewModel.Controller.UIController.ComponentManager.Remove(command.Model.Package);
+                            }
+                            catch (Exception ex)
+                            {
+                                UIHelpers.ExecuteOnUIThread(() =>
+                                {
+                                    command.Model.Installing = false;
+                                });
+                                ErrorWindow.ErrorWindow.Display(ex);
+                                continue;
+                            }
                             // Model and view-model state is bound to the UI, so it is changed on
                             // the UI thread after the removal has finished here.
                             UIHelpers.ExecuteOnUIThread(() =>
