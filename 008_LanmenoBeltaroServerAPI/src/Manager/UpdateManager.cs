@@ -64,6 +64,7 @@ namespace Lanmeno.Beltaro.Server.API.Manager
         /// the timer thread, task threads and callers all read it.
         /// </summary>
         private volatile bool isBusy;
+        private readonly object busyLock = new object();
 
         public UpdateManager()
         {
@@ -140,7 +141,7 @@ namespace Lanmeno.Beltaro.Server.API.Manager
         /// </summary>
         public void StartApplicationUpdate()
         {
-            if (applicationUpdateSummary.Status != UpdateSummaryStatus.Success)
+            if (applicationUpdateSummary.Status != UpdateSummaryStatus.Success || applicationUpdateSummary.UpdateInfo == null)
                 throw new Exception("No update information found.");
 
             CloseDesigners();
@@ -164,18 +165,20 @@ namespace Lanmeno.Beltaro.Server.API.Manager
         {
             if (pluginUpdateSummary.Status != UpdateSummaryStatus.Success)
                 throw new Exception("No update information found.");
-            if (isBusy)
-                return;
+            lock (busyLock)
+            {
+                if (isBusy)
+                    return;
+                isBusy = true;
+            }
 
-            CloseDesigners();
             await Task.Factory.StartNew(() =>
             {
                 Common.SDK.Manager.PackageAppDomainManager appDomainManager = null;
                 try
                 {
-                    // The flag is set inside the task, so a check that starts between the isBusy
-                    // test and this line can still overlap with the update.
-                    isBusy = true;
+                    // The flag is tested and set together under a lock before the task starts.
+                    CloseDesigners();
                     appDomainManager = new Common.SDK.Manager.PackageAppDomainManager();
                     // Only data set on the domain crosses into it. The dictionary and the logging
                     // configuration must both be serializable or marshal-by-reference.
@@ -253,13 +256,16 @@ namespace Lanmeno.Beltaro.Server.API.Manager
         /// </summary>
         private void PopulateApplicationUpdateSummary()
         {
-            if (isBusy)
-                return;
+            lock (busyLock)
+            {
+                if (isBusy)
+                    return;
+                isBusy = true;
+            }
 
             Common.SDK.Manager.PackageAppDomainManager appDomainManager = null;
             try
             {
-                isBusy = true;
                 appDomainManager = new Common.SDK.Manager.PackageAppDomainManager();
                 appDomainManager.AppDomain.SetData(configurationKey, LogManager.Instance.XmlConfiguration);
                 // The check runs in a separate app domain so the package assemblies it loads are
@@ -288,14 +294,17 @@ namespace Lanmeno.Beltaro.Server.API.Manager
         /// </summary>
         private void PopulatePluginUpdateSummary(bool forceCheck = false)
         {
-            if (isBusy && !forceCheck)
-                return;
+            lock (busyLock)
+            {
+                if (isBusy && !forceCheck)
+                    return;
+                if (!forceCheck)
+                    isBusy = true;
+            }
 
             Common.SDK.Manager.PackageAppDomainManager appDomainManager = null;
             try
             {
-                if (!forceCheck)
-                    isBusy = true;
                 appDomainManager = new Common.SDK.Manager.PackageAppDomainManager();
                 appDomainManager.AppDomain.SetData(configurationKey, LogManager.Instance.XmlConfiguration);
                 appDomainManager.AppDomain.DoCallBack(RetrievePluginUpdateInfo);
