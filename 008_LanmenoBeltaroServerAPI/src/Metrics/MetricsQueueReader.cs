@@ -56,7 +56,7 @@ namespace Lanmeno.Beltaro.Server.API.Metrics {
 					// through an exception.
 					taskFinishedWaitHandle.Set();
 				}
-			}, taskCancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+			}, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 		}
 
 		public void Stop() {
