@@ -10,16 +10,14 @@ namespace Lanmeno.Json
         {
             try
             {
-                // Once a type has a wrapper it never goes through the direct attempt again, so
-                // later calls skip the failing parse.
-                if (!dynamicWrapperTypes.ContainsKey(returnType))
-                    return JsonSerializer.Deserialize(json, returnType, options);
+                // Every call tries the direct parse first, so valid JSON is never wrapped.
+                return JsonSerializer.Deserialize(json, returnType, options);
             }
             catch (JsonException)
             {
                 // it failed as it is not valid json so use the dynamic wrapper
             }
-            // Reached both after a JsonException and for types already known to need the wrapper.
+            // Reached after a JsonException from the direct attempt.
             return DeserializeWithWrapper(json, returnType, options);
         }
 
@@ -31,18 +29,22 @@ namespace Lanmeno.Json
 
         private static object? DeserializeWithWrapper(string json, Type returnType, JsonSerializerOptions? options)
         {
-            // The cache is a plain Dictionary with no locking, so concurrent first calls for one
-            // type can race on Add.
-            if (!dynamicWrapperTypes.ContainsKey(returnType))
+            // The cache is a plain Dictionary, so every access to it is done under a lock.
+            Type wrapperType;
+            lock (dynamicWrapperTypes)
             {
-                // create new type as not already made
-                var type = EmitHelpers.CreateWrapperType("Value", returnType);
-                dynamicWrapperTypes.Add(returnType, type);
+                if (!dynamicWrapperTypes.ContainsKey(returnType))
+                {
+                    // create new type as not already made
+                    var type = EmitHelpers.CreateWrapperType("Value", returnType);
+                    dynamicWrapperTypes.Add(returnType, type);
+                }
+                wrapperType = dynamicWrapperTypes[returnType];
             }
             // Wraps the raw text as a JSON string property, e.g. hello becomes {"Value":"hello"},
             // so converters for the target type see a string token.
             var wrapped = JsonSerializer.Serialize(new Wrapper() { Value = json }, (JsonSerializerOptions?)null);
-            var wrapperType = dynamicWrapperTypes[returnType];
+
             // Deserializing into the emitted type applies the target type's converters to the
             // Value property.
             var result = JsonSerializer.Deserialize(wrapped, wrapperType, options);

@@ -58,5 +58,16 @@ namespace Lanmeno.Beltaro.Tests
             Assert.Equal(4, point.Y);
             Assert.Equal(5, JsonPlaintextSerializer.Deserialize<int>("5"));
         }
+
+        [Fact]
+        public void JsonTextIsReadDirectlyAfterPlaintextOfTheSameType()
+        {
+            var options = new JsonSerializerOptions().WithTypeConverterConverter();
+            Assert.Equal(3, JsonPlaintextSerializer.Deserialize<Point>("3;4", options).X);
+
+            var point = JsonPlaintextSerializer.Deserialize<Point>("\"5;6\"", options);
+            Assert.Equal(5, point.X);
+            Assert.Equal(6, point.Y);
+        }
     }
 }
