@@ -164,6 +164,12 @@ namespace Lanmeno.Beltaro.Common.SDK.Logging
 		{
 			var target = Configuration.FindTargetByName(logTargetName);
 
+			// A name registered with logToDebugger refers to a split group; its file target is used.
+			if (target is SplitGroupTarget)
+			{
+				target = ((SplitGroupTarget)target).Targets.OfType<FileTarget>().FirstOrDefault() ?? target;
+			}
+
 			if (target is FileTarget)
 			{
 				// The file name layout is rendered with the requested timestamp, so date-based
@@ -217,8 +223,8 @@ namespace Lanmeno.Beltaro.Common.SDK.Logging
 			// The loop goes backwards so that RemoveAt does not shift rules not yet visited.
 			for (int i = Configuration.LoggingRules.Count - 1; i >= 0; i--)
 			{
-				// Single() requires each rule to have exactly one target, or it throws.
-				if (Configuration.LoggingRules[i].Targets.Single() == target)
+				// The target is taken out of each rule; a rule left with no targets is removed.
+				if (Configuration.LoggingRules[i].Targets.Remove(target) && Configuration.LoggingRules[i].Targets.Count == 0)
 				{
 					Configuration.LoggingRules.RemoveAt(i);
 				}
@@ -255,9 +261,10 @@ namespace Lanmeno.Beltaro.Common.SDK.Logging
 			// Only the first matching rule is removed.
 			for (int i = 0; i < Configuration.LoggingRules.Count; i++)
 			{
-				if (Configuration.LoggingRules[i].LoggerNamePattern == loggerNamePattern && Configuration.LoggingRules[i].Targets.Single() == target)
+				if (Configuration.LoggingRules[i].LoggerNamePattern == loggerNamePattern && Configuration.LoggingRules[i].Targets.Remove(target))
 				{
-					Configuration.LoggingRules.RemoveAt(i);
+					if (Configuration.LoggingRules[i].Targets.Count == 0)
+						Configuration.LoggingRules.RemoveAt(i);
 
 					NLog.LogManager.ReconfigExistingLoggers();
 
