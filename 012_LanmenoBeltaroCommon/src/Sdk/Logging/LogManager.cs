@@ -193,6 +193,8 @@ namespace Lanmeno.Beltaro.Common.Sdk.Logging
         public string GetLogFilePath(string logTargetName, DateTime logDate)
         {
             var logTarget = Configuration.FindTargetByName(logTargetName);
+            if (logTarget is SplitGroupTarget splitTarget)
+                logTarget = splitTarget.Targets.OfType<FileTarget>().FirstOrDefault() ?? logTarget;
             if (logTarget is FileTarget fileTarget)
             {
                 // Rendering with an event stamped logDate makes date renderers in the file name
@@ -202,8 +204,8 @@ namespace Lanmeno.Beltaro.Common.Sdk.Logging
             }
             else
             {
-                // Only a FileTarget yields a path. A target added with logToDebugger true is
-                // registered as a SplitGroupTarget under the name, so it reaches this branch.
+                // Only a FileTarget yields a path, either registered directly or wrapped in the
+                // SplitGroupTarget used for logToDebugger.
                 throw new Exception(logTarget == null ? $"Log target named {logTargetName} not found." : $"Log target {logTargetName} of inappropriate type.");
             }
         }
@@ -263,9 +265,9 @@ namespace Lanmeno.Beltaro.Common.Sdk.Logging
             // Walking backwards keeps RemoveAt from shifting indices that are still to be visited.
             for (int i = Configuration.LoggingRules.Count - 1; i >= 0; i--)
             {
-                // Rules made by BindLogger carry exactly one target. Single throws on a rule with
-                // none or several.
-                if (Configuration.LoggingRules[i].Targets.Single() == logTarget)
+                // The target is taken out of each rule that holds it; a rule left with no targets
+                // is removed.
+                if (Configuration.LoggingRules[i].Targets.Remove(logTarget) && Configuration.LoggingRules[i].Targets.Count == 0)
                     Configuration.LoggingRules.RemoveAt(i);
             }
             NLog.LogManager.ReconfigExistingLoggers();
@@ -305,9 +307,10 @@ namespace Lanmeno.Beltaro.Common.Sdk.Logging
             {
                 // Only the first match is removed. BindLogger keeps at most one rule per pattern
                 // and target, because it removes before adding.
-                if (Configuration.LoggingRules[i].LoggerNamePattern == loggerNamePattern && Configuration.LoggingRules[i].Targets.Single() == target)
+                if (Configuration.LoggingRules[i].LoggerNamePattern == loggerNamePattern && Configuration.LoggingRules[i].Targets.Remove(target))
                 {
-                    Configuration.LoggingRules.RemoveAt(i);
+                    if (Configuration.LoggingRules[i].Targets.Count == 0)
+                        Configuration.LoggingRules.RemoveAt(i);
                     NLog.LogManager.ReconfigExistingLoggers();
                     return;
                 }
