@@ -22,7 +22,7 @@ namespace Lanmeno.Beltaro.Common.Sdk.Logging
             // fromDate is cut to the start of its day so the first day's file is always included;
             // toDate keeps its time, so its day is reached only when that time is not before the
             // day start.
-            fromDate = fromDate.Date.ToUniversalTime();
+            fromDate = new DateTimeOffset(fromDate.UtcDateTime.Date, TimeSpan.Zero);
             toDate = toDate.ToUniversalTime();
 
             // GetRandomFileName plus FileMode.CreateNew keeps two concurrent calls from writing
@@ -49,7 +49,7 @@ namespace Lanmeno.Beltaro.Common.Sdk.Logging
                     }
                     // Stepping from the day start, e.g. fromDate 3 June 00:00 and toDate 4 June
                     // 09:00, visits 3 and 4 June.
-                    fromDate = fromDate.Date.AddDays(1);
+                    fromDate = fromDate.AddDays(1);
                 } while (fromDate <= toDate);
             }
 
