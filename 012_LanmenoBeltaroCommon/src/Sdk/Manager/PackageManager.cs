@@ -93,9 +93,7 @@ namespace Lanmeno.Beltaro.Common.Sdk.Manager
                 {
                     return;
                 }
-                // The older staged version is removed only now, so a later failure leaves that ID
-                // unstaged.
-                stagedPackages.Remove(stagedPackage);
+                // The older staged version stays staged until the restore below succeeds.
             }
 
             var installedPackage = InstalledPackages.FirstOrDefault(p => p.Identity.Id.Equals(package.Id, StringComparison.InvariantCultureIgnoreCase));
@@ -119,7 +117,12 @@ namespace Lanmeno.Beltaro.Common.Sdk.Manager
 
             // The identity is taken from the restored package rather than the request, so the
             // stored identity matches what was restored.
-            stagedPackages.Add(BeltaroPackageManager[package].Identity);
+            var restoredIdentity = BeltaroPackageManager[package].Identity;
+            if (stagedPackage != null)
+            {
+                stagedPackages.Remove(stagedPackage);
+            }
+            stagedPackages.Add(restoredIdentity);
 
             StagedPackagesChanged?.Invoke(this, EventArgs.Empty);
         }
