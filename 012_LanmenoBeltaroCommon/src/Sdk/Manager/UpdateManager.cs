@@ -90,6 +90,7 @@ namespace Lanmeno.Beltaro.Common.Sdk.Manager
                 take: 1,
                 log: NullLogger.Instance,
                 cancellationToken: cancellationToken);
+            searchResults = searchResults.Where(r => string.Equals(r.Identity.Id, context.Info.InstallationPackageId, StringComparison.OrdinalIgnoreCase)).ToList();
 
             // An empty result means the package id is not in the feed at all, which is treated as
             // an error rather than "no update".
