@@ -36,7 +36,7 @@ namespace Lanmeno.Beltaro.Common.SDK.Serialization
         public void Write (Stream stream)
         {
             this.WriteResolverData();
-            XmlWriter writer = new XmlTextWriter(stream, global::System.Text.Encoding.ASCII);
+            XmlWriter writer = new XmlTextWriter(stream, new global::System.Text.UTF8Encoding(false));
             doc.WriteTo(writer);
             writer.Flush();
         }
@@ -511,7 +511,16 @@ namespace Lanmeno.Beltaro.Common.SDK.Serialization
 			string type = node.Attributes[TYPE_ATTR, this.GetNameSpace()].Value;
 			if (type == "Array")
 			{
-				return node.ChildNodes.OfType<XmlElement>().Select(e => this.GetValue(e)).ToArray();
+				object[] items = node.ChildNodes.OfType<XmlElement>().Select(e => this.GetValue(e)).ToArray();
+				XmlAttribute arrAttr = node.Attributes[ARRTYPE_ATTR, this.GetNameSpace()];
+				Type elementType = arrAttr != null ? Type.GetType(arrAttr.Value) : null;
+				if (elementType == null)
+				{
+					return items;
+				}
+				Array typedArray = Array.CreateInstance(elementType, items.Length);
+				Array.Copy(items, typedArray, items.Length);
+				return typedArray;
 			}
 			else
 			{
