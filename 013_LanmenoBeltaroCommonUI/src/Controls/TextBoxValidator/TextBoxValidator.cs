@@ -81,7 +81,7 @@ namespace Lanmeno.Beltaro.Common.UI.Controls.TextBoxValidator
             return (string)item.GetValue(ValidationMessageProperty);
         }
 
-        public static void SetValidationMessage(DependencyObject item, bool validationMessage)
+        public static void SetValidationMessage(DependencyObject item, string validationMessage)
         {
             if (item == null)
             {
