@@ -275,7 +275,7 @@ namespace Lanmeno.Beltaro.Common.UI.Helpers
 
                     double multilplier;
 
-                    if (Width.EndsWith("*") && double.TryParse(this.Width.Substring(0, Width.Length - 1), out multilplier))
+                    if (Width != null && Width.EndsWith("*") && double.TryParse(this.Width.Substring(0, Width.Length - 1), out multilplier))
                     {
                         return multilplier;
                     }
