@@ -81,7 +81,7 @@ namespace Lanmeno.Beltaro.Components.Standard
 
 			IProcessReference processReference = processProperty.GetValue<IProcessReference>();
 
-			if (!processReference.IsValid)
+			if (processReference == null || !processReference.IsValid)
 			{
 				return base.ReferencesChanged(data, context);
 			}
