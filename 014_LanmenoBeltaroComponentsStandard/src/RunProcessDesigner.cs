@@ -88,12 +88,15 @@ namespace Lanmeno.Beltaro.Components.Standard
         {
             // Using OldProcessPropertyName (because component properties are alphabetically sorted by the Function Data class)
             var functionData = new FunctionData();
-            var processProperty = Properties["Process"];
-            // The id and value are kept, but the property is saved under the padded "Process" name
-            // instead of the display name.
-            var processParentChildProperty = new Property(processProperty.Id, GetOldProcessPropertyName(), typeof(IProcessReference), processProperty.ValueUsage, processProperty.Value);
+            var processProperty = Properties.GetItemById("Process");
+            if (processProperty != null)
+            {
+                // The id and value are kept, but the property is saved under the padded "Process" name
+                // instead of the display name.
+                var processParentChildProperty = new Property(processProperty.Id, GetOldProcessPropertyName(), typeof(IProcessReference), processProperty.ValueUsage, processProperty.Value);
 
-            functionData.Properties.Add(processParentChildProperty);
+                functionData.Properties.Add(processParentChildProperty);
+            }
             // Every other property is copied after the process property, unchanged.
             foreach (var p in Properties.Where(x => x.Id != "Process"))
                 functionData.Properties.Add(p);
