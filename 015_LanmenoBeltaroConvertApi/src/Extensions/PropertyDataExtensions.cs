@@ -163,7 +163,18 @@ public static class PropertyDataExtensions
         // The string is parsed as a single JSON value. Invalid JSON returns false instead of
         // throwing.
         Utf8JsonReader reader = new Utf8JsonReader(Encoding.UTF8.GetBytes(expressionString));
-        if (!JsonElement.TryParseValue(ref reader, out JsonElement? jsonElement))
+        JsonElement? jsonElement;
+        bool parsed;
+        try
+        {
+            parsed = JsonElement.TryParseValue(ref reader, out jsonElement);
+        }
+        catch (JsonException)
+        {
+            jsonElement = null;
+            parsed = false;
+        }
+        if (!parsed)
         {
             result = null;
             return false;
