@@ -81,7 +81,7 @@ internal static partial class ConversionMaps {
     /// </summary>
     private static void PopulatePluginsMap() {
         // Standard
-        plugins.Add("beltaro", "Lanmeno.Beltaro.plugins.standard");
+        plugins.Add("beltaro", "Lanmeno.Beltaro.Plugins.Standard");
 
         // AWS
         plugins.Add("lanmeno.beltaro.components.aws.cloudtrail", "Lanmeno.Beltaro.Plugins.CloudTrail");
