@@ -363,9 +363,9 @@ namespace Lanmeno.IxnoTo.Api.Controls.Common.Models.ExpressionItems
         /// <param name="checkedTypeReferences">The type references that have already been checked</param>
         private static bool ShouldDisplayItemForEditedProperty(IReference reference, IDesignerProperty editedProperty, ISet<ITypeReference> checkedTypeReferences)
         {
-            // One set is shared across the whole walk from a top-level reference. A type seen
-            // earlier counts as not displayable, which stops recursion through self-referencing
-            // types. It also rejects a later sibling of the same type.
+            // Each child gets its own copy of the set, holding the types on the path from the
+            // top-level reference. A type seen earlier on that path counts as not displayable,
+            // which stops recursion through self-referencing types.
             if (checkedTypeReferences.Contains(reference.Type))
                 return false;
             checkedTypeReferences.Add(reference.Type);
@@ -405,7 +405,7 @@ namespace Lanmeno.IxnoTo.Api.Controls.Common.Models.ExpressionItems
         {
             // Write-only complex references are never descended into.
             return IsComplexReference(reference) && reference.Access != AccessType.Write &&
-                reference.GetProperties().Any(p => ShouldDisplayItemForEditedProperty(p, editedProperty, checkedTypeReferences));
+                reference.GetProperties().Any(p => ShouldDisplayItemForEditedProperty(p, editedProperty, new HashSet<ITypeReference>(checkedTypeReferences)));
         }
 
         private static bool IsComplexReference(IReference reference)
