@@ -19,9 +19,10 @@ namespace Lanmeno.IxnoTo.Api.Controls.DesignerPropertyControl
             set 
             {
                 propertyItemValue = value;
-                // The value must not be null. Any property change on the item re-raises
+                // The value may be null. Any property change on the item re-raises
                 // IsValueNull, because the wrapped value may have changed.
-                propertyItemValue.PropertyChanged += (_, _) => NotifyPropertyChanged(nameof(IsValueNull));
+                if (propertyItemValue != null)
+                    propertyItemValue.PropertyChanged += (_, _) => NotifyPropertyChanged(nameof(IsValueNull));
                 NotifyPropertyChanged(nameof(IsValueNull));
             }
         }

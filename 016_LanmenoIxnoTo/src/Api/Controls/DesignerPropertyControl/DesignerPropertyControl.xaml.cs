@@ -178,7 +178,7 @@ namespace Lanmeno.IxnoTo.Api.Controls.DesignerPropertyControl
             binding = null;
             // Only a compiled type reference exposes an underlying type to choose a converter
             // from. Anything else uses the plain StringValue binding.
-            var designerProperty = (PropertyItemValue.Value as IDesignerProperty);
+            var designerProperty = (PropertyItemValue?.Value as IDesignerProperty);
             if (designerProperty?.TypeReference == null ||
                 !designerProperty.TypeReference.IsCompiled)
             {
