@@ -23,6 +23,10 @@ namespace Lanmeno.IxnoTo.Api.Controls.ImageInverterControl
         /// does not match.
         /// </summary>
         private static Regex fillRegex = new Regex(@"(?<=[^\w]Fill=""|[^\w]Stroke="")(.*?)(?=\"")", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        /// <summary>
+        /// A hex colour value; other values, such as {x:Null} for an absent fill, are kept as they are.
+        /// </summary>
+        private static Regex hexColourRegex = new Regex(@"^#([0-9A-Fa-f]{3}|[0-9A-Fa-f]{6}|[0-9A-Fa-f]{8})$", RegexOptions.Compiled);
 
         public TransformedItem(ControlTemplate template)
         {
@@ -32,9 +36,9 @@ namespace Lanmeno.IxnoTo.Api.Controls.ImageInverterControl
             // The template is serialised with XamlWriter only when first needed, and all variants
             // share that text.
             templateText = new Lazy<string>(() => Save(template));
-            // Each matched value is read as a hex colour and inverted per channel, and alpha is
-            // dropped. For example, #FF336699 becomes #CC9966.
-            invertedTemplate = new Lazy<ControlTemplate>(() => Parse(fillRegex.Replace(TemplateText, (match) => InvertColor(match.Value))) as ControlTemplate);
+            // Each matched hex colour is inverted per channel, and alpha is dropped; other values
+            // are kept as they are. For example, #FF336699 becomes #CC9966.
+            invertedTemplate = new Lazy<ControlTemplate>(() => Parse(fillRegex.Replace(TemplateText, (match) => hexColourRegex.IsMatch(match.Value) ? InvertColor(match.Value) : match.Value)) as ControlTemplate);
         }
 
         public int TemplateHashCode { get; }
@@ -48,9 +52,9 @@ namespace Lanmeno.IxnoTo.Api.Controls.ImageInverterControl
             string colourHex = HexConverter(displayColour);
             if (!displayColourTemplates.ContainsKey(colourHex))
             {
-                // Every fill and stroke gets the same colour. Results are cached by #RRGGBB, so
-                // colours that differ only in alpha share one entry.
-                string newTemplateText = fillRegex.Replace(TemplateText, (match) => HexConverter(displayColour));
+                // Every coloured fill and stroke gets the same colour. Results are cached by
+                // #RRGGBB, so colours that differ only in alpha share one entry.
+                string newTemplateText = fillRegex.Replace(TemplateText, (match) => hexColourRegex.IsMatch(match.Value) ? HexConverter(displayColour) : match.Value);
                 displayColourTemplates.Add(colourHex, Parse(newTemplateText) as ControlTemplate);
             }
 
@@ -62,7 +66,7 @@ namespace Lanmeno.IxnoTo.Api.Controls.ImageInverterControl
             string hexColour = HexConverter(customInvertedColour);
             if (!customInvertedTemplates.ContainsKey(hexColour))
             {
-                string newTemplateText = fillRegex.Replace(TemplateText, (match) => hexColour);
+                string newTemplateText = fillRegex.Replace(TemplateText, (match) => hexColourRegex.IsMatch(match.Value) ? hexColour : match.Value);
                 customInvertedTemplates.Add(hexColour, Parse(newTemplateText) as ControlTemplate);
             }
 
