@@ -42,6 +42,7 @@ namespace Lanmeno.IxnoTo.Api.Controls
         private readonly UIController controller;
         private ITypeReference dataType;
         private object value;
+        private readonly List<Action> detachHandlers = new();
 
         /// <summary>
         /// The setter discards assignments; the value always comes from the field or the data
@@ -104,6 +105,10 @@ namespace Lanmeno.IxnoTo.Api.Controls
             // a property simply gets no handler for it.
             valueContainerPopup.IsOpen = false;
 
+            foreach (var detach in detachHandlers)
+                detach();
+            detachHandlers.Clear();
+
             if (DataContext == null)
                 return;
 
@@ -126,7 +131,7 @@ namespace Lanmeno.IxnoTo.Api.Controls
         {
             var validationMessageDependencyProperty = DependencyPropertyDescriptor
                 .FromName("ValidationMessage", DataContext.GetType(), DataContext.GetType());
-            validationMessageDependencyProperty?.AddValueChanged(DataContext, (sender, args) =>
+            AttachValueChanged(validationMessageDependencyProperty, (sender, args) =>
             {
                 UpdateValidationMessage();
             });
@@ -140,7 +145,7 @@ namespace Lanmeno.IxnoTo.Api.Controls
         {
             var isValidDependencyProperty = DependencyPropertyDescriptor
                 .FromName("IsValid", DataContext.GetType(), DataContext.GetType());
-            isValidDependencyProperty?.AddValueChanged(DataContext, (sender, args) =>
+            AttachValueChanged(isValidDependencyProperty, (sender, args) =>
             {
                 bool isValid = (bool)isValidDependencyProperty.GetValue(DataContext);
                 valueTextBox.SetValue(ValidatorTextBox.IsValidProperty, isValid);
@@ -173,7 +178,7 @@ namespace Lanmeno.IxnoTo.Api.Controls
                 // Read once up front, because the change handler only fires on later changes.
                 dataType = GetDataTypeFromDataContext();
 
-                dataTypeDependencyProperty.AddValueChanged(DataContext, (s, a) =>
+                AttachValueChanged(dataTypeDependencyProperty, (s, a) =>
                 {
                     dataType = GetDataTypeFromDataContext();
                     ConfigureLaunchEditorVisibility();
@@ -185,7 +190,8 @@ namespace Lanmeno.IxnoTo.Api.Controls
         {
             var valueDependencyProperty = DependencyPropertyDescriptor
                 .FromName("Value", DataContext.GetType(), DataContext.GetType());
-            valueDependencyProperty?.AddValueChanged(DataContext, (s, a) =>
+            value = valueDependencyProperty?.GetValue(DataContext);
+            AttachValueChanged(valueDependencyProperty, (s, a) =>
             {
                 var dependencyProperty = DependencyPropertyDescriptor
                 .FromName("Value", DataContext.GetType(), DataContext.GetType());
@@ -200,14 +206,25 @@ namespace Lanmeno.IxnoTo.Api.Controls
         {
             if (DataContext is ResourceSelectorBase controlModel)
             {
-                controlModel.PropertyChanged += (s, a) =>
+                PropertyChangedEventHandler handler = (s, a) =>
                 {
                     if (a.PropertyName is nameof(ResourceSelectorBase.TypeProperty) or nameof(ResourceSelectorBase.Value))
                     {
                         ConfigureLaunchEditorVisibility();
                     }
                 };
+                controlModel.PropertyChanged += handler;
+                detachHandlers.Add(() => controlModel.PropertyChanged -= handler);
             }
+        }
+
+        private void AttachValueChanged(DependencyPropertyDescriptor descriptor, EventHandler handler)
+        {
+            if (descriptor == null)
+                return;
+            var context = DataContext;
+            descriptor.AddValueChanged(context, handler);
+            detachHandlers.Add(() => descriptor.RemoveValueChanged(context, handler));
         }
 
         /// <summary>
