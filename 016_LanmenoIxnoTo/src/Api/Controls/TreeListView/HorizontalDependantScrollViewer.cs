@@ -23,19 +23,45 @@ namespace Lanmeno.IxnoTo.Api.Controls.TreeListView
 			set { SetValue(ScrollViewerProperty, value); }
 		}
 
+		public HorizontalDependantScrollViewer()
+		{
+			Loaded += OnLoaded;
+			Unloaded += OnUnloaded;
+		}
+
+		private void OnLoaded(object sender, RoutedEventArgs e)
+		{
+			var monitored = ScrollViewerToMonitor;
+			if (monitored != null && !scrollViewers.ContainsKey(this))
+			{
+				monitored.ScrollChanged += scrollViewer_ScrollChanged;
+				scrollViewers.Add(this, monitored);
+			}
+		}
+
+		private void OnUnloaded(object sender, RoutedEventArgs e)
+		{
+			ScrollViewer monitored;
+			if (scrollViewers.TryGetValue(this, out monitored))
+			{
+				monitored.ScrollChanged -= scrollViewer_ScrollChanged;
+				scrollViewers.Remove(this);
+			}
+		}
+
 		private static void ScrollViewerToMonitorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var item = d as HorizontalDependantScrollViewer;
 			// Removed first so the Add below never meets a key already present.
-			scrollViewers.Remove(item);
+			bool wasTracked = scrollViewers.Remove(item);
 			var oldScrollViewer = e.OldValue as ScrollViewer;
 			var newScrollViewer = e.NewValue as ScrollViewer;
 			// Unhooked from the old viewer so it no longer drives this follower.
-			if (oldScrollViewer != null)
+			if (oldScrollViewer != null && wasTracked)
 			{
 				oldScrollViewer.ScrollChanged -= scrollViewer_ScrollChanged;
 			}
-			if (newScrollViewer != null)
+			if (newScrollViewer != null && item.IsLoaded)
 			{
 				newScrollViewer.ScrollChanged += scrollViewer_ScrollChanged;
 				scrollViewers.Add(item, newScrollViewer);
