@@ -54,8 +54,9 @@ namespace Lanmeno.IxnoTo.Api.Controls.TypeOptionControl.ViewModel
 			// group.
 			if (!IsHierarchy)
 			{
-				foreach (var node in builtInTypesNode.Children)
-					Children.Add(node);
+				if (builtInTypesNode != null)
+					foreach (var node in builtInTypesNode.Children)
+						Children.Add(node);
 				return;
 			}
 
