@@ -44,17 +44,24 @@ namespace Lanmeno.IxnoTo.Api.Controls
             this.controller = controller ?? throw new ArgumentNullException(nameof(controller));
             this.parent = parent ?? throw new ArgumentNullException(nameof(parent));
             // Refreshes the shown name whenever the hosting control's Value changes, including
-            // changes made by this control itself.
-            DependencyPropertyDescriptor.FromProperty(Sdk.UI.Controls.TypeReferenceSelector.ValueProperty, typeof(Sdk.UI.Controls.TypeReferenceSelector)).AddValueChanged(parent, (sender, args) =>
+            // changes made by this control itself, while this control is loaded.
+            var valueDescriptor = DependencyPropertyDescriptor.FromProperty(Sdk.UI.Controls.TypeReferenceSelector.ValueProperty, typeof(Sdk.UI.Controls.TypeReferenceSelector));
+            EventHandler valueChangedHandler = (sender, args) =>
             {
                 SetTypeName();
-            });
+            };
 
             // The text box validation state is only applied once loaded, so the name is set again
             // on Loaded.
             Loaded += (sender, args) =>
             {
+                valueDescriptor.RemoveValueChanged(parent, valueChangedHandler);
+                valueDescriptor.AddValueChanged(parent, valueChangedHandler);
                 SetTypeName();
+            };
+            Unloaded += (sender, args) =>
+            {
+                valueDescriptor.RemoveValueChanged(parent, valueChangedHandler);
             };
         }
 
@@ -290,7 +297,7 @@ namespace Lanmeno.IxnoTo.Api.Controls
                 elementType = elementType.GetEnumerableContentType();
 
             // Currently, validity only matters for custom types
-            return !(elementType is ICustomTypeReference customType) || controller.CurrentSolution.AllCustomTypes.Any(ct => ct.Id == customType.Id);
+            return !(elementType is ICustomTypeReference customType) || (controller.CurrentSolution == null ? customType.IsValid : controller.CurrentSolution.AllCustomTypes.Any(ct => ct.Id == customType.Id));
         }
 
         #region Close popup on tab navigation
