@@ -210,7 +210,7 @@ public partial class ValueOptionControl
             // The auto close behaviour ensures the selection is set on the control. 
             // When not in auto close mode, the user will have had to double click to set the selection,
             // in this case only set the CloseControl property.
-            if (e.Key == Key.Escape && AutoClose)
+            if (e.Key == Key.Escape && !AutoClose)
                 CloseControl = true;
         }
 
