@@ -89,7 +89,16 @@ namespace Lanmeno.Beltaro.Analytics
 #endif
             // Uses the user's default locale from Windows rather than the thread culture, which
             // the application may have changed.
-            profile.OperationValues.Add("UserLanguage", new CultureInfo((int)GetUserDefaultLCID()).Name);
+            string userLanguage;
+            try
+            {
+                userLanguage = new CultureInfo((int)GetUserDefaultLCID()).Name;
+            }
+            catch (ArgumentException)
+            {
+                userLanguage = CultureInfo.CurrentCulture.Name;
+            }
+            profile.OperationValues.Add("UserLanguage", userLanguage);
             profile.OperationValues.Add("OSVersion", Environment.OSVersion.VersionString);
             profile.OperationValues.Add("OSBitness", Environment.Is64BitOperatingSystem ? "64" : "32");
 

@@ -11,7 +11,19 @@ namespace Lanmeno.Beltaro.Runtime.API
     {
         /// <summary>Gets the default user culture for the debugger.</summary>
         /// <remarks>This might need to be changed if we support integrating with non-windows operating systems.</remarks>
-        static readonly CultureInfo userCulture = new CultureInfo((int)GetUserDefaultLCID());
+        static readonly CultureInfo userCulture;
+
+        static SimpleDebugValue()
+        {
+            try
+            {
+                userCulture = new CultureInfo((int)GetUserDefaultLCID());
+            }
+            catch (ArgumentException)
+            {
+                userCulture = CultureInfo.CurrentCulture;
+            }
+        }
 
         [DllImport("kernel32.dll")]
         static extern uint GetUserDefaultLCID();

@@ -12,6 +12,18 @@ namespace Lanmeno.Beltaro.Common.Sdk.Helpers
         /// Read once per process from the Windows user default locale; this P/Invoke only resolves
         /// on Windows.
         /// </summary>
-        public static readonly CultureInfo UserCulture = new CultureInfo((int)GetUserDefaultLCID());
+        public static readonly CultureInfo UserCulture;
+
+        static UserCultureHelpers()
+        {
+            try
+            {
+                UserCulture = new CultureInfo((int)GetUserDefaultLCID());
+            }
+            catch (System.ArgumentException)
+            {
+                UserCulture = CultureInfo.CurrentCulture;
+            }
+        }
     }
 }

@@ -26,7 +26,14 @@ public class DateTimeOffsetUserCultureConverter
 
     static DateTimeOffsetUserCultureConverter()
     {
-        userCulture = new CultureInfo((int)GetUserDefaultLCID());
+        try
+        {
+            userCulture = new CultureInfo((int)GetUserDefaultLCID());
+        }
+        catch (ArgumentException)
+        {
+            userCulture = CultureInfo.CurrentCulture;
+        }
     }
 
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)

@@ -54,7 +54,14 @@ namespace Lanmeno.Beltaro.Desinger.API.Converters
 
         static DateTimeUserCultureConverter()
         {
-            userCulture = new CultureInfo((int)GetUserDefaultLCID());
+            try
+            {
+                userCulture = new CultureInfo((int)GetUserDefaultLCID());
+            }
+            catch (ArgumentException)
+            {
+                userCulture = CultureInfo.CurrentCulture;
+            }
         }
 
         [DllImport("kernel32.dll")]
