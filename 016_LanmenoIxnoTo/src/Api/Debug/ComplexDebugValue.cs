@@ -101,6 +101,6 @@ namespace Lanmeno.IxnoTo.API.Debug
         }
 
         private static bool PropertyIsReadable(PropertyInfo property) =>
-            property.GetMethod != null && property.GetMethod.IsPublic;
+            property.GetMethod != null && property.GetMethod.IsPublic && property.GetIndexParameters().Length == 0;
     }
 }
