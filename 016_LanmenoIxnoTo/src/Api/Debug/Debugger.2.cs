@@ -293,14 +293,21 @@ namespace Lanmeno.IxnoTo.Api.Debug
         }
 
         /// <summary>
-        /// Starting again while a run is active cancels that run without waiting for it. The old
-        /// task may still finish and raise Stopped after the new run has begun.
+        /// Starting again while a run is active cancels that run and waits for it to end before
+        /// the new run begins.
         /// </summary>
         public void StartProcess(string processId, IReadOnlyDictionary<string, object> parameters = null)
         {
             if (HasDebuggingStarted)
             {
-                StopProcess();
+                if (DebuggingService)
+                {
+                    StopService(true);
+                }
+                else
+                {
+                    StopProcess(true);
+                }
             }
 
             Initialize();
@@ -332,7 +339,14 @@ namespace Lanmeno.IxnoTo.Api.Debug
         {
             if (HasDebuggingStarted)
             {
-                StopService();
+                if (DebuggingService)
+                {
+                    StopService(true);
+                }
+                else
+                {
+                    StopProcess(true);
+                }
             }
 
             Initialize();
