@@ -1034,8 +1034,8 @@ namespace Lanmeno.IxnoTo.Api.Debug
             IsDebugStopping = false;
             ReasonStopped = reason;
 
-            // ProcessResult is not cleared when the run starts or ends without a displayable
-            // result, so an earlier run's result can remain.
+            // ProcessResult is cleared when the run starts, so a run without a displayable result
+            // shows none.
             if (DisplayResult(result))
             {
                 ProcessResult = JsonSerializer.Serialize(result, jsonSerializerOptions);
@@ -1117,14 +1117,16 @@ namespace Lanmeno.IxnoTo.Api.Debug
         }
 
         /// <summary>
-        /// Resets the state of each run. Breakpoints, logpoints, ProcessResult and the bound
-        /// function loggers stay as they are.
+        /// Resets the state of each run. Breakpoints, logpoints and the bound function loggers
+        /// stay as they are.
         /// </summary>
         private void Initialize()
         {
             ClearDebugStatistics();
             Exception = null;
             ReasonStopped = null;
+            ProcessResult = null;
+            statementIdCallStack.Clear();
             ClearContext();
             callStackItems.Clear();
         }

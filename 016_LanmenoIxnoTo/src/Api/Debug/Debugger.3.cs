@@ -171,9 +171,15 @@ namespace Lanmeno.IxnoTo.API.Debug
         public void StartProcess(string processId, IDictionary<string, object> parameters = null)
         {
             if (HasDebuggingStarted)
-                StopProcess();
+            {
+                if (DebuggingService)
+                    StopService(true);
+                else
+                    StopProcess(true);
+            }
 
             Initialize();
+            serviceToDebugId = null;
 
             MainProcessId = processId;
 
@@ -201,7 +207,12 @@ namespace Lanmeno.IxnoTo.API.Debug
         public void StartService(string serviceId, string serviceName)
         {
             if (HasDebuggingStarted)
-                StopService();
+            {
+                if (DebuggingService)
+                    StopService(true);
+                else
+                    StopProcess(true);
+            }
 
             Initialize();
 
@@ -717,7 +728,7 @@ namespace Lanmeno.IxnoTo.API.Debug
             IsDebugStopping = false;
             ReasonStopped = reason;
             // A result is serialized only when it exposes public instance properties. Otherwise
-            // ProcessResult keeps its previous value.
+            // ProcessResult stays null, as Initialize left it for this run.
             if (result != null && HasPublicProperties(result))
             {
                 ProcessResult = Newtonsoft.Json.JsonConvert.SerializeObject(result, jsonSerializerSettings);
@@ -825,6 +836,8 @@ namespace Lanmeno.IxnoTo.API.Debug
             ClearDebugStatistics();
             Exception = null;
             ReasonStopped = null;
+            ProcessResult = null;
+            statementIdCallStack.Clear();
             ClearContext();
             callStackItems.Clear();
             largeStringDebugValues.Clear();
