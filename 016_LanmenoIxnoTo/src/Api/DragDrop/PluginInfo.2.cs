@@ -54,10 +54,9 @@ namespace Lanmeno.IxnoTo.API.DragDrop
         {
             info.AddValue("Title", Title);
             info.AddValue(Id, Identity.Id);
-            // Only the numeric part of the version is stored. A prerelease label or build metadata
-            // is not written, so a deserialized identity can differ from the one that was
-            // serialized.
-            info.AddValue(Version, Identity.Version.Version.ToString());
+            // The full version string is stored, including any prerelease label and build metadata,
+            // so a deserialized identity matches the one that was serialized.
+            info.AddValue(Version, Identity.Version.ToFullString());
         }
     }
 }
