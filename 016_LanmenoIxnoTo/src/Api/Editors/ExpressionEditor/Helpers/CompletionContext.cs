@@ -142,7 +142,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.ExpressionEditor.Helpers
 						var escapeCount = 0;
 						// Steps back over the run of backslashes before the quote, e.g. "\\\""
 						// holds two backslashes before the quote, so the quote is not escaped.
-						while (expressionText[--i] == '\\')
+						while (--i >= 0 && expressionText[i] == '\\')
 						{
 							escapeCount++;
 						}
