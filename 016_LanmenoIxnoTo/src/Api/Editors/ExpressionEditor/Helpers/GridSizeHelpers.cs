@@ -34,7 +34,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.ExpressionEditor.Helpers
 				// Both rows get star heights holding pixel amounts, so only their ratio matters
 				// and they still scale when the grid is resized.
 				row0.Height = new GridLength(ListViewRowMinHeight, GridUnitType.Star);
-				row2.Height = new GridLength(containerGrid.ActualHeight - ListViewRowMinHeight - SplitterRowHeight, GridUnitType.Star);
+				row2.Height = new GridLength(System.Math.Max(0, containerGrid.ActualHeight - ListViewRowMinHeight - SplitterRowHeight), GridUnitType.Star);
 				ChangeScrollbarVisibility(containerGrid, ScrollBarVisibility.Hidden);
 			}
 			else
@@ -49,13 +49,13 @@ namespace Lanmeno.IxnoTo.Api.Editors.ExpressionEditor.Helpers
 					// With item scrolling ExtentHeight is the item count, e.g. 3 items of 30 give
 					// 35 + 3 * 30 = 125.
 					var visibleParamsHeight = headerHeight + itemHeight * scrollViewer.ExtentHeight;
-					var availableHeight = containerGrid.ActualHeight - SplitterRowHeight - ResultsRowMinHeight;
+					var availableHeight = System.Math.Max(0, containerGrid.ActualHeight - SplitterRowHeight - ResultsRowMinHeight);
 					// Caps the list so the results row keeps at least ResultsRowMinHeight; with a
 					// 300 high grid the cap is 300 - 5 - 80 = 215.
 					var preferredRowHeight = System.Math.Min(visibleParamsHeight, availableHeight);
 
 					row0.Height = new GridLength(preferredRowHeight, GridUnitType.Star);
-					row2.Height = new GridLength(containerGrid.ActualHeight - preferredRowHeight - SplitterRowHeight, GridUnitType.Star);
+					row2.Height = new GridLength(System.Math.Max(0, containerGrid.ActualHeight - preferredRowHeight - SplitterRowHeight), GridUnitType.Star);
 					// The scroll bar is only shown when the list is clipped by the cap.
 					ChangeScrollbarVisibility(containerGrid, visibleParamsHeight < availableHeight ? ScrollBarVisibility.Hidden : ScrollBarVisibility.Auto);
 				}
