@@ -115,6 +115,10 @@ namespace Lanmeno.IxnoTo.API.Editors.InstanceSetFieldsEditor
                 // template breaks these casts. Containers exist only for realized items, so this
                 // runs once the list has loaded.
                 var listViewItem = (ListViewItem)this.fields.ItemContainerGenerator.ContainerFromIndex(index);
+                if (listViewItem == null)
+                {
+                    continue;
+                }
                 var border = (Border)VisualTreeHelper.GetChild(listViewItem, 0);
                 var panel = (StackPanel)VisualTreeHelper.GetChild(border, 0);
                 var row = (GridViewRowPresenter)VisualTreeHelper.GetChild(panel, 0);
@@ -131,6 +135,10 @@ namespace Lanmeno.IxnoTo.API.Editors.InstanceSetFieldsEditor
             for (int index = 0; index < this.fields.Items.Count; index++)
             {
                 var listViewItem = (ListViewItem)this.fields.ItemContainerGenerator.ContainerFromIndex(index);
+                if (listViewItem == null)
+                {
+                    continue;
+                }
                 var border = (Border)VisualTreeHelper.GetChild(listViewItem, 0);
                 var panel = (StackPanel)VisualTreeHelper.GetChild(border, 0);
                 var col = (ContentPresenter)VisualTreeHelper.GetChild(panel, 1);

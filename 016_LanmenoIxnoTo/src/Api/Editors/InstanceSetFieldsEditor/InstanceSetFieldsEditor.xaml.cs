@@ -178,6 +178,10 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceSetFieldsEditor
             // Any change to that template breaks this code and the same chain in GetFieldsGrid.
             for (int j = 0; j < this.fields.Items.Count; j++)
             {
+                // Off-screen rows of the virtualized list have no container yet.
+                if (this.fields.ItemContainerGenerator.ContainerFromIndex(j) == null)
+                    continue;
+
                 ContentPresenter container = (ContentPresenter)VisualTreeHelper.GetChild((StackPanel)VisualTreeHelper.GetChild((System.Windows.Controls.Border)VisualTreeHelper.GetChild((ListViewItem)this.fields.ItemContainerGenerator.ContainerFromIndex(j), 0), 0), 1);
 
                 TextBlock myTemplate = FindFirstChild<TextBlock>(container);
@@ -193,6 +197,10 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceSetFieldsEditor
             List<Grid> gridsList = new();
             for (int j = 0; j < this.fields.Items.Count; j++)
             {
+                // Off-screen rows of the virtualized list have no container yet.
+                if (this.fields.ItemContainerGenerator.ContainerFromIndex(j) == null)
+                    continue;
+
                 ContentPresenter container = (ContentPresenter)VisualTreeHelper.GetChild((StackPanel)VisualTreeHelper.GetChild((System.Windows.Controls.Border)VisualTreeHelper.GetChild((ListViewItem)this.fields.ItemContainerGenerator.ContainerFromIndex(j), 0), 0), 1);
 
                 gridsList.Add(FindFirstChild<Grid>(container));
