@@ -79,7 +79,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceSetFieldsEditor.Models
             {
                 // A JSON null root or a missing property gives a null child, so every property
                 // always gets exactly one child, in property order.
-                if (jsonElement.ValueKind != JsonValueKind.Null && jsonElement.TryGetProperty(p.Name, out var prop))
+                if (jsonElement.ValueKind == JsonValueKind.Object && jsonElement.TryGetProperty(p.Name, out var prop))
                 {
                     // Check whether this is an object value
                     if (prop.ValueKind == JsonValueKind.Object)
