@@ -189,14 +189,14 @@ namespace Lanmeno.IxnoTo.API.Editors.InstanceValueInlineEditor
                 if (expressionEditorEntry.Execute(ContextProperty.Value, PropertyResources, out result, ContextProperty))
                 {
                     // An emptied expression is not stored as an empty expression; the value is
-                    // reset to the type's conversion of an empty string.
+                    // reset to the type's conversion of an empty string, or to null without a type.
                     if (!result.IsEmpty)
                     {
                         ContextProperty.Value = result;
                     }
                     else
                     {
-                        ContextProperty.Value = ContextProperty.TypeReference.ConvertValueToType(ContextProperty.Name, string.Empty, false);
+                        ContextProperty.Value = ContextProperty.TypeReference?.ConvertValueToType(ContextProperty.Name, string.Empty, false);
                     }
                 }
             }

@@ -292,9 +292,9 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceValueInlineEditor
 
                     ExecuteEditValueActionAsync(() => {
                         // An empty expression resets the property to its type's default value
-                        // instead of storing an empty expression.
+                        // (null without a type) instead of storing an empty expression.
                         if (expressionEditorEntry.Execute(this.DesignerProperty.Value, this.ScopedData, out CSharpExpression expressionResult, this.DesignerProperty))
-                            this.DesignerProperty.Value = expressionResult.IsEmpty ? (object)this.DesignerProperty.TypeReference.GetDefaultValue() : expressionResult;
+                            this.DesignerProperty.Value = expressionResult.IsEmpty ? (object)this.DesignerProperty.TypeReference?.GetDefaultValue() : expressionResult;
                     });
                     return;
 
