@@ -57,6 +57,11 @@ namespace Lanmeno.IxnoTo.API.Editors
         private ITypeReference dataType;
         private object value;
 
+        // Handlers attached to the current DataContext, kept so they can be detached when it changes.
+        private EventHandler dataTypeChangedHandler;
+        private EventHandler valueChangedHandler;
+        private PropertyChangedEventHandler resourceSelectorBaseChangedHandler;
+
         public ResourceSelector(FunctionDesigner designer, UIController controller) : this()
         {
             // Requires the designer to be a ComponentDesigner whose Context is a DesignerContext.
@@ -142,6 +147,8 @@ namespace Lanmeno.IxnoTo.API.Editors
             // null.
             valueContainerPopup.IsOpen = false;
 
+            RemoveEventHandlers(e.OldValue);
+
             if (DataContext == null)
                 return;
 
@@ -153,6 +160,25 @@ namespace Lanmeno.IxnoTo.API.Editors
         }
 
         /// <summary>
+        /// Detaches the handlers added to the previous DataContext.
+        /// </summary>
+        private void RemoveEventHandlers(object oldContext)
+        {
+            if (oldContext != null)
+            {
+                if (dataTypeChangedHandler != null)
+                    DependencyPropertyDescriptor.FromName("DataType", oldContext.GetType(), oldContext.GetType())?.RemoveValueChanged(oldContext, dataTypeChangedHandler);
+                if (valueChangedHandler != null)
+                    DependencyPropertyDescriptor.FromName("Value", oldContext.GetType(), oldContext.GetType())?.RemoveValueChanged(oldContext, valueChangedHandler);
+                if (resourceSelectorBaseChangedHandler != null && oldContext is ResourceSelectorBase oldModel)
+                    oldModel.PropertyChanged -= resourceSelectorBaseChangedHandler;
+            }
+            dataTypeChangedHandler = null;
+            valueChangedHandler = null;
+            resourceSelectorBaseChangedHandler = null;
+        }
+
+        /// <summary>
         /// If the DataContext has a valid DataType property, add an EventHandler to trigger updates to the launch editor when it changes.
         /// </summary>
         private void AddDataTypeEventHandler()
@@ -161,7 +187,7 @@ namespace Lanmeno.IxnoTo.API.Editors
             // so plain models get no handler here.
             var descriptor = DependencyPropertyDescriptor.FromName("DataType", DataContext.GetType(), DataContext.GetType());
             if (descriptor != null)
-                descriptor.AddValueChanged(DataContext, (s, a) =>
+                descriptor.AddValueChanged(DataContext, dataTypeChangedHandler = (s, a) =>
                 {
                     // The descriptor is looked up again from the DataContext at the time of the
                     // change, and its value is stored in the dataType field. That field is what
@@ -181,7 +207,7 @@ namespace Lanmeno.IxnoTo.API.Editors
             // Value dependency property.
             var descriptor = DependencyPropertyDescriptor.FromName("Value", DataContext.GetType(), DataContext.GetType());
             if (descriptor != null)
-                descriptor.AddValueChanged(DataContext, (s, a) =>
+                descriptor.AddValueChanged(DataContext, valueChangedHandler = (s, a) =>
                 {
                     var valueDescriptor = DependencyPropertyDescriptor.FromName("Value", DataContext.GetType(), DataContext.GetType());
                     // Stored in the value field, which Value returns for models that are not a
@@ -197,7 +223,7 @@ namespace Lanmeno.IxnoTo.API.Editors
         private void AddResourceSelectorBaseEventHandler()
         {
             if (DataContext is ResourceSelectorBase)
-                (DataContext as ResourceSelectorBase).PropertyChanged += (s, a) =>
+                (DataContext as ResourceSelectorBase).PropertyChanged += resourceSelectorBaseChangedHandler = (s, a) =>
                 {
                     if (a.PropertyName == "DataType" || a.PropertyName == "Value")
                         ConfigureLaunchEditorVisibility();
