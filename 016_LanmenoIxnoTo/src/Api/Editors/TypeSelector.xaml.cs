@@ -41,11 +41,17 @@ namespace Lanmeno.IxnoTo.API.Editors
 
             // Refreshes the displayed name whenever the editor's Value changes from outside this
             // control.
-            DependencyPropertyDescriptor.FromProperty(TypeReferenceEditor.ValueProperty, typeof(TypeReferenceEditor))
-                .AddValueChanged(parent, (sender, args) => SetTypeName());
+            var valueDescriptor = DependencyPropertyDescriptor.FromProperty(TypeReferenceEditor.ValueProperty, typeof(TypeReferenceEditor));
+            EventHandler valueChangedHandler = (sender, args) => SetTypeName();
             // Also refreshes on load, because validation state is only pushed to the text box once
             // the control is loaded.
-            Loaded += (sender, args) => SetTypeName();
+            Loaded += (sender, args) =>
+            {
+                valueDescriptor.RemoveValueChanged(parent, valueChangedHandler);
+                valueDescriptor.AddValueChanged(parent, valueChangedHandler);
+                SetTypeName();
+            };
+            Unloaded += (sender, args) => valueDescriptor.RemoveValueChanged(parent, valueChangedHandler);
         }
 
         public TypeSelector()
@@ -271,7 +277,7 @@ namespace Lanmeno.IxnoTo.API.Editors
             if (typeReference is CustomTypeReference elementType)
             {
                 // If a custom type reference then it is stored as a qualified path and we will have to do a look up in case it has been changed.
-                return controller.CurrentSolution.AllCustomTypes.FirstOrDefault(ct => ct.Id == elementType.Id) != null;
+                return controller.CurrentSolution?.AllCustomTypes.FirstOrDefault(ct => ct.Id == elementType.Id) != null;
             }
 
             return typeReference.IsList 
