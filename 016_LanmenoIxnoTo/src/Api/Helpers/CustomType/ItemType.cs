@@ -58,6 +58,28 @@ namespace Lanmeno.IxnoTo.Api.Helpers.CustomType
         public int? BaseTypeMapping { get; set; }
         public List<ComplexTypeProperty> Properties { get; }
 
+        [System.ThreadStatic]
+        private static HashSet<System.Tuple<ItemType, ItemType>> pairsInProgress;
+
+        private static bool PropertyTypesEqual(ItemType a, ItemType b, Dictionary<int, int> propertyTypeMappings, Dictionary<int, ItemType> types)
+        {
+            // A pair already under comparison further up is assumed equal, so recursive types end.
+            pairsInProgress = pairsInProgress ?? new HashSet<System.Tuple<ItemType, ItemType>>();
+            var pair = System.Tuple.Create(a, b);
+            if (!pairsInProgress.Add(pair))
+            {
+                return true;
+            }
+            try
+            {
+                return a.IsEqual(b, propertyTypeMappings, types);
+            }
+            finally
+            {
+                pairsInProgress.Remove(pair);
+            }
+        }
+
         /// <summary>
         /// Property order is ignored: each property is matched by name, and equal counts plus
         /// unique names make the match one to one.
@@ -82,7 +104,7 @@ namespace Lanmeno.IxnoTo.Api.Helpers.CustomType
                 }
                 // Identical mapping ids short-circuit; otherwise both ids are resolved through the
                 // current mappings, so a comparison made after a merge sees the merged types.
-                if (p.TypeMapping != p2.TypeMapping && !types[propertyTypeMappings[p.TypeMapping]].IsEqual(types[propertyTypeMappings[p2.TypeMapping]], propertyTypeMappings, types))
+                if (p.TypeMapping != p2.TypeMapping && !PropertyTypesEqual(types[propertyTypeMappings[p.TypeMapping]], types[propertyTypeMappings[p2.TypeMapping]], propertyTypeMappings, types))
                 {
                     return false;
                 }
