@@ -56,10 +56,14 @@ namespace Lanmeno.IxnoTo.Api.Helpers.CustomType
 
             var schema = JsonSchema.FromJsonAsync(data, CancellationToken.None).Result;
             // A root array is unwrapped to its item schema, so the root type at key 0 describes
-            // one element.
+            // one element; an item that is a $ref is read from the definition it names.
             if(schema.Type == JsonObjectType.Array)
             {
                 schema = schema.Item;
+                if (schema.HasReference)
+                {
+                    schema = schema.Reference;
+                }
             }
             CreateFromSchemaData(string.IsNullOrEmpty(desiredName) ? "Type" : desiredName, string.Empty, schema, false);
             CreateCustomTypes();
@@ -176,6 +180,10 @@ namespace Lanmeno.IxnoTo.Api.Helpers.CustomType
                     if (schemaTypeMappings.ContainsKey(hash))
                     {
                         return schemaTypeMappings[hash];
+                    }
+                    if (property.Reference.Type != JsonObjectType.None && !property.Reference.Type.HasFlag(JsonObjectType.Object))
+                    {
+                        return CreateType(property.Reference, propertyName, baseName);
                     }
                     // New schemas register themselves in schemaTypeMappings, so later references
                     // to the same definition share one type.
