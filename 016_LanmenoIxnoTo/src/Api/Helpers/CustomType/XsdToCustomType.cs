@@ -225,7 +225,15 @@ internal class XsdToCustomType : DataTypeToCustomType
     void AddProperty(ComplexType complexType, XElement collectionElement, XElement propertyElement)
     {
         var maxOccurancesValue = GetAttributeByName(collectionElement, "maxOccurs")?.Value;
-        var propertyElName = GetAttributeByName(propertyElement, "name").Value;
+        var propertyElName = GetAttributeByName(propertyElement, "name")?.Value;
+        if (propertyElName == null)
+        {
+            return;
+        }
+        if ((maxOccurancesValue == null || maxOccurancesValue == "1") && !ElementTypeIsComplexType(propertyElement, "type"))
+        {
+            maxOccurancesValue = GetAttributeByName(propertyElement, "maxOccurs")?.Value;
+        }
 
         int typeId;
         // A missing maxOccurs or maxOccurs="1" gives a single value; "unbounded" or any other
@@ -281,7 +289,7 @@ internal class XsdToCustomType : DataTypeToCustomType
         {
             // The base complexType is looked up by name across the whole document and processed
             // first, so its entry key becomes the base mapping.
-            complexType.BaseTypeMapping = ProcessXsdComplexType(GetElementByNameAttr(baseTypeName, "complexType"));
+            complexType.BaseTypeMapping = ProcessXsdComplexType(GetElementByNameAttr(baseTypeName.Substring(baseTypeName.IndexOf(':') + 1), "complexType"));
         }
 
         ProcessXsdComplexType(complexTypeElement, complexType);
@@ -294,7 +302,8 @@ internal class XsdToCustomType : DataTypeToCustomType
         if (GetChildElementsByElementName(complexTypeElement, "complexContent").Any())
         {
             var complexContent = GetChildElementsByElementName(complexTypeElement, "complexContent").First();
-            var extension = GetChildElementsByElementName(complexContent, "extension").First();
+            // A complexContent without an extension (e.g. a restriction) has no base type here.
+            var extension = GetChildElementsByElementName(complexContent, "extension").FirstOrDefault();
             var baseAttribute = GetAttributeByName(extension, "base");
             baseTypeName = baseAttribute?.Value;
             return baseAttribute != null;
@@ -371,9 +380,9 @@ internal class XsdToCustomType : DataTypeToCustomType
 
             var complexTypeElement = GetElementByNameAttr(complexTypeAttributeName, "complexType");
             var maxOccurs = GetAttributeByName(element, "maxOccurs");
-            // Unlike AddProperty, this returns a single type only when maxOccurs is missing or
-            // below 1; a value of 1 or more, or "unbounded", gives a list.
-            if (maxOccurs == null || (maxOccurs.Value != "unbounded" && int.Parse(maxOccurs.Value) < 1))
+            // This returns a single type only when maxOccurs is missing or at most 1; a value
+            // above 1, or "unbounded", gives a list.
+            if (maxOccurs == null || (maxOccurs.Value != "unbounded" && int.Parse(maxOccurs.Value) <= 1))
             {
                 return ProcessXsdComplexType(complexTypeElement);
             }
@@ -390,8 +399,11 @@ internal class XsdToCustomType : DataTypeToCustomType
                 var restriction = GetChildElementsByElementName(simpleType, "restriction").FirstOrDefault();
 
                 // Named or inline simpleTypes are mapped by the base of their restriction;
-                // anything left unresolved falls through to string.
-                return CreateType(restriction, "base");
+                // anything left unresolved (e.g. a list or union) falls through to string.
+                if (restriction != null)
+                {
+                    return CreateType(restriction, "base");
+                }
             }
         }
 
@@ -405,7 +417,10 @@ internal class XsdToCustomType : DataTypeToCustomType
             {
                 var restriction = GetChildElementsByElementName(simpleType, "restriction").FirstOrDefault();
 
-                return CreateType(restriction, "base");
+                if (restriction != null)
+                {
+                    return CreateType(restriction, "base");
+                }
             }
         }
 
@@ -417,7 +432,11 @@ internal class XsdToCustomType : DataTypeToCustomType
     {
         foreach (var childElement in childElements)
         {
-            var propertyName = GetAttributeByName(childElement, "name").Value;
+            var propertyName = GetAttributeByName(childElement, "name")?.Value;
+            if (propertyName == null)
+            {
+                continue;
+            }
 
             var typeId = CreateType(childElement, "type");
             complexType.Properties.Add(new ComplexTypeProperty(GetUniqueName(propertyName, string.Empty, true), AddPropertyTypeMappingEntry(typeId)));
@@ -448,7 +467,7 @@ internal class XsdToCustomType : DataTypeToCustomType
         if (GetChildElementsByElementName(complexTypeElement, "simpleContent").Any())
         {
             var complexContent = GetChildElementsByElementName(complexTypeElement, "simpleContent").First();
-            var extension = GetChildElementsByElementName(complexContent, "extension").First();
+            var extension = GetChildElementsByElementName(complexContent, "extension").FirstOrDefault();
             var baseAttribute = GetAttributeByName(extension, "base");
             baseType = baseAttribute?.Value;
             return baseType != null;
@@ -517,7 +536,7 @@ internal class XsdToCustomType : DataTypeToCustomType
 
     bool IsInteger(XElement element, string attrName = "type")
     {
-        return new[] { "integer", "short", "byte", "int" }.Any(type => GetAttributeByName(element, attrName)?.Value?.Equals($"{NamespaceIdentifier}:{type}", StringComparison.InvariantCultureIgnoreCase) ?? false);
+        return new[] { "integer", "short", "byte", "int", "long" }.Any(type => GetAttributeByName(element, attrName)?.Value?.Equals($"{NamespaceIdentifier}:{type}", StringComparison.InvariantCultureIgnoreCase) ?? false);
     }
 
     bool IsDecimal(XElement element, string attrName = "type")
