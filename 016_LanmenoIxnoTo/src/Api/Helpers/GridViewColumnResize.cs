@@ -232,13 +232,13 @@ namespace Lanmeno.IxnoTo.Api.Helpers
             {
                 get
                 {
-                    // Width must not be null here, or EndsWith throws.
+                    // A null Width takes the default multiplier of 1.
                     if (Width == "*" || Width == "1*") // Only star, then the default width is 1*
                     {
                         return 1;
 
                     }
-                    else if (Width.EndsWith("*"))
+                    else if (Width != null && Width.EndsWith("*"))
                     {
                         // "2*" parses to 2; an unparsable prefix like "a*" falls through to 1.
                         if (double.TryParse(Width.Substring(0, Width.Length - 1), out double value))
@@ -420,9 +420,9 @@ namespace Lanmeno.IxnoTo.Api.Helpers
                 // following column.
                 foreach (var column in GetColumns().Take(GetColumns().Count - 1))
                 {
-                    if (column.Header != null)
+                    if (column.Header is GridViewColumnHeader header)
                     {
-                        (column.Header as GridViewColumnHeader).SizeChanged += (s, a) =>
+                        header.SizeChanged += (s, a) =>
                             OnColumnSizeChanged(column, a.NewSize.Width);
                     }
                 }
