@@ -12,7 +12,7 @@ namespace Lanmeno.IxnoTo.Api.Helpers
 {
     internal static class HighligtingHelpers
     {
-        private const string ColoursMatchPattern = "@@(?<colour>.+)@@";
+        private const string ColoursMatchPattern = "@@(?<colour>.+?)@@";
         private static readonly Regex coloursMatchRegex;
 
         static HighligtingHelpers()
