@@ -158,10 +158,17 @@ namespace Lanmeno.IxnoTo.Api.Helpers
                 if (target is not DispatcherObject targetAsDispatcherObject)
                 {
                     // Cover the ISynchronizeInvoke case, which not depends on a message pump, but for be thread safe.
-                    if (target is ISynchronizeInvoke targetAsSynchronizeInvoke && targetAsSynchronizeInvoke.InvokeRequired)
-                        targetAsSynchronizeInvoke.Invoke(@delegate, args);
+                    if (target is ISynchronizeInvoke targetAsSynchronizeInvoke)
+                    {
+                        if (targetAsSynchronizeInvoke.InvokeRequired)
+                            targetAsSynchronizeInvoke.Invoke(@delegate, args);
+                        else
+                            @delegate.DynamicInvoke(args);
+                    }
                     else if (Application.Current != null)
                         Application.Current.Dispatcher.Invoke(@delegate, args);
+                    else
+                        @delegate.DynamicInvoke(args);
                     // Delegates with no dispatcher of their own never fall through to the
                     // DispatcherObject handling below.
                     continue;
