@@ -67,11 +67,11 @@ namespace Lanmeno.IxnoTo.Api.Model
         protected override void ItemChanged(PropertyChangedEventArgsBase args)
         {
             base.ItemChanged(args);
-            // Domain-side changes to Properties are mirrored into the UI collection. Reading
-            // Properties here creates that collection if needed.
-            if (args.PropertyName == "Properties" && args.IsCollectionProperty)
+            // Domain-side changes to Properties are mirrored into the UI collection once it
+            // exists; until then it is built later from the current domain list.
+            if (args.PropertyName == "Properties" && args.IsCollectionProperty && properties != null)
             {
-                HandleDomainCollectionChanged(Properties, args.AsCollectionPropertyChangedEventArgs());
+                HandleDomainCollectionChanged(properties, args.AsCollectionPropertyChangedEventArgs());
             }
         }
     }

@@ -382,8 +382,10 @@ namespace Lanmeno.IxnoTo.Api.Model
                     IsExpanded = true;
                 }
 
-                // Make sure the UIItem execution paths are in sync
-                this.HandleDomainCollectionChanged(ExecutionPaths, eventArgs);
+                // Make sure the UIItem execution paths are in sync once they exist; until then
+                // they are built later from the current domain list.
+                if (executionPaths != null)
+                    this.HandleDomainCollectionChanged(executionPaths, eventArgs);
 
                 // Notify that children have changed
                 NotifyPropertyChanged(nameof(HasChildren));
