@@ -239,9 +239,10 @@ namespace Lanmeno.IxnoTo.Api.Model
                 if (functionDesigner == null)
                 {
                     functionDesigner = DomainItem.CreateDesigner(new UIFunctionDesignerContext(this));
+                    var designer = functionDesigner;
                     // The handler captures this designer instance, so a designer dropped when Data
                     // changes still saves its own data if it raises DataChanged later.
-                    functionDesigner.DataChanged += (sender, args) => SaveWhenUIThreadReturns(functionDesigner);
+                    designer.DataChanged += (sender, args) => SaveWhenUIThreadReturns(designer);
                 }
 
                 return functionDesigner;
