@@ -50,7 +50,8 @@ public class Service : UIItem<Domain.Service>, IInPlaceNameEditorItem, IProperty
                 serviceDesigner = DomainItem.CreateDesigner(new UIServiceDesignerContext(this));
                 // Every data change from the designer asks for a save; the save itself is deferred
                 // and coalesced in SaveWhenUIThreadReturns.
-                serviceDesigner.DataChanged += (sender, args) => SaveWhenUIThreadReturns(serviceDesigner);
+                var designer = serviceDesigner;
+                designer.DataChanged += (sender, args) => SaveWhenUIThreadReturns(designer);
             }
 
             return serviceDesigner;
