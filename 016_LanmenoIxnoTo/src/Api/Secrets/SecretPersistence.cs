@@ -41,7 +41,15 @@ namespace Lanmeno.IxnoTo.Api.Secrets
             lock (lockObject)
             {
                 // A missing name yields an empty string, never null.
-                return LoadSecrets().FirstOrDefault(s => s.Name.Equals(name))?.Value ?? string.Empty;
+                try
+                {
+                    return LoadSecrets().FirstOrDefault(s => s.Name.Equals(name))?.Value ?? string.Empty;
+                }
+                catch
+                {
+                    // An unreadable secrets file also yields an empty string.
+                    return string.Empty;
+                }
             }
         }
 
@@ -89,10 +97,11 @@ namespace Lanmeno.IxnoTo.Api.Secrets
 
                 return JsonSerializer.Deserialize<List<Secret>>(json);
             }
-            catch
+            catch (Exception ex) when (ex is not IOException and not UnauthorizedAccessException)
             {
-                // Any read, decryption or JSON failure gives an empty list, so a later Save writes
-                // a file holding only the new secret.
+                // A decryption or JSON failure gives an empty list, so a later Save replaces the
+                // undecryptable file; a read failure is passed on, so Save never replaces a file
+                // it could not read.
                 return new List<Secret>();
             }
         }
