@@ -110,7 +110,17 @@ namespace Lanmeno.IxnoTo.Api.TestExplorer
         /// </summary>
         public void StopTests()
         {
-            cancellationTokenSource.Cancel();
+            var source = cancellationTokenSource;
+            if (source == null)
+                return;
+            try
+            {
+                source.Cancel();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The run has already finished, so there is nothing to stop.
+            }
         }
 
         /// <summary>
