@@ -65,10 +65,14 @@ namespace Lanmeno.IxnoTo.Api.Validation
 
             foreach (var key in this.records.Keys.Intersect(other.records.Keys))
             {
-                // Shared keys are assumed to hold complex records; a simple record on a shared key
-                // throws on the cast.
-                var leftRecord = (ComplexValidationRecord) this[key];
-                var rightRecord = (ComplexValidationRecord) other[key];
+                // Shared keys holding complex records are merged; otherwise the left record is kept.
+                var leftRecord = this[key] as ComplexValidationRecord;
+                var rightRecord = other[key] as ComplexValidationRecord;
+                if (leftRecord == null || rightRecord == null)
+                {
+                    result.Add(key, this[key]);
+                    continue;
+                }
                 // The merged record keeps the left item and recursively merges both property
                 // collections.
                 var record = new ComplexValidationRecord(leftRecord.Item, leftRecord.Properties.Combine(rightRecord.Properties));
