@@ -153,12 +153,12 @@ namespace Lanmeno.IxnoTo.UI.Commands
         
         public void CanExecuteEnterDebugModeForSolution(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = !controller.IsDebugging;
+            e.CanExecute = !controller.IsDebugging && controller.UIController.CurrentSolution != null;
         }
 
         /// <summary>
-        /// Unlike EnterDebugMode, enabling only checks that no session is running, so
-        /// CurrentSolution is assumed to be non-null here.
+        /// Unlike EnterDebugMode, enabling checks only that no session is running and a solution
+        /// is present, so CurrentSolution is non-null here.
         /// </summary>
         public void ExecuteEnterDebugModeForSolution(object sender, ExecutedRoutedEventArgs e)
         {
@@ -288,7 +288,8 @@ namespace Lanmeno.IxnoTo.UI.Commands
         public void CanExecuteRunTests(object sender, CanExecuteRoutedEventArgs e)
         {
             // Disabled while the test explorer is busy, so test runs cannot overlap.
-            e.CanExecute = !controller.IsDebugging && !controller.TestExplorerDockContent.IsBusy;
+            e.CanExecute = !controller.IsDebugging && !controller.TestExplorerDockContent.IsBusy &&
+                           controller.UIController.CurrentObject != null;
         }
 
         public void ExecuteRunTests(object sender, ExecutedRoutedEventArgs e)
