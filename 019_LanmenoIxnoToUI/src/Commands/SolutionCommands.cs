@@ -198,13 +198,16 @@ namespace Lanmeno.IxnoTo.UI.Commands
         }
 
         /// <summary>
-        /// The action runs even when creating the solution fails or is cancelled. The actions then
-        /// reach CurrentSolution, which may still be null.
+        /// The action is skipped when creating the solution fails or is cancelled, because the
+        /// actions reach CurrentSolution.
         /// </summary>
         private async Task ExecuteNewSolutionIfNoneExists(IProgress<string> progress, CancellationToken token, Action action)
         {
             if (controller.UIController.CurrentSolution == null)
                 await ExecuteNewSolution(progress, token, createDefaultProcess: false);
+
+            if (controller.UIController.CurrentSolution == null)
+                return;
 
             action?.Invoke();
         }
