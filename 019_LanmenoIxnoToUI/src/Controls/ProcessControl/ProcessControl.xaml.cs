@@ -268,6 +268,7 @@ namespace Lanmeno.IxnoTo.UI.Controls.ProcessControl
 
             // Containers are regenerated when the function list changes, so widths are recomputed
             // and expand handlers attached to the new containers.
+            functionChangeSubscription.Dispose();
             functionChangeSubscription = controller.UIController.AllPropertyChanges.Where(args => args.PropertyName == nameof(ProcessBase.Functions)).Subscribe(args =>
             {
                 // Invoke always on the UI thread to make sure the scroll viewers are reset
@@ -277,6 +278,7 @@ namespace Lanmeno.IxnoTo.UI.Controls.ProcessControl
 
             RegisterExpandedEvents();
 
+            processTreeListView.SizeChanged -= ProcessTreeListView_SizeChanged;
             processTreeListView.SizeChanged += ProcessTreeListView_SizeChanged;
             Dispatcher.BeginInvoke(new Action(ResizeProcessLines), DispatcherPriority.Input);
         }
