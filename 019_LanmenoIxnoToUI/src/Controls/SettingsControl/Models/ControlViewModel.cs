@@ -38,6 +38,11 @@ public class ControlViewModel : INotifyPropertyChanged, IDisposable
 
         // Add current settings
         this.settings = new ObservableCollection<Setting>(this.controller.CurrentSolution.Settings.OrderBy(s => s.Name, System.StringComparer.CurrentCultureIgnoreCase));
+        foreach (Setting setting in this.settings)
+        {
+            this.ModifySettingChangedEvents(setting, true);
+        }
+
         var settingsContainer = new CollectionContainer
         {
             Collection = this.settings
@@ -69,6 +74,10 @@ public class ControlViewModel : INotifyPropertyChanged, IDisposable
     {
         this.ModifyChangeBroadcasterEvents(false);
         this.ModifySettingsChangedEvent(false);
+        foreach (Setting setting in this.settings)
+        {
+            this.ModifySettingChangedEvents(setting, false);
+        }
     }
 
     public string Header => $"{this.controller.CurrentSolution.Name}.Settings";
