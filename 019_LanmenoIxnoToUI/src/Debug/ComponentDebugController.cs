@@ -175,9 +175,13 @@ internal sealed class ComponentDebugController
                 // Captured before the wait because the finally block clears debugHost, and the
                 // continuation may run after that has happened.
                 var currentDebugHost = debugHost;
-                compileTask?.ContinueWith(_ =>
+                // The folder and task are captured too, since a later session may replace them
+                // before this continuation runs.
+                var currentBuildFolderPath = buildFolderPath;
+                var currentCompileTask = compileTask;
+                currentCompileTask?.ContinueWith(_ =>
                 {
-                    IsDebuggerAttached = false;
+                    if (compileTask == currentCompileTask) IsDebuggerAttached = false;
                     if (currentDebugHost != null)
                     {
                         currentDebugHost.StopAllThreads();
@@ -186,7 +190,7 @@ internal sealed class ComponentDebugController
 
                     // The folder is deleted only after the host is disposed, since the host was
                     // created from the assembly compiled into this folder.
-                    Directory.Delete(buildFolderPath!, true);
+                    Directory.Delete(currentBuildFolderPath!, true);
                 }).Wait(ExitDebugModeTimeout);
             }
             finally
