@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.Json;
 
 using Lanmeno.Json;
@@ -47,9 +48,9 @@ public class ComplexTypeValueViewModel : DebugValueViewModel
                 val = boolVal;
             else if (type == typeof(Int64) && Int64.TryParse(Value, out Int64 longVal))
                 val = longVal;
-            else if (type == typeof(double) && double.TryParse(Value, out double doubleVal))
+            else if (type == typeof(double) && (double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double doubleVal) || double.TryParse(Value, out doubleVal)))
                 val = doubleVal;
-            else if (type == typeof(decimal) && decimal.TryParse(Value, out decimal decimalVal))
+            else if (type == typeof(decimal) && (decimal.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal decimalVal) || decimal.TryParse(Value, out decimalVal)))
                 val = decimalVal;
             else if (type == typeof(DateTime) && DateTime.TryParse(Value, out DateTime datetimeVal))
                 val = datetimeVal;
