@@ -40,7 +40,7 @@ namespace Lanmeno.IxnoTo.UI.Helpers
 
         static ServerHubSubscription()
         {
-            // Register the callback that will accept the self-signed certificate
+            // Register the callback that validates the server certificate
             ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
         }
 
@@ -294,7 +294,7 @@ namespace Lanmeno.IxnoTo.UI.Helpers
                                              X509Chain chain,
                                              SslPolicyErrors sslPolicyErrors)
         {
-            return true;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
     }
 }
