@@ -170,7 +170,9 @@ namespace Lanmeno.IxnoTo.UI
         private void ServerHubSubscription_DeploymentFinished(object sender, EventArgs e)
         {
             // Removing the manager frees its server address for the next deployment.
-            DeploymentManagers.Remove((DeploymentManager)sender);
+            // The event comes from the deployment's background task, so the list is changed on the UI thread.
+            var finishedManager = (DeploymentManager)sender;
+            Application.Current.Dispatcher.BeginInvoke(new Action(() => DeploymentManagers.Remove(finishedManager)));
         }
     }
 }
