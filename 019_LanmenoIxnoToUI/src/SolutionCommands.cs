@@ -219,9 +219,13 @@ namespace Lanmeno.IxnoTo.UI
         private async Task ExecuteNewSolutionIfNoneExists(IProgress<string> progress, CancellationToken token, Action action)
         {
             if (controller.UIController.CurrentSolution == null)
+            {
                 await ExecuteNewSolution(progress, token, false);
-            // The action runs even when no solution was open and creation failed or was cancelled,
-            // so each action dereferences CurrentSolution and may meet null.
+                if (controller.UIController.CurrentSolution == null)
+                    return;
+            }
+            // The action is skipped when no solution was open and creation failed or was cancelled,
+            // so each action can dereference CurrentSolution.
             action?.Invoke();
         }
 
