@@ -92,7 +92,7 @@ namespace Lanmeno.IxnoTo.UI.ViewModels
                 {
                     if (displayMode is ServerConfigDetailDisplayMode.Edit)
                     {
-                        saveCommand = new DelegateCommand(EditServerConfig);
+                        saveCommand = new DelegateCommand(EditServerConfig, CanSave);
                     }
                     else if (displayMode is ServerConfigDetailDisplayMode.Add)
                     {
