@@ -431,10 +431,16 @@ namespace Lanmeno.Beltaro.Domain
             {
                 // Blocking wait; a compile exception or cancellation surfaces here as an
                 // AggregateException.
-                calculatingRuntimeValues.Wait();
-                // Cleared after completion so IsBusyCalculatingRuntimeValues reflects only an
-                // outstanding calculation.
-                calculatingRuntimeValues = null;
+                try
+                {
+                    calculatingRuntimeValues.Wait();
+                }
+                finally
+                {
+                    // Cleared after completion so IsBusyCalculatingRuntimeValues reflects only an
+                    // outstanding calculation.
+                    calculatingRuntimeValues = null;
+                }
             }
         }
 
