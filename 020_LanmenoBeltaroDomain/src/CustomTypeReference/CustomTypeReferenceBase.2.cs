@@ -180,12 +180,11 @@ namespace Lanmeno.Beltaro.Domain.CustomTypeReference
         }
 
         /// <summary>
-        /// Hash codes stay reference-based. Two structurally equal instances can therefore hash
-        /// differently, so these objects are unreliable as dictionary keys.
+        /// Hash codes are derived from the id and name, which equal instances always share.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked { return ((Id?.GetHashCode() ?? 0) * 397) ^ (Name?.GetHashCode() ?? 0); }
         }
 
 		private bool AreEqual(ICustomTypeReference a, ICustomTypeReference b, List<string> recursiveIds)
@@ -236,7 +235,7 @@ namespace Lanmeno.Beltaro.Domain.CustomTypeReference
                     && aDepth == bDepth)
                     return AreEqual(aCTR, bCTR, recursiveIds);
                 else
-                    return (a.TypeReference == null && b.TypeReference == null) || (a.TypeReference.Id == b.TypeReference.Id && a.TypeReference.Name == b.TypeReference.Name);
+                    return (a.TypeReference == null && b.TypeReference == null) || (a.TypeReference != null && b.TypeReference != null && a.TypeReference.Id == b.TypeReference.Id && a.TypeReference.Name == b.TypeReference.Name);
             return result;
         }
 
