@@ -124,7 +124,7 @@ namespace Lanmeno.Beltaro.Domain.Extensions
             var sb = new StringBuilder();
             
             // Take the name without the `1 part, 
-            sb.Append(getFullNameOfType(input).Substring(0, getFullNameOfType(input).LastIndexOf('`')));
+            sb.Append(getFullNameOfType(input.GetGenericTypeDefinition()).Substring(0, getFullNameOfType(input.GetGenericTypeDefinition()).LastIndexOf('`')));
 
             // Append a <
             sb.Append(input.GetGenericArguments().Aggregate("<", (aggregate, type) => aggregate + (aggregate == "<" ? "" : ",") + GetFullName(type)));
