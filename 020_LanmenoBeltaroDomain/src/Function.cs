@@ -228,7 +228,7 @@ namespace Lanmeno.Beltaro.Domain
 			{
 				if (data != null)
 				{
-					return data.Properties.OfType<IProcessReference>().Any() ||
+					return data.Properties.Select(p => p.Value).OfType<IProcessReference>().Any() ||
 						data.Properties.Select(p => p.Value).OfType<IExpression>().Any(ex => ex.HasReferences);
 				}
 				return false;
