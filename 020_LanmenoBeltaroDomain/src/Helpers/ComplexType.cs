@@ -21,6 +21,11 @@ namespace Lanmeno.Beltaro.Domain.Helpers
 
         public List<ComplexTypeProperty> Properties { get; }
 
+        // Mapping id pairs whose comparison is in progress on this thread; a pair met again is
+        // assumed equal so that self-referencing types terminate.
+        [System.ThreadStatic]
+        private static HashSet<KeyValuePair<int, int>> pendingMappingPairs;
+
         /// <summary>
         /// Structural match: same property names and matching property types; name and base type
         /// are compared only when deepEqual is set.
@@ -50,10 +55,31 @@ namespace Lanmeno.Beltaro.Domain.Helpers
 
                 // Identical mapping ids need no lookup; otherwise both ids are resolved through
                 // the mapping table and the resolved types compared recursively.
-                if (property.TypeMapping != otherProperty.TypeMapping &&
-                    !types[propertyTypeMappings[property.TypeMapping]].IsEqual(types[propertyTypeMappings[otherProperty.TypeMapping]], propertyTypeMappings, types))
+                if (property.TypeMapping != otherProperty.TypeMapping)
                 {
-                    return false;
+                    var pair = new KeyValuePair<int, int>(property.TypeMapping, otherProperty.TypeMapping);
+                    if (pendingMappingPairs == null)
+                    {
+                        pendingMappingPairs = new HashSet<KeyValuePair<int, int>>();
+                    }
+
+                    if (pendingMappingPairs.Add(pair))
+                    {
+                        bool equal;
+                        try
+                        {
+                            equal = types[propertyTypeMappings[property.TypeMapping]].IsEqual(types[propertyTypeMappings[otherProperty.TypeMapping]], propertyTypeMappings, types);
+                        }
+                        finally
+                        {
+                            pendingMappingPairs.Remove(pair);
+                        }
+
+                        if (!equal)
+                        {
+                            return false;
+                        }
+                    }
                 }
             }
 
