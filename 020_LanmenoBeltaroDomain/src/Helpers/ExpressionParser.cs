@@ -106,7 +106,7 @@ namespace Lanmeno.Beltaro.Domain.Helpers
             var variableMatches = varRegex.Matches(expression);
             // The pattern runs on the whole value, prefix included; zero or several matches give
             // no type.
-            if (variableMatches.Count != 1)
+            if (variableMatches.Count != 1 || expression.RefValue() == null)
             {
                 return null;
             }
