@@ -35,7 +35,11 @@ namespace Lanmeno.Beltaro.TypeImport.Api
             // becomes the root complex type.
             var schemaData = JsonSchema.FromJsonAsync(data!).Result;
             if (schemaData.Type == JsonObjectType.Array)
+            {
                 schemaData = schemaData.Item!;
+                if (schemaData.HasReference)
+                    schemaData = schemaData.Reference!;
+            }
 
             // The first entry added gets key 0, which CreateCustomTypes expects to be the root
             // complex type.
@@ -144,6 +148,10 @@ namespace Lanmeno.Beltaro.TypeImport.Api
                         var hashCode = property.Reference.GetHashCode();
                         if (schemaTypeMappings.ContainsKey(hashCode))
                             return schemaTypeMappings[hashCode];
+                        if (property.Reference.Type != JsonObjectType.None && !property.Reference.Type.HasFlag(JsonObjectType.Object))
+                        {
+                            return CreateType(property.Reference, propertyName, baseName);
+                        }
                         // A referenced definition is named after its key in the parent document's
                         // definitions, not after the property.
                         return CreateFromSchemaData(GetDefinitionName(property.Reference), baseName, property.Reference, true);

@@ -122,4 +122,29 @@ public class DomainTests
         Assert.True(lines.IsList);
         Assert.Equal("Sku", Assert.Single(lines.GetEnumerableContentType().GetProperties()).Name);
     }
+
+    [Fact]
+    public void JsonSchemaOfAnArrayOfADefinitionImportsTheDefinitionsProperties()
+    {
+        var customTypes = new TypeImporterFactory()
+            .Create("Order", """
+                {
+                  "$schema": "http://json-schema.org/draft-04/schema#",
+                  "type": "array",
+                  "items": { "$ref": "#/definitions/Order" },
+                  "definitions": {
+                    "Order": {
+                      "type": "object",
+                      "properties": { "Number": { "type": "integer" }, "Customer": { "type": "string" }, "Status": { "$ref": "#/definitions/Status" } }
+                    },
+                    "Status": { "type": "string" }
+                  }
+                }
+                """, (name, allowNameWithoutSeed) => name)
+            .CreateFromData();
+
+        Assert.Equal(["Number", "Customer", "Status"], customTypes.Single(t => t.Name == "Order").Properties.Select(p => p.Name));
+        // A definition that is no object is its own type, not an empty complex type.
+        Assert.Equal(["Order"], customTypes.Select(t => t.Name));
+    }
 }

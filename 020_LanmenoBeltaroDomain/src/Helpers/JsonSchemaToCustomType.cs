@@ -32,6 +32,10 @@ namespace Lanmeno.Beltaro.Domain.Helpers
             if (schema.Type == JsonObjectType.Array)
             {
                 schema = schema.Item;
+                if (schema.HasReference)
+                {
+                    schema = schema.Reference;
+                }
             }
             CreateFromSchemaData(string.IsNullOrEmpty(desiredName) ? "Type" : desiredName, string.Empty, schema, false);
             CreateCustomTypes();
@@ -141,6 +145,10 @@ namespace Lanmeno.Beltaro.Domain.Helpers
                     if (schemaTypeMappings.ContainsKey(schemaId))
                     {
                         return schemaTypeMappings[schemaId];
+                    }
+                    else if (property.Reference.Type != JsonObjectType.None && !property.Reference.Type.HasFlag(JsonObjectType.Object))
+                    {
+                        return CreateType(property.Reference, propertyName, baseName);
                     }
                     else
                     {
