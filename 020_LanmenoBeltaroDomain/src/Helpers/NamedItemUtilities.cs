@@ -106,9 +106,9 @@ namespace Lanmeno.Beltaro.Domain.Helpers
             }
             else
             {
-                // Splits only at a dot with no "]" anywhere after it. This keeps a bracketed first
+                // Splits only at a dot outside square brackets. This keeps each bracketed
                 // segment together, e.g. "[a.b].Svc" splits into "[a.b]" and "Svc".
-                var webQualifiedPathDelimiterRegex = new Regex($@"\{WebQualifiedPathDelimiter}(?!.*\])", RegexOptions.Compiled);
+                var webQualifiedPathDelimiterRegex = new Regex($@"\{WebQualifiedPathDelimiter}(?![^\[]*\])", RegexOptions.Compiled);
                 qualifiedPathParts = webQualifiedPathDelimiterRegex.Split(qualifiedPath).Select(StripTypeIdentifier).ToArray();
                 isWebQualifiedPath = true;
             }
@@ -120,12 +120,17 @@ namespace Lanmeno.Beltaro.Domain.Helpers
                 return string.Empty;
             }
 
-            // Only the first segment is unwrapped, because the split lookahead protects brackets
-            // only when nothing bracketed follows.
-            if (isWebQualifiedPath && qualifiedPathParts[0].Contains(WebQualifiedPathDelimiter))
+            // Every segment containing a dot was wrapped in brackets, so each one is unwrapped.
+            if (isWebQualifiedPath)
             {
-                // Strip the surrounding square brackers from the first one
-                qualifiedPathParts[0] = qualifiedPathParts[0][1..^1];
+                for (var i = 0; i < qualifiedPathParts.Length; i++)
+                {
+                    if (qualifiedPathParts[i].Contains(WebQualifiedPathDelimiter))
+                    {
+                        // Strip the surrounding square brackers
+                        qualifiedPathParts[i] = qualifiedPathParts[i][1..^1];
+                    }
+                }
             }
 
             return string.Join(delimiter, qualifiedPathParts);
