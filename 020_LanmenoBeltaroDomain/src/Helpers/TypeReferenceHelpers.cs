@@ -694,8 +694,12 @@ namespace Lanmeno.Beltaro.Domain.Helpers
 			}
 			if (type == typeof(DateTime))
 			{
-				// JSON dates are parsed by DateTime.Parse with the current culture, not with
-				// dateFormat.
+				// JSON date tokens are returned as they are; date text is parsed by DateTime.Parse
+				// with the current culture, not with dateFormat.
+				if (value.Value is DateTime)
+				{
+					return (DateTime)value.Value;
+				}
 				return DateTime.Parse((string)value);
 			}
 			throw new Exception(string.Format("Cannot convert JValue [{0}] to type [{1}].", value.Value, type));
