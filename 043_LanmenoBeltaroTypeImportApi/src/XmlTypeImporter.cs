@@ -70,13 +70,15 @@ namespace Lanmeno.Beltaro.TypeImport.Api
 
             // Child elements are added before attributes, so an attribute with the same sanitized
             // name as an element yields two properties of that name.
-            foreach (var child in xmlElement.Elements())
+            foreach (var group in xmlElement.Elements().GroupBy(element => element.Name.LocalName))
             {
+                var child = group.OrderByDescending(element => element.Elements().Count() + element.Attributes().Count()).First();
                 // Sanitize property names
                 var propertyName = nameUtility.GetValidName(child.Name.LocalName);
 
-                // Add the type of the complex type property and add an entry for it in the property type mappings
-                var propertyType = CreateType(child);
+                // Add the type of the complex type property and add an entry for it in the property type mappings;
+                // a repeated child element becomes one list property
+                var propertyType = group.Count() > 1 ? AddTypeEntry(new ListType(CreateType(child))) : CreateType(child);
                 complexType.Properties.Add(new ComplexTypeProperty(propertyName, AddPropertyTypeMappingEntry(propertyType)));
             }
 

@@ -85,10 +85,11 @@ namespace Lanmeno.Beltaro.Domain.Helpers
 
             // Elements are added before attributes. A child element and an attribute with the same
             // name both become properties.
-            foreach (var child in xmlElement.Elements())
+            foreach (var group in xmlElement.Elements().GroupBy(element => element.Name.LocalName))
             {
+                var child = group.OrderByDescending(element => element.Elements().Count() + element.Attributes().Count()).First();
                 var validPropertyName = Names.GetValidName(child.Name.LocalName);
-                var propertyTypeMappingIndex = CreateType(child);
+                var propertyTypeMappingIndex = group.Count() > 1 ? AddTypeEntry(new ListType(CreateType(child))) : CreateType(child);
                 complexType.Properties.Add(new ComplexTypeProperty(validPropertyName, AddPropertyTypeMappingEntry(propertyTypeMappingIndex)));
             }
 
