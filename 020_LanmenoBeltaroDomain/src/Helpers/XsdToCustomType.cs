@@ -230,15 +230,23 @@ namespace Lanmeno.Beltaro.Domain.Helpers
         private void AddProperty(ComplexType complexType, XElement collectionElement, XElement propertyElement)
         {
 
-            // maxOccurs is read from the enclosing sequence or choice, not from the property
-            // element, so it decides whether every member becomes a list.
+            // maxOccurs is read from the enclosing sequence or choice and from the property
+            // element; either one can make the member a list. An element of a named complex type
+            // is left to CreateType, which wraps it by its own maxOccurs.
             var maxOccurs = GetAttributeByName(collectionElement, "maxOccurs")?.Value;
-            var name = GetAttributeByName(propertyElement, "name").Value;
+            var elementMaxOccurs = ElementTypeIsComplexType(propertyElement, "type") ? null : GetAttributeByName(propertyElement, "maxOccurs")?.Value;
+            var name = GetAttributeByName(propertyElement, "name")?.Value;
+            if (name == null)
+            {
+                return;
+            }
             int propertyType;
-            // An absent maxOccurs or a value of exactly 1 gives a single value; "unbounded" or any
+            // An absent maxOccurs or a value of exactly 1 on the collection, together with an absent
+            // maxOccurs or a value of 0 or 1 on the element, gives a single value; "unbounded" or any
             // other number wraps the type in a list. A non-numeric value other than "unbounded"
             // makes int.Parse throw.
-            if (maxOccurs == null || !maxOccurs.Equals("unbounded") && int.Parse(maxOccurs) == 1)
+            if ((maxOccurs == null || !maxOccurs.Equals("unbounded") && int.Parse(maxOccurs) == 1)
+                && (elementMaxOccurs == null || !elementMaxOccurs.Equals("unbounded") && int.Parse(elementMaxOccurs) <= 1))
             {
                 propertyType = CreateType(propertyElement, "type");
             }
@@ -285,7 +293,7 @@ namespace Lanmeno.Beltaro.Domain.Helpers
             {
                 // The base type is processed first, so its entry exists before this type's own
                 // properties are added.
-                complexType.BaseTypeMapping = ProcessXsdComplexType(GetElementByNameAttr(baseType, "complexType"));
+                complexType.BaseTypeMapping = ProcessXsdComplexType(GetElementByNameAttr(baseType.Substring(baseType.IndexOf(':') + 1), "complexType"));
             }
 
             ProcessXsdComplexType(complexTypeElement, complexType);
@@ -298,8 +306,8 @@ namespace Lanmeno.Beltaro.Domain.Helpers
             if (complexContentElements.Any())
             {
                 // Only the first complexContent and its first extension are read; a complexContent
-                // without an extension makes First throw.
-                XElement complexContentElement = GetChildElementsByElementName(complexContentElements.First(), "extension").First();
+                // without an extension has no base type here.
+                XElement complexContentElement = GetChildElementsByElementName(complexContentElements.First(), "extension").FirstOrDefault();
                 XAttribute baseTypeAttribute = GetAttributeByName(complexContentElement, "base");
                 baseTypeName = baseTypeAttribute?.Value;
 
@@ -395,7 +403,10 @@ namespace Lanmeno.Beltaro.Domain.Helpers
                     XElement restrictionElement = GetChildElementsByElementName(simpleTypeElement, "restriction").FirstOrDefault();                    
                     // A simpleType is mapped by its restriction base, e.g. a restriction on xs:int
                     // becomes long; a missing restriction falls through to the string default.
-                    return CreateType(restrictionElement, "base");
+                    if (restrictionElement != null)
+                    {
+                        return CreateType(restrictionElement, "base");
+                    }
                 }                
             } 
             else if (GetAttributeByName(element, typeAttrName) != null)
@@ -405,9 +416,9 @@ namespace Lanmeno.Beltaro.Domain.Helpers
                 // restriction base in the same way.
                 XElement simpleTypeElement = GetElementByNameAttr(typeAttributeValue, "simpleType");
 
-                if (simpleTypeElement != null)
+                XElement restrictionElement = GetChildElementsByElementName(simpleTypeElement, "restriction").FirstOrDefault();
+                if (restrictionElement != null)
                 {
-                    XElement restrictionElement = GetChildElementsByElementName(simpleTypeElement, "restriction").FirstOrDefault();
                     return CreateType(restrictionElement, "base");
                 }
                 
@@ -421,7 +432,11 @@ namespace Lanmeno.Beltaro.Domain.Helpers
         {
             foreach (XElement childElement in childElements)
             {
-                var name = GetAttributeByName(childElement, "name").Value;
+                var name = GetAttributeByName(childElement, "name")?.Value;
+                if (name == null)
+                {
+                    continue;
+                }
                 int type = CreateType(childElement, "type");
                 complexType.Properties.Add(new ComplexTypeProperty(GetUniqueName(name, string.Empty, true), AddPropertyTypeMappingEntry(type)));
             }
@@ -531,7 +546,7 @@ namespace Lanmeno.Beltaro.Domain.Helpers
         }
         private bool IsInteger(XElement element, string attrName = "type")
         {
-            return new string[] { $"{NamespaceIdentifier}:integer", $"{NamespaceIdentifier}:short", $"{NamespaceIdentifier}:byte", $"{NamespaceIdentifier}:int" }.Any(type =>
+            return new string[] { $"{NamespaceIdentifier}:integer", $"{NamespaceIdentifier}:short", $"{NamespaceIdentifier}:byte", $"{NamespaceIdentifier}:int", $"{NamespaceIdentifier}:long" }.Any(type =>
             {
                 bool isInt = GetAttributeByName(element, attrName)?.Value?.Equals(type, StringComparison.InvariantCultureIgnoreCase) == true;
                 return isInt;
