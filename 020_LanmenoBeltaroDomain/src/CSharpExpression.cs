@@ -281,9 +281,9 @@ namespace Lanmeno.Beltaro.Domain
         /// </summary>
         public override int GetHashCode()
         {
-            // Equality compares content but the hash is by instance, so two equal expressions may
-            // hash differently in hash-based collections.
-            return base.GetHashCode();
+            // Taken from the parsed text, which Equals also compares, so equal expressions hash
+            // the same.
+            return parsedExpression?.GetHashCode() ?? 0;
         }
 
         /// <summary>

@@ -152,9 +152,9 @@ namespace Lanmeno.Beltaro.Domain
 
         public override int GetHashCode()
         {
-            // Falls back to the reference-based hash, so equal instances can hash differently;
-            // avoid using them as dictionary or set keys.
-            return base.GetHashCode();
+            // Taken from the parsed text, which Equals also compares, so equal instances hash the
+            // same.
+            return parsedExpression?.GetHashCode() ?? 0;
         }
 
         /// <summary>

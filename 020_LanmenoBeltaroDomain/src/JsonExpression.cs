@@ -145,10 +145,10 @@ public class JsonExpression : IExpression, Lanmeno.Beltaro.Interfaces.Plugin.Con
                                                exp.Expressions.ElementsAreEqual(Expressions);
 
     /// <summary>
-    /// The base hash is kept even though Equals compares by value, so equal instances may hash
-    /// differently.
+    /// The hash is taken from the parsed text, which Equals also compares, so equal instances
+    /// hash the same.
     /// </summary>
-    public override int GetHashCode() => base.GetHashCode();
+    public override int GetHashCode() => HashCode.Combine(parsedExpression);
 
     public static bool IsJsonWithExpression(string val) => JsonHelpers.IsValidJson(val) && JsonExpressionRegex.IsMatch(val);
 
