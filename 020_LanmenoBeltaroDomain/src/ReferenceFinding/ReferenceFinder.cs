@@ -101,7 +101,7 @@ namespace Lanmeno.Beltaro.Domain.ReferenceFinding
                             var function_hasMatch = false;
                             foreach (var property in function.Data.Properties)
                             {
-                                if (property.Value is ITypeReference typeReference && typeReference.Id == Item.Id)
+                                if (property.Value is ITypeReference typeReference && ContainsNestedId(typeReference))
                                 {
                                     results.Add(new ReferenceFindingResult(function, property.Id, true));
                                     function_hasMatch = true;

@@ -73,7 +73,7 @@ namespace Lanmeno.Beltaro.Domain.ReferenceFinding.Items
             bool hasFoundNestedReference = false;
             foreach (var property in function.Data.Properties)
             {
-                if (property.Value is ITypeReference propertyTypeReference && propertyTypeReference.Id == Item.Id)
+                if (property.Value is ITypeReference propertyTypeReference && ContainsNestedId(propertyTypeReference))
                 {
                     results.Add(new(function, property.Id, true));
                     hasFoundNestedReference = true;
