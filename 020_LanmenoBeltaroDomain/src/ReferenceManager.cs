@@ -384,6 +384,10 @@ internal class ReferenceManager
                 // then the type's own references are refreshed.
                 CustomType ct = owner as CustomType;
                 RemoveNonExistentPropertyReferences(ct.ToTypeReference());
+                foreach (ReferenceWrapper<TypePropertyReference> item in propertyReferences.Where(x => x.Reference.Id == changedItem.Id).ToArray())
+                {
+                    item.Holder.RemoveNonExistentPropertyReferences(ct.ToTypeReference().GetProperties().Select(p => new TypePropertyReference(p)).ToArray());
+                }
                 UpdateReferences(ct.ToCustomTypeReference());
                 break;
             case Function:
