@@ -124,6 +124,15 @@ public class DomainTests
     }
 
     [Fact]
+    public void EmptySearchGivesEachResultOneMatch()
+    {
+        var result = new SolutionSearcher(solution).Search("").First();
+
+        var match = Assert.Single(result.Matches.Take(2));
+        Assert.Equal(0, match.MatchIndex);
+    }
+
+    [Fact]
     public void JsonSchemaOfAnArrayOfADefinitionImportsTheDefinitionsProperties()
     {
         var customTypes = new TypeImporterFactory()

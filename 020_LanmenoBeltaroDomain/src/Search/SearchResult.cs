@@ -63,6 +63,10 @@ namespace Lanmeno.Beltaro.Domain.Search
                         break;
                     }
                     yield return nextMatch;
+                    if (nextMatch.MatchLength == 0)
+                    {
+                        break;
+                    }
                     startIndex = nextMatch.MatchIndex + nextMatch.MatchLength;
                 }
             }
