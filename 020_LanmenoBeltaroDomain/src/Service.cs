@@ -398,7 +398,7 @@ namespace Lanmeno.Beltaro.Domain
                 return false;
             });
 
-            if (TryUpdateProperties(data, out var updatedData, updatePropertyDelegate))
+            if (data != null && TryUpdateProperties(data, out var updatedData, updatePropertyDelegate))
             {
                 var serviceData = updatedData.ToServiceData();
                 // The provider is given the updated data and may adjust it further; its returned
@@ -409,6 +409,8 @@ namespace Lanmeno.Beltaro.Domain
 
         void IReferenceHolder.UpdateCustomTypeReference(ICustomTypeReference @new, ICustomTypeReference old)
         {
+            if (data == null) return;
+
             // Both the property value and its declared type reference are checked, since either
             // can hold the old custom type.
             var typePropertiesUpdated = TryUpdateProperties(data, out var updatedData, delegate (ref ImmutablePropertyData property)
@@ -539,7 +541,7 @@ namespace Lanmeno.Beltaro.Domain
                 return false;
             });
 
-            if (TryUpdateProperties(data, out var updatedData, updatePropertyDelegate))
+            if (data != null && TryUpdateProperties(data, out var updatedData, updatePropertyDelegate))
             {
                 // Unlike the data and custom type updates, this stores the data directly without
                 // the provider's ReferencesChanged callback and without resyncing events and
