@@ -64,7 +64,7 @@ namespace Lanmeno.Beltaro.Domain.TypePropertyHelpers
                 if (typeProperty == null)
                     continue;
 
-                yield return new JsonProperty(typeProperty, jsonProperty.Value);
+                yield return new JsonProperty(typeProperty, jsonProperty.Value) { ParentObject = (JsonObject)json };
 
                 // A nested object is matched against the property's own type. Array items are
                 // matched against the list's content type, and only object items are searched.
@@ -99,13 +99,15 @@ namespace Lanmeno.Beltaro.Domain.TypePropertyHelpers
 
             public JsonNode JsonNode { get; }
 
+            public JsonObject ParentObject { get; set; }
+
             public void RenameProperty(string newPropertyName)
             {
                 // JsonObject has no in-place key rename. All members are removed, which also
                 // detaches them from the parent so they can be added again. The list is then
                 // rebuilt and re-added in the original order. For example, {a,b,c} with b renamed
                 // to x becomes {a,x,c}.
-                var parentObject = JsonNode.Parent.AsObject();
+                var parentObject = ParentObject;
                 var children = parentObject.ToList();
                 foreach (var child in children)
                 {
