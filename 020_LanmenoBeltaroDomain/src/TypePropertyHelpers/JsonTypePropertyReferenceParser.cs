@@ -78,7 +78,7 @@ internal class JsonTypePropertyReferenceParser : TypePropertyReferenceParser<str
             var typeProperty = typeReference.GetProperty(jsonProperty.Key);
             if (typeProperty is not null)
             {
-                yield return new JsonProperty(typeProperty, jsonProperty.Value);
+                yield return new JsonProperty(typeProperty, jsonProperty.Value) { ParentObject = json.AsObject(), Key = jsonProperty.Key };
             }
             else
             {
@@ -120,6 +120,8 @@ internal class JsonTypePropertyReferenceParser : TypePropertyReferenceParser<str
 
         public ITypeProperty TypeProperty { get; }
         public JsonNode JsonNode { get; }
+        public JsonObject ParentObject { get; init; } = null!;
+        public string Key { get; init; } = "";
 
         /// <summary>
         /// Clears the parent and re-adds every pair so that the renamed key keeps its place; if the
@@ -127,7 +129,7 @@ internal class JsonTypePropertyReferenceParser : TypePropertyReferenceParser<str
         /// </summary>
         public void Rename(string newPropertyName)
         {
-            var jsonObject = JsonNode.Parent!.AsObject();
+            var jsonObject = ParentObject;
 
             var remainingProperties = jsonObject.ToList();
             foreach (var remaingingProperty in remainingProperties)
@@ -149,8 +151,8 @@ internal class JsonTypePropertyReferenceParser : TypePropertyReferenceParser<str
 
         public void Remove()
         {
-            // A JSON null value has no node, so it has no Parent and this throws.
-            JsonNode.Parent!.AsObject().Remove(JsonNode.GetPropertyName());
+            // The parent object and key are kept, since a JSON null value has no node.
+            ParentObject.Remove(Key);
         }
     }
 }
