@@ -43,7 +43,7 @@ namespace Lanmeno.Beltaro.Domain.TypePropertyHelpers
 			xmlDocument.LoadXml(Value);
 			// Only elements whose property id matches are renamed. Every occurrence at any depth
 			// is renamed, not just the first.
-			var properties = GetPropertyPairs(xmlDocument).Where(p => p.TypeProperty.Id == old.Id);
+			var properties = GetPropertyPairs(xmlDocument).Where(p => p.TypeProperty.Id == old.Id).Reverse().ToList();
 			foreach (var property in properties)
 			{
 				// XML element names cannot be changed in place, so a new element carries over the
