@@ -153,7 +153,7 @@ namespace Lanmeno.Beltaro.Domain
                 else
                 {
                     // Quotes are escaped so the literal XML stays inside the emitted string.
-                    xmlExprParts[idx] = currentPart.Replace("\"", "\\\"");
+                    xmlExprParts[idx] = currentPart.Replace("\\", "\\\\").Replace("\"", "\\\"");
                 }
             }
 
