@@ -175,7 +175,8 @@ namespace Lanmeno.Beltaro.Installation.CustomActions.DotNetRuntimeInstaller
             string log = Path.Combine(dataPath, $"{logFileName}.txt");
             string arguments = $"/install /quiet /norestart /log \"{log}\"";
             var processResult = ProcessHelpers.Execute(logger, installerFilePath, arguments);
-            if (processResult.ExitCode == 0)
+            // 3010 is ERROR_SUCCESS_REBOOT_REQUIRED: installed, a restart is pending.
+            if (processResult.ExitCode == 0 || processResult.ExitCode == 3010)
             {
                 logger.Log($"\"{Path.GetFileName(installerFilePath)}\" installation successfully.");
                 return;
