@@ -68,9 +68,9 @@ public interface IProcessContext
         }
         remove
         {
-            // This entry is looked up but never removed from the lookup, unlike in the LogEvent
+            // This entry is removed from the lookup, as in the LogEvent
             // remover.
-            if (eventHandlerToProcessLogDelegateLookup.TryGetValue((this, value), out var logEvent))
+            if (eventHandlerToProcessLogDelegateLookup.Remove((this, value), out var logEvent))
             {
                 LogEvent -= logEvent;
             }
