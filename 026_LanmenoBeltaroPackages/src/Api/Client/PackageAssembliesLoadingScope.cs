@@ -54,22 +54,25 @@ namespace Lanmeno.Beltaro.Packages.Api.Client
         {
             // A cached null is returned too, so an assembly not found once is not searched again
             // during this scope.
-            if (resolvedAssembliesLookup.TryGetValue(assemblyName.FullName, out var resolvedAssembly))
-                return resolvedAssembly;
+            lock (resolvedAssembliesLookup)
+            {
+                if (resolvedAssembliesLookup.TryGetValue(assemblyName.FullName, out var cachedAssembly))
+                    return cachedAssembly;
+            }
 
             var resolvedAssemblies = new List<Assembly>();
             foreach (var dependencyPackage in getPackagesInUse().OfType<PluginDependencyPackage>())
             {
-                if (dependencyPackage.TryResolve(assemblyName, out resolvedAssembly))
+                if (dependencyPackage.TryResolve(assemblyName, out var resolvedAssembly))
                     resolvedAssemblies.Add(resolvedAssembly);
             }
             // With several candidates the highest version is chosen; with none, selectedAssembly
             // is null.
             var selectedAssembly = resolvedAssemblies.MaxBy(a => a.GetName().Version);
 
-            // Add throws on a duplicate key, so two concurrent misses for the same name can fail
-            // here.
-            resolvedAssembliesLookup.Add(assemblyName.FullName, selectedAssembly!);
+            // Two concurrent misses for the same name may both reach here; the last one is kept.
+            lock (resolvedAssembliesLookup)
+                resolvedAssembliesLookup[assemblyName.FullName] = selectedAssembly!;
             return selectedAssembly;
         }
     }
