@@ -133,7 +133,15 @@ namespace Lanmeno.Beltaro.Packages.API.Helpers
         {
             var domainInfo = new DomainInfo();
 
-            UpdatePackageInfo(domainInfo, repository, packageToQuery);
+            try
+            {
+                UpdatePackageInfo(domainInfo, repository, packageToQuery);
+            }
+            catch (Exception e)
+            {
+                domainInfo.ErrorMessage = e.Message;
+                return domainInfo;
+            }
             UpdateTypeInfo(domainInfo);
 
             return domainInfo;
@@ -156,12 +164,12 @@ namespace Lanmeno.Beltaro.Packages.API.Helpers
 
             var component = new DomainPackageInfo(packageToQuery);
             domainPackages.Add(component);
+            domainInfo.PackageInfo = domainPackages;
 
             // The main package must be added first, since GetComponentSearchDirectory reads the
             // first entry as the one holding the component library.
             AddSearchPaths(repository, packageToQuery, component);
             CalculateDependencies(repository, packageToQuery, domainPackages);
-            domainInfo.PackageInfo = domainPackages;
         }
 
         private static void UpdateTypeInfo(DomainInfo domainInfo)
@@ -172,7 +180,17 @@ namespace Lanmeno.Beltaro.Packages.API.Helpers
             StringBuilder sb = new StringBuilder();
             // Libraries are tried in file system order; the first one with a function or service
             // class wins and the rest are not read.
-            foreach (string dll in System.IO.Directory.GetFiles(domainInfo.GetComponentSearchDirectory(), "*.dll"))
+            string searchDirectory;
+            try
+            {
+                searchDirectory = domainInfo.GetComponentSearchDirectory();
+            }
+            catch (Exception e)
+            {
+                domainInfo.ErrorMessage = e.Message;
+                return;
+            }
+            foreach (string dll in System.IO.Directory.GetFiles(searchDirectory, "*.dll"))
             {
                 try
                 {
