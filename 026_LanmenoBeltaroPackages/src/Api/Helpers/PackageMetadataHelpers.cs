@@ -96,8 +96,10 @@ namespace Lanmeno.Beltaro.Packages.Api.Helpers
             // Replace removes only the tag text, so the separators around it stay. For example, "a
             // Beltaro6_Obsolete b" becomes "a  b".
             tags = beltaroStandardPluginRegex.Replace(tags, string.Empty);
+            tags = beltaroAsyncPluginRegex.Replace(tags, string.Empty);
             tags = beltaroPluginReferenceRegex.Replace(tags, string.Empty);
             tags = beltaroStandardPluginReferenceRegex.Replace(tags, string.Empty);
+            tags = beltaroAsyncPluginReferenceRegex.Replace(tags, string.Empty);
             tags = compilationRegex.Replace(tags, string.Empty);
             tags = obsoletePluginRegex.Replace(tags, string.Empty);
             tags = breakingChangePluginRegex.Replace(tags, string.Empty);
