@@ -522,7 +522,16 @@ namespace Lanmeno.Beltaro.Packages.API
             if (!serverPackage.IsBeltaroPackage())
                 return false;
 
-            packagePluginVersion = GetPluginVersion(serverPackage);
+            try
+            {
+                packagePluginVersion = GetPluginVersion(serverPackage);
+            }
+            catch (Exception ex)
+            {
+                if (loggerCallback != null)
+                    loggerCallback(ex.ToString(), TraceLevel.Warning);
+                return false;
+            }
             if (packagePluginVersion == null)
                 return false;
 
@@ -655,7 +664,7 @@ namespace Lanmeno.Beltaro.Packages.API
             IVersionSpec versionSpec = pluginCommonDependency.VersionSpec;
             // An open-ended range with a minimum is required. A dependency without a minimum, or
             // with a maximum, throws instead of returning null, and that exception propagates
-            // through every caller, including the server package scan and the update summary.
+            // through the callers, such as the update summary. The server package scan skips such packages.
             if (versionSpec.MinVersion == null)
                 throw new NotSupportedException("Plugin dependency must have a minimum version.");
             if (versionSpec.MaxVersion != null)
