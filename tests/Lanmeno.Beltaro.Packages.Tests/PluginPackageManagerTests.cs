@@ -7,6 +7,7 @@ using NuGet.Versioning;
 using Lanmeno.Beltaro.Interfaces.Plugin.FunctionProvider;
 using Lanmeno.Beltaro.Packages.Api.Client;
 using Lanmeno.Beltaro.Packages.Api.Exceptions;
+using Lanmeno.Beltaro.Packages.Api.Server;
 using Xunit;
 
 namespace Lanmeno.Beltaro.Packages.Tests;
@@ -69,6 +70,20 @@ public sealed class PluginPackageManagerTests : IDisposable
         var result = await manager.RestoreAsync([plugin], null, CancellationToken.None, allowWarnings: true);
 
         Assert.StartsWith("NU1603", Assert.Single(result.Warnings));
+    }
+
+    [Fact]
+    public async Task PluginFeedListsPackagesAfterASearchWithACancelledToken()
+    {
+        CreatePackage("Sample.Plugin", "1.0.0", "Beltaro6_Plugin_1.0.0");
+        var feed = new PluginFeed(FeedPath, true, false, new Version(1, 0), new Version(1, 0), new Version(1, 0));
+
+        var cancelledSearch = feed.GetLatestPackagesAsync(null, new CancellationToken(true));
+        Assert.Same(cancelledSearch, await Task.WhenAny(cancelledSearch, Task.Delay(TimeSpan.FromSeconds(30))));
+
+        var search = feed.GetLatestPackagesAsync(null, CancellationToken.None);
+        Assert.Same(search, await Task.WhenAny(search, Task.Delay(TimeSpan.FromSeconds(30))));
+        Assert.Equal("Sample.Plugin", Assert.Single(await search).Identity.Id);
     }
 
     /// <summary>

@@ -145,7 +145,7 @@ namespace Lanmeno.Beltaro.Packages.Api.Server
                         Interlocked.Exchange(ref retrievingPackages, 0);
                         RefreshComplete?.Invoke(refreshException);
                     }
-                }, cancellationToken);
+                });
             }
         }
 
@@ -182,7 +182,7 @@ namespace Lanmeno.Beltaro.Packages.Api.Server
             var cachedPackages = beltaroPackagesCache;
 
             // A cache built for another source or prerelease setting counts as missing.
-            if (cachedPackages == null || !cachedPackages.PackagesUri.Equals(beltaroNuGetUri, StringComparison.OrdinalIgnoreCase)
+            while (cachedPackages == null || !cachedPackages.PackagesUri.Equals(beltaroNuGetUri, StringComparison.OrdinalIgnoreCase)
                 || cachedPackages.AllowPrereleasePackages != allowPrereleasePackages)
             {
                 // Wait for the refresh to finish
