@@ -101,8 +101,7 @@ namespace Lanmeno.Beltaro.Packages.Api.Server
             var package = list.FirstOrDefault(p => p.Identity.Equals(debugPluginPackage.Identity));
             if (package != null)
             {
-                // Only an exact identity match is removed. With a compatible same-id match, both
-                // the feed package and the debug entry stay in the list.
+                // The matched feed package is removed so that only the debug entry stays in the list.
                 list.Remove(package);
             }
             // If we couldn't find the exact plugin package, try to find a compatible one
@@ -112,6 +111,10 @@ namespace Lanmeno.Beltaro.Packages.Api.Server
                     .Where(p => p.Identity.Id.Equals(debugPluginPackage.Identity.Id, StringComparison.OrdinalIgnoreCase))
                     .OrderByDescending(p => p.Identity.Version)
                     .FirstOrDefault();
+                if (package != null)
+                {
+                    list.Remove(package);
+                }
             }
 
             // The debug entry is added even when nothing matched, in which case package is null.
