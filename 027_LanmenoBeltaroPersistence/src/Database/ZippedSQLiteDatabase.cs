@@ -237,15 +237,15 @@ namespace Lanmeno.Beltaro.Persistence.Database
         {
             try
             {
-                // The archive is opened only to test it; any exception, including an I/O error,
-                // reports the file as not a zip.
+                // The archive is opened only to test it; invalid zip data reports the file as not a
+                // zip, while an I/O error is raised to the caller.
                 using (var beltaroFile = File.OpenRead(filePath))
                 using (new ZipArchive(beltaroFile))
                 {
                     return true;
                 }
             }
-            catch
+            catch (InvalidDataException)
             {
                 return false;
             }
