@@ -2,6 +2,7 @@ namespace Lanmeno.Beltaro.Persistence.SolutionUpdate.Update04;
 
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Globalization;
 
 /// <summary>
 /// Updates a solution that has models from version 5.9.17 or earlier.
@@ -155,8 +156,8 @@ internal class Update : IUpdate
                 || jsonValue.GetValue<JsonElement>().ValueKind != JsonValueKind.String)
                return false;
 
-            // Parsing uses the current culture, so "1.5" may fail or give a different decimal or
-            // double where the comma is the decimal separator.
+            // Decimal and double values are parsed with the invariant culture, so "1.5" gives the
+            // same number whatever the machine's decimal separator.
             var valueString = value.GetValue<string>();
             
             if (compiledTypeReference.Type == typeof(bool))
@@ -187,7 +188,7 @@ internal class Update : IUpdate
             }
             else if (compiledTypeReference.Type == typeof(decimal))
             {
-               if (decimal.TryParse(valueString, out var d))
+               if (decimal.TryParse(valueString, NumberStyles.Number, CultureInfo.InvariantCulture, out var d))
                {
                   value = d;
                   return true;
@@ -195,7 +196,7 @@ internal class Update : IUpdate
             }
             else if (compiledTypeReference.Type == typeof(double))
             {
-               if (double.TryParse(valueString, out var d))
+               if (double.TryParse(valueString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var d))
                {
                   value = d;
                   return true;
