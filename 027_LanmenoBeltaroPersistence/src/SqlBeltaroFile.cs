@@ -40,11 +40,11 @@ namespace Lanmeno.Beltaro.Persistence
 			get
 			{
 				// The Cryptographer is disposed when the getter returns. Select is lazy, so
-				// Decrypt only runs when the caller enumerates the result, after disposal.
+				// the result is materialised here so Decrypt runs before disposal.
 				using (var c = new Cryptographer(SecretSettingValues))
 				{
 					IEnumerable<Setting> projects = Query<Setting>("select * from Setting");
-					return projects.Select(c.Decrypt);
+					return projects.Select(c.Decrypt).ToArray();
 				}
 			}
 		}
