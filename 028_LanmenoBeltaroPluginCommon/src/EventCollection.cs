@@ -102,9 +102,10 @@ namespace Lanmeno.Beltaro.Plugin.Common
             // while index 0 holds "Start" throws.
             if (this.Items.Except(new List<Event> { this.Items[index] }).Any(p => p.Name == item.Name)) { throw new Exception(string.Format("Event [{0}] already exists.", item.Name)); }
             if (this.Items.Except(new List<Event> { this.Items[index] }).Any(p => p.Id == item.Id)) { throw new Exception(string.Format("Event with Id [{0}] already exists.", item.Id)); }
+            var oldItem = this.Items[index];
             base.SetItem(index, item);
-            // The Replace notification carries only the new event.
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item));
+            // The Replace notification carries the new event, the replaced event and the index.
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, oldItem, index));
         }
 
         private void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
