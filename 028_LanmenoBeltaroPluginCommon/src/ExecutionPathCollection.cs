@@ -74,10 +74,11 @@ namespace Lanmeno.Beltaro.Plugin.Common
         /// <see cref="Collection{T}"/>
         protected override void SetItem(int index, ExecutionPath item)
         {
-            // There is no duplicate check of its own here, and the notification carries only the
-            // new path.
+            // There is no duplicate check of its own here, and the notification carries the new
+            // and the old path.
+            var oldItem = this[index];
             base.SetItem(index, item);
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, oldItem, index));
         }
 
         private void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
