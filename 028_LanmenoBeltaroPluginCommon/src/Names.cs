@@ -59,9 +59,8 @@ namespace Lanmeno.Beltaro.Plugin.Common
 				var builder = new System.Text.StringBuilder();
 				foreach (char letter in name)
 				{
-					// char.IsLetter and char.IsNumber accept non-ASCII letters and digits, so the
-					// result can still fail IsNameValid, for example when it contains é.
-					if (char.IsNumber(letter) || char.IsLetter(letter) || letter == '_')
+					// Only ASCII letters, digits and underscore are kept, matching IsNameValid.
+					if ((letter >= 'a' && letter <= 'z') || (letter >= 'A' && letter <= 'Z') || (letter >= '0' && letter <= '9') || letter == '_')
 						builder.Append(letter);
 					else
 					{
