@@ -131,9 +131,9 @@ namespace Lanmeno.Beltaro.Plugin.Compiler
                 GenerateInMemory = true
             };
 
-            // The count includes references outside the GAC, so when none are in the GAC this
-            // still appends /lib:"" with an empty path.
-            if (referencedAssemblies.Count() > 0)
+            // Only references in the GAC are counted, so /lib is appended only when there is at
+            // least one path to pass.
+            if (referencedAssemblies.Count(x => x.InGAC) > 0)
                 compilerParameters.CompilerOptions += string.Format("/lib:\"{0}\"", string.Join("\",\"", referencedAssemblies.Where(x => x.InGAC).Select(x => x.Location).ToArray()));
 
             // Only write the code to file system if the debugger is attached.
