@@ -73,7 +73,7 @@ namespace Lanmeno.Beltaro.Runtime.API
             {
                 // Indexed properties are readable too, but GetValue without index arguments throws
                 // for them.
-                foreach (var property in complexValue.GetType().GetProperties().Where(PropertyIsReadable))
+                foreach (var property in complexValue.GetType().GetProperties().Where(PropertyIsReadable).Where(p => p.GetIndexParameters().Length == 0))
                 {
                     propertyList.Add(Create(property.Name, property.GetValue(complexValue, null), true));
                 }
