@@ -315,10 +315,13 @@ namespace Lanmeno.Beltaro.Runtime.API
         /// </remarks>
         public void Start(string processId, IDictionary<string, object> parameters = null)
         {
-            // A second Start cancels the previous run but does not wait for it, so the old task
-            // can still be finishing while the new one begins.
+            // A second Start cancels the previous run and waits for it to finish before the new
+            // one begins.
             if (HasStarted)
+            {
                 Stop();
+                continueWithTask.Wait();
+            }
 
             ClearDebugStatistics();
 
@@ -732,15 +735,19 @@ namespace Lanmeno.Beltaro.Runtime.API
         {
             IsStopping = false;
             ReasonStopped = reason;
-            if (Stopped != null)
-                Stopped.BeginInvoke(this, reason, (x) => { Stopped.EndInvoke(x); }, null);
+            var stopped = Stopped;
+            if (stopped != null)
+                foreach (StoppedDelegate handler in stopped.GetInvocationList())
+                    handler.BeginInvoke(this, reason, (x) => { handler.EndInvoke(x); }, null);
         }
 
         /// <summary>Invokes the Started event.</summary>
         private void OnStart()
         {
-            if (Started != null)
-                Started.BeginInvoke(this, (x) => { Started.EndInvoke(x); }, null);
+            var started = Started;
+            if (started != null)
+                foreach (StartedDelegate handler in started.GetInvocationList())
+                    handler.BeginInvoke(this, (x) => { handler.EndInvoke(x); }, null);
         }
 
         /// <summary>Clears the debugging collections.</summary>
@@ -766,6 +773,8 @@ namespace Lanmeno.Beltaro.Runtime.API
             var logManager = LogManager.Instance;
             logManager.RemoveLogTarget(TraceLogTargetName);
             logManager.RemoveLogTarget(CurrentFunctionLogTargetName);
+            compiledProject.ContextManager.ProcessContextCreated -= ContextManager_ProcessContextCreated;
+            processBlock.Dispose();
         }
     }
     [Serializable]
