@@ -16,9 +16,8 @@ namespace Lanmeno.Beltaro.Runtime.API
             while (format.Length > 0)
             {
                 DateTime outDate;
-                // A null provider uses the current culture, which affects the date separator and
-                // names.
-                if (DateTime.TryParseExact(value, format, null, DateTimeStyles.None, out outDate))
+                // The invariant culture keeps the slash and other separators in the format literal.
+                if (DateTime.TryParseExact(value, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out outDate))
                     return outDate;
 
                 format = format.Substring(0, format.Length - 1);
