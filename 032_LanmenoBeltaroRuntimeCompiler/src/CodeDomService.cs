@@ -245,7 +245,7 @@ namespace Lanmeno.Beltaro.Runtime.Compiler
             eventHandler.Parameters.Add(new CodeParameterDeclarationExpression(typeof(ServiceEventArgs), eventHandlerArgsName));
             // One if-block per event compares args.Name with the event name and returns after
             // handling, so the throw at the end is reached only for names that match no event.
-            foreach (var eventData in service.Events)
+            foreach (var eventData in service.Events.Where(e => codeDomProject.Processes.ContainsKey(e.Id)))
             {
                 var selectCondition = new CodeConditionStatement();
                 selectCondition.Condition = new CodeBinaryOperatorExpression(
@@ -312,9 +312,8 @@ namespace Lanmeno.Beltaro.Runtime.Compiler
 
         void AddServiceEventMethods()
         {
-            // Only events that have a compiled process get a method, while AddEventHandler emits a
-            // call for every event, so an event without a process would produce a call to a method
-            // that does not exist.
+            // Only events that have a compiled process get a method, and AddEventHandler emits
+            // calls only for those same events.
             foreach (var eventData in service.Events.Where(e => codeDomProject.Processes.ContainsKey(e.Id)))
             {
                 var eventMethod = new CodeMemberMethod();
@@ -333,11 +332,11 @@ namespace Lanmeno.Beltaro.Runtime.Compiler
                     {
                         eventMethod.Parameters.Add(new CodeParameterDeclarationExpression(
                             codeDomProject.TypeResolver.GetTypeName(prop.TypeReference),
-                            prop.Name));
-                        // References use the raw property name, matching the parameter declaration
-                        // above, while CreateProcessCall uses that same raw name as the variable
-                        // to read.
-                        eventMethodParameterReferences.Add(new CodeVariableReferenceExpression(prop.Name));
+                            CodeDomHelpers.Instance.CreateValidIdentifier(prop.Name)));
+                        // References use the valid identifier of the property name, matching the
+                        // parameter declaration above, and CreateProcessCall uses that same name as
+                        // the variable to read.
+                        eventMethodParameterReferences.Add(new CodeVariableReferenceExpression(CodeDomHelpers.Instance.CreateValidIdentifier(prop.Name)));
                     }
                 }
                 var tryCatch = new CodeTryCatchFinallyStatement();
@@ -379,7 +378,7 @@ namespace Lanmeno.Beltaro.Runtime.Compiler
             {
                 foreach (var prop in eventData.Input.Properties)
                 {
-                    var propParamRef = new CodeVariableReferenceExpression(prop.Name);
+                    var propParamRef = new CodeVariableReferenceExpression(CodeDomHelpers.Instance.CreateValidIdentifier(prop.Name));
                     var paramAssign = new CodeAssignStatement(
                         new CodePropertyReferenceExpression(
                             new CodeVariableReferenceExpression(processParams.Name),
