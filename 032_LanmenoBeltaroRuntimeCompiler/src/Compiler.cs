@@ -327,7 +327,7 @@ namespace Lanmeno.Beltaro.Runtime.Compiler
                 // Roslyn lines are zero based; adding one gives the one-based number shown to
                 // users and used as the Take count below.
                 var errorLineNumber = diagnostic.Location.GetMappedLineSpan().Span.Start.Line + 1;
-                var generatedCode = diagnostic.Location.SourceTree.ToString().Split('\n');
+                var generatedCode = diagnostic.Location.SourceTree?.ToString().Split('\n') ?? new string[0];
                 var functionName = GetFunctionNameForLine(errorLineNumber, generatedCode, solution);
                 sb.AppendLine($"{(string.IsNullOrEmpty(functionName) ? "Error" : functionName)}{(Debugger.IsAttached ? $" (line {errorLineNumber})" : string.Empty)}: {diagnostic.GetMessage()}");
             }
