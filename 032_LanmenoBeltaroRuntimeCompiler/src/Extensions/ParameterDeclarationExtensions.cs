@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Lanmeno.Beltaro.Common.SDK.Extensions;
 using Lanmeno.Beltaro.Common.SDK.System.Variables;
 using Lanmeno.Beltaro.Domain;
@@ -19,10 +20,12 @@ namespace Lanmeno.Beltaro.Runtime.Compiler.Extensions
     static class ParameterDeclarationExtensions
     {
         /// <summary>
-        /// Pass-as-reference state is held in a static set of hash codes, so it is shared by all
-        /// callers and never cleared; it follows whatever GetHashCode returns for a declaration.
+        /// This set of hash codes is unused; pass-as-reference state is held in referenceDeclarations,
+        /// keyed by declaration instance and released together with the declarations.
         /// </summary>
         private readonly static HashSet<int> referenceHashCodes;
+
+        private readonly static ConditionalWeakTable<ParameterDeclaration, object> referenceDeclarations = new ConditionalWeakTable<ParameterDeclaration, object>();
 
         static ParameterDeclarationExtensions()
         {
@@ -34,11 +37,8 @@ namespace Lanmeno.Beltaro.Runtime.Compiler.Extensions
             if (parameterDeclaration == null)
                 throw new ArgumentNullException(nameof(parameterDeclaration));
 
-            // HashSet.Add already ignores duplicates, so the Contains check only skips a redundant
-            // call.
-            var hashCode = parameterDeclaration.GetHashCode();
-            if (!referenceHashCodes.Contains(hashCode))
-                referenceHashCodes.Add(hashCode);
+            // GetValue adds the declaration only when it is not already present.
+            referenceDeclarations.GetValue(parameterDeclaration, _ => new object());
         }
 
         public static string CreateNamedParameterCodeValue(this ParameterDeclaration parameterDeclaration, Component domainComponent, TypeResolver typeResolver, VariableResolver variableResolver)
@@ -267,7 +267,7 @@ namespace Lanmeno.Beltaro.Runtime.Compiler.Extensions
             if (parameterDeclaration == null)
                 throw new ArgumentNullException(nameof(parameterDeclaration));
 
-            return referenceHashCodes.Contains(parameterDeclaration.GetHashCode());
+            return referenceDeclarations.TryGetValue(parameterDeclaration, out _);
         }
 
         private static ScopedData GetDataInScope(this Component domainComponent)
