@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Lanmeno.Beltaro.Runtime.Metrics
 {
@@ -13,7 +14,7 @@ namespace Lanmeno.Beltaro.Runtime.Metrics
 		{
 			ExecutionId = executionId;
 			ParentExecutionId = parentExecutionId;
-			StartDateTime = startDateTime.ToString("yyyy-MM-dd HH:mm:ss");
+			StartDateTime = startDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 			MinimumDuration = minimumDuration;
 			MaximumDuration = maximumDuration;
 			AverageDuration = averageDuration;
