@@ -63,7 +63,7 @@ namespace Lanmeno.Beltaro.Runtime.Metrics
 
 		public void ReduceDatabaseSize()
 		{
-			var firstExecutionOld = database.Query<DateTime>("SELECT StartDateTime FROM Execution DESC LIMIT 1").ToArray();
+			var firstExecutionOld = database.Query<DateTime>("SELECT StartDateTime FROM Execution ORDER BY StartDateTime LIMIT 1").ToArray();
 			if (!firstExecutionOld.Any())
 			{
 				return;
