@@ -224,9 +224,9 @@ namespace Lanmeno.Beltaro.Runtime.Metrics.Reports
         /// </summary>
         private IDictionary<(string serviceId, string eventId), MetricsBreakdown> GetEventsMetricsPeriodBreakdown()
         {            
-            // As for services, the breakdown report gets no end date and is split into
+            // The breakdown report is bounded by both dates, like the summary reports, and is split into
             // IntervalsPerDay periods per day.
-            var executionSummaryReport = new ProcessesExecutionSummaryReport(startDate, null) { IntervalsPerDay = intervalsPerDay };
+            var executionSummaryReport = new ProcessesExecutionSummaryReport(startDate, endDate) { IntervalsPerDay = intervalsPerDay };
             var executionResults = ReportRepository.RunReport(metricsFolderPath, new ExecutionSummaryReportRunner<ProcessesExecutionSummaryReport, ProcessesExecutionSummaryReportResult>(executionSummaryReport))
                 .ToList();
             // Period starts are collected across all events of all services, so each event's
