@@ -35,6 +35,15 @@ namespace Lanmeno.Beltaro.RuntimeSdk.Tests
         }
 
         [Fact]
+        public void ConvertToFillsDictionariesAndArraysOfOtherElementTypes()
+        {
+            var headers = Converter.ConvertTo<Dictionary<string, string>>(new Dictionary<string, object> { ["Accept"] = "text/plain" });
+
+            Assert.Equal("text/plain", headers["Accept"]);
+            Assert.Equal([1, 2], Converter.ConvertTo<int[]>(new List<int> { 1, 2 }));
+        }
+
+        [Fact]
         public void ConvertToXmlGivesTheInnerXmlOfTheValue()
         {
             var xml = Converter.ConvertToXml(new Order { Name = "C-3", Lines = [4] });
@@ -54,5 +63,6 @@ namespace Lanmeno.Beltaro.RuntimeSdk.Tests
             Assert.Equal(80, resolved.GetValue<int>("Port"));
             Assert.Throws<KeyNotFoundException>(() => resolved.GetValue<string>("Unknown"));
         }
+
     }
 }

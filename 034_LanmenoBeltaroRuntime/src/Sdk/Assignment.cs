@@ -158,7 +158,7 @@ namespace Lanmeno.Beltaro.Runtime.SDK
                     {
                         // The serializer root is set to the document's own root element so
                         // documents whose root does not match the type name still deserialize.
-                        var serializer = new XmlSerializer(typeof(TL), new XmlRootAttribute(rootName));
+                        var serializer = xmlSerializers.GetOrAdd(Tuple.Create(typeof(TL), rootName), key => new XmlSerializer(key.Item1, new XmlRootAttribute(key.Item2)));
                         if (!serializer.CanDeserialize(reader))
                         {
                             // If the XML does not match TL, the method returns without calling
@@ -204,14 +204,32 @@ namespace Lanmeno.Beltaro.Runtime.SDK
                         dict.Clear();
                         foreach (var key in (right as IDictionary).Keys)
                         {
-                            // When the generic arguments differ, no entries are copied and the
-                            // dictionary is left empty.
-                            if (genericArgumentsMatch)
+                            // When the generic arguments differ, each key and value is converted
+                            // to the target's generic argument types.
+                            if (genericArgumentsMatch || leftType.GenericTypeArguments.Length != 2)
                             {
                                 dict.Add(key, (right as IDictionary)[key]);
                             }
+                            else
+                            {
+                                dict.Add(TypeAssign(leftType.GenericTypeArguments[0], key), TypeAssign(leftType.GenericTypeArguments[1], (right as IDictionary)[key]));
+                            }
                         }
                         setLeft((TL)(object)dict);
+                        return;
+                    }
+                    // Handle list to array assignment
+                    if (leftType.IsArray)
+                    {
+                        var elementType = leftType.GetElementType();
+                        var items = new ArrayList();
+                        foreach (var item in right as IEnumerable)
+                        {
+                            items.Add(TypeAssign(elementType, item));
+                        }
+                        var array = Array.CreateInstance(elementType, items.Count);
+                        items.CopyTo(array);
+                        setLeft((TL)(object)array);
                         return;
                     }
                     // Handle list to list assignment
@@ -249,10 +267,10 @@ namespace Lanmeno.Beltaro.Runtime.SDK
                         {
                             try
                             {
-                                // A property that is null on the target is seeded with a fresh
-                                // instance so that the recursive assignment has a concrete type to
-                                // work from.
-                                Assign(e.GetValue(left) ?? Activator.CreateInstance(e.PropertyType), val => { e.SetValue(left, val); }, dict[e.Name]);
+                                // A property that is null on the target is seeded with an empty
+                                // value of its type, where one can be made, so that the recursive
+                                // assignment has a concrete type to work from.
+                                Assign(e.GetValue(left) ?? CreateSeed(e.PropertyType), val => { e.SetValue(left, val); }, dict[e.Name]);
                             }
                             catch 
                             {
@@ -279,7 +297,7 @@ namespace Lanmeno.Beltaro.Runtime.SDK
                         {
                             try
                             {
-                                Assign(e.GetValue(left) ?? Activator.CreateInstance(e.PropertyType), val => { e.SetValue(left, val); }, value[e.Name]);
+                                Assign(e.GetValue(left) ?? CreateSeed(e.PropertyType), val => { e.SetValue(left, val); }, value[e.Name]);
                             }
                             catch
                             {
@@ -367,13 +385,17 @@ namespace Lanmeno.Beltaro.Runtime.SDK
                         continue;
                     }
                     // Otherwise, perform recursive assignment
-                    object leftVal = leftProp.GetValue(target) ?? Activator.CreateInstance(leftProp.PropertyType);
+                    object leftVal = leftProp.GetValue(target);
                     try
                     {
+                        leftVal = leftVal ?? CreateSeed(leftProp.PropertyType);
                         Assign(leftVal, val => leftVal = val, rightVal);
                     }
                     catch { }
-                    leftProp.SetValue(target, leftVal);
+                    if (leftVal == null || leftProp.PropertyType.IsInstanceOfType(leftVal))
+                    {
+                        leftProp.SetValue(target, leftVal);
+                    }
                 }
             }
             setLeft(target);
@@ -420,6 +442,12 @@ namespace Lanmeno.Beltaro.Runtime.SDK
         /// </summary>
         private static readonly ConcurrentDictionary<Type, List<Type>> implicitOperatorMappings
             = new ConcurrentDictionary<Type, List<Type>>();
+
+        /// <summary>
+        /// Caches XML serializers per target type and root element name.
+        /// </summary>
+        private static readonly ConcurrentDictionary<Tuple<Type, string>, XmlSerializer> xmlSerializers
+            = new ConcurrentDictionary<Tuple<Type, string>, XmlSerializer>();
 
         private static bool IsPrimitiveType(this Type type)
         {
@@ -525,9 +553,32 @@ namespace Lanmeno.Beltaro.Runtime.SDK
             return false;
         }
 
+        private static object CreateSeed(Type type)
+        {
+            // Strings and arrays have no parameterless constructor and interfaces cannot be
+            // instantiated, so these are seeded with an empty value or null.
+            if (type == typeof(string))
+            {
+                return string.Empty;
+            }
+            if (type.IsArray)
+            {
+                return Array.CreateInstance(type.GetElementType(), 0);
+            }
+            if (type.IsInterface)
+            {
+                return null;
+            }
+            return Activator.CreateInstance(type);
+        }
+
         private static T CreateNewInstance<T>()
         {
             Type typeOfT = typeof(T);
+            if (typeOfT.IsArray)
+            {
+                return (T)(object)Array.CreateInstance(typeOfT.GetElementType(), 0);
+            }
             if (typeOfT.IsInterface)
             {
                 if (typeOfT.IsGenericType)
