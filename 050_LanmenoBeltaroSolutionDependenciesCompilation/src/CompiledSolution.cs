@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Collections.Immutable;
 using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
@@ -143,11 +144,12 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Compilation
             var settingsType = assembly.GetType(CodeNames.GetSettingsClassFullName(), true);
             var texts = (IReadOnlyDictionary<string, string>)settingsType.GetField(CodeNames.SettingValuesFieldName).GetValue(null);
             var values = texts.ToDictionary(t => t.Key, t => newSettings.Values.TryGetValue(t.Key, out var value) ? value : t.Value);
-            object Resolve(object value) =>
+            // A reference back to a setting already being resolved is left as literal text.
+            object Resolve(object value, ImmutableHashSet<string> resolving) =>
                 value is string text
                     ? newSettings.ReferenceReferenceExtractor.ExtractReferences(text).Aggregate(text, (resolved, reference) =>
-                        values.TryGetValue(reference.SettingName, out var referenced)
-                            ? resolved.Replace(reference.Placeholder, Convert.ToString(Resolve(referenced), CultureInfo.InvariantCulture))
+                        !resolving.Contains(reference.SettingName) && values.TryGetValue(reference.SettingName, out var referenced)
+                            ? resolved.Replace(reference.Placeholder, Convert.ToString(Resolve(referenced, resolving.Add(reference.SettingName)), CultureInfo.InvariantCulture))
                             : resolved)
                     : value;
 
@@ -155,7 +157,7 @@ namespace Lanmeno.Beltaro.SolutionDependencies.Compilation
             foreach (var (name, value) in values)
             {
                 var property = settingsType.GetProperty(CodeNames.GetIdentifier(name).TrimStart('@'));
-                property.SetValue(settings, ValueConverter.Convert(Resolve(value), property.PropertyType));
+                property.SetValue(settings, ValueConverter.Convert(Resolve(value, ImmutableHashSet.Create(name)), property.PropertyType));
             }
             settingValues = settings;
         }

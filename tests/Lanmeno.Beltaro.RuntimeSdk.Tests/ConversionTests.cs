@@ -64,5 +64,15 @@ namespace Lanmeno.Beltaro.RuntimeSdk.Tests
             Assert.Throws<KeyNotFoundException>(() => resolved.GetValue<string>("Unknown"));
         }
 
+        [Fact]
+        public void SettingsThatReferToThemselvesOrHoldNoValueResolve()
+        {
+            var resolved = new ResolvedSettingValues(
+                new SettingValues(new Dictionary<string, object>()),
+                new Dictionary<string, object> { ["Path"] = "{Path}/in", ["Proxy"] = null });
+
+            Assert.Equal("{Path}/in", resolved.GetValue<string>("Path"));
+            Assert.Null(resolved.GetValue<string>("Proxy"));
+        }
     }
 }

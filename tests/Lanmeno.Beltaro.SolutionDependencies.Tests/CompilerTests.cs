@@ -112,12 +112,14 @@ public class CompilerTests : IDisposable
         var stringType = Resolver.Get<ITypeReferenceFactory>().CreateCompiled(typeof(string));
         solution.Settings.Add(new Setting("Word", stringType, "Hello", false));
         solution.Settings.Add(new Setting("Greeting", stringType, "{Word}!", false));
-        CreateProcessReturning("=$.Settings.Greeting + \" \" + $.Parameters.Name");
+        // A setting that refers to itself keeps the reference as text instead of resolving it without end.
+        solution.Settings.Add(new Setting("Folder", stringType, "{Folder}/in", false));
+        CreateProcessReturning("=$.Settings.Greeting + \" \" + $.Parameters.Name + $.Settings.Folder");
 
         var (_, outcome) = CompileAndRun("Ann", new Dictionary<string, object> { ["Word"] = "Hi" });
 
         Assert.True(outcome.DidSucceed(out var result, out var failure), failure?.Error.ToString());
-        Assert.Equal("Hi! Ann", result);
+        Assert.Equal("Hi! Ann{Folder}/in", result);
     }
 
     [Fact]

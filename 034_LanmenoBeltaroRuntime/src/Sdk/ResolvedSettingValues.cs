@@ -17,7 +17,7 @@ namespace Lanmeno.Beltaro.Runtime.SDK
         public ResolvedSettingValues(SettingValues values, IDictionary<string, object> defaultValues)
         {
             var mergedValues = defaultValues.Keys.ToDictionary(k => k, k => values.ContainsSettingName(k) ? values[k] : defaultValues[k]);
-            resolvedValues = defaultValues.Keys.ToDictionary(k => k, k => GetResolvedValue(mergedValues[k], mergedValues));
+            resolvedValues = defaultValues.Keys.ToDictionary(k => k, k => GetResolvedValue(mergedValues[k], mergedValues, new HashSet<string> { k }));
         }
 
         public T GetValue<T>(string key)
@@ -29,18 +29,24 @@ namespace Lanmeno.Beltaro.Runtime.SDK
 
         private static object GetResolvedValue(object value, IDictionary<string, object> settingMap)
         {
-            // A null value would throw here; non-string values are returned as they are.
-            if (value.GetType() != typeof(string)) return value;
+            return GetResolvedValue(value, settingMap, new HashSet<string>());
+        }
+
+        private static object GetResolvedValue(object value, IDictionary<string, object> settingMap, ISet<string> resolving)
+        {
+            // Null and non-string values are returned as they are.
+            if (value == null || value.GetType() != typeof(string)) return value;
             string result = (string)value;
             foreach (var reference in SettingHelpers.FindReferences(result))
             {
-                if (settingMap.ContainsKey(reference.SettingName))
+                if (settingMap.ContainsKey(reference.SettingName) && resolving.Add(reference.SettingName))
                 {
                     var refValue = settingMap[reference.SettingName];
-                    // References are resolved recursively, so a setting that refers back to itself
-                    // recurses without end. Reference names missing from the map are left as
-                    // literal text.
-                    result = result.Replace(reference.Text, GetResolvedValue(refValue, settingMap).ToString());
+                    // References are resolved recursively; a reference back to a setting already
+                    // being resolved is left as literal text. Reference names missing from the map
+                    // are left as literal text.
+                    result = result.Replace(reference.Text, GetResolvedValue(refValue, settingMap, resolving)?.ToString());
+                    resolving.Remove(reference.SettingName);
                 }
             }
             return result;
