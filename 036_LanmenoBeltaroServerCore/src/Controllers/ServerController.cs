@@ -181,7 +181,6 @@ namespace Lanmeno.Beltaro.Server.Core.Controllers
         /// Starts the application update.
         /// </summary>
         [HttpGet]
-        [IgnoreAntiforgeryToken]
         public void StartApplicationUpdate()
         {
             BeltaroServer.StartApplicationUpdate(ApplicationUser.User);
