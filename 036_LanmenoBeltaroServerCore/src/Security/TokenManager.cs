@@ -50,9 +50,15 @@ namespace Lanmeno.Beltaro.Server.Core.Security
         /// </summary>
         public static (string userName, PasswordResetToken token) GetPasswordResetToken(string token)
         {
-            // Enumeration is not under lockObject, so a concurrent GetOrAdd can change the
-            // collection during this loop.
-            foreach (var userTokens in userTokensCollection)
+            // Copy the collection under lockObject so a concurrent GetOrAdd cannot change it
+            // during this loop.
+            UserTokens[] snapshot;
+            lock (lockObject)
+            {
+                snapshot = userTokensCollection.ToArray();
+            }
+
+            foreach (var userTokens in snapshot)
             {
                 var passwordResetToken = userTokens.GetPasswordResetToken(token);
                 if (passwordResetToken != null)
