@@ -4,7 +4,7 @@ using System.Linq;
 namespace Lanmeno.Beltaro.Server.Core.Security
 {
     /// <summary>
-    /// Token sets for one user; the sets have no locking of their own.
+    /// Token sets for one user; each set is locked on itself.
     /// </summary>
     internal class UserTokens
     {
@@ -23,7 +23,10 @@ namespace Lanmeno.Beltaro.Server.Core.Security
         public CredentialToken CreateCredentialToken(string authToken)
         {
             var token = new CredentialToken(authToken);
-            credentialTokens.Add(token);
+            lock (credentialTokens)
+            {
+                credentialTokens.Add(token);
+            }
 
             return token;
         }
@@ -32,24 +35,33 @@ namespace Lanmeno.Beltaro.Server.Core.Security
         {
             // True if any stored pair matches both strings and is still inside its 30 minute
             // window.
-            return credentialTokens.Any(token => token.Validate(authToken, refreshToken));
+            lock (credentialTokens)
+            {
+                return credentialTokens.Any(token => token.Validate(authToken, refreshToken));
+            }
         }
 
         public void RemoveCredentialToken(string authToken, string refreshToken)
         {
             // Match is by ordinal string equality; SingleOrDefault throws if two stored tokens
             // share both strings.
-            var token = credentialTokens.SingleOrDefault(token => token.AuthToken == authToken && token.RefreshToken == refreshToken);
-            if (token != null)
+            lock (credentialTokens)
             {
-                credentialTokens.Remove(token);
+                var token = credentialTokens.SingleOrDefault(token => token.AuthToken == authToken && token.RefreshToken == refreshToken);
+                if (token != null)
+                {
+                    credentialTokens.Remove(token);
+                }
             }
         }
 
         public PasswordResetToken CreatePasswordResetToken()
         {
             var token = new PasswordResetToken();
-            passwordResetTokens.Add(token);
+            lock (passwordResetTokens)
+            {
+                passwordResetTokens.Add(token);
+            }
 
             return token;
         }
@@ -58,15 +70,21 @@ namespace Lanmeno.Beltaro.Server.Core.Security
         {
             // Throws if two reset tokens share the same string; with GUID values that is not
             // expected.
-            return passwordResetTokens.SingleOrDefault(t => t.Token.Equals(token));
+            lock (passwordResetTokens)
+            {
+                return passwordResetTokens.SingleOrDefault(t => t.Token.Equals(token));
+            }
         }
 
         public void RemovePasswordResetToken(string token)
         {
-            var passwordResetToken = GetPasswordResetToken(token);
-            if (passwordResetToken != null)
+            lock (passwordResetTokens)
             {
-                passwordResetTokens.Remove(passwordResetToken);
+                var passwordResetToken = GetPasswordResetToken(token);
+                if (passwordResetToken != null)
+                {
+                    passwordResetTokens.Remove(passwordResetToken);
+                }
             }
         }
     }
