@@ -58,7 +58,7 @@ namespace Lanmeno.Beltaro.Server.Core.SignalR
 
             // LongRunning gives the loop its own thread because WaitOne blocks synchronously.
             return Task.Factory.StartNew(
-                async () => await ProcessEventMessages(stoppingToken),
+                () => ProcessEventMessages(stoppingToken).GetAwaiter().GetResult(),
                 stoppingToken,
                 TaskCreationOptions.LongRunning,
                 TaskScheduler.Default
@@ -69,7 +69,7 @@ namespace Lanmeno.Beltaro.Server.Core.SignalR
         {
             while (!stoppingToken.IsCancellationRequested)
             {
-                await SendPendingMessages(stoppingToken);
+                SendPendingMessages(stoppingToken).GetAwaiter().GetResult();
 
                 // Waits after draining, so a message enqueued between the drain and this wait
                 // still wakes the loop because the handle stays signalled.
