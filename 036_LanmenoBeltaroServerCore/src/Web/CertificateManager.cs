@@ -251,15 +251,18 @@ namespace Lanmeno.Beltaro.Server.Core.Web
 
             var rsa = new System.Security.Cryptography.RSACryptoServiceProvider(cspParams);
 
+            var modulusBytes = privateKey.Modulus.ToByteArrayUnsigned();
+            var halfLength = (modulusBytes.Length + 1) / 2;
+
             var p = new System.Security.Cryptography.RSAParameters
             {
-                Modulus = privateKey.Modulus.ToByteArrayUnsigned(),
-                P = privateKey.P.ToByteArrayUnsigned(),
-                Q = privateKey.Q.ToByteArrayUnsigned(),
-                DP = privateKey.DP.ToByteArrayUnsigned(),
-                DQ = privateKey.DQ.ToByteArrayUnsigned(),
-                InverseQ = privateKey.QInv.ToByteArrayUnsigned(),
-                D = ((Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters)privateKey).Exponent.ToByteArrayUnsigned(),
+                Modulus = modulusBytes,
+                P = BigIntegers.AsUnsignedByteArray(halfLength, privateKey.P),
+                Q = BigIntegers.AsUnsignedByteArray(halfLength, privateKey.Q),
+                DP = BigIntegers.AsUnsignedByteArray(halfLength, privateKey.DP),
+                DQ = BigIntegers.AsUnsignedByteArray(halfLength, privateKey.DQ),
+                InverseQ = BigIntegers.AsUnsignedByteArray(halfLength, privateKey.QInv),
+                D = BigIntegers.AsUnsignedByteArray(modulusBytes.Length, ((Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters)privateKey).Exponent),
                 Exponent = privateKey.PublicExponent.ToByteArrayUnsigned()
             };
 
