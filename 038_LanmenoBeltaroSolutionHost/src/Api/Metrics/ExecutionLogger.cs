@@ -52,10 +52,13 @@ namespace Lanmeno.Beltaro.SolutionHost.API.Metrics
         {
             // Add the execution reports to in-memory sets
             var duration = executionContext.CurrentDuration;
-            // The merge runs under the lock, but Add on the returned statistics happens after the
-            // lock is released.
-            var executionReport = MergeExecutionContext(executionContext);
-            executionReport.Add(duration);
+            // The merge and the Add on the returned statistics both run under the same lock.
+            ExecutionGroupStatistics executionReport;
+            lock (executionGroups)
+            {
+                executionReport = MergeExecutionContext(executionContext);
+                executionReport.Add(duration);
+            }
 
             // If the parent execution group is defned, mark that as executed by this child
             if (executionContext.ParentExecutionContext != null)
