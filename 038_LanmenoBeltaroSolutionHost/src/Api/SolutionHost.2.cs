@@ -472,11 +472,16 @@ namespace Lanmeno.Beltaro.SolutionHost.API
         public void TerminateHost()
         {
             // This waits for in-flight locked calls to finish before stopping. Terminated is
-            // raised even if StopSolution throws, but only if the exception is caught by a caller.
-            WaitForNoLocks();
-            StopSolution();
-
-            Terminated?.Invoke();
+            // raised even if StopSolution throws.
+            try
+            {
+                WaitForNoLocks();
+                StopSolution();
+            }
+            finally
+            {
+                Terminated?.Invoke();
+            }
         }
 
         /// <summary>
@@ -491,23 +496,28 @@ namespace Lanmeno.Beltaro.SolutionHost.API
                     // Only do something if there is a Solution loaded
                     if (IsLoaded)
                     {
-                        // Stop all services
-                        RemoteSolutionHelper.StopServices(solution);
-
-                        // Unload the solution
-                        solution = null;
-                        // The context event handlers stay attached to this contextManager, which
-                        // is simply dropped.
-                        contextManager = null;
-                        contextLogger = null;
-                        executionLogger = null;
-                        if (metricsQueueWriter != null)
+                        try
                         {
-                            // The writer is stopped after executionLogger has been cleared. Any
-                            // process contexts still referencing the logger keep their own handler
-                            // reference.
-                            metricsQueueWriter.Stop();
-                            metricsQueueWriter = null;
+                            // Stop all services
+                            RemoteSolutionHelper.StopServices(solution);
+                        }
+                        finally
+                        {
+                            // Unload the solution
+                            solution = null;
+                            // The context event handlers stay attached to this contextManager, which
+                            // is simply dropped.
+                            contextManager = null;
+                            contextLogger = null;
+                            executionLogger = null;
+                            if (metricsQueueWriter != null)
+                            {
+                                // The writer is stopped after executionLogger has been cleared. Any
+                                // process contexts still referencing the logger keep their own handler
+                                // reference.
+                                metricsQueueWriter.Stop();
+                                metricsQueueWriter = null;
+                            }
                         }
                     }
                 }
