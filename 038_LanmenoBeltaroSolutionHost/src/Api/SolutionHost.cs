@@ -395,8 +395,8 @@ namespace Lanmeno.Beltaro.SolutionHost.Api
 						LogManager.Instance.RemoveLogTarget(solutionLogTargetName);
 
 						// If loading stopped before the context logger was set up, metricsManager
-						// may be null here. The error is then logged and rethrown by HandleError.
-						metricsManager.Dispose();
+						// may be null here, so it is only disposed when it was created.
+						metricsManager?.Dispose();
 						metricsManager = null;
 
 						packageAssembliesLoadingScope.Dispose();
