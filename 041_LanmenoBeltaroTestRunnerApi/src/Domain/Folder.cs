@@ -300,7 +300,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Domain
             {
                 testFixtures.Add(testProject);
             }
-            else if (this is TestFixture testFixture)
+            else if (this is TestFixture testFixture && !(this is TestProject))
             {
                 testFixtures.Add(testFixture);
             }
