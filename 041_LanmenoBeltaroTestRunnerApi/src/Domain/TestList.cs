@@ -68,7 +68,7 @@ public sealed class TestList : IDisposable
         // meaning run everything.
         var testPathsToUse = resolvedTestPaths.TestPaths ?? Array.Empty<string>();
         var testListResult = new TestListResult(this.solution.Name, testPathsToUse, resolvedTestPaths.TestPathErrors, this.startSolutionDuration);
-        if (this.TestProject != null)
+        if (this.TestProject != null && (resolvedTestPaths.TestPaths == null || resolvedTestPaths.TestPaths.Any()))
         {
             var testProjectResult = this.TestProject.RunTests(resolvedTestPaths.TestPaths);
             // A project that ran no tests leaves TestProjectResult null, so the counts report
