@@ -42,8 +42,8 @@ namespace Lanmeno.Beltaro.SolutionHost.Api.Helpers
         private static dynamic DeserializeJson(string value)
         {
             // The dynamic result of deserializing is a JsonElement, which is turned into plain
-            // immutable .NET values.
-            return ConvertJsonElement((JsonElement)JsonSerializer.Deserialize<dynamic>(value));
+            // immutable .NET values; the JSON literal null deserializes to null and stays null.
+            return (object)JsonSerializer.Deserialize<dynamic>(value) is JsonElement jsonElement ? ConvertJsonElement(jsonElement) : null;
         }
 
         private static object ConvertJsonElement(JsonElement jsonElement)

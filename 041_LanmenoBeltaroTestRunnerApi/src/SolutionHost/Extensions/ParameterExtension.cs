@@ -43,7 +43,7 @@ internal static class ParameterExtension
     {
         // Deserializing to dynamic yields a JsonElement, which is then turned into plain
         // dictionaries, lists and scalars.
-        return ConvertJsonElement((JsonElement)JsonSerializer.Deserialize<dynamic>(value));
+        return (object)JsonSerializer.Deserialize<dynamic>(value) is JsonElement jsonElement ? ConvertJsonElement(jsonElement) : null;
     }
 
     private static object ConvertJsonElement(JsonElement jsonElement)
