@@ -104,9 +104,9 @@ internal class SecretPersistence : ISecretLoader, ISecretSaver
 			// A file holding the JSON literal null would deserialize to null here.
 			return JsonSerializer.Deserialize<List<Secret>>(json);
 		}
-		catch
+		catch (Exception ex) when (ex is not IOException and not UnauthorizedAccessException)
 		{
-			// Any read, decrypt or parse failure counts as empty, so a following Save overwrites
+			// Any decrypt or parse failure counts as empty, so a following Save overwrites
 			// the unreadable file.
 			return [];
 		}
