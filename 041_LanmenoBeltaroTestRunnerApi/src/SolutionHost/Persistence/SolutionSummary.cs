@@ -119,10 +119,9 @@ public sealed class SolutionSummary
 
 	private static string ParseServiceName(string servicePropertiesFilePath, JsonElement element)
 	{
-		// Splits on '/' only, so on paths with '\' separators no folder parts are found and the
-		// name is just the service name.
+		// Splits on either '/' or '\' separators to find the folder parts.
 		var folderExtensionNames = servicePropertiesFilePath
-			.Split('/')
+			.Split('/', '\\')
 			.Where(part => part.EndsWith(folderExtension))
 			.Select(part => part.Replace(folderExtension, string.Empty));
 
