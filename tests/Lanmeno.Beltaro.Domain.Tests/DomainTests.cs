@@ -133,6 +133,41 @@ public class DomainTests
     }
 
     [Fact]
+    public void XsdWithTwoSelfReferencingTypesOfTheSameShapeImports()
+    {
+        var customTypes = new TypeImporterFactory()
+            .Create("Catalog", """
+                <xs:schema xmlns:xs="http://www.w3.org/2001/XMLSchema">
+                  <xs:complexType name="Category">
+                    <xs:sequence>
+                      <xs:element name="Name" type="xs:string"/>
+                      <xs:element name="Parent" type="Category" minOccurs="0"/>
+                    </xs:sequence>
+                  </xs:complexType>
+                  <xs:complexType name="Folder">
+                    <xs:sequence>
+                      <xs:element name="Name" type="xs:string"/>
+                      <xs:element name="Parent" type="Folder" minOccurs="0"/>
+                    </xs:sequence>
+                  </xs:complexType>
+                  <xs:element name="Catalog">
+                    <xs:complexType>
+                      <xs:sequence>
+                        <xs:element name="Category" type="Category"/>
+                        <xs:element name="Folder" type="Folder"/>
+                      </xs:sequence>
+                    </xs:complexType>
+                  </xs:element>
+                </xs:schema>
+                """, (name, allowNameWithoutSeed) => name)
+            .CreateFromData();
+
+        var catalog = customTypes.Single(t => t.Name == "Catalog");
+        Assert.Equal(["Category", "Folder"], catalog.Properties.Select(p => p.Name));
+        Assert.Equal(["Name", "Parent"], catalog.Properties[0].TypeReference.GetProperties().Select(p => p.Name));
+    }
+
+    [Fact]
     public void JsonSchemaOfAnArrayOfADefinitionImportsTheDefinitionsProperties()
     {
         var customTypes = new TypeImporterFactory()
