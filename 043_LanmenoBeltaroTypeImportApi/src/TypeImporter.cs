@@ -32,6 +32,7 @@ namespace Lanmeno.Beltaro.TypeImport.Api
         /// redirect many properties at once by rewriting this dictionary.
         /// </summary>
         private readonly Dictionary<int, int> propertyTypeMappings;
+        private readonly Dictionary<int, int> mergedTypeKeys = new Dictionary<int, int>();
         private int propertyMappingCounter;
         private int typeCounter;
 
@@ -136,6 +137,7 @@ namespace Lanmeno.Beltaro.TypeImport.Api
 
                 foreach (var duplicateTypeKeyEntry in duplicateTypeKeyEntryList.Skip(1))
                 {
+                    mergedTypeKeys[duplicateTypeKeyEntry] = commonDuplicateTypeKeyEntry;
                     foreach (var existingTypeReference in propertyTypeMappings.Where(ptm => ptm.Value == duplicateTypeKeyEntry).ToList())
                     {
                         propertyTypeMappings[existingTypeReference.Key] = commonDuplicateTypeKeyEntry;
@@ -172,7 +174,10 @@ namespace Lanmeno.Beltaro.TypeImport.Api
                 return typeFactory.CreateCompiled(simpleType.Type);
             else if (type is ListType listType)
             {
-                var itemType = CreateTypeReference(types[listType.TypeEntryKey]);
+                var itemTypeKey = listType.TypeEntryKey;
+                while (mergedTypeKeys.TryGetValue(itemTypeKey, out var mergedTypeKey))
+                    itemTypeKey = mergedTypeKey;
+                var itemType = CreateTypeReference(types[itemTypeKey]);
                 return typeFactory.CreateList(itemType);
             }
             else if (type is ComplexType complexType)
