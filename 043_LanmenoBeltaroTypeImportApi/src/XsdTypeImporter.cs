@@ -237,9 +237,21 @@ internal class XsdTypeImporter : TypeImporter
     private void AddProperty(ComplexType complexType, XElement collectionElement, XElement propertyElement)
     {
         var maxOccurs = GetAttributeByName(collectionElement, "maxOccurs")?.Value;
-        var propertyName = GetAttributeByName(propertyElement, "name").Value;
+        if ((maxOccurs == null || maxOccurs == "1") && !ElementTypeIsComplexType(propertyElement))
+        {
+            maxOccurs = GetAttributeByName(propertyElement, "maxOccurs")?.Value ?? maxOccurs;
+        }
+
+        var propertyName = GetAttributeByName(propertyElement, "name")?.Value;
+        if (propertyName == null)
+        {
+            return;
+        }
+
         int index;
-        // maxOccurs is read from the enclosing sequence or choice, not from the element itself. A
+        // maxOccurs is read from the enclosing sequence or choice. When that is missing or "1", the
+        // element's own value is used, except for elements of a named complex type, which CreateType
+        // wraps itself. A
         // missing value or "1" gives a single property. "unbounded" or any other number, including
         // "0", gives a list. A non-numeric value other than "unbounded" makes int.Parse throw.
         if (maxOccurs == null || (!maxOccurs.Equals("unbounded") && int.Parse(maxOccurs) == 1))
@@ -282,7 +294,7 @@ internal class XsdTypeImporter : TypeImporter
 
         if (HasBaseType(complexTypeElement, out var baseTypeName))
         {
-            var baseTypeElement = GetElementByNameAttr(baseTypeName, "complexType");
+            var baseTypeElement = GetElementByNameAttr(baseTypeName.Substring(baseTypeName.IndexOf(':') + 1), "complexType");
             // The base type is resolved before this type's own properties. This way
             // BaseTypeMapping is set by the time GetValidName walks the inheritance chain for
             // simple-content types.
@@ -300,7 +312,7 @@ internal class XsdTypeImporter : TypeImporter
         if (complexContentExists)
         {
             var complexContentElement = GetChildElementsByElementName(complexTypeElement, "complexContent").First();
-            var extensionElementExists = GetChildElementsByElementName(complexContentElement, "extension").First();
+            var extensionElementExists = GetChildElementsByElementName(complexContentElement, "extension").FirstOrDefault();
             var baseTypeAttribute = GetAttributeByName(extensionElementExists, "base");
             baseTypeName = baseTypeAttribute?.Value;
             return baseTypeAttribute != null;
@@ -396,8 +408,9 @@ internal class XsdTypeImporter : TypeImporter
             var simpleTypeElement = GetChildElementsByElementName(element, "simpleType").FirstOrDefault();
             if (simpleTypeElement != null)
             {
-                var restrictionElements = GetChildElementsByElementName(simpleTypeElement, "restriction").First();
-                return CreateType(restrictionElements, "base");
+                var restrictionElements = GetChildElementsByElementName(simpleTypeElement, "restriction").FirstOrDefault();
+                if (restrictionElements != null)
+                    return CreateType(restrictionElements, "base");
             }
         }
         else if (GetAttributeByName(element, typeAttrName) != null)
@@ -406,8 +419,9 @@ internal class XsdTypeImporter : TypeImporter
             var simpleType = GetElementByNameAttr(elementTypeName, "simpleType");
             if (simpleType != null)
             {
-                var restrictionElements = GetChildElementsByElementName(simpleType, "restriction").First();
-                return CreateType(restrictionElements, "base");
+                var restrictionElements = GetChildElementsByElementName(simpleType, "restriction").FirstOrDefault();
+                if (restrictionElements != null)
+                    return CreateType(restrictionElements, "base");
             }
         }
 
@@ -419,7 +433,12 @@ internal class XsdTypeImporter : TypeImporter
     {
         foreach (var childElement in childElements)
         {
-            var propertyName = GetAttributeByName(childElement, "name").Value;
+            var propertyName = GetAttributeByName(childElement, "name")?.Value;
+            if (propertyName == null)
+            {
+                continue;
+            }
+
             var index = CreateType(childElement);
             complexType.Properties.Add(new ComplexTypeProperty(GetUniqueName(propertyName, string.Empty, true), AddPropertyTypeMappingEntry(index)));
         }
@@ -529,8 +548,8 @@ internal class XsdTypeImporter : TypeImporter
 
     private bool IsInteger(XElement element, string attrName = "type")
     {
-        // short, byte and int all map to long, together with integer.
-        return new[] { $"{NamespaceIdentifier}:integer", $"{NamespaceIdentifier}:short", $"{NamespaceIdentifier}:byte", $"{NamespaceIdentifier}:int" }.Any(type =>
+        // short, byte, int and long all map to long, together with integer.
+        return new[] { $"{NamespaceIdentifier}:integer", $"{NamespaceIdentifier}:short", $"{NamespaceIdentifier}:byte", $"{NamespaceIdentifier}:int", $"{NamespaceIdentifier}:long" }.Any(type =>
         {
             return GetAttributeByName(element, attrName)?.Value?.Equals(type, StringComparison.InvariantCultureIgnoreCase) ?? false;
         });

@@ -133,6 +133,35 @@ public class DomainTests
     }
 
     [Fact]
+    public void XsdElementRepeatedByItsOwnMaxOccursImportsAsList()
+    {
+        var customTypes = new TypeImporterFactory()
+            .Create("Order", """
+                <xs:schema xmlns:xs="http://www.w3.org/2001/XMLSchema">
+                  <xs:element name="Order">
+                    <xs:complexType>
+                      <xs:sequence>
+                        <xs:element name="Number" type="xs:int"/>
+                        <xs:element name="Line" maxOccurs="unbounded">
+                          <xs:complexType>
+                            <xs:sequence>
+                              <xs:element name="Sku" type="xs:string"/>
+                            </xs:sequence>
+                          </xs:complexType>
+                        </xs:element>
+                      </xs:sequence>
+                    </xs:complexType>
+                  </xs:element>
+                </xs:schema>
+                """, (name, allowNameWithoutSeed) => name)
+            .CreateFromData();
+
+        var line = customTypes.Single(t => t.Name == "Order").Properties.Single(p => p.Name == "Line").TypeReference;
+        Assert.True(line.IsList);
+        Assert.Equal("Sku", Assert.Single(line.GetEnumerableContentType().GetProperties()).Name);
+    }
+
+    [Fact]
     public void XsdWithTwoSelfReferencingTypesOfTheSameShapeImports()
     {
         var customTypes = new TypeImporterFactory()
