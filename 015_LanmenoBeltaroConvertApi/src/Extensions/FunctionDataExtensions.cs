@@ -537,21 +537,21 @@ namespace Lanmeno.Beltaro.Convert.Api.Extensions
                     ITypeReference fieldTypeReference;
                     switch (inputField.Type.Name)
                     {
-                        case "Boolean": fieldTypeReference = ((Domain.Component)domainFunction).TypeRegister.CreateCompiled(typeof(bool)); break;
-                        case "Byte": fieldTypeReference = ((Domain.Component)domainFunction).TypeRegister.CreateCompiled(typeof(byte)); break;
-                        case "DateTime": fieldTypeReference = ((Domain.Component)domainFunction).TypeRegister.CreateCompiled(typeof(DateTime)); break;
-                        case "Decimal": fieldTypeReference = ((Domain.Component)domainFunction).TypeRegister.CreateCompiled(typeof(decimal)); break;
-                        case "Double": fieldTypeReference = ((Domain.Component)domainFunction).TypeRegister.CreateCompiled(typeof(double)); break;
+                        case "Boolean": fieldTypeReference = domainFunction.TypeRegister.CreateCompiled(typeof(bool)); break;
+                        case "Byte": fieldTypeReference = domainFunction.TypeRegister.CreateCompiled(typeof(byte)); break;
+                        case "DateTime": fieldTypeReference = domainFunction.TypeRegister.CreateCompiled(typeof(DateTime)); break;
+                        case "Decimal": fieldTypeReference = domainFunction.TypeRegister.CreateCompiled(typeof(decimal)); break;
+                        case "Double": fieldTypeReference = domainFunction.TypeRegister.CreateCompiled(typeof(double)); break;
                         // Old Int32 fields become long. Only the seven type names listed here are
                         // accepted, and any other name throws.
-                        case "Int32": fieldTypeReference = ((Domain.Component)domainFunction).TypeRegister.CreateCompiled(typeof(long)); break;
-                        case "String": fieldTypeReference = ((Domain.Component)domainFunction).TypeRegister.CreateCompiled(typeof(string)); break;
+                        case "Int32": fieldTypeReference = domainFunction.TypeRegister.CreateCompiled(typeof(long)); break;
+                        case "String": fieldTypeReference = domainFunction.TypeRegister.CreateCompiled(typeof(string)); break;
                         default: throw new NotSupportedException($"Unknown type \"{inputField.Type.Name}\".");
                     }
                     // The new field is built through reflection with the plugin's Field type. It
                     // takes name, skip, format and length from the converted field, and the type
                     // from the old one.
-                    var fieldType = ((Domain.Component)domainFunction).GetComponentType().Assembly.GetType("Lanmeno.Beltaro.Plugins.File.TextFileRead.Field");
+                    var fieldType = domainFunction.GetComponentType().Assembly.GetType("Lanmeno.Beltaro.Plugins.File.TextFileRead.Field");
                     var stemp = Activator.CreateInstance(fieldType,
                         new object[] { matchedField.Name, matchedField.Skip, matchedField.Format, matchedField.Length, fieldTypeReference });
                     ((IList)((dynamic)fieldsOutputData.Value).FieldList).Insert(fieldListIndex, stemp);
