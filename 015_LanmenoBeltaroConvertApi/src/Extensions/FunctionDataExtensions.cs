@@ -219,7 +219,7 @@ namespace Lanmeno.Beltaro.Convert.Api.Extensions
             {
                 // Old option values are replaced in the raw old settings before conversion, so the
                 // converted values already carry the new names. A missing setting is skipped.
-                ReplaceJsonPropertyValue2(functionData.Properties, new ValueReplacement[]
+                ReplaceJsonPropertyValues(functionData.Properties, new ValueReplacement[]
                 {
                     ValueReplacement.Create("Return options", ("ItemByItem", "LoopItems"), ("FirstItemElseEmptyItem", "FirstItemElseNull")),
                     ValueReplacement.Create("Sort order", ("ascend", "Ascending"), ("descend", "Descending")),
@@ -229,7 +229,7 @@ namespace Lanmeno.Beltaro.Convert.Api.Extensions
                 // The renames run on the converted data, after the value replacement, so the
                 // replacement looks up the old setting names.
                 FunctionData data = ConvertGeneric(functionData, domainFunction, customTypeMap, processMap, expressionReplacementMap);
-                data.RenameProperties2(
+                data.RenameConvertedProperties(
                     ("Account Id", "Account ID"),
                     ("Attachable Id", "Attachable ID"),
                     ("Bill payment Id", "Bill payment ID"),
@@ -552,9 +552,9 @@ namespace Lanmeno.Beltaro.Convert.Api.Extensions
                     // takes name, skip, format and length from the converted field, and the type
                     // from the old one.
                     var fieldType = domainFunction.GetComponentType().Assembly.GetType("Lanmeno.Beltaro.Plugins.File.TextFileRead.Field");
-                    var stemp = Activator.CreateInstance(fieldType,
+                    var newField = Activator.CreateInstance(fieldType,
                         new object[] { matchedField.Name, matchedField.Skip, matchedField.Format, matchedField.Length, fieldTypeReference });
-                    ((IList)((dynamic)fieldsOutputData.Value).FieldList).Insert(fieldListIndex, stemp);
+                    ((IList)((dynamic)fieldsOutputData.Value).FieldList).Insert(fieldListIndex, newField);
                 }
             }
 
@@ -1024,7 +1024,7 @@ namespace Lanmeno.Beltaro.Convert.Api.Extensions
             return data;
         }
 
-        internal static void RenameProperties2(
+        internal static void RenameConvertedProperties(
             this FunctionData functionData,
             params (string oldName, string newName)[] renames
             )
@@ -1054,7 +1054,7 @@ namespace Lanmeno.Beltaro.Convert.Api.Extensions
                 functionData.Properties.Remove(property);
         }
 
-        private static void ReplaceJsonPropertyValue2(
+        private static void ReplaceJsonPropertyValues(
             IEnumerable<Lanmeno.Beltaro.Beltaro5.Data.PropertyData> properties,
             params ValueReplacement[] replacements
             )
