@@ -333,13 +333,13 @@ namespace Lanmeno.Beltaro.Persistence
 			if (context == null)
 				throw new ArgumentNullException(nameof(context));
 
-			var metadataThing = new
+			var versionMetadata = new
 			{
 				Name = "BeltaroVersion",
 				Value = context.Info.ApplicationVersion.ToString()
 			};
 
-			var metadataThing2 = new
+			var pluginVersionMetadata = new
 			{
 				Name = "BeltaroPluginVersion",
 				Value = context.Info.PluginVersion.ToString()
@@ -347,7 +347,7 @@ namespace Lanmeno.Beltaro.Persistence
 
 			// REPLACE overwrites any existing row with the same Name (the primary key), so calling
 			// this repeatedly leaves one row per key.
-			Execute("REPLACE INTO [Metadata] (Name, Value) VALUES (@Name, @Value)", new object[]{ metadataThing, metadataThing2 });
+			Execute("REPLACE INTO [Metadata] (Name, Value) VALUES (@Name, @Value)", new object[]{ versionMetadata, pluginVersionMetadata });
 		}
 
 		string IBeltaroFile.GetPackageIdForComponentType(string componentType)
