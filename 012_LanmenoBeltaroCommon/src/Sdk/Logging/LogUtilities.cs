@@ -183,8 +183,7 @@ namespace Lanmeno.Beltaro.Common.Sdk.Logging
         /// </summary>
         private static string RemoveString(string original, string remove)
         {
-            var newString = original.Remove((original.IndexOf(remove)), remove.Length);
-            return newString;
+            return original.Remove(original.IndexOf(remove), remove.Length);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Lanmeno.Beltaro.Common.SDK.Serialization
             XmlNodeList nodes = root.SelectNodes(PREFIX + ":" + TYPE_NODE, nsmgr);
             foreach (XmlElement xmlTypeNode in nodes)
             {
-                XmlAttribute idAttr = (XmlAttribute) xmlTypeNode.Attributes[PREFIX + ":" + ID_ATTR];
+                XmlAttribute idAttr = xmlTypeNode.Attributes[PREFIX + ":" + ID_ATTR];
                 TypeItem item = new TypeItem(xmlTypeNode.Attributes[PREFIX + ":" + NAME_ATTR].Value, Int32.Parse(idAttr.Value));
                 hash.Add(item.ID.ToString(), item);
             }

@@ -556,7 +556,7 @@ namespace Lanmeno.Beltaro.Common.SDK.Serialization
 					case "Single": 
 						return Single.Parse(data);
 					case "String": 
-						return (object)data;
+						return data;
 					case "UInt16": 
 						return UInt16.Parse(data);
 					case "UInt32": 
