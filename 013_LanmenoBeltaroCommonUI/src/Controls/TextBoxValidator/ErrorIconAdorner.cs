@@ -130,8 +130,7 @@ namespace Lanmeno.Beltaro.Common.UI.Controls.TextBoxValidator
             // visible text region.
             ScrollViewer control = UIHelpers.FindChild<ScrollViewer>(this.AdornedElement);
             var padding = (Thickness)AdornedElement.GetValue(Control.PaddingProperty);
-            double x = control.ViewportWidth + padding.Left + padding.Right - xPointOffset;
-            return x;
+            return control.ViewportWidth + padding.Left + padding.Right - xPointOffset;
         }
 
         /// <summary>
