@@ -1313,7 +1313,7 @@ namespace Lanmeno.IxnoTo.Api
                 if (!string.IsNullOrWhiteSpace(CurrentSolution.FilePath))
                 {
                     // Copy current solution so that we retain all information necessary for a successful SaveSolution
-                    var currentDomainSolutionCopy = (Domain.Solution)((DomainItem)CurrentSolution.DomainItem).Copy();
+                    var currentDomainSolutionCopy = (Domain.Solution)CurrentSolution.DomainItem.Copy();
 
                     // Close current solution but don't reset package managers so that we don't download any packages from the old solution again
                     CloseSolution(() => true, out bool _, resetPackageManagers: false);
@@ -1492,7 +1492,7 @@ namespace Lanmeno.IxnoTo.Api
         {
             var referenceFinder = new Domain.ReferenceFinding.ParametersResults.ParametersResultFinder(parameter.ProcessBase.DomainItem, parameter.ReferenceId);
             var referenceResults = referenceFinder.FindReferences();
-            var path = ((Domain.DomainItem)parameter.ProcessBase.DomainItem).QualifiedPath.GetDisplayQualifiedPath(".") + "." + parameter.Name;
+            var path = parameter.ProcessBase.DomainItem.QualifiedPath.GetDisplayQualifiedPath(".") + "." + parameter.Name;
 
             FindReferencesComplete?.Invoke(path, referenceResults);
         }

@@ -776,8 +776,7 @@ namespace Lanmeno.IxnoTo.Api.Validation
                 }
             }
 
-            emptyResult = duplicateItemsList.ToArray();
-            return emptyResult;
+            return duplicateItemsList.ToArray();
         }
 
         private static string FormatDuplicateNames(DuplicateNames[] duplicateNames)

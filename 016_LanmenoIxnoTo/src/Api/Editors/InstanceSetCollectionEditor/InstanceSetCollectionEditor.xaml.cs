@@ -141,7 +141,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.InstanceSetCollectionEditor
                     return;
                 }
 
-                int removalIndex = (int)e.OldStartingIndex;
+                int removalIndex = e.OldStartingIndex;
 
                 // the first item was removed: move focus to the first remaining item.
                 if (removalIndex == 0)

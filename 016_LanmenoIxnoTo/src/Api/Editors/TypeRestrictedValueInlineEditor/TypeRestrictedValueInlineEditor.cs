@@ -92,8 +92,7 @@ namespace Lanmeno.IxnoTo.Api.Editors.TypeRestrictedValueInlineEditor
             var targetType = designerPropertyType.GetUnderlyingType();
 
             // Lists only references whose type is compiled and assignable to the property's type.
-            // The cast assumes every option is an IReferenceExpressionData.
-            ValueOptionControl.ShowValues(Controller, ScopedData, false, r => ((IReferenceExpressionData)r).Type.IsCompiled && ((IReferenceExpressionData)r).Type.GetUnderlyingType().IsAssignableTo(targetType));
+            ValueOptionControl.ShowValues(Controller, ScopedData, false, r => r.Type.IsCompiled && r.Type.GetUnderlyingType().IsAssignableTo(targetType));
             ValueOptionControl.FocusControl(PropertyItemValue.StringValue.ToLiteral());
         }
 
