@@ -193,7 +193,7 @@ namespace Lanmeno.IxnoTo.UI
             if (item is Domain.Setting)
             {
                 var setting = (Setting)uiItem;
-                var settingsControl = (SettingsControl)((AvalonDock.Layout.LayoutContent)MainView.GetSettingsDesignerAndSetIfNotExists()).Content;
+                var settingsControl = (SettingsControl)MainView.GetSettingsDesignerAndSetIfNotExists().Content;
                 settingsControl.SelectSetting(setting);
             }
             else if (item is Domain.ProcessBase)

@@ -125,7 +125,7 @@ internal sealed class ComponentDebugController
 
         // The process wrapper is passed on as the item to compile, and every service in the
         // solution is passed so the host can look up service and event names by id.
-        StartEnterDebugMode(new(process!), ((Domain.ProcessBase)processToDebug.DomainItem).GetSolution().AllServices);
+        StartEnterDebugMode(new(process!), processToDebug.DomainItem.GetSolution().AllServices);
     }
 
     /// <summary>
@@ -137,7 +137,7 @@ internal sealed class ComponentDebugController
         InitializeForService(serviceToDebug);
         DesignerAnalyticsDebugging.DebugModeEnter(DesignerAnalyticsClient.Log, GetAnalyticsDebugType());
 
-        StartEnterDebugMode(new(service!), ((Domain.Service)serviceToDebug.DomainItem).GetSolution().AllServices);
+        StartEnterDebugMode(new(service!), serviceToDebug.DomainItem.GetSolution().AllServices);
     }
 
     /// <summary>

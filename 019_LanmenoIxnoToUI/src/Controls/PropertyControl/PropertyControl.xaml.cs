@@ -257,7 +257,7 @@ namespace Lanmeno.IxnoTo.UI.Controls.PropertyControl
                 return;
 
             var target = sender as Border;
-            var ctxMenu = (ContextMenu) target.ContextMenu;
+            var ctxMenu = target.ContextMenu;
             // Setting PlacementTarget positions the menu at the border as though it were opened by
             // a right click.
             ctxMenu.PlacementTarget = target;

@@ -65,7 +65,7 @@ namespace Lanmeno.IxnoTo.UI.Controls.PluginControl.ViewModel
                         foreach (var node in Plugins)
                         {
                             if (node is ComplexViewModel)
-                                (node as ComplexViewModel).ResetExpandedSearch();
+                                node.ResetExpandedSearch();
                         }
                     }
 

@@ -144,7 +144,7 @@ namespace Lanmeno.IxnoTo.UI.Controls.PluginControl.ViewModel
                 try
                 {
                     // Get the latest version from the feed
-                    var latestVersion = (await ((BeltaroFeed)controller.Context.CreatePluginFeed(controller.DebugPluginPackage, LoggerCallback))
+                    var latestVersion = (await controller.Context.CreatePluginFeed(controller.DebugPluginPackage, LoggerCallback)
                         .GetPackageVersionsAsync(pluginDescriptor.Identity.Id, CancellationToken.None))
                         .Where(v => v > pluginDescriptor.Identity.Version)
                         .OrderByDescending(v => v)
