@@ -144,7 +144,7 @@ namespace Lanmeno.Beltaro.Domain
                 {
                     if (idMap.TryGetValue(item.Id, out var newId))
                     {
-                        (itemWithReference as IReferenceHolder).UpdateCustomTypeReference(((ValidCustomTypeReference)item).WithId(newId), item);
+                        itemWithReference.UpdateCustomTypeReference(((ValidCustomTypeReference)item).WithId(newId), item);
                     }
                 }
 

@@ -15,7 +15,7 @@ namespace Lanmeno.Beltaro.Domain
 
         public IReferenceExpressionData CreateSystemVariableReference(string name)
         {
-            return (IReferenceExpressionData)SystemVariableReference.Create(name);
+            return SystemVariableReference.Create(name);
         }
     }
 }

@@ -13,8 +13,7 @@ namespace Lanmeno.Beltaro.Domain.Extensions
         {
             if (customTypeReference.IsValid)
             {
-                ICustomTypeReference invalidCustomTypeReference = new InvalidCustomTypeReference(customTypeReference.Id, customTypeReference.QualifiedPath);
-                return invalidCustomTypeReference;
+                return new InvalidCustomTypeReference(customTypeReference.Id, customTypeReference.QualifiedPath);
             }
             else
             {
