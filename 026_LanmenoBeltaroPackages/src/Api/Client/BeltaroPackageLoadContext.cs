@@ -190,8 +190,7 @@ namespace Lanmeno.Beltaro.Packages.Api.Client
                             // the PE signature and differ because PE32+ has wider fields.
                             var dataDirectoryStart = (ushort)(peHeaderStart + (flag == 0x10b ? 232 : 248));
                             input.Position = dataDirectoryStart;
-                            var portable = reader.ReadUInt32() == 0;
-                            return portable;
+                            return reader.ReadUInt32() == 0;
                         default:
                             return true;
                     }

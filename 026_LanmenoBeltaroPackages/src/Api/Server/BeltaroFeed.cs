@@ -167,8 +167,7 @@ namespace Lanmeno.Beltaro.Packages.Api.Server
                 maxVersion = packageGroup.Max(pg => pg.Identity.Version)
             });
             // When two entries share the maximum version, the first one in the group is returned.
-            var latestPackages = versions.Select(v => v.packageGroup.First(pg => pg.Identity.Version == v.maxVersion));
-            return latestPackages;
+            return versions.Select(v => v.packageGroup.First(pg => pg.Identity.Version == v.maxVersion));
         }
 
         protected async Task<IEnumerable<IPackageSearchMetadata>> GetAllowedPackagesAsync(CancellationToken cancellationToken)
