@@ -147,7 +147,7 @@ public sealed class SolutionReader
         // type they read from.
         var valueTypes = typeReferenceConverter.LoadedTypeReferences.Select((tr) =>
         {
-            var extendedDataProviderType = ((object)tr).GetType().GetInterfaces().FirstOrDefault((i) => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IExtendedCustomPersistenceReader<>))?.GetGenericArguments()[0];
+            var extendedDataProviderType = tr.GetType().GetInterfaces().FirstOrDefault((i) => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IExtendedCustomPersistenceReader<>))?.GetGenericArguments()[0];
             return new { TypeReference = tr, ReaderDefinitionType = extendedDataProviderType };
         }).Where((x) => x.ReaderDefinitionType is not null);
 
@@ -161,7 +161,7 @@ public sealed class SolutionReader
             if (typeDefinition is not null)
             {
                 // Call PopulateFromExtendedData on the type reference.
-                ((object)item.TypeReference).GetType().GetMethod("PopulateFromExtendedData")!.Invoke(item.TypeReference, [typeDefinition, new Converters.Serializer(serializer.Options)]);
+                item.TypeReference.GetType().GetMethod("PopulateFromExtendedData")!.Invoke(item.TypeReference, [typeDefinition, new Converters.Serializer(serializer.Options)]);
             }
         }
 
