@@ -212,9 +212,8 @@ namespace Lanmeno.Beltaro.Plugin.Common.Types
 
 		public static ListTypeReference CreateList(Type type)
 		{
-			// The cast makes the call resolve to the ITypeReference overload rather than back to
-			// this one. The element reference is always created as non-resource.
-			return CreateList((ITypeReference)Create(type));
+			// The element reference is always created as non-resource.
+			return CreateList(Create(type));
 		}
 
 		/// <summary>
