@@ -319,7 +319,7 @@ namespace Lanmeno.Beltaro.Runtime.SDK
                 // Non-enumerable objects are copied property by property into a new instance of
                 // leftType.
                 InnerAssign(leftType, val => left = (TL)val, right);
-                setLeft((TL)left);
+                setLeft(left);
             }
         }
 
