@@ -18,8 +18,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.ErrorHandling
                 return exceptionMessage;
             }
             var innerExceptionMessage = exception.InnerException.RecursiveMessage();
-            var message = exceptionMessage + Environment.NewLine + innerExceptionMessage;
-            return message;
+            return exceptionMessage + Environment.NewLine + innerExceptionMessage;
         }
 
         /// <summary>
@@ -37,8 +36,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.ErrorHandling
                 return message;
             }
             var multipleFailuresOrWarningsIndex = message.IndexOf("Multiple failures or warnings in test");
-            var cleanMessage = message.Substring(0, multipleFailuresOrWarningsIndex);
-            return cleanMessage;
+            return message.Substring(0, multipleFailuresOrWarningsIndex);
         }
     }
 }

@@ -43,8 +43,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Extensions
             }
             var resultObject = JObject.Parse(result);
             var resultProperties = resultObject.Properties();
-            var parsedResults = resultProperties.ToImmutableDictionary(p => p.Name, p => p.Value.ToString());
-            return parsedResults;
+            return resultProperties.ToImmutableDictionary(p => p.Name, p => p.Value.ToString());
         }
     }
 }

@@ -29,8 +29,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Serialization.Json
                 Formatting = Formatting.Indented
             };
 
-            var json = JsonConvert.SerializeObject(testList, jsonSerializerSettings);
-            return json;
+            return JsonConvert.SerializeObject(testList, jsonSerializerSettings);
         }
     }
 }

@@ -20,8 +20,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.Serialization.Json
                 Formatting = Formatting.Indented
             };
 
-            var json = JsonConvert.SerializeObject(testListResult, jsonSerializerSettings);
-            return json;
+            return JsonConvert.SerializeObject(testListResult, jsonSerializerSettings);
         }
     }
 }

@@ -144,8 +144,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost.Compilation
             try
             {
                 var checksumJson = File.ReadAllText(checksumFilePath);
-                var checksum = JsonSerializer.Deserialize<Checksum>(checksumJson, jsonSerializerOptions);
-                return checksum;
+                return JsonSerializer.Deserialize<Checksum>(checksumJson, jsonSerializerOptions);
             }
             catch (Exception exception)
             {

@@ -18,8 +18,7 @@ namespace Lanmeno.Beltaro.TestRunner.Api.SolutionHost.Extensions
             // ToDictionary throws on duplicate names, so alternate settings must have unique
             // names. Alternates with no matching solution setting are ignored.
             var alternateSettingsDictionary = alternateSettings.ToDictionary(setting => setting.Name);
-            var allSettings = solutionSettings.Select(solutionSetting => NewRemoteSetting(solutionSetting, alternateSettingsDictionary, secretPersistence)).ToArray();
-            return allSettings;
+            return solutionSettings.Select(solutionSetting => NewRemoteSetting(solutionSetting, alternateSettingsDictionary, secretPersistence)).ToArray();
         }
 
         private static Setting NewRemoteSetting(PersistenceSetting solutionSetting, Dictionary<string, PersistenceSetting> alternateSettingsDictionary, SecretPersistence secretPersistence)
