@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
-using System.Runtime.InteropServices;
 using System.Security;
+using Lanmeno.Beltaro.Common.Sdk.Helpers;
 using Lanmeno.Beltaro.Plugin.Common;
 
 namespace Lanmeno.Beltaro.Runtime.API
@@ -11,22 +11,7 @@ namespace Lanmeno.Beltaro.Runtime.API
     {
         /// <summary>Gets the default user culture for the debugger.</summary>
         /// <remarks>This might need to be changed if we support integrating with non-windows operating systems.</remarks>
-        static readonly CultureInfo userCulture;
-
-        static SimpleDebugValue()
-        {
-            try
-            {
-                userCulture = new CultureInfo((int)GetUserDefaultLCID());
-            }
-            catch (ArgumentException)
-            {
-                userCulture = CultureInfo.CurrentCulture;
-            }
-        }
-
-        [DllImport("kernel32.dll")]
-        static extern uint GetUserDefaultLCID();
+        static readonly CultureInfo userCulture = UserCultureHelpers.UserCulture;
 
         public SimpleDebugValue(string name, object value) : base(name)
         {

@@ -1,6 +1,6 @@
 using System.Globalization;
-using System.Runtime.InteropServices;
 using System.Windows.Data;
+using Lanmeno.Beltaro.Common.Sdk.Helpers;
 using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
 
 namespace Lanmeno.IxnoTo.Api.Converters;
@@ -12,29 +12,15 @@ public class DateTimeOffsetUserCultureConverter
     : IMultiValueConverter
 {
     /// <summary>
-    /// The Windows user default locale is used instead of the culture passed in by the binding, so
-    /// dates follow the OS user settings.
-    /// </summary>
-    [DllImport("kernel32.dll")]
-    private static extern uint GetUserDefaultLCID();
-    /// <summary>
     /// ConvertBack returns whatever the last Convert call stored here. That holds only if Convert
     /// ran first on the same instance.
     /// </summary>
     private IDesignerProperty property;
-    private static readonly CultureInfo userCulture;
-
-    static DateTimeOffsetUserCultureConverter()
-    {
-        try
-        {
-            userCulture = new CultureInfo((int)GetUserDefaultLCID());
-        }
-        catch (ArgumentException)
-        {
-            userCulture = CultureInfo.CurrentCulture;
-        }
-    }
+    /// <summary>
+    /// The Windows user default locale is used instead of the culture passed in by the binding, so
+    /// dates follow the OS user settings.
+    /// </summary>
+    private static readonly CultureInfo userCulture = UserCultureHelpers.UserCulture;
 
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
-using System.Runtime.InteropServices;
 using System.Windows.Data;
+using Lanmeno.Beltaro.Common.Sdk.Helpers;
 using Lanmeno.Beltaro.Interfaces.Plugin.ComponentProperties;
 
 namespace Lanmeno.Beltaro.Desinger.API.Converters
@@ -12,7 +12,7 @@ namespace Lanmeno.Beltaro.Desinger.API.Converters
         /// Built from the Windows user default locale rather than the culture WPF passes in, so
         /// dates follow the user's regional settings.
         /// </summary>
-        private static readonly CultureInfo userCulture;
+        private static readonly CultureInfo userCulture = UserCultureHelpers.UserCulture;
         /// <summary>
         /// ConvertBack returns the property seen by the latest Convert call.
         /// </summary>
@@ -51,20 +51,5 @@ namespace Lanmeno.Beltaro.Desinger.API.Converters
 
             return new object[] { property, cachedValue };
         }
-
-        static DateTimeUserCultureConverter()
-        {
-            try
-            {
-                userCulture = new CultureInfo((int)GetUserDefaultLCID());
-            }
-            catch (ArgumentException)
-            {
-                userCulture = CultureInfo.CurrentCulture;
-            }
-        }
-
-        [DllImport("kernel32.dll")]
-        private static extern uint GetUserDefaultLCID();
     }
 }
