@@ -234,6 +234,8 @@ namespace Lanmeno.Beltaro.Server.Security
 		#region CONSTANTS
 
 		private const string QUALIFIEDPATH_DELIM = "→";
+		private const string PBKDF2_PREFIX = "pbkdf2$";
+		private const int PBKDF2_ITERATIONS = 210000;
 
 		#endregion
 
@@ -271,7 +273,7 @@ namespace Lanmeno.Beltaro.Server.Security
 		{
 			UserName = info.GetString("name");
 			Role = (UserRole)info.GetValue("role", typeof(UserRole));
-			// The stored value is already the hex hash and must not pass through EncryptPassword
+			// The stored value is already the hash and must not pass through EncryptPassword
 			// again.
 			password = info.GetString("password");
 			AllowedProcessPaths = (List<string>)info.GetValue("allowedProcs", typeof(List<string>));
@@ -295,19 +297,24 @@ namespace Lanmeno.Beltaro.Server.Security
 
 		internal bool IsPassword(string plainTextPassword)
 		{
-			// Hashes are compared as lowercase hex strings, so a stored value must have been
-			// produced by EncryptPassword to ever match.
-			return EncryptPassword(plainTextPassword) == password;
+			// A salted hash is checked with the salt stored in it; any other stored value is the
+			// unsalted SHA-512 hex hash of an older settings file.
+			if (password.StartsWith(PBKDF2_PREFIX))
+			{
+				return EncryptPassword(plainTextPassword, Convert.FromHexString(password.Split('$')[1])) == password;
+			}
+
+			return ByteArrayToHexString(SHA512.HashData(Encoding.UTF8.GetBytes(plainTextPassword))) == password;
 		}
 
-		private string EncryptPassword(string password)
+		private string EncryptPassword(string password, byte[] salt = null)
 		{
-			var encryptor = SHA512.Create();
-			// The hash is an unsalted SHA-512 of the UTF-8 bytes; the same password always gives
-			// the same 128-character hex string.
-			var encryptedBytes = encryptor.ComputeHash(Encoding.UTF8.GetBytes(password));
+			// The hash is PBKDF2 (SHA-512) of the UTF-8 bytes under a random 16-byte salt, stored
+			// as "pbkdf2$<salt hex>$<hash hex>", so the same password gives a different string each time.
+			salt = salt ?? RandomNumberGenerator.GetBytes(16);
+			var encryptedBytes = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(password), salt, PBKDF2_ITERATIONS, HashAlgorithmName.SHA512, 64);
 
-			return ByteArrayToHexString(encryptedBytes);
+			return PBKDF2_PREFIX + ByteArrayToHexString(salt) + "$" + ByteArrayToHexString(encryptedBytes);
 		}
 
 		#endregion
