@@ -20,12 +20,12 @@ namespace Lanmeno.Beltaro.Installation
             if (string.IsNullOrEmpty(applicationType))
                 throw new ArgumentNullException(nameof(applicationType));
 
-            // DataLocation must exist first because ApplicationInfo reads the shared data path and
-            // LicenseManager and Settings read the application data path.
+            // DataLocation must exist first because ApplicationInfo, LicenseManager and Settings
+            // read the application data path.
             Data = new DataLocation(applicationType);
             Info = new ApplicationInfo(applicationType, Data);
-            // Reading ApplicationDataPath here creates the machine data folder as a side effect of
-            // the lazy path.
+            // ApplicationInfo's read of ApplicationDataPath has already created the machine data
+            // folder as a side effect of the lazy path.
             LicenseManager = new LicenseManager("Beltaro", applicationType, Data?.ApplicationDataPath, loggerCallback, false);
             // Settings is created after LicenseManager because loading settings does not consult
             // the license, but every getter and setter does.

@@ -39,10 +39,24 @@ public class ApplicationContextTests : IDisposable
         Assert.True(Directory.Exists(context.Data.UserDataPath));
         Assert.Contains($"Beltaro {applicationType} 6", context.Data.ApplicationDataPath);
         Assert.True(File.Exists(Path.Combine(context.Data.ApplicationDataPath, "Settings.json")));
-        Assert.Equal(context.Info.InstallationId, File.ReadAllText(Path.Combine(context.Data.SharedApplicationDataPath, "Installation.data")));
+        Assert.Equal(context.Info.InstallationId, File.ReadAllText(Path.Combine(context.Data.ApplicationDataPath, "Installation.data")));
         Assert.True(context.Settings.SendAnalytics);
         Assert.Equal(context.Settings.DefaultBeltaroNuGetUri, context.Settings.BeltaroNuGetUri);
         Assert.Null(context.LicenseManager.CurrentLicense);
+    }
+
+    [Fact]
+    public void ApplicationTypesOnOneMachineHaveTheirOwnInstallationIds()
+    {
+        var other = new ApplicationContext(applicationType + "Other", null);
+        try
+        {
+            Assert.NotEqual(other.Info.InstallationId, Start().Info.InstallationId);
+        }
+        finally
+        {
+            Directory.Delete(other.Data.ApplicationDataPath, true);
+        }
     }
 
     [Fact]

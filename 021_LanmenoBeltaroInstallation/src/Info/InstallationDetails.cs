@@ -26,9 +26,9 @@ namespace Lanmeno.Beltaro.Installation.Info
         {
             if (data == null) throw new ArgumentNullException(nameof(data));
 
-            // Stored in the shared folder, so every application type on the machine reads the same
-            // ID file.
-            this.fileName = Path.Combine(data.SharedApplicationDataPath, "Installation.data");
+            // Stored in the application type's machine folder, so Designer and Server on the same
+            // machine each read their own ID file.
+            this.fileName = Path.Combine(data.ApplicationDataPath, "Installation.data");
 
             this.CreateOrLoad();
         }
