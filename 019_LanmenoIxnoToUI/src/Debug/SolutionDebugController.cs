@@ -250,9 +250,8 @@ namespace Lanmeno.IxnoTo.UI.Debug
             {
                 try
                 {
-                    // These are local snapshots, so the finally block can null the fields without
+                    // This is a local snapshot, so the finally block can null the field without
                     // affecting what the continuation works on.
-                    var currentDebugHost = this.debugHost;
                     var currentCompileTask = this.compileTask;
                     if (currentCompileTask is null)
                     {
@@ -265,6 +264,9 @@ namespace Lanmeno.IxnoTo.UI.Debug
                     currentCompileTask.ContinueWith(_ =>
                     {
                         this.IsDebuggerAttached = false;
+                        // Read once the compile task has ended, so a host that attach created
+                        // after exit was requested is stopped too.
+                        var currentDebugHost = this.debugHost;
                         if (currentDebugHost is not null)
                         {
                             currentDebugHost.StopAllThreads();
