@@ -88,7 +88,7 @@ namespace Lanmeno.Beltaro.Persistence
                         // This is a reference comparison, so only the exact BuiltIn instance is
                         // skipped; a placeholder package with the same Id would still be written.
                         if (package != Package.BuiltIn)
-                            this.beltaroFile.AddPackage(package);
+                            this.beltaroFile.AddPackages(package);
 
                         // The Id is recorded even for the built-in package, so later built-in
                         // types skip this block.
