@@ -109,6 +109,26 @@ public class DomainTests
     }
 
     [Fact]
+    public void CopyOfFolderUpdatesAGeneratedTypeThatHoldsListsOfListsOfItself()
+    {
+        var customer = new CustomType("Customer");
+        folder.Items.Add(customer);
+        var types = process.TypeRegister;
+        var builder = types.CreateBuilder();
+        var node = builder.CreateTypeReference();
+        builder.AddProperty(types.CreateTypeProperty(new TypePropertyDetail("Customer", customer.ToTypeReference(), AccessType.Read | AccessType.Write)));
+        builder.AddProperty(types.CreateTypeProperty(new TypePropertyDetail("Rows", types.CreateList(types.CreateList(node)), AccessType.Read | AccessType.Write)));
+        process.Parameters = builder.CreateTypeReference();
+
+        var copy = (Folder)folder.Copy();
+
+        var parameters = copy.GetDescendantsOfType<Process>().Single().Parameters;
+        var copiedCustomer = copy.GetDescendantsOfType<CustomType>().Single();
+        Assert.Equal(copiedCustomer.Id, parameters.GetProperty("Customer").TypeReference.Id);
+        Assert.Same(parameters, parameters.GetProperty("Rows").TypeReference.GetEnumerableContentType().GetEnumerableContentType());
+    }
+
+    [Fact]
     public void JsonSampleImportsAsCustomTypeWithItsProperties()
     {
         var customTypes = new TypeImporterFactory()

@@ -77,6 +77,11 @@ namespace Lanmeno.Beltaro.Domain.Helpers
             if (processedGeneratedTypes.TryGetValue(typeReference.Id, out ITypeReference existingValue))
                 return existingValue;
 
+            // A type still being built, reached again through lists of lists of it, takes the type
+            // its builder is creating, so the cycle is kept.
+            if (typeBuildersInUse.TryGetValue(typeReference.Id, out ITypeReferenceBuilder builderInUse))
+                return builderInUse.CreateTypeReference();
+
             var newBuilder = typeReferenceFactory.CreateBuilder();
             typeBuildersInUse.Add(typeReference.Id, newBuilder);
             foreach (var property in typeReference.GetProperties())
