@@ -115,8 +115,8 @@ namespace Lanmeno.Beltaro.TypeImport.Api
 
         private int CreateType(XElement child)
         {
-            // A list is tested before a complex type, so an element whose children all share one
-            // name, even a single child, becomes a list rather than an object.
+            // A list is tested before a complex type, so an element whose children, two or more,
+            // all share one name becomes a list rather than an object; a single child makes an object.
             if (IsListType(child))
             {
                 // In this case we take the element with the most child items
@@ -149,7 +149,7 @@ namespace Lanmeno.Beltaro.TypeImport.Api
             child.Elements().OrderByDescending(element => element.Elements().Count() + element.Attributes().Count()).First();
 
         private bool IsListType(XElement child) =>
-            child.Elements().Select(element => element.Name.LocalName).Distinct(StringComparer.InvariantCulture).Count() == 1;//if more than one then it isn't a List;
+            child.Elements().Count() > 1 && child.Elements().Select(element => element.Name.LocalName).Distinct(StringComparer.InvariantCulture).Count() == 1;//if more than one then it isn't a List;
 
         private bool IsComplexType(XElement child) => child.HasElements || child.HasAttributes;
 

@@ -182,6 +182,18 @@ public class DomainTests
     }
 
     [Fact]
+    public void XmlElementWithOneChildImportsAsObjectWithItsAttributes()
+    {
+        var customTypes = new TypeImporterFactory()
+            .Create("Order", """<Order><Customer Id="7"><Name>Ann</Name></Customer></Order>""", (name, allowNameWithoutSeed) => name)
+            .CreateFromData();
+
+        var customer = customTypes.Single(t => t.Name == "Order").Properties.Single().TypeReference;
+        Assert.False(customer.IsList);
+        Assert.Equal(["Name", "Id"], customer.GetProperties().Select(p => p.Name));
+    }
+
+    [Fact]
     public void XsdWithTwoSelfReferencingTypesOfTheSameShapeImports()
     {
         var customTypes = new TypeImporterFactory()

@@ -124,9 +124,9 @@ namespace Lanmeno.Beltaro.Domain.Helpers
         }
         private int CreateType(XElement child)
         {
-            // An element is treated as a list when all of its child elements share one local name,
-            // so a single child element also makes a list. Attributes on the list element itself
-            // are ignored in that case.
+            // An element is treated as a list when its child elements, two or more, all share one
+            // local name; a single child element makes an object. Attributes on the list element
+            // itself are ignored in that case.
             if (IsListType(child))
             {
                 var itemWithMostItems = AddGetNodeWithMostItems(child);
@@ -165,7 +165,7 @@ namespace Lanmeno.Beltaro.Domain.Helpers
         }
         private bool IsListType(XElement child)
         {
-            return child.Elements().Select(element => element.Name.LocalName).Distinct(StringComparer.InvariantCulture).Count() == 1;
+            return child.Elements().Count() > 1 && child.Elements().Select(element => element.Name.LocalName).Distinct(StringComparer.InvariantCulture).Count() == 1;
         }
         private bool IsComplexType(XElement child)
         {

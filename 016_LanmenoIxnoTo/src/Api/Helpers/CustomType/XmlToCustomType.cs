@@ -104,8 +104,8 @@ namespace Lanmeno.IxnoTo.Api.Helpers.CustomType
 
         private int CreateType(XElement child)
         {
-            // List detection comes before complex detection: an element whose children all share
-            // one name becomes a list, even with a single child.
+            // List detection comes before complex detection: an element whose children, two or
+            // more, all share one name becomes a list; a single child makes an object.
             if (IsListType(child))
             {
                 var index = CreateType(AddGetNodeWithMostItems(child));
@@ -139,7 +139,7 @@ namespace Lanmeno.IxnoTo.Api.Helpers.CustomType
         {
             // Names are compared by local name only, so children differing just by namespace count
             // as the same item.
-            return child.Elements().Select(element => element.Name.LocalName).Distinct(StringComparer.InvariantCulture).Count() == 1;
+            return child.Elements().Count() > 1 && child.Elements().Select(element => element.Name.LocalName).Distinct(StringComparer.InvariantCulture).Count() == 1;
         }
 
         private bool IsComplexType(XElement child)
