@@ -16,6 +16,7 @@ namespace Lanmeno.Beltaro.TypeImport.Api;
 internal class XsdTypeImporter : TypeImporter
 {
     private readonly Dictionary<string, int> complexTypeEntriesRegistry = new();
+    private readonly Dictionary<XElement, int> inlineComplexTypeEntriesRegistry = new();
     private XDocument? xmlDocument;
     private string? attributeName;
 
@@ -121,16 +122,16 @@ internal class XsdTypeImporter : TypeImporter
     private int ProcessElementWithComplexType(XElement element)
     {
         var complexTypeName = GetAttributeByName(element, "name").Value;
-        // The name is registered before the inner complexType is walked, so a nested reference to
-        // the same element name reuses this index instead of recursing again.
-        if (complexTypeEntriesRegistry.ContainsKey(complexTypeName))
+        // The element itself is registered before the inner complexType is walked, so reaching the
+        // same element again reuses this index; another element of the same name gets its own type.
+        if (inlineComplexTypeEntriesRegistry.ContainsKey(element))
         {
-            return complexTypeEntriesRegistry[complexTypeName];
+            return inlineComplexTypeEntriesRegistry[element];
         }
 
         var complexType = CreateComplexType(complexTypeName);
         var index = AddTypeEntry(complexType);
-        complexTypeEntriesRegistry[complexTypeName] = index;
+        inlineComplexTypeEntriesRegistry[element] = index;
         var childComplexTypeElement = GetChildElementsByElementName(element, "complexType").First();
         ProcessXsdComplexType(childComplexTypeElement, complexType);
         return index;

@@ -194,6 +194,38 @@ public class DomainTests
     }
 
     [Fact]
+    public void XsdElementsOfTheSameNameWithOtherInlineTypesImportEachItsOwnType()
+    {
+        var customTypes = new TypeImporterFactory()
+            .Create("Order", """
+                <xs:schema xmlns:xs="http://www.w3.org/2001/XMLSchema">
+                  <xs:element name="Order">
+                    <xs:complexType>
+                      <xs:sequence>
+                        <xs:element name="Customer">
+                          <xs:complexType><xs:sequence>
+                            <xs:element name="Address"><xs:complexType><xs:sequence><xs:element name="Street" type="xs:string"/></xs:sequence></xs:complexType></xs:element>
+                          </xs:sequence></xs:complexType>
+                        </xs:element>
+                        <xs:element name="Store">
+                          <xs:complexType><xs:sequence>
+                            <xs:element name="Address"><xs:complexType><xs:sequence><xs:element name="Zip" type="xs:int"/></xs:sequence></xs:complexType></xs:element>
+                          </xs:sequence></xs:complexType>
+                        </xs:element>
+                      </xs:sequence>
+                    </xs:complexType>
+                  </xs:element>
+                </xs:schema>
+                """, (name, allowNameWithoutSeed) => name)
+            .CreateFromData();
+
+        var order = customTypes.Single(t => t.Name == "Order");
+        string AddressOf(int property) => order.Properties[property].TypeReference.GetProperty("Address").TypeReference.GetProperties().Single().Name;
+        Assert.Equal("Street", AddressOf(0));
+        Assert.Equal("Zip", AddressOf(1));
+    }
+
+    [Fact]
     public void XsdWithTwoSelfReferencingTypesOfTheSameShapeImports()
     {
         var customTypes = new TypeImporterFactory()

@@ -10,6 +10,7 @@ namespace Lanmeno.Beltaro.Domain.Helpers
     {
         private XDocument xmlDocument;
         private readonly Dictionary<string, int> complexTypeEntriesRegistry;
+        private readonly Dictionary<XElement, int> inlineComplexTypeEntriesRegistry = new Dictionary<XElement, int>();
         private string attributeName; 
 
         public XsdToCustomType(string desiredName, string data, Func<string, bool, string> getUniqueName)
@@ -134,18 +135,18 @@ namespace Lanmeno.Beltaro.Domain.Helpers
         private int ProcessElementWithComplexType(XElement element)
         {
             string name = GetAttributeByName(element, "name").Value;
-            // The registry is keyed by element or type name, so a second element with the same
-            // name reuses the first entry instead of building it again.
-            if (complexTypeEntriesRegistry.ContainsKey(name))
+            // The registry is keyed by the element itself, so a second element with the same
+            // name but its own inline type gets its own entry.
+            if (inlineComplexTypeEntriesRegistry.ContainsKey(element))
             {
-                return complexTypeEntriesRegistry[name];
+                return inlineComplexTypeEntriesRegistry[element];
             }
 
             ComplexType complexType = CreateComplexType(name);
-            // Registered before the body is processed so that a recursive reference to the same
-            // name returns this entry rather than looping forever.
+            // Registered before the body is processed so that reaching the same element again
+            // returns this entry rather than looping forever.
             int complexTypeRef = AddTypeEntry(complexType);
-            complexTypeEntriesRegistry[name] = complexTypeRef;
+            inlineComplexTypeEntriesRegistry[element] = complexTypeRef;
             ProcessXsdComplexType(GetChildElementsByElementName(element, "complexType").First(), complexType);
             return complexTypeRef;            
         }

@@ -20,6 +20,7 @@ internal class XsdToCustomType : DataTypeToCustomType
     /// </summary>
     XDocument xmlDocument;
     readonly Dictionary<string, int> complexTypeEntriesRegistry;
+    readonly Dictionary<XElement, int> inlineComplexTypeEntriesRegistry = new Dictionary<XElement, int>();
     /// <summary>
     /// Cached prefix bound to the XML Schema namespace, filled on first use of NamespaceIdentifier.
     /// </summary>
@@ -131,18 +132,18 @@ internal class XsdToCustomType : DataTypeToCustomType
     int ProcessElementWithComplexType(XElement element)
     {
         var name = GetAttributeByName(element, "name").Value;
-        // The registry keys on the element name, so a second element with the same name reuses the
-        // first entry instead of building a new type.
-        if (complexTypeEntriesRegistry.ContainsKey(name))
+        // The registry keys on the element itself, so a second element with the same name but its
+        // own inline type gets a new type.
+        if (inlineComplexTypeEntriesRegistry.ContainsKey(element))
         {
-            return complexTypeEntriesRegistry[name];
+            return inlineComplexTypeEntriesRegistry[element];
         }
 
         var complexType = CreateComplexType(name);
-        // The entry is registered before the body is processed, so a recursive reference back to
-        // this name resolves to the same key instead of looping.
+        // The entry is registered before the body is processed, so reaching this element again
+        // resolves to the same key instead of looping.
         var entryKey = AddTypeEntry(complexType);
-        complexTypeEntriesRegistry[name] = entryKey;
+        inlineComplexTypeEntriesRegistry[element] = entryKey;
         ProcessXsdComplexType(GetChildElementsByElementName(element, "complexType").First(), complexType);
 
 
