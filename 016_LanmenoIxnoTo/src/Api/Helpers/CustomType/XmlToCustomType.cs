@@ -67,10 +67,12 @@ namespace Lanmeno.IxnoTo.Api.Helpers.CustomType
             // local name.
             var current = new ComplexType(GetUniqueName(string.IsNullOrEmpty(name) ? xmlElement.Name.LocalName : name, string.Empty, true));
             var key = AddTypeEntry(current);
-            foreach (var child in xmlElement.Elements())
+            foreach (var group in xmlElement.Elements().GroupBy(element => element.Name.LocalName))
             {
+                var child = group.OrderByDescending(element => element.Elements().Count() + element.Attributes().Count()).First();
                 var validElementName = nameUtility.GetValidName(child.Name.LocalName);
-                var index = CreateType(child);
+                // A repeated child element becomes one list property.
+                var index = group.Count() > 1 ? AddTypeEntry(new ListType(CreateType(child))) : CreateType(child);
                 current.Properties.Add(new ComplexTypeProperty(validElementName, AddPropertyTypeMappingEntry(index)));
 
             }
