@@ -30,7 +30,8 @@ namespace Lanmeno.Beltaro.Domain
         /// </summary>
         /// <param name="copyFrom">The <see cref="ExecutionPath"/> to copy.</param>
         /// <param name="idMap">An ID map to update with old/new item IDs.</param>
-        private ExecutionPath(ExecutionPath copyFrom, ref Dictionary<string, string> idMap) : base(copyFrom, ref idMap)
+        /// <param name="newId">An optional new ID for the copy.</param>
+        private ExecutionPath(ExecutionPath copyFrom, ref Dictionary<string, string> idMap, string newId = null) : base(copyFrom, ref idMap, newId)
         {
             pluginId = copyFrom.pluginId;
             result = copyFrom.result;
@@ -86,7 +87,7 @@ namespace Lanmeno.Beltaro.Domain
         /// <returns>A copy of the <see cref="ExecutionPath"/>.</returns>
         internal override DomainItem Copy(ref Dictionary<string, string> idMap, string newId = null)
         {
-            return new ExecutionPath(this, ref idMap);
+            return new ExecutionPath(this, ref idMap, newId);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Lanmeno.Beltaro.Domain
         /// <summary>
         /// Constructs a copy of a FunctionContainer.
         /// </summary>
-        protected FunctionContainer(FunctionContainer copyFrom, ref Dictionary<string, string> idMap) : base(copyFrom, ref idMap)
+        protected FunctionContainer(FunctionContainer copyFrom, ref Dictionary<string, string> idMap, string newId = null) : base(copyFrom, ref idMap, newId)
         {
             // Initialize must run before the loop so the collection exists and its change handler
             // is attached; each copied function then raises a change notification as it is added.
