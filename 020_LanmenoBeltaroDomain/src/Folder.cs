@@ -24,8 +24,8 @@ namespace Lanmeno.Beltaro.Domain
         /// Used by Copy and available to derived folder types so they can copy the shared container
         /// state.
         /// </summary>
-        protected Folder(Folder copyFrom, ref Dictionary<string, string> idMap)
-            : base(copyFrom, ref idMap)
+        protected Folder(Folder copyFrom, ref Dictionary<string, string> idMap, string newId = null)
+            : base(copyFrom, ref idMap, newId)
         {
         }
 
@@ -54,7 +54,7 @@ namespace Lanmeno.Beltaro.Domain
         /// <returns>A copy of the <see cref="DomainItem"/>.</returns>
         internal override DomainItem Copy(ref Dictionary<string, string> idMap, string newId = null)
         {
-            return new Folder(this, ref idMap);
+            return new Folder(this, ref idMap, newId);
         }
     }
 }

@@ -22,8 +22,8 @@ namespace Lanmeno.Beltaro.Domain
         /// Constructs a copy of an ItemContainer, copying each contained item with the shared
         /// ID map.
         /// </summary>
-        protected ItemContainer(ItemContainer copyFrom, ref Dictionary<string, string> idMap)
-            : base(copyFrom, ref idMap)
+        protected ItemContainer(ItemContainer copyFrom, ref Dictionary<string, string> idMap, string newId = null)
+            : base(copyFrom, ref idMap, newId)
         {
             // The change handler is attached before the copies are added, so each copied item
             // becomes a child of this container.
