@@ -90,6 +90,9 @@ namespace Lanmeno.Beltaro.Runtime.Tests
             var results = ReportRepository.RunReport(metricsFolder, new ExecutionSummaryReportRunner(new ExecutionSummaryReport(DateTime.UtcNow.AddHours(-1), beltaroItemCriterion: new BeltaroItemCriterion())));
 
             Assert.Equal(new[] { (false, 1), (true, 1) }, results.Select(r => (r.Success, r.Count)).OrderBy(r => r.Success));
+            // The criterion is optional: without one the report counts the same executions.
+            var withoutCriterion = ReportRepository.RunReport(metricsFolder, new ExecutionSummaryReportRunner(new ExecutionSummaryReport(DateTime.UtcNow.AddHours(-1))));
+            Assert.Equal(new[] { (false, 1), (true, 1) }, withoutCriterion.Select(r => (r.Success, r.Count)).OrderBy(r => r.Success));
         }
     }
 }

@@ -10,13 +10,13 @@ namespace Lanmeno.Beltaro.Runtime.Metrics.Reports
 
 		/// <summary>
 		/// beltaroItemCriterion is dereferenced by the ServiceId, ProcessId and ServicesOnly
-		/// properties, so a null criterion makes GetClauses throw.
+		/// properties, so a null criterion stands for an empty one.
 		/// </summary>
 		protected Report(DateTime startDate, DateTime? endDate, BeltaroItemCriterion beltaroItemCriterion)
 		{
 			StartDate = startDate;
 			EndDate = endDate;
-			this.beltaroItemCriterion = beltaroItemCriterion;
+			this.beltaroItemCriterion = beltaroItemCriterion ?? new BeltaroItemCriterion();
 		}
 
 		public DateTime StartDate { get; }
