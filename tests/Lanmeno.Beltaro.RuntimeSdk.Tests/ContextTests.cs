@@ -35,6 +35,20 @@ namespace Lanmeno.Beltaro.RuntimeSdk.Tests
         }
 
         [Fact]
+        public void AProcessLogReachesALogEventDelegateWithItsDataOrWithoutAGetter()
+        {
+            var processContext = new ContextManager().GetProcessContextFactory().Create(null);
+            var logs = new List<(ProcessLogType, object)>();
+            // The delegate form that 024 bridges to ProcessLogOccurred: a null getter means no data.
+            processContext.LogEvent += (logType, id, fullName, getData) => logs.Add((logType, getData == null ? "none" : getData()));
+
+            processContext.Log(ProcessLogType.ProcessStart, "p", "Shop:Order");
+            processContext.Log(ProcessLogType.ProcessReturning, "p", "Shop:Order", () => 3);
+
+            Assert.Equal([(ProcessLogType.ProcessStart, "none"), (ProcessLogType.ProcessReturning, (object)3)], logs);
+        }
+
+        [Fact]
         public void AChildProcessContextKeepsItsParentsExecutionId()
         {
             var contextManager = new ContextManager();

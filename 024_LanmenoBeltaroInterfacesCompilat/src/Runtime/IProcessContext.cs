@@ -35,7 +35,7 @@ public interface IProcessContext
         add
         {
             EventHandler<ProcessLogOccurredEventArgs> eventHandler =
-                (_, e) => value(e.LogType, e.Id, e.FullName, e.GetData);
+                (_, e) => value(e.LogType, e.Id, e.FullName, e.HasData ? e.GetData : null);
             // The wrapper is kept so that removing the original delegate can find and unsubscribe
             // the same wrapper instance.
             processLogDelegateToEventHandlerLookup[(this, value)] = eventHandler;
