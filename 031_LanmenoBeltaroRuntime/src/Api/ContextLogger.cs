@@ -153,8 +153,8 @@ namespace Lanmeno.Beltaro.Runtime.Api
                     break;
                 case ServiceLogType.ServiceException:
                     // A null data array logs an empty string; a null element inside the array
-                    // throws when ToString is called.
-                    logger.Log(LogLevel.Information, "{0}, {1}, {2}", logType, serviceNameLookup[id], data == null ? string.Empty : string.Join(", ", data.Select(d => d.ToString())));
+                    // logs as an empty item.
+                    logger.Log(LogLevel.Information, "{0}, {1}, {2}", logType, serviceNameLookup[id], data == null ? string.Empty : string.Join(", ", data.Select(d => d?.ToString())));
                     break;
                 case ServiceLogType.EventRejected:
                 case ServiceLogType.EventException:
@@ -175,7 +175,7 @@ namespace Lanmeno.Beltaro.Runtime.Api
                 case ServiceLogType.EventFired:
                     // Event data is always logged at Information regardless of nesting depth, unlike
                     // process data output.
-                    logger.Log(LogLevel.Information, "{0}, {1}, {2}", logType, eventNameLookup[id], data == null ? string.Empty : string.Join(", ", data.Select(d => d.ToString())));
+                    logger.Log(LogLevel.Information, "{0}, {1}, {2}", logType, eventNameLookup[id], data == null ? string.Empty : string.Join(", ", data.Select(d => d?.ToString())));
                     break;
                 default:
                     throw new Exception($"Unknown service log type [{logType}] specified.");

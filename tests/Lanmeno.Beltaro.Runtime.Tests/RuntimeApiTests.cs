@@ -1,0 +1,21 @@
+using Lanmeno.Beltaro.Common.Sdk.Logging;
+using Lanmeno.Beltaro.Interfaces.Compilation.Runtime;
+using Lanmeno.Beltaro.Runtime.Api;
+using Xunit;
+
+namespace Lanmeno.Beltaro.Runtime.Tests
+{
+    public class RuntimeApiTests
+    {
+        [Fact]
+        public void AServiceLogWithANullDataItemIsLogged()
+        {
+            var logger = new ContextLogger("solutionlog", LogLevel.Trace,
+                new Dictionary<string, string> { ["s"] = "Service" }, new Dictionary<string, string> { ["e"] = "Event" });
+
+            // An event raised without data, and a service error logged with a missing detail.
+            logger.ServiceLog(ServiceLogType.EventFired, "e", (object)null);
+            logger.ServiceLog(ServiceLogType.ServiceException, "s", "failed", null);
+        }
+    }
+}
