@@ -32,9 +32,9 @@ namespace Lanmeno.Beltaro.Runtime.API
             var type = Type.GetType(parameterTypeName, true);
             try
             {
-                // ChangeType uses the current culture, so decimal separators follow the machine
-                // settings.
-                return Convert.ChangeType(value, type);
+                // The invariant culture reads the value the same on every machine, as the dates
+                // above are read.
+                return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
             }
             catch
             {
