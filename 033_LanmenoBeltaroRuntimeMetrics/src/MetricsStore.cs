@@ -19,10 +19,10 @@ namespace Lanmeno.Beltaro.Runtime.Metrics
 		}
 
 		/// <summary>
-		/// Counts the rows in the Execution table's leaf pages using the dbstat virtual table,
-		/// which avoids a full count query.
+		/// Counts the rows in the Execution table with a count query, since the SQLite build the
+		/// project ships has no dbstat virtual table.
 		/// </summary>
-		public long DatabaseExecutionCount => (long)((IDictionary<string, object>)database.Query<dynamic>("select sum(ncell) as totalExecutionEntries from dbstat where name = 'Execution' and pagetype='leaf';").ToList()[0])["totalExecutionEntries"];
+		public long DatabaseExecutionCount => (long)((IDictionary<string, object>)database.Query<dynamic>("select count(*) as totalExecutionEntries from Execution;").ToList()[0])["totalExecutionEntries"];
 
 		private long DatabaseCurrentSize => new FileInfo(filePath).Length;
 
