@@ -73,9 +73,10 @@ namespace Lanmeno.Beltaro.Runtime.Metrics
 			long maxDataBaseSize = (long)Configuration.MetricsMaxDBSizeMB * 1000000;
 			var firstDateTime = firstExecutionOld.First().Date;
 			var databaseLifespanDays = (DateTime.Today - firstDateTime).TotalDays;
-			// The average growth per day since the first stored day. The target size is one day's
-			// growth below the maximum, to leave room before the next daily run.
-			var databaseSizeReductionPerDay = DatabaseCurrentSize / databaseLifespanDays;
+			// The average growth per day since the first stored day, none while that day is today.
+			// The target size is one day's growth below the maximum, to leave room before the next
+			// daily run.
+			var databaseSizeReductionPerDay = databaseLifespanDays > 0 ? DatabaseCurrentSize / databaseLifespanDays : 0;
 			var desiredDatabaseSize = Math.Max(maxDataBaseSize - databaseSizeReductionPerDay, 0);
 			if (DatabaseCurrentSize <= maxDataBaseSize)
 			{

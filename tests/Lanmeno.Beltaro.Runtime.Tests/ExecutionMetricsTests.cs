@@ -94,5 +94,23 @@ namespace Lanmeno.Beltaro.Runtime.Tests
             var withoutCriterion = ReportRepository.RunReport(metricsFolder, new ExecutionSummaryReportRunner(new ExecutionSummaryReport(DateTime.UtcNow.AddHours(-1))));
             Assert.Equal(new[] { (false, 1), (true, 1) }, withoutCriterion.Select(r => (r.Success, r.Count)).OrderBy(r => r.Success));
         }
+
+        [Fact]
+        public void ADatabaseOverTheMaximumOnItsFirstDayLosesOnlyItsExcess()
+        {
+            // 101 executions of today, each with a 1 MB input, against the default maximum of 100 MB.
+            using (var store = MetricsStore.Create(folder))
+                store.AddBulk(Enumerable.Range(0, 101).Select(i => new Execution($"e{i}", null, DateTime.Today, 1, 1, 1, 1)
+                {
+                    ProcessId = "p",
+                    InputParameters = [new InputParameter($"e{i}", "Data", new string('x', 1000000))]
+                }).ToList());
+
+            using (var store = MetricsStore.Create(folder))
+            {
+                store.ReduceDatabaseSize();
+                Assert.InRange(store.DatabaseExecutionCount, 90, 100);
+            }
+        }
     }
 }
