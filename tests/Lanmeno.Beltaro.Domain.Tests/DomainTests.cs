@@ -131,9 +131,7 @@ public class DomainTests
     [Fact]
     public void JsonSampleImportsAsCustomTypeWithItsProperties()
     {
-        var customTypes = new TypeImporterFactory()
-            .Create("Order", """{ "Number": 12, "Customer": "Ann", "Lines": [ { "Sku": "A1" } ] }""", (name, allowNameWithoutSeed) => name)
-            .CreateFromData();
+        var customTypes = ImportTypes("Order", """{ "Number": 12, "Customer": "Ann", "Lines": [ { "Sku": "A1" } ] }""");
 
         var order = customTypes.Single(t => t.Name == "Order");
         Assert.Equal(["Number", "Customer", "Lines"], order.Properties.Select(p => p.Name));
@@ -155,8 +153,7 @@ public class DomainTests
     [Fact]
     public void XsdElementRepeatedByItsOwnMaxOccursImportsAsList()
     {
-        var customTypes = new TypeImporterFactory()
-            .Create("Order", """
+        var customTypes = ImportTypes("Order", """
                 <xs:schema xmlns:xs="http://www.w3.org/2001/XMLSchema">
                   <xs:element name="Order">
                     <xs:complexType>
@@ -173,8 +170,7 @@ public class DomainTests
                     </xs:complexType>
                   </xs:element>
                 </xs:schema>
-                """, (name, allowNameWithoutSeed) => name)
-            .CreateFromData();
+                """);
 
         var line = customTypes.Single(t => t.Name == "Order").Properties.Single(p => p.Name == "Line").TypeReference;
         Assert.True(line.IsList);
@@ -184,9 +180,7 @@ public class DomainTests
     [Fact]
     public void XmlElementWithOneChildImportsAsObjectWithItsAttributes()
     {
-        var customTypes = new TypeImporterFactory()
-            .Create("Order", """<Order><Customer Id="7"><Name>Ann</Name></Customer></Order>""", (name, allowNameWithoutSeed) => name)
-            .CreateFromData();
+        var customTypes = ImportTypes("Order", """<Order><Customer Id="7"><Name>Ann</Name></Customer></Order>""");
 
         var customer = customTypes.Single(t => t.Name == "Order").Properties.Single().TypeReference;
         Assert.False(customer.IsList);
@@ -196,8 +190,7 @@ public class DomainTests
     [Fact]
     public void XsdElementsOfTheSameNameWithOtherInlineTypesImportEachItsOwnType()
     {
-        var customTypes = new TypeImporterFactory()
-            .Create("Order", """
+        var customTypes = ImportTypes("Order", """
                 <xs:schema xmlns:xs="http://www.w3.org/2001/XMLSchema">
                   <xs:element name="Order">
                     <xs:complexType>
@@ -216,8 +209,7 @@ public class DomainTests
                     </xs:complexType>
                   </xs:element>
                 </xs:schema>
-                """, (name, allowNameWithoutSeed) => name)
-            .CreateFromData();
+                """);
 
         var order = customTypes.Single(t => t.Name == "Order");
         string AddressOf(int property) => order.Properties[property].TypeReference.GetProperty("Address").TypeReference.GetProperties().Single().Name;
@@ -228,8 +220,7 @@ public class DomainTests
     [Fact]
     public void XsdWithTwoSelfReferencingTypesOfTheSameShapeImports()
     {
-        var customTypes = new TypeImporterFactory()
-            .Create("Catalog", """
+        var customTypes = ImportTypes("Catalog", """
                 <xs:schema xmlns:xs="http://www.w3.org/2001/XMLSchema">
                   <xs:complexType name="Category">
                     <xs:sequence>
@@ -252,8 +243,7 @@ public class DomainTests
                     </xs:complexType>
                   </xs:element>
                 </xs:schema>
-                """, (name, allowNameWithoutSeed) => name)
-            .CreateFromData();
+                """);
 
         var catalog = customTypes.Single(t => t.Name == "Catalog");
         Assert.Equal(["Category", "Folder"], catalog.Properties.Select(p => p.Name));
@@ -263,8 +253,7 @@ public class DomainTests
     [Fact]
     public void JsonSchemaOfAnArrayOfADefinitionImportsTheDefinitionsProperties()
     {
-        var customTypes = new TypeImporterFactory()
-            .Create("Order", """
+        var customTypes = ImportTypes("Order", """
                 {
                   "$schema": "http://json-schema.org/draft-04/schema#",
                   "type": "array",
@@ -277,11 +266,13 @@ public class DomainTests
                     "Status": { "type": "string" }
                   }
                 }
-                """, (name, allowNameWithoutSeed) => name)
-            .CreateFromData();
+                """);
 
         Assert.Equal(["Number", "Customer", "Status"], customTypes.Single(t => t.Name == "Order").Properties.Select(p => p.Name));
         // A definition that is no object is its own type, not an empty complex type.
         Assert.Equal(["Order"], customTypes.Select(t => t.Name));
     }
+
+    private static CustomType[] ImportTypes(string name, string data) =>
+        new TypeImporterFactory().Create(name, data, (typeName, allowNameWithoutSeed) => typeName).CreateFromData();
 }
